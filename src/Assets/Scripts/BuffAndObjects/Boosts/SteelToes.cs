@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class SteelToes : BuffItem
+{
+
+    public AudioClip clip;
+    public override void AssignBuffToPlayer(ItemManagerScript playerInstance)
+    {
+        if (playerInstance.tag == "Granny")
+        {
+            Transform robber = playerInstance.transform.Find("GrannySkinnedMeshRenderer");
+            robber.Find("BootLeft").gameObject.SetActive(true);
+            robber.Find("BootRight").gameObject.SetActive(true);
+            robber.Find("shoes01Mesh").gameObject.SetActive(false);
+
+            playerInstance.GetComponent<GrannyKickingScript>().kickingPower = 400f;
+            playerInstance.GetComponent<AudioSource>().PlayOneShot(clip);
+        }
+    }
+
+    private void UNetVersion()
+    {
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        bool dirty = false;
+        bool dirty1 = base.OnSerialize(writer, forceAll);
+        return dirty || dirty1;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        base.OnDeserialize(reader, initialState);
+    }
+}

@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class PumpkinEmissionLerpScript : MonoBehaviour {
+
+    public Material orangePumpkinMat;
+    public Material greenPumpkinMat;
+    public Color32 orangeNoEmissionColor;
+    public Color32 greenNoEmissionColor;
+
+    public float timer;
+    private bool increaseEmission;
+    public float multiplyer;
+    public float maxEmission;
+    public float minEmission;
+
+    void Start ()
+    {
+    }
+
+	private void FixedUpdate()
+	{
+        //! Pumpkin glow
+        if (timer >= maxEmission)
+        {           
+            increaseEmission = false;
+        }
+        else if(timer <= minEmission)
+        {
+            increaseEmission = true;
+        }
+
+        if (increaseEmission)
+        {
+            timer += Time.deltaTime * multiplyer;
+        }
+        else
+        {      
+            timer -= Time.deltaTime * multiplyer;
+        }
+
+        Color origPumpkinColor = orangeNoEmissionColor;
+        Color pumpkinColor = origPumpkinColor * Mathf.LinearToGammaSpace(timer);
+        orangePumpkinMat.SetColor("_EmissionColor", pumpkinColor);
+
+        Color origGreenPumpkinColor = greenNoEmissionColor;
+        Color greenPumpkinColor = origGreenPumpkinColor * Mathf.LinearToGammaSpace(timer);
+        greenPumpkinMat.SetColor("_EmissionColor", greenPumpkinColor);
+    }
+}

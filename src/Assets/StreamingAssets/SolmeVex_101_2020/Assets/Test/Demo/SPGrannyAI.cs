@@ -1,0 +1,822 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using RootMotion.Dynamics;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.Events;
+using UnityStandardAssets.Characters.ThirdPerson;
+
+public class SPGrannyAI : MonoBehaviour
+{
+	public enum AIState
+	{
+		FINDWEAPON,
+		KICK,
+		SHOOT,
+		THROW,
+		PURSUETASK,
+		FINDHEALTH,
+		FREEZEMOVEMENT
+	}
+
+	private SPIMS IMS;
+
+	private Animator animator;
+
+	private Pathfinding.AIPath aIPath;
+
+	public Transform currentTaskObject;
+
+	public GameObject granny;
+
+	public GameObject toddler;
+
+	private Rigidbody rb;
+
+	private SPThirdPersonUserControl userControler;
+
+	private SPHealthScript healthScript;
+
+	private SPGrannyKickingScript kickScript;
+
+	private SPGrannySprintScript sprintScript;
+
+	public LayerMask taskRaycastLayerMask;
+
+	private List<Collider> listOfDoors = new List<Collider>();
+
+	private List<SPDoorScript> listOfDoorsToClose = new List<SPDoorScript>();
+
+	private float chaseDuration;
+
+	private bool canRotate;
+
+	private bool sprintUntilNoEnergy;
+
+	public AIState aiState;
+
+	private AIState oldAIState;
+
+	private void OnAIStateChanged()
+	{
+		if (oldAIState == AIState.FREEZEMOVEMENT)
+		{
+			OnFreezeEnd();
+		}
+	}
+
+	private void Awake()
+	{
+		IMS = GetComponent<SPIMS>();
+		animator = GetComponent<Animator>();
+		healthScript = GetComponent<SPHealthScript>();
+		kickScript = GetComponent<SPGrannyKickingScript>();
+		sprintScript = GetComponent<SPGrannySprintScript>();
+		aIPath = GetComponent<Pathfinding.AIPath>();
+		rb = GetComponent<Rigidbody>();
+		userControler = GetComponent<SPThirdPersonUserControl>();
+		OnPursueTask();
+	}
+
+	private void Start()
+	{
+		SPGrannyTaskManager.instance.NewTaskEvent.AddListener(NewTask);
+		healthScript.TakeDamageEvent.AddListener(OnTakeDamage);
+		kickScript.OnKickingAnimFinished.AddListener(OnKickingAnimFinished);
+		IMS.ToddlerAffectedEvent.AddListener(OnToddlerAffected);
+		IMS.Puppet.onLoseBalance.unityEvent.AddListener(OnLoseBalance);
+		if (!SPGrannyTaskManager.instance.skipDementia)
+		{
+			SPGrannyTaskManager.instance.DementiaTaskEvent.AddListener(NewDementia);
+		}
+		else
+		{
+			NewTask();
+		}
+	}
+
+	private void OnCollisionEnter(Collision collision)
+	{
+		if (collision.gameObject.tag == "Interactable")
+		{
+			Transform transform = collision.transform;
+			if (transform.childCount >= 1 && transform.Find("Tiki") != null)
+			{
+				transform.GetComponent<Rigidbody>().isKinematic = false;
+			}
+		}
+		else
+		{
+			if (collision.gameObject.tag != "Door")
+			{
+				return;
+			}
+			if (collision.transform.root.tag == "Door")
+			{
+				SPDoorScript component = collision.transform.root.GetComponent<SPDoorScript>();
+				if (component.GetComponent<Animator>().GetBool("Open"))
+				{
+					component.GetComponent<Animator>().SetBool("Open", value: false);
+				}
+			}
+			Physics.IgnoreCollision(GetComponent<Collider>(), collision.collider, ignore: true);
+			listOfDoors.Add(collision.collider);
+			CancelInvoke("ResetCollisionWithDoors");
+			Invoke("ResetCollisionWithDoors", 5f);
+		}
+	}
+
+	private void ResetCollisionWithDoors()
+	{
+		foreach (Collider listOfDoor in listOfDoors)
+		{
+			Physics.IgnoreCollision(GetComponent<Collider>(), listOfDoor, ignore: false);
+		}
+		listOfDoors.Clear();
+	}
+
+	private void CloseDoors()
+	{
+		foreach (SPDoorScript item in listOfDoorsToClose)
+		{
+			if (item != null && item.GetComponent<Animator>().GetBool("Open"))
+			{
+				item.GetComponent<Animator>().SetBool("Open", value: false);
+			}
+		}
+		listOfDoorsToClose.Clear();
+	}
+
+	private void OnLoseBalance()
+	{
+		if (IMS.equippedItem != null)
+		{
+			if ((bool)IMS.equippedItem.Tr.GetComponent<SPShootableObject>())
+			{
+				IMS.equippedItem.Tr.GetComponent<SPShootableObject>().ResetObject();
+			}
+		}
+	}
+
+	private void OnToddlerAffected()
+	{
+		if (IMS.equippedItem.Tr.GetComponent<SPShootableObject>() != null)
+		{
+			IMS.equippedItem.Tr.GetComponent<SPShootableObject>().ammo -= IMS.equippedItem.Tr.GetComponent<SPShootableObject>().maxAmmo / 2f;
+			if ((bool)IMS.equippedItem.Tr.GetComponent<SPTaser>())
+			{
+				OnFreezeMovement();
+				Invoke("EndShooting", 1.5f);
+				if (kickScript.kickingCD - 1.5f <= 0f)
+				{
+					Invoke("SwitchToKickState", 1.5f);
+				}
+				return;
+			}
+		}
+		if (aiState == AIState.SHOOT)
+		{
+			EndShooting();
+		}
+		if (!(kickScript.kickingCD <= 0f) || !animator.GetCurrentAnimatorStateInfo(0).IsName("Grounded Directional"))
+		{
+			return;
+		}
+		if (CheckIfToddlerIsKickable() && ToddlerIsVisible())
+		{
+			SwitchToKickState();
+		}
+	}
+
+	private void OnKickingAnimFinished()
+	{
+		OnKickEnd();
+	}
+
+	private void OnTakeDamage()
+	{
+		CheckIfToddlerIsClose();
+	}
+
+	private void CheckIfToddlerIsClose()
+	{
+		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		if (IMS.isStanding && !(kickScript.kickingCD > 0f) && !(IMS.energy < kickScript.kickingEnergyCost))
+		{
+			if (num < 20f)
+			{
+				if (IMS.equippedItem != null)
+				{
+					CheckIfWeCanShoot();
+					return;
+				}
+				if (!CheckIfToddlerIsKickable())
+				{
+					return;
+				}
+				SwitchToKickState();
+			}
+			else if (IMS.equippedItem != null)
+			{
+				CheckIfWeCanShoot();
+			}
+		}
+	}
+
+	private void NewTask()
+	{
+		healthScript.AddHealth(2f);
+		aiState = AIState.PURSUETASK;
+		StartCoroutine(SearchForClosestObject());
+	}
+
+	private void GetNextTaskTarget()
+	{
+	}
+
+	private IEnumerator SearchForClosestObject()
+	{
+		float num = Mathf.Infinity;
+		SPPickUpItemsTask sPPickUpItemsTask = SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask;
+		while (sPPickUpItemsTask.ItemList.Count - sPPickUpItemsTask.ProgressItemsFound > 0)
+		{
+			if (SPGrannyTaskManager.instance.speedRun)
+			{
+				Debug.LogWarning("Speedrun");
+				foreach (GameObject item in sPPickUpItemsTask.ItemListToFind)
+				{
+					if (item.GetComponent<SPTaskItem>().onGrannyAI)
+					{
+						continue;
+					}
+					float num2 = Vector3.Distance(base.transform.position, item.transform.position);
+					if (num2 < num)
+					{
+						if (currentTaskObject != null)
+						{
+							currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
+						}
+						num = num2;
+						currentTaskObject = item.transform;
+						(SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
+						sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+						currentTaskObject.GetComponent<SPTaskItem>().onGrannyAI = true;
+						OnPursueTask();
+					}
+				}
+			}
+			else
+			{
+				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.ItemListToFind[0].transform.position);
+				if (num3 < 5f)
+				{
+					if (currentTaskObject != null)
+					{
+						currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
+					}
+					num = num3;
+					currentTaskObject = sPPickUpItemsTask.ItemListToFind[0].transform;
+					(SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
+					sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+					OnPursueTask();
+				}
+			}
+			yield return null;
+		}
+	}
+
+	private void NewDementia()
+	{
+		healthScript.AddHealth(5f);
+		aiState = AIState.PURSUETASK;
+		StartCoroutine(SearchForClosestDementia());
+	}
+
+	private void GetDementiaTaskTarget()
+	{
+	}
+
+	private IEnumerator SearchForClosestDementia()
+	{
+		float num = Mathf.Infinity;
+		SPPickUpItemTask sPPickUpItemTask = SPGrannyTaskManager.instance.CurrentDementiaTask as SPPickUpItemTask;
+		while (sPPickUpItemTask.ItemList.Count - sPPickUpItemTask.ProgressItemsFound > 0)
+		{
+			if (sPPickUpItemTask.ItemList[0].GetComponent<SPTaskItem>().onGrannyAI || !sPPickUpItemTask.ItemList[0].activeInHierarchy)
+			{
+				yield return null;
+				continue;
+			}
+			float num2 = Vector3.Distance(base.transform.position, sPPickUpItemTask.ItemList[0].transform.position);
+			if (num2 < 2f)
+			{
+				if (currentTaskObject != null && currentTaskObject.GetComponent<SPRandomLevelTaskItem>() == null)
+				{
+					currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
+				}
+				num = num2;
+				currentTaskObject = sPPickUpItemTask.ItemList[0].transform;
+				sPPickUpItemTask.ItemList[0].GetComponent<SPTaskItem>().onGrannyAI = true;
+				OnPursueTask();
+			}
+			yield return null;
+		}
+	}
+
+	private void Update()
+	{
+		if (animator.GetCurrentAnimatorStateInfo(0).IsName("KickingAnimation") || IMS.Puppet.state != BehaviourPuppet.State.Puppet)
+		{
+			canRotate = false;
+		}
+		else
+		{
+			canRotate = true;
+		}
+		if (aiState != oldAIState)
+		{
+			OnAIStateChanged();
+			oldAIState = aiState;
+		}
+		if (aIPath.target == null)
+		{
+			return;
+		}
+		if (IMS.Puppet.state != BehaviourPuppet.State.Puppet)
+		{
+			return;
+		}
+		if (aiState != AIState.FREEZEMOVEMENT)
+		{
+			CheckToddlersDistance();
+		}
+		switch (aiState)
+		{
+		case AIState.FINDWEAPON:
+			FindWeapon();
+			break;
+		case AIState.KICK:
+			Kick();
+			break;
+		case AIState.SHOOT:
+			Shoot();
+			break;
+		case AIState.THROW:
+			Throw();
+			break;
+		case AIState.PURSUETASK:
+			PursueTask();
+			if (healthScript.health == 250f)
+			{
+				CheckIfToddlerIsClose();
+			}
+			break;
+		case AIState.FINDHEALTH:
+			MoveToHealth();
+			break;
+		case AIState.FREEZEMOVEMENT:
+			FreezeMovement();
+			break;
+		}
+	}
+
+	private void MoveToTarget()
+	{
+		float num = 2.5f;
+		if (canRotate)
+		{
+			Quaternion b = Quaternion.LookRotation(aIPath.targetDirection);
+			base.transform.rotation = Quaternion.Lerp(base.transform.rotation, b, Time.deltaTime * num);
+			base.transform.localEulerAngles = new Vector3(0f, base.transform.localEulerAngles.y, 0f);
+		}
+		if (aIPath.remainingDistance > 3f)
+		{
+			userControler.v = 1f;
+			userControler.autoWalk = true;
+		}
+		else
+		{
+			userControler.v = 0f;
+			userControler.autoWalk = false;
+		}
+	}
+
+	private void OnPursueTask()
+	{
+		aIPath.repathRate = 0.5f;
+		aIPath.target = currentTaskObject;
+		aIPath.SearchPath();
+		aiState = AIState.PURSUETASK;
+	}
+
+	private void PursueTask()
+	{
+		if (aIPath.pathPending)
+		{
+			return;
+		}
+		if (IMS.energy >= 100f && aIPath.remainingDistance > 6f)
+		{
+			sprintUntilNoEnergy = true;
+		}
+		if (IMS.energy <= 5f || aIPath.remainingDistance < 4f)
+		{
+			sprintUntilNoEnergy = false;
+		}
+		if (sprintUntilNoEnergy)
+		{
+			sprintScript.AISprint = true;
+		}
+		if (aIPath.remainingDistance < 3f)
+		{
+			userControler.v = 0f;
+			userControler.autoWalk = false;
+			if (aIPath.target.GetComponent<SPTaskItem>() == null || aIPath.pathPending)
+			{
+				Debug.LogError("Caught");
+			}
+			else
+			{
+				ProgressTask();
+			}
+		}
+		else
+		{
+			MoveToTarget();
+		}
+	}
+
+	public void ProgressTask()
+	{
+		if (!(currentTaskObject == null) && currentTaskObject.gameObject.activeInHierarchy)
+		{
+			Vector3 vector = currentTaskObject.position - IMS.hipTarget.position;
+			if (Physics.Raycast(IMS.hipTarget.position, vector, out var hitInfo, 10f, taskRaycastLayerMask) && hitInfo.collider.transform.root.tag == "Door")
+			{
+				SPDoorScript component = hitInfo.collider.transform.root.GetComponent<SPDoorScript>();
+				if (!component.GetComponent<Animator>().GetBool("Open"))
+				{
+					component.GetComponent<Animator>().SetBool("Open", value: true);
+					listOfDoorsToClose.Add(component);
+					CancelInvoke("CloseDoors");
+					Invoke("CloseDoors", 0.5f);
+				}
+			}
+			if (currentTaskObject.GetComponent<BoxCollider>() != null)
+			{
+				SPGrannyTaskManager.instance.OnDementiaMedicationCollected(currentTaskObject.name, base.tag);
+				currentTaskObject = null;
+				return;
+			}
+			float requiredDistance = 5f;
+			if (currentTaskObject.GetComponent<SPTaskItem>().PickingUpTaskItem(requiredDistance, base.transform) && currentTaskObject.GetComponent<MeshCollider>().enabled)
+			{
+				currentTaskObject.GetComponent<MeshCollider>().enabled = false;
+				SPGrannyTaskManager.instance.OnItemCollected(currentTaskObject.name);
+			}
+		}
+	}
+
+	private void OnFindHealth()
+	{
+		aiState = AIState.FINDHEALTH;
+		sprintScript.AISprint = true;
+		if (aIPath.target.GetComponent<SPConsumable>() == null)
+		{
+			StopCoroutine(SearchForHealth());
+			StartCoroutine(SearchForHealth());
+		}
+	}
+
+	private IEnumerator SearchForHealth()
+	{
+		Dictionary<string, SPConsumable>.Enumerator enumerator = SPGameManager.consumablesList.GetEnumerator();
+		bool flag = true;
+		if (enumerator.MoveNext())
+		{
+			KeyValuePair<string, SPConsumable> current = enumerator.Current;
+			float num = Vector3.Distance(current.Value.transform.position, base.transform.position);
+			if (flag)
+			{
+				flag = false;
+				num = Mathf.Infinity;
+			}
+			SPConsumable value = current.Value;
+			while (enumerator.MoveNext())
+			{
+				current = enumerator.Current;
+				if (Vector3.Distance(current.Value.transform.position, base.transform.position) < num)
+				{
+					num = Vector3.Distance(current.Value.transform.position, base.transform.position);
+					value = current.Value;
+				}
+			}
+			aIPath.target = value.transform;
+			OnPursueTask();
+		}
+		yield return null;
+	}
+
+	private void MoveToHealth()
+	{
+		MoveToTarget();
+		Vector3 a = new Vector3(aIPath.destination.x, 0f, aIPath.destination.z);
+		Vector3 b = new Vector3(base.transform.position.x, 0f, base.transform.position.z);
+		if (Vector3.Distance(a, b) < 2f)
+		{
+			OnHealthFound();
+		}
+	}
+
+	private void OnHealthFound()
+	{
+		healthScript.AddHealth(50f);
+		UnityEngine.Object.Destroy(aIPath.target.gameObject);
+		OnPursueTask();
+	}
+
+	public void DetectedNearbyHealth(Transform hp)
+	{
+		aIPath.target = hp;
+		aiState = AIState.FINDHEALTH;
+	}
+
+	private void FindWeapon()
+	{
+		MoveToTarget();
+		if (aIPath.remainingDistance <= 3f)
+		{
+			Transform target = aIPath.target;
+			if (target.GetComponent<SPShootableObject>() != null && target.GetComponent<SPShootableObject>().ammo > 0f)
+			{
+				IMS.PickUpObject(target.name, base.tag);
+			}
+			OnPursueTask();
+		}
+	}
+
+	public void FoundShootable(Transform shootable)
+	{
+		if (!(shootable.GetComponent<SPShootableObject>() != null) || !(shootable.GetComponent<SPShootableObject>().ammo <= 0f))
+		{
+			aIPath.target = shootable;
+			aiState = AIState.FINDWEAPON;
+		}
+	}
+
+	private bool ToddlerIsVisible()
+	{
+		bool result = false;
+		Vector3 to = new Vector3(toddler.transform.position.x, toddler.transform.position.y + 1f, toddler.transform.position.z);
+		if (Physics.Raycast(IMS.hipTarget.position, to - IMS.hipTarget.position, out var hitInfo, 100f, -1) && hitInfo.collider.tag == "Toddler")
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	private bool CheckIfToddlerIsKickable()
+	{
+		bool flag = true;
+		if (toddler.transform.position.y > base.transform.position.y + 2.5f)
+		{
+			flag = false;
+		}
+		if (toddler.transform.position.y < base.transform.position.y - 2.5f)
+		{
+			flag = false;
+		}
+		return flag;
+	}
+
+	private void SwitchToKickState()
+	{
+		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		if (num > 12f)
+		{
+			PursueTask();
+			return;
+		}
+		aIPath.repathRate = 0.1f;
+		aIPath.target = toddler.transform;
+		sprintScript.AISprint = true;
+		chaseDuration = 4f;
+		aiState = AIState.KICK;
+	}
+
+	private void Kick()
+	{
+		MoveToTarget();
+		chaseDuration -= Time.deltaTime;
+		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		if (kickScript.kickingCD > 0f)
+		{
+			OnKickEnd();
+		}
+		else if (!(chaseDuration <= 0f) && !(IMS.energy < kickScript.kickingEnergyCost) && IMS.Puppet.state == BehaviourPuppet.State.Puppet)
+		{
+			if (num > 15f)
+			{
+				OnKickEnd();
+			}
+			else if (kickScript.CanKick)
+			{
+				kickScript.AIKick = true;
+			}
+		}
+		else
+		{
+			OnKickEnd();
+		}
+	}
+
+	private void OnKickEnd()
+	{
+		if (IMS.equippedItem != null && IMS.equippedItem.Tr.GetComponent<SPShootableObject>() != null)
+		{
+			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			component.AIShoot = false;
+			component.ResetObject();
+			if (component.ammo <= 0f)
+			{
+				component.DropObject();
+			}
+		}
+		if (healthScript.health < healthScript.MaxHealth - 50f && SPGameManager.consumablesList.Count > 0)
+		{
+			OnFindHealth();
+		}
+		else
+		{
+			OnPursueTask();
+		}
+	}
+
+	private void CheckToddlersDistance()
+	{
+		if (IMS.Puppet.state != BehaviourPuppet.State.Puppet || !IMS.isStanding || !animator.GetCurrentAnimatorStateInfo(0).IsName("Grounded Directional"))
+		{
+			return;
+		}
+		if (aiState == AIState.PURSUETASK || aiState == AIState.FINDWEAPON)
+		{
+			float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+			if (CheckIfToddlerIsKickable() && ToddlerIsVisible() && num <= 5f && IMS.energy > kickScript.kickingEnergyCost)
+			{
+				SwitchToKickState();
+			}
+			else if (IMS.equippedItem != null)
+			{
+				CheckIfWeCanShoot();
+			}
+		}
+	}
+
+	private void CheckIfWeCanShoot()
+	{
+		if (IMS.Puppet.state != BehaviourPuppet.State.Puppet || IMS.PM.state == PuppetMaster.State.Dead || !animator.GetCurrentAnimatorStateInfo(0).IsName("Grounded Directional"))
+		{
+			IMS.animator.SetBool("IsShooting", value: false);
+			return;
+		}
+		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		if (!(num <= 80f))
+		{
+			return;
+		}
+		SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+		if (component.effectCD > 0f)
+		{
+			component.AIShoot = false;
+		}
+		else
+		{
+			if (!ToddlerIsVisible())
+			{
+				return;
+			}
+			if ((bool)component.GetComponent<SPTaser>())
+			{
+				if (num <= 30f)
+				{
+					component.GetComponent<SPTaser>().AIShoot = true;
+					SwitchToShootingState();
+				}
+			}
+			else
+			{
+				if (toddler.transform.position.y > base.transform.position.y + 2.5f)
+				{
+					return;
+				}
+				if (toddler.transform.position.y < base.transform.position.y - 2.5f)
+				{
+					return;
+				}
+				if (num <= 10f)
+				{
+					component.AIShoot = true;
+					SwitchToShootingState();
+				}
+				else
+				{
+					component.AIShoot = false;
+				}
+			}
+		}
+	}
+
+	private void SwitchToShootingState()
+	{
+		aiState = AIState.SHOOT;
+		aIPath.repathRate = 0.1f;
+		aIPath.target = toddler.transform;
+		sprintScript.AISprint = true;
+		chaseDuration = 15f;
+		if (IMS.equippedItem != null)
+		{
+			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			if ((bool)component.GetComponent<SPTaser>())
+			{
+				component.AIDelayShot = 1f;
+			}
+			else
+			{
+				component.AIDelayShot = 0.7f;
+			}
+		}
+	}
+
+	private void Shoot()
+	{
+		chaseDuration -= Time.deltaTime;
+		if (IMS.Puppet.state != BehaviourPuppet.State.Puppet || IMS.PM.state == PuppetMaster.State.Dead)
+		{
+			EndShooting();
+		}
+		else if (chaseDuration <= 0f)
+		{
+			EndShooting();
+		}
+		else
+		{
+			MoveToTarget();
+			if (IMS.equippedItem == null)
+			{
+				OnPursueTask();
+				return;
+			}
+			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			if (component.effectCD <= 0f)
+			{
+				if ((bool)component.GetComponent<SPTaser>())
+				{
+					component.AIShoot = true;
+					if (component.GetComponent<SPTaser>().AITasedToddler())
+					{
+						component.GetComponent<SPTaser>().AIDelayShot = 1f;
+						OnFreezeMovement();
+					}
+				}
+				else
+				{
+					component.AIShoot = true;
+					component.AimMace();
+				}
+			}
+		}
+	}
+
+	private void EndShooting()
+	{
+		if (IMS.equippedItem != null)
+		{
+			IMS.equippedItem.Tr.GetComponent<SPShootableObject>().AIShoot = false;
+			IMS.equippedItem.Tr.GetComponent<SPShootableObject>().ResetObject();
+		}
+		IMS.animator.SetBool("IsShooting", value: false);
+		OnPursueTask();
+	}
+
+	private void Throw()
+	{
+	}
+
+	private void OnFreezeMovement()
+	{
+		aiState = AIState.FREEZEMOVEMENT;
+	}
+
+	private void FreezeMovement()
+	{
+		userControler.v = 0f;
+		userControler.autoWalk = false;
+		animator.SetFloat("AnimationSpeed", 0f);
+	}
+
+	private void OnFreezeEnd()
+	{
+		animator.SetFloat("AnimationSpeed", 5f);
+	}
+}

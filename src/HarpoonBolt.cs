@@ -1,0 +1,93 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class HarpoonBolt : MonoBehaviour
+{
+    ConfigurableJoint joint;
+    Rigidbody rb;
+    Collider c;
+    bool grabbed;
+    public string playerToHit;
+    public float speed;
+    void Start()
+    {
+        c = GetComponent<BoxCollider>();
+        joint = GetComponent<ConfigurableJoint>();
+        rb = GetComponent<Rigidbody>();
+        Collider mainCollider = GetComponentInParent<MeshCollider>();
+        foreach (BoxCollider c in GetComponents<BoxCollider>())
+        {
+            Physics.IgnoreCollision(c, mainCollider, true);
+        }
+    }
+    void OnCollisionEnter(Collision collision)
+    {
+        if (transform.parent == null)
+        {
+            if (collision.collider.tag != "Granny" && collision.collider.tag != "Toddler" && collision.collider.tag != "Untagged")
+            {
+                Debug.LogError(collision.collider.tag);
+                StopAllCoroutines();
+            }
+        }
+
+    }
+    void OnTriggerEnter(Collider other)
+    {
+        if (grabbed)
+            return;
+
+        if (other.tag == "Toddler" || other.tag == "Granny")
+        {
+            grabbed = true;
+            ItemManagerScript IMS = GameManager.FindPlayerByID(other.tag).GetComponent<ItemManagerScript>();
+            IMS.Puppet.SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
+            IMS.Puppet.canGetUp = false;
+            joint.connectedBody = other.GetComponent<Rigidbody>();
+            Collider c = other.GetComponent<Collider>();
+            Physics.IgnoreCollision(GetComponent<Collider>(), c, true);
+            CancelInvoke("DisableJoint");
+            Invoke("DisableJoint", 2f);
+        }
+    }
+    void DisableJoint()
+    {
+        ItemManagerScript IMS = GameManager.FindPlayerByID(joint.connectedBody.tag).GetComponent<ItemManagerScript>();
+        IMS.Puppet.canGetUp = true;
+        joint.connectedBody = null;
+    }
+    public void ShootBolt()
+    {
+        StartCoroutine(MoveToHitPoint());
+    }
+    public IEnumerator MoveToHitPoint()
+    {
+        float dist = Vector3.Distance(transform.position, hitPoint);
+        ItemManagerScript IMS = GameManager.FindPlayerByID(playerToHit).GetComponent<ItemManagerScript>();
+        while (dist > .1f)
+        {
+            float playerDist = Vector3.Distance(IMS.transform.position, transform.position);
+            if (!grabbed && playerDist < 2)
+            {
+                grabbed = true;
+
+                IMS.Puppet.SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
+                IMS.Puppet.canGetUp = false;
+                joint.connectedBody = IMS.HipRagdoll.transform.GetComponent<Rigidbody>();
+                joint.xMotion = ConfigurableJointMotion.Locked;
+                joint.yMotion = ConfigurableJointMotion.Locked;
+                joint.zMotion = ConfigurableJointMotion.Locked;
+                joint.angularXMotion = ConfigurableJointMotion.Locked;
+                joint.angularYMotion = ConfigurableJointMotion.Locked;
+                joint.angularZMotion = ConfigurableJointMotion.Locked;
+                CancelInvoke("DisableJoint");
+                Invoke("DisableJoint", 2f);
+            }
+
+            transform.position = Vector3.Lerp(transform.position, hitPoint, Time.deltaTime*speed);
+            yield return null;
+        }
+        yield return null;
+    }
+}

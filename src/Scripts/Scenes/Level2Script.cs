@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class Level2Script : LevelManager
+{
+    public AudioClip audioClip;
+
+    protected override void AfterStart()
+    {
+        NetworkController.instance.GetComponent<AudioSource>().clip = audioClip;
+        NetworkController.instance.GetComponent<AudioSource>().Play();
+
+        EnableTextUI();
+        fadeScreen.gameObject.SetActive(true);
+
+        Invoke("BeginFading", 4.0f);
+    }
+
+    void EnableTextUI()
+    {
+        missionText.transform.parent.gameObject.SetActive(true);
+        timerText.transform.parent.gameObject.SetActive(true);
+    }
+
+    public override string SetPlayersStartTaskText()
+    {
+        string taskText = "";
+        if (taskIndex == 0)
+        {
+            taskText = "I cut the power, Now's the time to strike. Kill your grandmother.";
+        }
+        else
+        {
+            taskText = "She is trying to get the power back on. I need to stop her.";
+        }
+
+        taskIndex++;
+        return taskText;
+    }
+
+    public override void GrannyWon()
+    {
+        string localText = "Granny won. You didn't kill her in time...";
+        string remoteText = "Granny wins! That kid sucks ass!";
+
+        SetLocalPlayersEndScreenText(localText, remoteText);
+        EndGame();
+    }
+
+    public override void ToddlerWon()
+    {
+        string localText = "You killed your grandmother!";
+        string remoteText = "Your grandson killed you!";
+
+        SetLocalPlayersEndScreenText(localText, remoteText);
+        EndGame();
+    }
+
+    void EndGame()
+    {
+        // this allows for the two toddlers side by side bug
+        levelCanvas.transform.Find("EscapeMenu").gameObject.SetActive(false);
+
+        LobbyManager.instance.OnGameEnded();
+
+        // Lock each player
+        foreach (KeyValuePair<string, ItemManagerScript> item in GameManager.playersList)
+        {
+            if (item.Value.isLocalPlayer)
+            {
+                ItemManagerScript itemManagerScript = item.Value.GetComponent<ItemManagerScript>();
+                itemManagerScript.CanCharacterMove(false);
+                // due to the ieunmerator in CanCharacterMove, this is need to make sure that the player doens't move
+                itemManagerScript.enabled = false;
+                itemManagerScript.cam.GetComponent<RootMotion.CameraController>().lockCursor = false;
+            }
+        }
+
+        // I want the user's cursor to be displayed, not necessary though
+        Cursor.lockState = CursorLockMode.None;
+        Cursor.visible = true;
+        // Activate Game End endScreen
+        endScreenText.transform.parent.gameObject.SetActive(true);
+
+        // Cancel Update timer Invoke
+        CancelInvoke();
+
+        // Provide 4sec for players to watch each other die
+        Invoke("DisableEndScreen", 4);
+    }
+
+    void DisableEndScreen()
+    {
+        endScreenText.transform.parent.gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,76 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class TaskOvenDelay : TaskItem
+{
+    public float timeDelayToEnableObjects;
+
+    protected override void Start()
+    {
+        audioSource = transform.Find("AudioSource").GetComponent<AudioSource>();
+        if(GetComponent<BoxCollider>() && GetComponent<LanternTask>() == null)
+        {
+            foreach(Transform child in transform)
+            {
+                if(child.name == "Dementia")
+                {
+                    taskIndex = 99;
+                }
+            }
+        }
+        RegisterItem();
+
+        if (FireManager.instance != null)
+            FireManager.FireEvent += FireManager_FireEvent;
+    }
+
+    void FireManager_FireEvent(string eventArg)
+    {
+        if (eventArg == "FireStarted")
+        {
+            GetComponent<MeshCollider>().enabled = false;
+            transform.Find("LightBeam").gameObject.SetActive(false);
+        }
+        else if (eventArg == "FireExtinguished")
+        {
+            EnableItem();
+        }
+    }
+
+    public override void EnableItem()
+    {
+        if(timeDelayToEnableObjects > 0)
+        {
+            timeDelayToEnableObjects = LevelManager.instance.GetComponent<Level4Script>().ovenTimeRemaning;
+            CancelInvoke("EnableWithDelay");
+            Invoke("EnableWithDelay", timeDelayToEnableObjects);
+        }
+        else
+        {
+            if (GameManager.FindLocalPlayer() != null && GameManager.FindLocalPlayer().tag == "Toddler")
+                return;
+            transform.Find("LightBeam").gameObject.SetActive(true);
+            if (GetComponent<MeshCollider>() != null)
+                GetComponent<MeshCollider>().enabled = true;
+            if (GetComponent<BoxCollider>() != null)
+                GetComponent<BoxCollider>().enabled = true;
+        }
+    }
+
+    public void EnableWithDelay()
+    {
+        if (GameManager.FindLocalPlayer() != null && GameManager.FindLocalPlayer().tag == "Toddler")
+            return;
+        transform.Find("LightBeam").gameObject.SetActive(true);
+        if (GetComponent<MeshCollider>() != null)
+            GetComponent<MeshCollider>().enabled = true;
+        if (GetComponent<BoxCollider>() != null)
+            GetComponent<BoxCollider>().enabled = true;
+    }
+
+    void OnDisable()
+    {
+        if (FireManager.instance != null)
+            FireManager.FireEvent -= FireManager_FireEvent;
+    }
+}
