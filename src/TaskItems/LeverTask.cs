@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class LeverTask : PlantTaskItem
+public partial class LeverTask : PlantTaskItem
 {
     public GameObject gate;
     Collider coll;
@@ -17,7 +17,7 @@ public class LeverTask : PlantTaskItem
 
     public override void SetTeskIndex(int _taskIndex)
     {
-        NetworktaskIndex = _taskIndex;
+        taskIndex = _taskIndex;
 
         SetGatePosition();
     }

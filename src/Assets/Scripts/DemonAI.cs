@@ -402,7 +402,7 @@ public partial class DemonAI : NetworkBehaviour
                 {
                     if(hit.collider.tag == "Granny")
                     {
-                        CallRpcPlayAttackingAudio();
+                        RpcPlayAttackingAudio();
                         var target = GameManager.FindPlayerByID(TargetsTransform.name);
                         target.GetComponent<AudioController>().PlayTakeDamageAudioClip(); 
 
@@ -412,7 +412,7 @@ public partial class DemonAI : NetworkBehaviour
                             targetsTransform = null;
                             SetDemonTarget("Granny");
 
-                            CallRpcTellToddlerToCheckForSkin();
+                            RpcTellToddlerToCheckForSkin();
                         }
                         else
                         {
@@ -421,11 +421,11 @@ public partial class DemonAI : NetworkBehaviour
                     }
                     else if(hit.collider.tag == "Toddler")
                     {
-                        CallRpcPlayAttackingAudio();
+                        RpcPlayAttackingAudio();
                         //kill toddler
-                        CallRpcKillToddler(TargetsTransform.name);
+                        RpcKillToddler(TargetsTransform.name);
 
-                        CallRpcTellGrannyToCheckForSkin();
+                        RpcTellGrannyToCheckForSkin();
                     }
                 }
             }

@@ -848,7 +848,7 @@ public class LobbyManager : MonoBehaviour
     {
         transform.Find("CanvasConnectingText").Find("WaitingForPlayers").gameObject.SetActive(false);
 
-        LevelManager.instance.CallCmdEnablePlayers();
+        LevelManager.instance.CmdEnablePlayers();
     }
 
     public void ExitGame()

@@ -343,7 +343,7 @@ public class PlayerTaskController : NetworkBehaviour
     [Command]
     void CmdSyncTaskAudio(bool value, string itemID)
     {
-        GrannyTaskManager.instance.CallRpcSyncTaskAudio(value, itemID);
+        GrannyTaskManager.instance.RpcSyncTaskAudio(value, itemID);
     }
 
     public void CallLevelSpecificFunction(string playerTag)
@@ -367,7 +367,7 @@ public class PlayerTaskController : NetworkBehaviour
     {
         if (GameManager.taskObjects.ContainsKey(itemID))
         {
-            GameManager.GetTaskObject(itemID).GetComponent<TaskItem>().CallRpcTaskFunction(parameter);
+            GameManager.GetTaskObject(itemID).GetComponent<TaskItem>().RpcTaskFunction(parameter);
         }
         else
         {
@@ -385,11 +385,11 @@ public class PlayerTaskController : NetworkBehaviour
     {
         if(value == 0)
         {
-            LevelManager.instance.GetComponent<Level3Script>().CallRpcStartInsanity(value);
+            LevelManager.instance.GetComponent<Level3Script>().RpcStartInsanity(value);
         }
         else if (value == 1)
         {
-            LevelManager.instance.GetComponent<Level3Script>().CallRpcStartInsanity(value);
+            LevelManager.instance.GetComponent<Level3Script>().RpcStartInsanity(value);
         }
     }
 

@@ -105,47 +105,47 @@ public class Level4Script : LevelManager
         {
             if (playerTag == "GrannyWonByDemon")
             {
-                CallRpcGrannyWonByDemon();
+                RpcGrannyWonByDemon();
             }
             else if (playerTag == "GrannyLostByDemon")
             {
-                CallRpcGrannyLostByDemon();
+                RpcGrannyLostByDemon();
             }
             else if (playerTag == "JudgeOffering")
             {
-                CallRpcJudgeOffering();
+                RpcJudgeOffering();
             }
             else if (playerTag == "PlaceOnPedestal")
             {
-                CallRpcPlaceCookingTraysOnPedestal();
+                RpcPlaceCookingTraysOnPedestal();
             }
             else
             {
                 if (playerTag == "DropCookingTray")
                 {
-                    CallRpcDropCookingTrays();
+                    RpcDropCookingTrays();
                 }
 
                 if (playerTag == "FireStarted")
                 {
-                    CallRpcUpdateGrannysTaskUI();
+                    RpcUpdateGrannysTaskUI();
                 }
                 else if (playerTag == "OpenDoors")
                 {
-                    CallRpcOpenDoors();
+                    RpcOpenDoors();
                 }
                 else if (playerTag == "FireWasExtinguished")
                 {
                     GrannyTaskManager.instance.StartNextTask();
-                    CallRpcDisableOvenTimer();
+                    RpcDisableOvenTimer();
                 }
                 else if (playerTag == "PlaceInOven")
                 {
-                    CallRpcEnableOvenTimer();
+                    RpcEnableOvenTimer();
                 }
                 else if (playerTag == "TurnOvenOff")
                 {
-                    CallRpcDisableOvenTimer();
+                    RpcDisableOvenTimer();
                 }
             }
         }

@@ -686,7 +686,7 @@ public class ItemManagerScript : NetworkBehaviour
         {
             if (index == 0)
             {
-                GrannyTaskManager.instance.CallCmdRemoveTaskObject(itemID);
+                GrannyTaskManager.instance.CmdRemoveTaskObject(itemID);
             }
             else if (index == 1)
             {
@@ -774,7 +774,7 @@ public class ItemManagerScript : NetworkBehaviour
         {
             if (player.Value.name == playerID)
             {
-                player.Value.GetComponent<HealthScript>().CallCmdUpdateHealthUI(health, dropDownHPAmount, addHP, playerID);
+                player.Value.GetComponent<HealthScript>().CmdUpdateHealthUI(health, dropDownHPAmount, addHP, playerID);
             }
         }
     }

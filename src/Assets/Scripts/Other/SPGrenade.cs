@@ -56,7 +56,7 @@ public class SPGrenade : MonoBehaviour
                     playerHit.hipRagdoll.GetComponent<Rigidbody>().velocity = (explosionDir.normalized * explosionForce) + new Vector3(0, 50, 0);
 
                     if (playerHit.tag == "Granny")
-                        playerHit.GetComponent<SPHealthScript>().TakeDamage(damage);
+                        playerHit.GetComponent<SPHealthScript>().TakeDamage(damage, "", "");
                 }
             }
         }

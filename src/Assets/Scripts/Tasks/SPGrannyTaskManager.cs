@@ -16,6 +16,7 @@ public class SPGrannyTaskManager : MonoBehaviour
     public bool randomizeTaskOrder;
     public bool skipDementia;
     public bool timeForDementia;
+    public bool speedRun;
 
     public GameObject DementiaMedicationPrefab;
     public int dementiaSpawnAmount;

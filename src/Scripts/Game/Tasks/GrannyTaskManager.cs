@@ -389,7 +389,7 @@ public class GrannyTaskManager : NetworkBehaviour
         // Find the item to determine if it is a dementia or main task item
         TaskItem obj = GameManager.GetTaskObject(itemID).GetComponent<TaskItem>();
         // turn off the item clientside here.
-        obj.CallRpcTaskFunction("");
+        obj.RpcTaskFunction("");
 
         if (obj.taskIndex == 99)
         {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class TaskItem : NetworkBehaviour {
+public partial class TaskItem : NetworkBehaviour {
 
     [SyncVar(hook = "SetTeskIndex")]
     public int taskIndex;  

@@ -113,7 +113,7 @@ public class HauntedDollScript : NetworkBehaviour
         }
         else
         {
-            GameManager.FindLocalPlayer().PTC.CallCmdSpawnRandomItem(name, transform.Find("LerpToPos").position);
+            GameManager.FindLocalPlayer().PTC.CmdSpawnRandomItem(name, transform.Find("LerpToPos").position);
         }
 
         CancelInvoke("ActivateBoxCollider");

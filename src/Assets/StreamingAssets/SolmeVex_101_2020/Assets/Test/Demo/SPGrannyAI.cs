@@ -238,13 +238,13 @@ public class SPGrannyAI : MonoBehaviour
 	private IEnumerator SearchForClosestObject()
 	{
 		float num = Mathf.Infinity;
-		SPPickUpItemsTask sPPickUpItemsTask = SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask;
-		while (sPPickUpItemsTask.ItemList.Count - sPPickUpItemsTask.ProgressItemsFound > 0)
+		SPPickUpItemsTask sPPickUpItemsTask = SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask;
+		while (sPPickUpItemsTask.spawnedGameObjects.Count - sPPickUpItemsTask.currentCollectedTaskObjects > 0)
 		{
 			if (SPGrannyTaskManager.instance.speedRun)
 			{
 				Debug.LogWarning("Speedrun");
-				foreach (GameObject item in sPPickUpItemsTask.ItemListToFind)
+				foreach (GameObject item in sPPickUpItemsTask.spawnedGameObjects)
 				{
 					if (item.GetComponent<SPTaskItem>().onGrannyAI)
 					{
@@ -259,8 +259,8 @@ public class SPGrannyAI : MonoBehaviour
 						}
 						num = num2;
 						currentTaskObject = item.transform;
-						(SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
-						sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+						(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).spawnedGameObjects.Remove(currentTaskObject.gameObject);
+						sPPickUpItemsTask.spawnedGameObjects.Insert(0, currentTaskObject.gameObject);
 						currentTaskObject.GetComponent<SPTaskItem>().onGrannyAI = true;
 						OnPursueTask();
 					}
@@ -268,7 +268,7 @@ public class SPGrannyAI : MonoBehaviour
 			}
 			else
 			{
-				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.ItemListToFind[0].transform.position);
+				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.spawnedGameObjects[0].transform.position);
 				if (num3 < 5f)
 				{
 					if (currentTaskObject != null)
@@ -276,9 +276,9 @@ public class SPGrannyAI : MonoBehaviour
 						currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 					}
 					num = num3;
-					currentTaskObject = sPPickUpItemsTask.ItemListToFind[0].transform;
-					(SPGrannyTaskManager.instance.CurrentTask as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
-					sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+					currentTaskObject = sPPickUpItemsTask.spawnedGameObjects[0].transform;
+					(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).spawnedGameObjects.Remove(currentTaskObject.gameObject);
+					sPPickUpItemsTask.spawnedGameObjects.Insert(0, currentTaskObject.gameObject);
 					OnPursueTask();
 				}
 			}
@@ -300,15 +300,15 @@ public class SPGrannyAI : MonoBehaviour
 	private IEnumerator SearchForClosestDementia()
 	{
 		float num = Mathf.Infinity;
-		SPPickUpItemTask sPPickUpItemTask = SPGrannyTaskManager.instance.CurrentDementiaTask as SPPickUpItemTask;
-		while (sPPickUpItemTask.ItemList.Count - sPPickUpItemTask.ProgressItemsFound > 0)
+		List<GameObject> dementiaList = SPGrannyTaskManager.instance.spawnedDementiaList;
+		while (dementiaList.Count > 0)
 		{
-			if (sPPickUpItemTask.ItemList[0].GetComponent<SPTaskItem>().onGrannyAI || !sPPickUpItemTask.ItemList[0].activeInHierarchy)
+			if (dementiaList[0].GetComponent<SPTaskItem>().onGrannyAI || !dementiaList[0].activeInHierarchy)
 			{
 				yield return null;
 				continue;
 			}
-			float num2 = Vector3.Distance(base.transform.position, sPPickUpItemTask.ItemList[0].transform.position);
+			float num2 = Vector3.Distance(base.transform.position, dementiaList[0].transform.position);
 			if (num2 < 2f)
 			{
 				if (currentTaskObject != null && currentTaskObject.GetComponent<SPRandomLevelTaskItem>() == null)
@@ -316,8 +316,8 @@ public class SPGrannyAI : MonoBehaviour
 					currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 				}
 				num = num2;
-				currentTaskObject = sPPickUpItemTask.ItemList[0].transform;
-				sPPickUpItemTask.ItemList[0].GetComponent<SPTaskItem>().onGrannyAI = true;
+				currentTaskObject = dementiaList[0].transform;
+				dementiaList[0].GetComponent<SPTaskItem>().onGrannyAI = true;
 				OnPursueTask();
 			}
 			yield return null;

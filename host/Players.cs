@@ -1,0 +1,63 @@
+using Steamworks;
+using UnityEngine;
+using UnityEngine.Networking;
+
+// The host's stand-ins for a second player joining, and for walking and mouse look of the local player.
+public static class Players
+{
+    public const string SecondUserName = "Grandkid";
+
+    public static void Join(string role)
+    {
+        int character = role == "granny" ? 1 : 0;
+        if (NetworkServer.active)
+        {
+            NetworkManager.singleton.ConnectRemoteClient(new IntegerMessage(character));
+            return;
+        }
+        CSteamID lobby = SteamStandIn.CurrentLobby;
+        CSteamID user = SteamStandIn.AddUser(SecondUserName);
+        SteamStandIn.JoinLobbyAs(user, lobby);
+        SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());
+    }
+
+    public static Transform LocalPlayer()
+    {
+        ItemManagerScript ims = GameManager.FindLocalPlayer();
+        if (ims != null)
+        {
+            return ims.transform;
+        }
+        foreach (GameObject player in SPGameManager.playersList.Values)
+        {
+            if (player.tag == "Toddler")
+            {
+                return player.transform;
+            }
+        }
+        throw new System.InvalidOperationException("no local player");
+    }
+
+    public static void GoTo(Transform target)
+    {
+        Transform player = LocalPlayer();
+        player.position = target.position - target.forward * 0.5f;
+        Face(target);
+    }
+
+    public static void Face(Transform target)
+    {
+        Transform player = LocalPlayer();
+        Vector3 flat = target.position - player.position;
+        flat.y = 0;
+        if (flat != Vector3.zero)
+        {
+            player.rotation = Quaternion.LookRotation(flat);
+        }
+        Camera cam = player.GetComponentInChildren<Camera>();
+        if (cam != null)
+        {
+            cam.transform.LookAt(target);
+        }
+    }
+}

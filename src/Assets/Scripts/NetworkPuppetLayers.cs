@@ -1,0 +1,7 @@
+using RootMotion.Dynamics;
+using UnityEngine;
+
+public class NetworkPuppetLayers : MonoBehaviour
+{
+    public BehaviourPuppet puppet;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public partial class HarpoonBolt
+{
+    public Vector3 hitPoint;
+    public Vector3 barrelPosition;
+}

@@ -1,0 +1,4 @@
+public interface ISpawner
+{
+    void SpawnObjects();
+}

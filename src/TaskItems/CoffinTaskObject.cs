@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CoffinTaskObject : MonoBehaviour
+{
+    public int endingIndex;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public partial class LeverTask
+{
+    Vector3 gatePosition;
+    Vector3 gateRotation;
+}

@@ -1,0 +1,67 @@
+// Stand-in for PuppetMaster's demo Grab (RootMotion.Demos) as modified by this game (ForceGrab, ReleaseGrab, grabbedObject): a hand that holds what it grabbed; no joints.
+using System;
+using UnityEngine;
+using RootMotion.Dynamics;
+
+namespace RootMotion.Demos
+{
+    /// <summary>
+    /// ForceGrab(t) holds t where it is relative to this hand: each LateUpdate the grabbed point is brought back to the hand,
+    /// dragging the whole ragdoll when t belongs to a puppet's ragdoll (the PuppetMaster's object moves by the same amount).
+    /// </summary>
+    public class Grab : MonoBehaviour
+    {
+        [NonSerialized] Transform m_Grabbed;
+        [NonSerialized] Vector3 m_LocalPoint;
+        [NonSerialized] GameObject m_GrabbedObject;
+
+        /// <summary>What the hand holds, or null.</summary>
+        public GameObject grabbedObject { get { return m_GrabbedObject; } }
+
+        public void ForceGrab(Transform t)
+        {
+            if (t == null)
+            {
+                ReleaseGrab();
+                return;
+            }
+            m_Grabbed = t;
+            m_GrabbedObject = t.gameObject;
+            m_LocalPoint = transform.InverseTransformPoint(t.position);
+        }
+
+        public void ReleaseGrab()
+        {
+            m_Grabbed = null;
+            m_GrabbedObject = null;
+        }
+
+        void LateUpdate()
+        {
+            if (m_Grabbed == null)
+            {
+                m_Grabbed = null;
+                m_GrabbedObject = null;
+                return;
+            }
+            Vector3 delta = transform.TransformPoint(m_LocalPoint) - m_Grabbed.position;
+            Transform mover = m_Grabbed;
+            PuppetMaster puppet = m_Grabbed.GetComponentInParent<PuppetMaster>();
+            if (puppet != null && !IsAncestor(puppet.transform, transform)
+                && (puppet.targetRoot == null || !IsAncestor(puppet.transform, puppet.targetRoot)))
+                mover = puppet.transform;
+            mover.position += delta;
+            Rigidbody body = m_Grabbed.GetComponent<Rigidbody>();
+            if (body != null)
+                body.velocity = Vector3.zero;
+        }
+
+        static bool IsAncestor(Transform ancestor, Transform t)
+        {
+            for (Transform p = t; p != null; p = p.parent)
+                if (p == ancestor)
+                    return true;
+            return false;
+        }
+    }
+}

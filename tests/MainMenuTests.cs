@@ -1,0 +1,17 @@
+using UnityEngine;
+using Xunit;
+
+public class MainMenuTests
+{
+    const string InteractButton = "KeyBindings/Keys/InteractKey/Button";
+
+    [Fact]
+    public void RebindingAKeyShowsAndSavesIt()
+    {
+        Play play = new Play().Run("click " + InteractButton, "key F");
+
+        Assert.Contains(InteractButton + ": F", play.Screen);
+        Assert.Equal("F", PlayerPrefs.GetString("InteractKey"));
+        Assert.Equal(KeyCode.F, KeyBindings.InteractKey);
+    }
+}
