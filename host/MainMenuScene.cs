@@ -15,19 +15,53 @@ public static class MainMenuScene
         Camera menuCamera = Ui.Add<Camera>(null, "MenuCamera");
         menuCamera.tag = "MainCamera";
 
-        BuildLobbyManager();
+        NetworkController network = BuildNetworkController();
+        BuildSteamNetworkManager();
+        BuildStartMenu(menuCamera.transform);
+        BuildLobbyManager(network);
         BuildKeyBindings();
         BuildCredits();
         BuildSkinEventListener();
     }
 
-    static void BuildLobbyManager()
+    static NetworkController BuildNetworkController()
+    {
+        GameObject root = new GameObject("NetworkController");
+        root.AddComponent<AudioSource>();
+        MatchObjects.BuildLevelCanvas(root.transform);
+        Transform ping = Ui.Node(root.transform, "PingCanvas").transform;
+        Ui.Label(ping, "PlayerDisconnectedHolder", "A player disconnected", false);
+        NetworkController network = root.AddComponent<NetworkController>();
+        network.playerPrefabs = MatchObjects.PlayerPrefabs();
+        return network;
+    }
+
+    static void BuildSteamNetworkManager()
+    {
+        SteamNetworkManager steam = new GameObject("SteamNetworkManager").AddComponent<SteamNetworkManager>();
+        GameObject entry = Engine.CreatePrefab("LobbyEntry");
+        entry.AddComponent<Button>();
+        Ui.Label(entry.transform, "GameName", "");
+        steam.lobbyEntryPrefab = entry;
+    }
+
+    static void BuildStartMenu(Transform menuCamera)
+    {
+        StartMenuScript menu = new GameObject("StartMenu").AddComponent<StartMenuScript>();
+        menu.StartGranny = Ui.Node(menu.transform, "GrannySkinnedMeshRenderer").transform;
+        menu.StartToddler = Ui.Node(menu.transform, "StartToddler").transform;
+        menu.menuCamera = menuCamera;
+        menu.cameraPositions = new[] { Ui.Node(menu.transform, "MenuView").transform, Ui.Node(menu.transform, "SkinsView").transform };
+    }
+
+    static void BuildLobbyManager(NetworkController network)
     {
         GameObject root = Ui.Node(null, "LobbyManager");
         Transform canvas = Ui.Node(root.transform, "Canvas").transform;
         LobbyManager lobby = root.AddComponent<LobbyManager>();
         ChatManager chat = root.AddComponent<ChatManager>();
         SceneManagerScript sceneManager = root.AddComponent<SceneManagerScript>();
+        sceneManager.networkController = network;
 
         Transform menu = Ui.Node(canvas, "LobbyMenuHolder").transform;
         Ui.Picture(menu, "BackgroundImage");

@@ -347,13 +347,14 @@ public class SteamNetworkManager : MonoBehaviour
             GameObject entry = Instantiate(lobbyEntryPrefab, content);
             // LobbyManager.JoinLobby finds the entry by name: each one needs its own
             entry.name = "Lobby " + i;
+            entry.SetActive(true);
 
             string lobbyName = SteamMatchmaking.GetLobbyData(lobby, "name");
             if (lobbyName == "")
             {
                 lobbyName = "Lobby " + (i + 1);
             }
-            entry.GetComponentInChildren<Text>().text = lobbyName;
+            entry.GetComponentInChildren<Text>(true).text = lobbyName;
 
             Transform entryTr = entry.transform;
             entry.GetComponent<Button>().onClick.AddListener(() => LobbyManager.instance.JoinLobby(entryTr));

@@ -149,6 +149,28 @@ namespace UnityEngine
             }
         }
 
+        // what Unity's serialiser gives a new component of the game: no serialised field is null
+        // (strings empty, arrays and lists empty, UnityEvents and [Serializable] classes created)
+        internal static void FillSerializedDefaults(Component c)
+        {
+            for (Type t = c.GetType(); t != null && !IsCoreBase(t) && !IsStub(t); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+#pragma warning disable SYSLIB0050
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
+#pragma warning restore SYSLIB0050
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    Type ft = f.FieldType;
+                    if (f.GetValue(c) != null || !IsSerializable(ft, true) || typeof(Object).IsAssignableFrom(ft)) continue;
+                    if (ft == typeof(string)) f.SetValue(c, "");
+                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsClass && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                        f.SetValue(c, Activator.CreateInstance(ft, true));
+                }
+            }
+        }
+
         static bool IsSerializable(Type t, bool allowCollection)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;

@@ -133,6 +133,7 @@ namespace UnityEngine
             catch (System.Reflection.TargetInvocationException e) { throw e.InnerException ?? e; }
             finally { Component.s_PendingOwner = null; }
             c.m_GameObject = this;
+            Cloner.FillSerializedDefaults(c);
             m_Components.Add(c);
             Engine.OnComponentAdded(c);
             return c;
