@@ -18,6 +18,8 @@ public static class Players
         CSteamID lobby = SteamStandIn.CurrentLobby;
         CSteamID user = SteamStandIn.AddUser(SecondUserName);
         SteamStandIn.JoinLobbyAs(user, lobby);
+        // what the joining player's own game does on entering and picking
+        SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "0");
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());
     }
 
