@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
 // The multiplayer levels, at the build indices that LobbyManager.ChooseLevel passes (1 to 5).
@@ -15,6 +16,43 @@ public static class LevelScenes
 
     static void Build(int level)
     {
-        new GameObject("Level" + level);
+        Ui.EventSystem();
+        GameObject ground = new GameObject("Ground");
+        ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+        ground.transform.position = new Vector3(0, -0.5f, 0);
+        new GameObject("GameManager").AddComponent<GameManager>();
+        // where NetworkController puts each new player (GetStartPosition)
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject start = new GameObject("StartPosition" + i);
+            start.transform.position = new Vector3(i * 4 - 2, 0, 0);
+            start.AddComponent<NetworkStartPosition>();
+        }
+
+        // the level's manager: a scene object of the network session, with the ragdoll reset points
+        GameObject root = new GameObject("Level" + level);
+        Ui.Node(Ui.Node(root.transform, "ResetPositions").transform, "ResetPosition");
+        if (level == 3)
+        {
+            Transform canvas = Ui.Node(root.transform, "Canvas").transform;
+            foreach (string text in new[] { "PressCToCrouchText", "BleedOutTimer", "BleedOutText", "PoliceEta", "Timer" })
+            {
+                Ui.Label(canvas, text, "", false);
+            }
+            // Level3Script listens to the granny's task manager from its start
+            GameObject tasks = Ui.Node(null, "GrannyTaskManager");
+            tasks.AddComponent<NetworkIdentity>();
+            Ui.Node(tasks.transform, "GrannyTaskObjects");
+            tasks.AddComponent<GrannyTaskManager>().skipDementia = true;
+        }
+        root.AddComponent<NetworkIdentity>();
+        switch (level)
+        {
+            case 1: root.AddComponent<Level1Script>(); break;
+            case 2: root.AddComponent<Level2Script>(); break;
+            case 3: root.AddComponent<Level3Script>(); break;
+            case 4: root.AddComponent<Level4Script>(); break;
+            case 5: root.AddComponent<Level5Script>(); break;
+        }
     }
 }

@@ -14,11 +14,12 @@ public static class MainMenuScene
     {
         Camera menuCamera = Ui.Add<Camera>(null, "MenuCamera");
         menuCamera.tag = "MainCamera";
+        Ui.EventSystem();
 
         NetworkController network = BuildNetworkController();
         BuildSteamNetworkManager();
-        BuildStartMenu(menuCamera.transform);
-        BuildLobbyManager(network);
+        StartMenuScript startMenu = BuildStartMenu(menuCamera.transform);
+        BuildSkinsScreen(startMenu.transform, BuildLobbyManager(network));
         BuildKeyBindings();
         BuildCredits();
         BuildSkinEventListener();
@@ -45,20 +46,101 @@ public static class MainMenuScene
         steam.lobbyEntryPrefab = entry;
     }
 
-    static void BuildStartMenu(Transform menuCamera)
+    static StartMenuScript BuildStartMenu(Transform menuCamera)
     {
         StartMenuScript menu = new GameObject("StartMenu").AddComponent<StartMenuScript>();
-        menu.StartGranny = Ui.Node(menu.transform, "GrannySkinnedMeshRenderer").transform;
-        menu.StartToddler = Ui.Node(menu.transform, "StartToddler").transform;
+        menu.areSkinsEnable = true;
+        menu.StartGranny = BuildMenuCharacter(menu.transform, "GrannySkinnedMeshRenderer", "Granny", new Vector3(-1, 0, 3),
+            "Unity_compliant_skeleton", "female_elegantsuit01Mesh", "granny01Mesh", "Neck", "shoes01Mesh");
+        menu.StartToddler = BuildMenuCharacter(menu.transform, "StartToddler", "Toddler", new Vector3(1, 0, 3),
+            "Unity_compliant_skeleton_001", "Shirt", "Pants", "LeftArm", "LeftHand", "RightHand", "shoes02Mesh", "Shoulder", "LeftAnkle", "RightAnkle", "NinjaSkin");
+        BoxCollider body = Ui.Add<BoxCollider>(menu.StartGranny.Find("Unity_compliant_skeleton"), "Hips");
+        body.tag = "Granny";
+        body.transform.localPosition = new Vector3(0, 1, 0);
+
         menu.menuCamera = menuCamera;
-        menu.cameraPositions = new[] { Ui.Node(menu.transform, "MenuView").transform, Ui.Node(menu.transform, "SkinsView").transform };
+        menu.cameraPositions = new[]
+        {
+            MenuView(menu.transform, "MenuView", new Vector3(0, 1, -2)),
+            MenuView(menu.transform, "GrannySkinsView", new Vector3(-1, 1, 1.5f)),
+            MenuView(menu.transform, "ToddlerSkinsView", new Vector3(1, 1, 1.5f))
+        };
+        menu.throwableObjects.Add(BuildThrowable(menu.transform, "ThrowingKnife", new Vector3(0, 1.5f, -1)));
+        return menu;
     }
 
-    static void BuildLobbyManager(NetworkController network)
+    // A menu character: the head and eye meshes SkinScript dresses, the body meshes it shows and hides, and
+    // inside the skeleton (which SkinScript leaves alone) the head skins, in the order of the level skin prefabs.
+    static Transform BuildMenuCharacter(Transform menu, string name, string tag, Vector3 position, string skeleton, params string[] meshes)
+    {
+        Transform character = Ui.Node(menu, name).transform;
+        character.position = position;
+        Ui.Add<SkinnedMeshRenderer>(character, "Head");
+        Ui.Add<SkinnedMeshRenderer>(character, "Eyes");
+        foreach (string mesh in meshes)
+        {
+            Ui.Add<SkinnedMeshRenderer>(character, mesh, mesh != "NinjaSkin");
+        }
+        Transform skins = Ui.Node(Ui.Node(character, skeleton).transform, "HeadSkins").transform;
+        skins.tag = tag;
+        HeadSkin(skins, "DefaultSkin", "");
+        HeadSkin(skins, "GuestMask", "");
+        HeadSkin(skins, tag == "Granny" ? "PumpkinHead" : "NinjaSkin", "Unlock it with an achievement");
+        return character;
+    }
+
+    static void HeadSkin(Transform skins, string name, string howToUnlock)
+    {
+        SkinScript skin = Ui.Add<SkinScript>(skins, name, false);
+        skin.grannyskinMat = new Material { name = name };
+        skin.toddlerSkinMat = skin.grannyskinMat;
+        skin.grannyEyeMat = new Material { name = name + "Eyes" };
+        skin.ToddlerEyeMat = skin.grannyEyeMat;
+        skin.howToUnlockString = howToUnlock;
+    }
+
+    static Transform MenuView(Transform menu, string name, Vector3 position)
+    {
+        Transform view = Ui.Node(menu, name).transform;
+        view.position = position;
+        return view;
+    }
+
+    // Thrown at the menu granny when a game starts (StartMenuScript.ThrowAtGranny); a knife sticks in.
+    static StartMenuAudioController BuildThrowable(Transform menu, string name, Vector3 position)
+    {
+        GameObject go = Ui.Node(menu, name);
+        go.transform.position = position;
+        Rigidbody rb = go.AddComponent<Rigidbody>();
+        rb.isKinematic = true;
+        rb.useGravity = false;
+        go.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.3f);
+        go.AddComponent<AudioSource>();
+        Ui.Add<ParticleSystem>(go.transform, "BloodSpray");
+        Ui.Node(go.transform, "Knife");
+        StartMenuAudioController thrown = go.AddComponent<StartMenuAudioController>();
+        thrown.impactClips = new[] { AudioClip.Create("KnifeImpact", 0.5f) };
+        return thrown;
+    }
+
+    // The skins screen: the camera moves to a character, whose head skins then cycle.
+    static void BuildSkinsScreen(Transform startMenu, LobbyManager lobby)
+    {
+        Transform skins = Ui.Node(startMenu, "SkinsCanvas").transform;
+        Ui.Button(skins, "ViewGrannyButton", "Granny", () => lobby.ViewSkinsButton(1));
+        Ui.Button(skins, "ViewToddlerButton", "Grandson", () => lobby.ViewSkinsButton(2));
+        Ui.Button(skins, "PreviousSkinButton", "<", () => lobby.SelectNewHeadSkin(false));
+        Ui.Button(skins, "NextSkinButton", ">", () => lobby.SelectNewHeadSkin(true));
+        Ui.Button(skins, "BackButton", "Back", () => lobby.ViewSkinsButton(0));
+    }
+
+    static LobbyManager BuildLobbyManager(NetworkController network)
     {
         GameObject root = Ui.Node(null, "LobbyManager");
         Transform canvas = Ui.Node(root.transform, "Canvas").transform;
         LobbyManager lobby = root.AddComponent<LobbyManager>();
+        lobby.grannyIcon = new Sprite { name = "GrannyIcon" };
+        lobby.grandsonIcon = new Sprite { name = "GrandsonIcon" };
         ChatManager chat = root.AddComponent<ChatManager>();
         SceneManagerScript sceneManager = root.AddComponent<SceneManagerScript>();
         sceneManager.networkController = network;
@@ -99,6 +181,7 @@ public static class MainMenuScene
         Ui.Node(logs, "TextHolder");
         Ui.Add<InputField>(chatHolder, "ChatBar");
         Set(chat, "maxChatFadeTimer", 5f);
+        return lobby;
     }
 
     static void BuildLobbyHolder(Transform canvas, string name, LobbyManager lobby)
@@ -114,12 +197,14 @@ public static class MainMenuScene
         Ui.Button(select, "Grandson", "Grandson 0", () => lobby.ChooseCharacter(0));
         Ui.Button(select, "Granny", "Granny 0", () => lobby.ChooseCharacter(1));
         LevelList(holder, "LevelSelectText", lobby, 1, 2, 3, 4, 5);
-        LevelList(holder, ">2LevelSelectText", lobby, 1, 2, 3);
+        // more than 2 players: levels 1 and 3 (UpdateChosenLevelText lights child 2 for level 3)
+        LevelList(holder, ">2LevelSelectText", lobby, 1, 3);
         Ui.Button(holder, "ReadyUpButton", "Ready", lobby.ReadyUp);
         Ui.Button(holder, "InviteFriendsButton", "Invite Friends", lobby.InviteFriends);
         Ui.Button(holder, "LeaveLobbyButton", "Leave Lobby", lobby.LeaveLobby);
     }
 
+    // UpdateChosenLevelText lights child i for level i: child 0 holds no level
     static void LevelList(Transform holder, string name, LobbyManager lobby, params int[] levels)
     {
         Transform list = Ui.Node(holder, name, name == "LevelSelectText").transform;
@@ -128,7 +213,7 @@ public static class MainMenuScene
         {
             string index = level.ToString();
             Transform entry = Ui.Button(list, "Level" + level, "Level " + level, () => lobby.ChooseLevel(index)).transform;
-            Ui.Node(entry, "Index", false);
+            Ui.Label(entry, "Index", "<", false);
         }
     }
 

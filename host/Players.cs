@@ -15,12 +15,18 @@ public static class Players
             NetworkManager.singleton.ConnectRemoteClient(new IntegerMessage(character));
             return;
         }
+        if (Game.UseFacepunchLobby)
+        {
+            FacepunchMenuScene.Join(character);
+            return;
+        }
         CSteamID lobby = SteamStandIn.CurrentLobby;
         CSteamID user = SteamStandIn.AddUser(SecondUserName);
         SteamStandIn.JoinLobbyAs(user, lobby);
-        // what the joining player's own game does on entering and picking
+        // what the joining player's own game does on entering, picking and readying up
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "0");
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());
+        SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "1");
     }
 
     public static Transform LocalPlayer()

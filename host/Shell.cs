@@ -52,7 +52,12 @@ public class Shell
                 break;
             case "down": Input.PressKey(ParseKey(arg)); Engine.RunFrames(1); break;
             case "up": Input.ReleaseKey(ParseKey(arg)); Engine.RunFrames(1); break;
-            case "click": Find<Button>(arg).onClick.Invoke(); Engine.RunFrames(1); break;
+            case "click":
+                Button button = Find<Button>(arg);
+                button.Select(); // a pointer press selects what it presses: the chat bar loses focus
+                button.onClick.Invoke();
+                Engine.RunFrames(1);
+                break;
             case "type":
                 InputField field = Find<InputField>(parts[1]);
                 string text = parts.Length > 2 ? parts[2] : "";

@@ -16,6 +16,12 @@ public static class Ui
         return go;
     }
 
+    // Unity's UI needs one in each scene: it keeps what is selected (the focused input field).
+    public static void EventSystem()
+    {
+        Add<UnityEngine.EventSystems.EventSystem>(null, "EventSystem");
+    }
+
     public static Text Label(Transform parent, string name, string text, bool active = true)
     {
         Text label = Node(parent, name, active).AddComponent<Text>();

@@ -14,4 +14,13 @@ public class MainMenuTests
         Assert.Equal("F", PlayerPrefs.GetString("InteractKey"));
         Assert.Equal(KeyCode.F, KeyBindings.InteractKey);
     }
+
+    [Fact]
+    public void ResettingTheKeyBindingsBringsBackTheDefaults()
+    {
+        Play play = new Play().Run("click " + InteractButton, "key F", "click KeyBindings/ResetKeyBindingsButton");
+
+        Assert.Contains(InteractButton + ": E", play.Screen);
+        Assert.Equal("E", PlayerPrefs.GetString("InteractKey"));
+    }
 }

@@ -14,6 +14,11 @@ public class Play
     {
         Engine.Reset();
         PlayerPrefs.DeleteAll();
+        // a new start of the game: none of the last run's static state
+        GameManager.ResetGameManager();
+        PlayerTaskController.playersList.Clear();
+        NetworkController.hasEveryoneSpawned = false;
+        EscapeMenu.isEscapeEnabled = false;
         Game.Boot(args);
         shell = new Shell(output);
     }

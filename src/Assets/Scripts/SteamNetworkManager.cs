@@ -371,6 +371,12 @@ public class SteamNetworkManager : MonoBehaviour
 
     void UpdateLobbyUI()
     {
+        // the lobby screen is in the main menu only; in a level the lobby's data still changes (the HP bar names)
+        if (StartMenuScript.instance == null)
+        {
+            return;
+        }
+
         LobbyManager lobbyManager = LobbyManager.instance;
 
         lobbyManager.UpdatePlayersInLobbyUI();

@@ -205,7 +205,7 @@ public class SkinEventListener : MonoBehaviour
                     //it is a ninja shuriken
                     //get player
                     ItemManagerScript ims = GameManager.GetPlayer(playerThatDealtTheDamage);
-                    if (ims = GameManager.FindLocalPlayer())
+                    if (ims == GameManager.FindLocalPlayer())
                     {
                         //unlock ninja skin
                         OnSkinUnlocked("Ninja skin Unlocked!");

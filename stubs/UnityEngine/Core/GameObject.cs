@@ -127,20 +127,14 @@ namespace UnityEngine
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && !req.IsAbstract && !req.IsInterface && GetComponent(req) == null) AddComponent(req);
             }
-            Component c;
-            Component.s_PendingOwner = this;
-            try { c = (Component)Activator.CreateInstance(componentType, true); }
-            catch (System.Reflection.TargetInvocationException e) { throw e.InnerException ?? e; }
-            finally { Component.s_PendingOwner = null; }
-            c.m_GameObject = this;
+            Component c = CreateComponent(componentType);
             Cloner.FillSerializedDefaults(c);
             m_Components.Add(c);
             Engine.OnComponentAdded(c);
             return c;
         }
 
-        // used by Instantiate: no RequireComponent, no messages
-        internal Component AddComponentRaw(Type componentType)
+        Component CreateComponent(Type componentType)
         {
             Component c;
             Component.s_PendingOwner = this;
@@ -148,6 +142,13 @@ namespace UnityEngine
             catch (System.Reflection.TargetInvocationException e) { throw e.InnerException ?? e; }
             finally { Component.s_PendingOwner = null; }
             c.m_GameObject = this;
+            return c;
+        }
+
+        // used by Instantiate: no RequireComponent, no messages
+        internal Component AddComponentRaw(Type componentType)
+        {
+            Component c = CreateComponent(componentType);
             m_Components.Add(c);
             if (c is MonoBehaviour) Engine.s_Behaviours.Add((MonoBehaviour)c);
             return c;

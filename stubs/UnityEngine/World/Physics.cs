@@ -482,6 +482,8 @@ namespace UnityEngine
                 if ((oc - dir * along).sqrMagnitude > reach * reach) continue;
                 if (radius > 0f && s.Distance(origin) <= radius)
                 {
+                    // the single-hit SphereCast does not detect colliders the sphere overlaps at its start
+                    if (first) continue;
                     // overlapping at the start of the sweep: Unity reports distance 0, point zero, normal against the sweep
                     hits.Add(new RaycastHit(c, Vector3.zero, -dir, 0f));
                     continue;

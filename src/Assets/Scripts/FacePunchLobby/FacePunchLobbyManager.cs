@@ -81,7 +81,7 @@ public class FacePunchLobbyManager : MonoBehaviour
 			transform.Find("Canvas").Find("LobbyMenuHolder").gameObject.SetActive(false);
 			transform.Find("Canvas").Find("EndScreen").gameObject.SetActive(false);
 
-			if (client.Lobby.IsOwner)
+			if (RematchPlayerID == client.SteamId)
 			{
 				transform.Find("Canvas").Find("HostGameHolder").gameObject.SetActive(true);
 				client.Lobby.Create(Lobby.Type.Public, 2);
@@ -156,11 +156,11 @@ public class FacePunchLobbyManager : MonoBehaviour
 		Text grannyText;
 		if (client.Lobby.IsOwner)
 		{
-			grannyText = transform.Find("Canvas").Find("HostGameHolder").Find( "CharacterSelect").Find("Granny").GetComponentInChildren<Text>();
+			grannyText = transform.Find("Canvas").Find("HostGameHolder").Find( "CharacterSelect").Find("Granny").GetComponentInChildren<Text>(true);
 		}
 		else
 		{
-			grannyText = transform.Find("Canvas").Find("JoinedLobby").Find("CharacterSelect").Find("Granny").GetComponentInChildren<Text>();
+			grannyText = transform.Find("Canvas").Find("JoinedLobby").Find("CharacterSelect").Find("Granny").GetComponentInChildren<Text>(true);
 		}
 		return grannyText;
 	}
@@ -169,11 +169,11 @@ public class FacePunchLobbyManager : MonoBehaviour
 		Text grandsonText;
 		if (client.Lobby.IsOwner)
 		{
-			grandsonText = transform.Find("Canvas").Find("HostGameHolder").Find("CharacterSelect").Find("Grandson").GetComponentInChildren<Text>();
+			grandsonText = transform.Find("Canvas").Find("HostGameHolder").Find("CharacterSelect").Find("Grandson").GetComponentInChildren<Text>(true);
 		}
 		else
 		{
-			grandsonText = transform.Find("Canvas").Find("JoinedLobby").Find("CharacterSelect").Find("Grandson").GetComponentInChildren<Text>();
+			grandsonText = transform.Find("Canvas").Find("JoinedLobby").Find("CharacterSelect").Find("Grandson").GetComponentInChildren<Text>(true);
 		}
 		return grandsonText;
 	}
@@ -387,11 +387,11 @@ public class FacePunchLobbyManager : MonoBehaviour
 
 				if (amountOfGrannies == 2)
 			{
-				grandsonText.color = Color.red;
+				grannyText.color = Color.red;
 			}
 			else if (amountOfGrandsons == 2)
 			{
-				grannyText.color = Color.red;
+				grandsonText.color = Color.red;
 			}
 			else
 			{
@@ -487,11 +487,11 @@ public class FacePunchLobbyManager : MonoBehaviour
 		Text readyUpText;
 		if (client.Lobby.IsOwner)
 		{
-			readyUpText = transform.Find("Canvas").Find("HostGameHolder").Find( "ReadyUpButton").GetComponentInChildren<Text>();
+			readyUpText = transform.Find("Canvas").Find("HostGameHolder").Find( "ReadyUpButton").GetComponentInChildren<Text>(true);
 		}
 		else
 		{
-			readyUpText = transform.Find("Canvas").Find("JoinedLobby").Find( "ReadyUpButton").GetComponentInChildren<Text>();
+			readyUpText = transform.Find("Canvas").Find("JoinedLobby").Find( "ReadyUpButton").GetComponentInChildren<Text>(true);
 		}
 		return readyUpText;
 	}
@@ -572,11 +572,14 @@ public class FacePunchLobbyManager : MonoBehaviour
 		{
 			Destroy(joinableLobbiesParent.transform.GetChild(i).gameObject);
 		}
+		joinableLobbiesList.Clear();
 		for (int i = 0; i < client.LobbyList.Lobbies.Count; i++)
 		{
 			if (client.LobbyList.Lobbies[i].NumMembers < 2)
 			{
 				GameObject go = Instantiate(joinableGamePrefab, joinableLobbiesParent);
+				go.name = "Lobby " + joinableLobbiesList.Count;
+				joinableLobbiesList.Add(client.LobbyList.Lobbies[i]);
 				go.gameObject.SetActive(true);
 				go.transform.Find("GameName").GetComponent<Text>().text = client.LobbyList.Lobbies[i].Name;
 			}
@@ -650,9 +653,9 @@ public class FacePunchLobbyManager : MonoBehaviour
 		//get the index from the clicked lobby. Bad solution but it works!
 		int whichLobby = joinableLobbiesParent.Find(buttonTr.name).GetSiblingIndex();
 
-		if (client.LobbyList.Lobbies[whichLobby] != null)
+		if (joinableLobbiesList[whichLobby] != null)
 		{
-			client.Lobby.Join(client.LobbyList.Lobbies[whichLobby].LobbyID);
+			client.Lobby.Join(joinableLobbiesList[whichLobby].LobbyID);
 		}
 		else
 		{
