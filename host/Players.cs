@@ -1,6 +1,7 @@
 using Steamworks;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 
 // The host's stand-ins for a second player joining, and for walking and mouse look of the local player.
 public static class Players
@@ -22,7 +23,16 @@ public static class Players
         }
         CSteamID lobby = SteamStandIn.CurrentLobby;
         CSteamID user = SteamStandIn.AddUser(SecondUserName);
-        SteamStandIn.JoinLobbyAs(user, lobby);
+        if (lobby == CSteamID.Nil)
+        {
+            // no lobby of ours to join: the second player hosts a public one, as SteamNetworkManager does, for us to find
+            lobby = SteamStandIn.CreateLobbyAs(user, ELobbyType.k_ELobbyTypePublic, 2);
+            SteamStandIn.SetLobbyDataAs(user, lobby, "name", SecondUserName);
+        }
+        else
+        {
+            SteamStandIn.JoinLobbyAs(user, lobby);
+        }
         // what the joining player's own game does on entering, picking and readying up
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "0");
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());

@@ -46,14 +46,6 @@ public class LobbyTests
         return SteamMatchmaking.GetLobbyMemberByIndex(SteamStandIn.CurrentLobby, index);
     }
 
-    // another Steam user's public two-player lobby, as its owner's game made it
-    static void LobbyOfAnotherUser()
-    {
-        CSteamID owner = SteamStandIn.AddUser("Auntie");
-        CSteamID lobby = SteamStandIn.CreateLobbyAs(owner, ELobbyType.k_ELobbyTypePublic, 2);
-        SteamStandIn.SetLobbyDataAs(owner, lobby, "name", "Auntie's house");
-    }
-
     [Fact]
     public void HostingALobbyShowsThisPlayerInIt()
     {
@@ -76,15 +68,13 @@ public class LobbyTests
     [Fact]
     public void AFoundLobbyIsJoinedFromTheList()
     {
-        Play play = new Play();
-        LobbyOfAnotherUser();
-        play.Run("click " + Menu + "FindLobbyButton", "frames 1");
+        Play play = new Play().Run("join granny", "click " + Menu + "FindLobbyButton", "frames 1");
         string entry = "LobbyManager/Canvas/FindLobbyHolder/ListOfAllLobbies/Viewport/Content/Lobby 0";
-        Assert.Contains(entry + "/GameName: Auntie's house", play.Screen);
+        Assert.Contains(entry + "/GameName: " + Players.SecondUserName, play.Screen);
 
         play.Run("click " + entry, "frames 2");
 
-        Assert.Contains(Joined + "PlayersInLobby/Player0: Auntie", play.Screen);
+        Assert.Contains(Joined + "PlayersInLobby/Player0: " + Players.SecondUserName, play.Screen);
         Assert.Contains(Joined + "PlayersInLobby/Player1: Player", play.Screen);
     }
 
@@ -183,9 +173,7 @@ public class LobbyTests
     [Fact]
     public void AClientCannotPickTheLevel()
     {
-        Play play = new Play();
-        LobbyOfAnotherUser();
-        play.Run("click " + Menu + "FindLobbyButton", "frames 1", "click LobbyManager/Canvas/FindLobbyHolder/ListOfAllLobbies/Viewport/Content/Lobby 0", "frames 2");
+        Play play = new Play().Run("join granny", "click " + Menu + "FindLobbyButton", "frames 1", "click LobbyManager/Canvas/FindLobbyHolder/ListOfAllLobbies/Viewport/Content/Lobby 0", "frames 2");
 
         Assert.Contains("Client is not allowed to set level", Printed(play, "click " + Joined + "LevelSelectText/Level2", "frames 1"));
         Assert.Equal("", SteamMatchmaking.GetLobbyData(SteamStandIn.CurrentLobby, "SelectedLevel"));

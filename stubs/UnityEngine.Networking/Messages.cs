@@ -58,31 +58,6 @@ namespace UnityEngine.Networking
         public virtual void Serialize(NetworkWriter writer) { }
     }
 
-    // Written as a 4-byte int (contract: OnServerAddPlayer's reader.ReadInt32() gives the value back).
-    public class IntegerMessage : MessageBase
-    {
-        public int value;
-
-        public IntegerMessage() { }
-        public IntegerMessage(int v) { value = v; }
-
-        public override void Deserialize(NetworkReader reader) { value = reader.ReadInt32(); }
-        public override void Serialize(NetworkWriter writer) { writer.Write(value); }
-    }
-
-    public class StringMessage : MessageBase
-    {
-        public string value;
-
-        public StringMessage() { }
-        public StringMessage(string v) { value = v; }
-
-        public override void Deserialize(NetworkReader reader) { value = reader.ReadString(); }
-        public override void Serialize(NetworkWriter writer) { writer.Write(value); }
-    }
-
-    public class EmptyMessage : MessageBase { }
-
     public class MsgType
     {
         public const short ObjectDestroy = 1;
@@ -119,5 +94,20 @@ namespace UnityEngine.Networking
         }
 
         public static void ReinitializeScriptCRCs(System.Reflection.Assembly callingAssembly) { }
+    }
+}
+
+namespace UnityEngine.Networking.NetworkSystem
+{
+    // Written as a 4-byte int, so that OnServerAddPlayer's reader.ReadInt32() gives the value back.
+    public class IntegerMessage : MessageBase
+    {
+        public int value;
+
+        public IntegerMessage() { }
+        public IntegerMessage(int v) { value = v; }
+
+        public override void Deserialize(NetworkReader reader) { value = reader.ReadInt32(); }
+        public override void Serialize(NetworkWriter writer) { writer.Write(value); }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 
 // The game's NetworkManager (NetworkManager.singleton). It lives for the whole session (DontDestroyOnLoad)
 // and holds the level UI (child LevelCanvas), the ping/disconnect UI (child PingCanvas) and the music AudioSource.
