@@ -123,6 +123,10 @@ public static class MatchObjects
         if (role == "Granny")
         {
             root.AddComponent<HealthScript>();
+            // SprintKey while walking: drains energy, and the "SprintMultiplyer" speeds the granny up
+            GrannySprintScript sprint = root.AddComponent<GrannySprintScript>();
+            MainMenuScene.Set(sprint, "sprintEnergyCost", 10f);
+            MainMenuScene.Set(sprint, "sprintSpeed", 2.35f); // GrabToddlerScript's insanity raises it from 2.35
         }
         root.AddComponent<LatencyScript>().pingText = pingText;
         MainMenuScene.Set(root.GetComponent<LatencyScript>(), "UNETServerController", new UNETServerController());

@@ -13,7 +13,13 @@ public static class Players
         int character = role == "granny" ? 1 : 0;
         if (NetworkServer.active)
         {
-            NetworkManager.singleton.ConnectRemoteClient(new IntegerMessage(character));
+            NetworkConnection connection = NetworkManager.singleton.ConnectRemoteClient(new IntegerMessage(character));
+            CSteamID match = SteamStandIn.CurrentLobby;
+            if (character == 1 && match != CSteamID.Nil)
+            {
+                // what the joining granny's own game writes for the HP bars (PlayerTaskController.StoreGrannyPlayerIDAndSteamAliasForHPBars)
+                SteamStandIn.SetLobbyMemberDataAs(SecondUser(match), match, connection.playerControllers[0].gameObject.name, SecondUserName);
+            }
             return;
         }
         if (Game.UseFacepunchLobby)
@@ -37,6 +43,19 @@ public static class Players
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "0");
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "1");
+    }
+
+    static CSteamID SecondUser(CSteamID lobby)
+    {
+        for (int i = 0; i < SteamMatchmaking.GetNumLobbyMembers(lobby); i++)
+        {
+            CSteamID member = SteamMatchmaking.GetLobbyMemberByIndex(lobby, i);
+            if (SteamFriends.GetFriendPersonaName(member) == SecondUserName)
+            {
+                return member;
+            }
+        }
+        return CSteamID.Nil;
     }
 
     public static Transform LocalPlayer()

@@ -31,10 +31,13 @@ public class MatchTests
 
     static ItemManagerScript Local { get { return GameManager.FindLocalPlayer(); } }
 
-    [Fact]
-    public void RoundStartsWhenBothPlayersAreInAndTheFadeIsOver()
+    // the granny's HP bar carries her Steam name, written by the host's granny or by the one who joins
+    [Theory]
+    [InlineData("Granny", "toddler", "Player")]
+    [InlineData("Grandson", "granny", Players.SecondUserName)]
+    public void RoundStartsWhenBothPlayersAreInAndTheFadeIsOver(string hostPick, string joiner, string grannysName)
     {
-        Play play = Start(1, "Granny", "toddler");
+        Play play = Start(1, hostPick, joiner);
         Assert.Contains("WaitingForPlayers: Waiting for players...", play.Screen);
         Assert.Equal(2, GameManager.playersList.Count);
         Assert.False(Local.GetComponent<MyThirdPersonUserControl>().enabled);
@@ -43,7 +46,8 @@ public class MatchTests
         Assert.True(NetworkController.hasEveryoneSpawned);
         Assert.True(Local.GetComponent<MyThirdPersonUserControl>().enabled);
         Assert.DoesNotContain("Waiting for players", play.Screen);
-        Assert.Contains("LevelCanvas/" + Local.name + "/Bar/HealthTitleText: Player", play.Screen);
+        string granny = GameManager.FindClosestPlayerByTag(Vector3.zero, "Granny").name;
+        Assert.Contains("LevelCanvas/" + granny + "/Bar/HealthTitleText: " + grannysName, play.Screen);
         Assert.Contains(LevelUI + "TimerHolder/Timer: 11:02am", play.Screen);
     }
 
@@ -57,22 +61,28 @@ public class MatchTests
     }
 
     [Fact]
-    public void MovementKeysWalkCrouchAndJump()
+    public void MovementKeysWalkSprintCrouchAndJump()
     {
-        Play play = Hosted(1, "wait 9");
+        const string Energy = "/Canvas/EnergyBarHolder/EnergyText: ";
+        Play play = Start(1, "Granny", "toddler", "wait 9");
         Transform player = Local.transform;
         Vector3 start = player.position;
-        play.Run("down W", "wait 1", "up W");
-        Assert.True(Vector3.Distance(start, player.position) > 1, "walked " + (player.position - start));
+        play.Run("down W", "wait 1");
+        float walked = Vector3.Distance(start, player.position);
+        Assert.True(walked > 1, "walked " + walked);
+
+        // the granny's sprint: faster, and it spends energy that IMS gives back once she stops
+        start = player.position;
+        play.Run("down LeftShift", "wait 1");
+        Assert.True(Vector3.Distance(start, player.position) > 2 * walked, "sprinted " + Vector3.Distance(start, player.position));
+        Assert.Contains(Local.name + Energy + "85", play.Screen);
+        play.Run("up LeftShift", "up W", "wait 1");
+        Assert.Contains(Local.name + Energy + "90", play.Screen);
 
         play.Run("down C", "wait 0.2");
         Assert.Equal(0.9f, player.GetComponent<CapsuleCollider>().height, 2);
         play.Run("up C", "wait 0.2", "key Space");
         Assert.True(player.GetComponent<Rigidbody>().velocity.y > 0);
-
-        Local.energy = 40; // spent (kick, sprint, throw): IMS gives it back at energyRegen a second
-        play.Run("wait 1");
-        Assert.Contains(Local.name + "/Canvas/EnergyBarHolder/EnergyText: 45", play.Screen);
     }
 
     [Fact]
@@ -97,6 +107,7 @@ public class MatchTests
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("MasterVolume"));
         Assert.Equal(0.3f, AudioListener.volume);
         Assert.Equal(0.4f, PlayerPrefs.GetFloat("BackgroundMusicVolume"));
+        Assert.Equal(0.4f, NetworkController.instance.GetComponent<AudioSource>().volume);
 
         play.Run("key Escape", "down W", "wait 0.5", "up W");
         Assert.False(GameObject.Find("NetworkController/LevelCanvas/EscapeMenu/EscapeMenuHolder"));

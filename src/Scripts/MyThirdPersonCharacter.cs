@@ -191,6 +191,7 @@ public class MyThirdPersonCharacter : MonoBehaviour
 
         // walk or run where the character faces; a crouching character goes at half speed
         float speed = m_ForwardAmount * m_RunSpeed * m_MoveSpeedMultiplier * m_AnimSpeedMultiplier;
+        speed *= Mathf.Lerp(1f, m_Animator.GetFloat("SprintMultiplyer"), m_Animator.GetFloat("Sprint")); // the granny's sprint blend (GrannySprintScript)
         if (m_Crouching)
         {
             speed *= k_Half;
