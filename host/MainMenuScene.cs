@@ -50,10 +50,8 @@ public static class MainMenuScene
     {
         StartMenuScript menu = new GameObject("StartMenu").AddComponent<StartMenuScript>();
         menu.areSkinsEnable = true;
-        menu.StartGranny = BuildMenuCharacter(menu.transform, "GrannySkinnedMeshRenderer", "Granny", new Vector3(-1, 0, 3),
-            "Unity_compliant_skeleton", "female_elegantsuit01Mesh", "granny01Mesh", "Neck", "shoes01Mesh");
-        menu.StartToddler = BuildMenuCharacter(menu.transform, "StartToddler", "Toddler", new Vector3(1, 0, 3),
-            "Unity_compliant_skeleton_001", "Shirt", "Pants", "LeftArm", "LeftHand", "RightHand", "shoes02Mesh", "Shoulder", "LeftAnkle", "RightAnkle", "NinjaSkin");
+        menu.StartGranny = BuildMenuCharacter(menu.transform, "GrannySkinnedMeshRenderer", "Granny", new Vector3(-1, 0, 3));
+        menu.StartToddler = BuildMenuCharacter(menu.transform, "StartToddler", "Toddler", new Vector3(1, 0, 3));
         BoxCollider body = Ui.Add<BoxCollider>(menu.StartGranny.Find("Unity_compliant_skeleton"), "Hips");
         body.tag = "Granny";
         body.transform.localPosition = new Vector3(0, 1, 0);
@@ -69,34 +67,14 @@ public static class MainMenuScene
         return menu;
     }
 
-    // A menu character: the head and eye meshes SkinScript dresses, the body meshes it shows and hides, and
-    // inside the skeleton (which SkinScript leaves alone) the head skins, in the order of the level skin prefabs.
-    static Transform BuildMenuCharacter(Transform menu, string name, string tag, Vector3 position, string skeleton, params string[] meshes)
+    // A menu character, its head skins inside the skeleton (which SkinScript leaves alone).
+    static Transform BuildMenuCharacter(Transform menu, string name, string tag, Vector3 position)
     {
         Transform character = Ui.Node(menu, name).transform;
         character.position = position;
-        Ui.Add<SkinnedMeshRenderer>(character, "Head");
-        Ui.Add<SkinnedMeshRenderer>(character, "Eyes");
-        foreach (string mesh in meshes)
-        {
-            Ui.Add<SkinnedMeshRenderer>(character, mesh, mesh != "NinjaSkin");
-        }
-        Transform skins = Ui.Node(Ui.Node(character, skeleton).transform, "HeadSkins").transform;
-        skins.tag = tag;
-        HeadSkin(skins, "DefaultSkin", "");
-        HeadSkin(skins, "GuestMask", "");
-        HeadSkin(skins, tag == "Granny" ? "PumpkinHead" : "NinjaSkin", "Unlock it with an achievement");
+        Transform skeleton = Skins.Meshes(character, tag);
+        Skins.HeadSkins(Ui.Node(skeleton, "HeadSkins").transform, tag);
         return character;
-    }
-
-    static void HeadSkin(Transform skins, string name, string howToUnlock)
-    {
-        SkinScript skin = Ui.Add<SkinScript>(skins, name, false);
-        skin.grannyskinMat = new Material { name = name };
-        skin.toddlerSkinMat = skin.grannyskinMat;
-        skin.grannyEyeMat = new Material { name = name + "Eyes" };
-        skin.ToddlerEyeMat = skin.grannyEyeMat;
-        skin.howToUnlockString = howToUnlock;
     }
 
     static Transform MenuView(Transform menu, string name, Vector3 position)

@@ -59,20 +59,24 @@ public static class MatchObjects
     // playerPrefabs[playerPrefabIndex]: 0 toddler, 1 granny.
     public static GameObject[] PlayerPrefabs()
     {
-        // the head-skin holders PlayerTaskController.RpcSyncHeadSkins puts on each player's head (the skins themselves: not here)
-        Resources.Register("SkinPrefabs/ToddlerHeadSkins", Engine.CreatePrefab("ToddlerHeadSkins"));
-        Resources.Register("SkinPrefabs/GrannyHeadSkins", Engine.CreatePrefab("GrannyHeadSkins"));
-        return new[] { Player("Toddler", "NewToddlerSkinMesh", "Unity_compliant_skeleton_001"), Player("Granny", "GrannySkinnedMeshRenderer", "Unity_compliant_skeleton") };
+        // the head skins PlayerTaskController.RpcSyncHeadSkins puts on each player's head
+        foreach (string role in new[] { "Toddler", "Granny" })
+        {
+            GameObject skins = Engine.CreatePrefab(role + "HeadSkins");
+            Skins.HeadSkins(skins.transform, role);
+            Resources.Register("SkinPrefabs/" + role + "HeadSkins", skins);
+        }
+        return new[] { Player("Toddler", "NewToddlerSkinMesh"), Player("Granny", "GrannySkinnedMeshRenderer") };
     }
 
-    static GameObject Player(string role, string mesh, string skeleton)
+    static GameObject Player(string role, string mesh)
     {
         GameObject root = Engine.CreatePrefab(role);
         root.tag = role;
         Transform tr = root.transform;
 
         // the animated bones (the muscles' targets; the head skins go under "head")
-        Transform hips = Ui.Node(Ui.Node(Ui.Node(tr, mesh).transform, skeleton).transform, "hips").transform;
+        Transform hips = Ui.Node(Skins.Meshes(Ui.Node(tr, mesh).transform, role), "hips").transform;
         hips.localPosition = new Vector3(0, 0.5f, 0);
         Ui.Node(hips, "head").transform.localPosition = new Vector3(0, 0.5f, 0);
         Ui.Node(hips, "foot").transform.localPosition = new Vector3(0, -0.5f, 0);

@@ -10,11 +10,16 @@ public class MatchTests
 
     // From the lobby, as the players start a match: the host's lobby, the second player joins (picked and ready),
     // the host picks a character and the level and readies up; the level loads hosted.
+    static string[] ToLevel(int level, string hostPick, string joiner)
+    {
+        return new[] { "click " + Menu + "HostPublicButton", "click " + Menu + "GameModeButtonsHolder/TwoPlayersButton",
+            "join " + joiner, "click " + Lobby + "CharacterSelect/" + hostPick, "click " + Lobby + "LevelSelectText/Level" + level,
+            "click " + Lobby + "ReadyUpButton", "wait 3" };
+    }
+
     static Play FromLobby(int level, string hostPick, string joiner)
     {
-        return new Play().Run("click " + Menu + "HostPublicButton", "click " + Menu + "GameModeButtonsHolder/TwoPlayersButton",
-            "join " + joiner, "click " + Lobby + "CharacterSelect/" + hostPick, "click " + Lobby + "LevelSelectText/Level" + level,
-            "click " + Lobby + "ReadyUpButton", "wait 3");
+        return new Play().Run(ToLevel(level, hostPick, joiner));
     }
 
     // ... and the second player comes into the level.
@@ -83,6 +88,15 @@ public class MatchTests
         Assert.Equal(0.9f, player.GetComponent<CapsuleCollider>().height, 2);
         play.Run("up C", "wait 0.2", "key Space");
         Assert.True(player.GetComponent<Rigidbody>().velocity.y > 0);
+    }
+
+    [Fact]
+    public void TheHeadSkinPickedInTheMenuIsWornInTheLevel()
+    {
+        Play play = new Play().Run("click " + Menu + "SkinsButton", "wait 2", "click StartMenu/SkinsCanvas/NextSkinButton",
+            "click StartMenu/SkinsCanvas/BackButton").Run(ToLevel(1, "Granny", "toddler")).Run("join toddler", "wait 3");
+        SkinnedMeshRenderer head = Local.transform.Find("GrannySkinnedMeshRenderer/Head").GetComponent<SkinnedMeshRenderer>();
+        Assert.StartsWith("GuestMask", head.material.name);
     }
 
     [Fact]
