@@ -1,4 +1,5 @@
 using Facepunch.Steamworks;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -106,6 +107,17 @@ public static class FacepunchMenuScene
     // on entering (OnLobbyJoined), then its character pick (ChooseCharacter) and ReadyUp.
     public static void Join(int character)
     {
+        if (FacepunchStandIn.CurrentLobby == 0)
+        {
+            // no lobby of ours to join: the second player's game makes one (FacePunchLobbyManager.CreateLobby), for us to find
+            ulong owner = FacepunchStandIn.AddUser(Players.SecondUserName);
+            CSteamID lobby = new CSteamID(FacepunchStandIn.CreateLobbyAs(owner, Lobby.Type.Public, 2));
+            SteamStandIn.SetLobbyDataAs(new CSteamID(owner), lobby, "name", Players.SecondUserName);
+            SteamStandIn.SetLobbyDataAs(new CSteamID(owner), lobby, "selectedlevel", "0");
+            SteamStandIn.SetLobbyDataAs(new CSteamID(owner), lobby, "LobbyOwnersName", Players.SecondUserName);
+            SteamStandIn.SetLobbyMemberDataAs(new CSteamID(owner), lobby, "userName", Players.SecondUserName);
+            return;
+        }
         ulong user = FacepunchStandIn.JoinCurrentLobby(Players.SecondUserName);
         FacepunchStandIn.SendChatMessageAs(user, "newPlayerJoined");
         FacepunchStandIn.SetMemberDataAs(user, "userName", Players.SecondUserName);
