@@ -52,7 +52,7 @@ namespace Facepunch.Steamworks
                 }
                 catch (Exception e)
                 {
-                    UnityEngine.Debug.LogError(e.ToString());
+                    UnityEngine.Engine.ReportException(e);
                 }
             }
         }

@@ -255,7 +255,7 @@ namespace Steamworks
             }
             catch (Exception e)
             {
-                UnityEngine.Debug.LogError(e.ToString());
+                UnityEngine.Engine.ReportException(e);
             }
         }
     }
