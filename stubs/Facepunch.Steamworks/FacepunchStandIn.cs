@@ -73,10 +73,5 @@ namespace Facepunch.Steamworks
             return SW.SteamWorld.CreateLobby(owner, steamType, maxMembers, 0);
         }
 
-        /// <summary>That user invites the local user to a lobby: Lobby.OnLobbyJoinRequested(lobby).</summary>
-        public static void InviteAs(ulong user, ulong lobby)
-        {
-            SW.SteamWorld.Invite(user, lobby);
-        }
     }
 }

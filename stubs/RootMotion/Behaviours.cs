@@ -95,8 +95,6 @@ namespace RootMotion.Dynamics
 
         public State state { get { return m_State; } }
 
-        /// <summary>Stand-in only: the immunity and impulse multiplier left from the last Boost.</summary>
-        public float boostImmunity { get { return m_Immunity; } }
         public float boostImpulseMlp { get { return m_ImpulseMlp; } }
 
         public void SetState(State newState)

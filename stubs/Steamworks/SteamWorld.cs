@@ -384,19 +384,10 @@ namespace Steamworks
         /// <summary>The lobby the local user is in (the one it entered last), or CSteamID.Nil.</summary>
         public static CSteamID CurrentLobby { get { return new CSteamID(SteamWorld.CurrentLobbyOfLocal); } }
 
-        /// <summary>Callbacks waiting for SteamAPI.RunCallbacks().</summary>
-        public static int PendingCallbacks { get { return CallbackDispatcher.Pending; } }
-
         /// <summary>A new Steam user with this persona name and its own 64-bit id.</summary>
         public static CSteamID AddUser(string name)
         {
             return new CSteamID(SteamWorld.AddUser(name));
-        }
-
-        /// <summary>The persona name of any known user ("[unknown]" otherwise).</summary>
-        public static string GetUserName(CSteamID user)
-        {
-            return SteamWorld.UserName(user.m_SteamID);
         }
 
         /// <summary>A lobby owned by that user (it is its first member); Nil when maxMembers is out of range.</summary>
@@ -409,12 +400,6 @@ namespace Steamworks
         public static void JoinLobbyAs(CSteamID user, CSteamID lobby)
         {
             SteamWorld.JoinLobby(user.m_SteamID, lobby.m_SteamID, 0);
-        }
-
-        /// <summary>The user leaves; LobbyChatUpdate_t (left) for the local user; the next member becomes owner if the owner left.</summary>
-        public static void LeaveLobbyAs(CSteamID user, CSteamID lobby)
-        {
-            SteamWorld.LeaveLobby(user.m_SteamID, lobby.m_SteamID);
         }
 
         public static void SetLobbyMemberDataAs(CSteamID user, CSteamID lobby, string key, string value)
@@ -432,12 +417,6 @@ namespace Steamworks
         public static void SendLobbyChatMsgAs(CSteamID user, CSteamID lobby, string text)
         {
             SteamWorld.SendChat(user.m_SteamID, lobby.m_SteamID, Encoding.UTF8.GetBytes(text ?? ""), EChatEntryType.k_EChatEntryTypeChatMsg);
-        }
-
-        /// <summary>The user invites the local user to the lobby: GameLobbyJoinRequested_t (Facepunch: Lobby.OnLobbyJoinRequested).</summary>
-        public static void InviteAs(CSteamID user, CSteamID lobby)
-        {
-            SteamWorld.Invite(user.m_SteamID, lobby.m_SteamID);
         }
 
         /// <summary>Forgets every user, lobby, queued callback and registered Callback/CallResult; the local user is made again. Runs on Engine.OnReset.</summary>

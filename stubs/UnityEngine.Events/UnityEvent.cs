@@ -138,11 +138,6 @@ namespace UnityEngine.Events
             Persistent.Add(new PersistentCall { target = target, methodName = methodName, mode = PersistentListenerMode.EventDefined });
         }
 
-        public void AddVoidPersistentListener(Object target, string methodName)
-        {
-            Persistent.Add(new PersistentCall { target = target, methodName = methodName, mode = PersistentListenerMode.Void });
-        }
-
         public void AddPersistentListener(Object target, string methodName, int argument)
         {
             Persistent.Add(new PersistentCall { target = target, methodName = methodName, mode = PersistentListenerMode.Int, intArgument = argument });

@@ -41,12 +41,6 @@ namespace UnityEngine.Networking
             return m_Rtt;
         }
 
-        /// <summary>Stand-in only: the round-trip time GetRTT reports.</summary>
-        public void SetRTT(int milliseconds)
-        {
-            m_Rtt = milliseconds;
-        }
-
         internal static void SetActive(bool state)
         {
             s_IsActive = state;

@@ -45,11 +45,6 @@ namespace UnityEngine.Networking
 
         internal bool IsSpawned { get { return m_IsServer && !m_NetId.IsEmpty(); } }
 
-        public void ForceSceneId(int newSceneId)
-        {
-            m_SceneId = new NetworkSceneId((uint)newSceneId);
-        }
-
         internal void SetSceneId(uint id)
         {
             m_SceneId = new NetworkSceneId(id);

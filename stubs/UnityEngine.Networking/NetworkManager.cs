@@ -196,15 +196,6 @@ namespace UnityEngine.Networking
             return conn;
         }
 
-        /// <summary>Stand-in for a remote player leaving: the connection closes and OnServerDisconnect runs.</summary>
-        public void DisconnectRemoteClient(NetworkConnection conn)
-        {
-            if (conn != null && !conn.isLocalClient)
-            {
-                conn.Disconnect();
-            }
-        }
-
         // ---------------- start positions ----------------
 
         public static void RegisterStartPosition(Transform start)

@@ -75,11 +75,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
         void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value)
@@ -137,11 +132,6 @@ namespace UnityEngine.UI
         {
             get { return m_MaxValue == m_MinValue ? 0f : (value - m_MinValue) / (m_MaxValue - m_MinValue); }
             set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Clamp(value, 0f, 1f); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -227,11 +217,6 @@ namespace UnityEngine.UI
         {
             get { return m_Text ?? ""; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         void SetText(string value, bool sendCallback)

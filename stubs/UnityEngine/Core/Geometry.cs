@@ -136,13 +136,6 @@ namespace UnityEngine
             s_Names[5] = "UI";
         }
 
-        /// <summary>Stand-in only: names a user layer (what Unity's Tags and Layers settings hold).</summary>
-        public static void SetLayerName(int layer, string name)
-        {
-            if (layer < 0 || layer > 31) throw new ArgumentOutOfRangeException("layer");
-            s_Names[layer] = name ?? "";
-        }
-
         public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] : ""; }
 
         public static int NameToLayer(string layerName)

@@ -24,9 +24,6 @@ namespace UnityEngine
         /// <summary>Stand-in only: an axis value ("Horizontal", "Vertical", "Mouse X", "Mouse Y", "Mouse ScrollWheel", ...); it stays until set again.</summary>
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
 
-        /// <summary>Stand-in only: the mouse position in screen pixels.</summary>
-        public static void SetMousePosition(Vector3 position) { s_MousePosition = position; }
-
         /// <summary>Stand-in only: Unity's key name ("e", "space", "left shift", "mouse 0", "[4]", "f8", ...) to its KeyCode.</summary>
         public static KeyCode KeyFromName(string name)
         {

@@ -156,21 +156,5 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        /// <summary>Stand-in only (for the other stand-ins): every component of type T (class or interface) on a scene
-        /// GameObject that is not destroyed, active or not, enabled or not, in creation order. Prefab assets are left out.</summary>
-        public static List<T> AllLive<T>() where T : class
-        {
-            var list = new List<T>();
-            foreach (GameObject go in Engine.s_GameObjects)
-            {
-                if (go.m_Destroyed || go.IsPrefabAsset) continue;
-                foreach (Component c in go.m_Components)
-                {
-                    T t = c as T;
-                    if (t != null && !c.m_Destroyed) list.Add(t);
-                }
-            }
-            return list;
-        }
     }
 }

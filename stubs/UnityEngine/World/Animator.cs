@@ -95,13 +95,6 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>Stand-in factory: a looping blank clip.</summary>
-        public static AnimationClip CreateLooping(string name, float length, params AnimationEvent[] events)
-        {
-            AnimationClip c = Create(name, length, events);
-            c.wrapMode = WrapMode.Loop;
-            return c;
-        }
     }
 
     /// <summary>A clip as a state of an Animator, with the parameter names whose trigger or rising bool start it.</summary>
