@@ -39,12 +39,6 @@ namespace Facepunch.Steamworks
             SW.SteamWorld.JoinLobby(user, lobby, 0);
         }
 
-        /// <summary>Leaves the local client's current lobby.</summary>
-        public static void LeaveAs(ulong user)
-        {
-            SW.SteamWorld.LeaveLobby(user, CurrentLobby);
-        }
-
         /// <summary>Member data in the local client's current lobby (OnLobbyMemberDataUpdated(user)).</summary>
         public static void SetMemberDataAs(ulong user, string key, string value)
         {

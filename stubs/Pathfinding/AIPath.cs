@@ -46,11 +46,6 @@ namespace Pathfinding
             }
         }
 
-        public bool reachedEndOfPath
-        {
-            get { return m_HasPath && !m_PathPending && remainingDistance <= endReachedDistance; }
-        }
-
         /// <summary>Asks for a new path to the destination (ready at the next Update).</summary>
         public void SearchPath()
         {

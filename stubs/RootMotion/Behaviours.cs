@@ -95,8 +95,6 @@ namespace RootMotion.Dynamics
 
         public State state { get { return m_State; } }
 
-        public float boostImpulseMlp { get { return m_ImpulseMlp; } }
-
         public void SetState(State newState)
         {
             if (newState == m_State)

@@ -13,8 +13,6 @@ namespace Steamworks
     public struct LobbyEnter_t
     {
         public ulong m_ulSteamIDLobby;
-        public uint m_rgfChatPermissions;
-        public bool m_bLocked;
         /// <summary>An EChatRoomEnterResponse; 1 = success.</summary>
         public uint m_EChatRoomEnterResponse;
     }
@@ -68,11 +66,6 @@ namespace Steamworks
         public static Callback<T> Create(DispatchDelegate func)
         {
             return new Callback<T>(func);
-        }
-
-        public static Callback<T> CreateGameServer(DispatchDelegate func)
-        {
-            return new Callback<T>(func, true);
         }
 
         public Callback(DispatchDelegate func, bool bGameServer = false)

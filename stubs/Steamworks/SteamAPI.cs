@@ -99,21 +99,6 @@ namespace Steamworks
             return new SteamAPICall_t(call);
         }
 
-        public static void AddRequestLobbyListStringFilter(string pchKeyToMatch, string pchValueToMatch, ELobbyComparison eComparisonType)
-        {
-            s_Filters.Add(new SteamWorld.StringFilter { key = pchKeyToMatch, value = pchValueToMatch, comparison = eComparisonType });
-        }
-
-        /// <summary>Accepted; every lobby here is near.</summary>
-        public static void AddRequestLobbyListDistanceFilter(ELobbyDistanceFilter eLobbyDistanceFilter)
-        {
-        }
-
-        public static void AddRequestLobbyListResultCountFilter(int cMaxResults)
-        {
-            s_MaxResults = cMaxResults;
-        }
-
         /// <summary>From the last delivered LobbyMatchList_t; Nil when out of range.</summary>
         public static CSteamID GetLobbyByIndex(int iLobby)
         {
@@ -213,14 +198,5 @@ namespace Steamworks
             return record == null ? 0 : record.maxMembers;
         }
 
-        /// <summary>Owner only.</summary>
-        public static bool SetLobbyMemberLimit(CSteamID steamIDLobby, int cMaxMembers)
-        {
-            SteamWorld.LobbyRecord record = SteamWorld.Find(steamIDLobby.m_SteamID);
-            if (record == null || record.owner != Me || cMaxMembers < 1)
-                return false;
-            record.maxMembers = cMaxMembers;
-            return true;
-        }
     }
 }

@@ -77,14 +77,6 @@ namespace Steamworks
         k_ELobbyComparisonNotEqual = 3,
     }
 
-    public enum ELobbyDistanceFilter
-    {
-        k_ELobbyDistanceFilterClose = 0,
-        k_ELobbyDistanceFilterDefault = 1,
-        k_ELobbyDistanceFilterFar = 2,
-        k_ELobbyDistanceFilterWorldwide = 3,
-    }
-
     public enum EChatEntryType
     {
         k_EChatEntryTypeInvalid = 0,

@@ -7,11 +7,6 @@ namespace UnityEngine.EventSystems
         {
             return enabled && gameObject.activeInHierarchy;
         }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 
     public interface IEventSystemHandler { }
@@ -43,12 +38,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem == null ? null : m_EventSystem.currentSelectedGameObject; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     // Keeps the selected UI object; Selectable.Select() goes through it.
@@ -70,11 +59,6 @@ namespace UnityEngine.EventSystems
         static EventSystem()
         {
             Engine.OnReset += () => s_Current = null;
-        }
-
-        public GameObject currentSelectedGameObject
-        {
-            get { return m_CurrentSelected == null ? null : m_CurrentSelected; }
         }
 
         public bool alreadySelecting { get { return m_SelectionGuard; } }
@@ -143,11 +127,6 @@ namespace UnityEngine.EventSystems
             {
                 m_SelectionGuard = false;
             }
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
         }
     }
 }

@@ -123,15 +123,6 @@ namespace UnityEngine.Events
             Calls.RemoveAll(c => c.Equals(call));
         }
 
-        public void RemoveAllListeners()
-        {
-            Calls.Clear();
-        }
-
-        public int GetPersistentEventCount() { return Persistent.Count; }
-        public Object GetPersistentTarget(int index) { return Persistent[index].target; }
-        public string GetPersistentMethodName(int index) { return Persistent[index].methodName; }
-
         // Stand-in for the inspector's listener list (what UnityEventTools.AddPersistentListener does in the editor).
         public void AddPersistentListener(Object target, string methodName)
         {

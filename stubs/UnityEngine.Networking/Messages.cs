@@ -60,23 +60,13 @@ namespace UnityEngine.Networking
 
     public class MsgType
     {
-        public const short ObjectDestroy = 1;
-        public const short Rpc = 2;
-        public const short ObjectSpawn = 3;
         public const short Owner = 4;
         public const short Command = 5;
-        public const short LocalPlayerTransform = 6;
-        public const short SyncEvent = 7;
-        public const short UpdateVars = 8;
-        public const short SyncList = 9;
-        public const short ObjectSpawnScene = 10;
         public const short Connect = 32;
         public const short Disconnect = 33;
         public const short Error = 34;
         public const short Ready = 35;
-        public const short NotReady = 36;
         public const short AddPlayer = 37;
-        public const short RemovePlayer = 38;
     }
 
     // The script CRC table UNet checks on connect; here only a record of the registered behaviours.
@@ -84,16 +74,12 @@ namespace UnityEngine.Networking
     {
         static readonly Dictionary<string, int> s_Scripts = new Dictionary<string, int>();
 
-        public static bool scriptCRCCheck { get; set; }
-
         public Dictionary<string, int> scripts { get { return s_Scripts; } }
 
         public static void RegisterBehaviour(string name, int channel)
         {
             s_Scripts[name] = channel;
         }
-
-        public static void ReinitializeScriptCRCs(System.Reflection.Assembly callingAssembly) { }
     }
 }
 

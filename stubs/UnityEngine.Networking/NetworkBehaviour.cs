@@ -173,16 +173,6 @@ namespace UnityEngine.Networking
             return s_CmdHandlerDelegates.TryGetValue(hash, out inv) && inv.invokeType == invokeType;
         }
 
-        public virtual bool InvokeCommand(int cmdHash, NetworkReader reader)
-        {
-            return InvokeHandler(InvokeType.Command, cmdHash, reader);
-        }
-
-        public virtual bool InvokeRPC(int cmdHash, NetworkReader reader)
-        {
-            return InvokeHandler(InvokeType.ClientRpc, cmdHash, reader);
-        }
-
         protected static void RegisterCommandDelegate(Type invokeClass, int cmdHash, CmdDelegate func)
         {
             Register(InvokeType.Command, invokeClass, cmdHash, func);
@@ -218,12 +208,6 @@ namespace UnityEngine.Networking
             m_SyncVarDirtyBits |= dirtyBit;
         }
 
-        public void ClearAllDirtyBits()
-        {
-            m_LastSendTime = Time.time;
-            m_SyncVarDirtyBits = 0;
-        }
-
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {
             if (!initialState)
@@ -250,23 +234,13 @@ namespace UnityEngine.Networking
         public virtual void OnStartLocalPlayer() { }
         public virtual void OnStartAuthority() { }
         public virtual void OnStopAuthority() { }
-        public virtual void OnSetLocalVisibility(bool vis) { }
-
-        public virtual int GetNetworkChannel() { return 0; }
         public virtual float GetNetworkSendInterval() { return 0.1f; }
     }
 
     // Syncs a transform over the network in UNet; here a plain component the scripts enable and disable.
     public class NetworkTransform : NetworkBehaviour
     {
-        public enum TransformSyncMode { SyncNone, SyncTransform, SyncRigidbody2D, SyncRigidbody3D, SyncCharacterController }
-
-        public TransformSyncMode transformSyncMode = TransformSyncMode.SyncTransform;
         public float sendInterval = 0.1f;
-        public float movementTheshold = 0.001f;
-        public float snapThreshold = 5f;
-        public float interpolateRotation = 1f;
-        public float interpolateMovement = 1f;
 
         public override float GetNetworkSendInterval() { return sendInterval; }
     }

@@ -30,7 +30,6 @@ namespace UnityEngine.Networking
         }
 
         public static bool active { get { return s_IsActive; } }
-        public static List<NetworkClient> allClients { get { return s_Clients; } }
 
         public NetworkConnection connection { get { return m_Connection; } }
         public bool isConnected { get { return m_Connection != null && m_Connection.isConnected; } }
@@ -70,16 +69,6 @@ namespace UnityEngine.Networking
             {
                 SetActive(false);
             }
-        }
-
-        public static void ShutdownAll()
-        {
-            foreach (NetworkClient client in s_Clients.ToArray())
-            {
-                client.Disconnect();
-            }
-            s_Clients.Clear();
-            SetActive(false);
         }
 
         internal static void ResetAll()

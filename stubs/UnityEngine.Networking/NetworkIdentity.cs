@@ -31,12 +31,6 @@ namespace UnityEngine.Networking
         public NetworkConnection connectionToServer { get { return m_ConnectionToServer; } }
         public NetworkConnection connectionToClient { get { return m_ConnectionToClient; } }
 
-        public bool serverOnly
-        {
-            get { return m_ServerOnly; }
-            set { m_ServerOnly = value; }
-        }
-
         public bool localPlayerAuthority
         {
             get { return m_LocalPlayerAuthority; }

@@ -11,12 +11,10 @@ namespace UnityEngine.Networking
         static int s_StartPositionIndex;
 
         public GameObject playerPrefab;
-        public List<GameObject> spawnPrefabs = new List<GameObject>();
         public bool autoCreatePlayer = true;
         public bool dontDestroyOnLoad = true;
         public string networkAddress = "localhost";
         public int networkPort = 7777;
-        public int maxConnections = 4;
 
         [System.NonSerialized] public NetworkClient client;
         [System.NonSerialized] public bool isNetworkActive;
@@ -24,31 +22,6 @@ namespace UnityEngine.Networking
         static NetworkManager()
         {
             NetReset.Ensure();
-        }
-
-        public static List<Transform> startPositions { get { return s_StartPositions; } }
-
-        public int numPlayers
-        {
-            get
-            {
-                int count = 0;
-                foreach (NetworkConnection conn in NetworkServer.connections)
-                {
-                    if (conn == null)
-                    {
-                        continue;
-                    }
-                    foreach (PlayerController pc in conn.playerControllers)
-                    {
-                        if (pc.IsValid)
-                        {
-                            count++;
-                        }
-                    }
-                }
-                return count;
-            }
         }
 
         void Awake()
@@ -168,11 +141,6 @@ namespace UnityEngine.Networking
             isNetworkActive = false;
         }
 
-        public bool IsClientConnected()
-        {
-            return client != null && client.isConnected;
-        }
-
         /// <summary>Stand-in for a second player joining (the host's `join`): a new connection (connectionId 1, 2, ...),
         /// OnServerConnect, then OnServerAddPlayer(conn, 0, reader over extraMessage). Its player has isLocalPlayer false.</summary>
         public NetworkConnection ConnectRemoteClient(MessageBase extraMessage)
@@ -238,11 +206,6 @@ namespace UnityEngine.Networking
             NetworkServer.DestroyPlayersForConnection(conn);
         }
 
-        public virtual void OnServerReady(NetworkConnection conn)
-        {
-            conn.isReady = true;
-        }
-
         public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId, NetworkReader extraMessageReader)
         {
             OnServerAddPlayer(conn, playerControllerId);
@@ -293,11 +256,6 @@ namespace UnityEngine.Networking
             {
                 ClientScene.AddPlayer(conn, 0);
             }
-        }
-
-        public virtual void OnClientDisconnect(NetworkConnection conn)
-        {
-            StopClient();
         }
     }
 

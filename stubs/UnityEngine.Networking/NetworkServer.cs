@@ -38,8 +38,6 @@ namespace UnityEngine.Networking
         public int connectionId = -1;
         public bool isReady;
         public string address;
-        public float lastMessageTime;
-        public bool logNetworkMessages;
 
         internal bool m_Connected;
         internal bool isLocalClient;
@@ -130,7 +128,6 @@ namespace UnityEngine.Networking
         public static bool active { get { return s_Active; } }
         public static bool localClientActive { get { return s_LocalClientActive; } }
         public static bool dontListen { get; set; }
-        public static int listenPort { get { return NetworkManager.singleton == null ? 7777 : NetworkManager.singleton.networkPort; } }
 
         // Indexed by connectionId: 0 is the host's own client, remote clients from 1.
         public static List<NetworkConnection> connections { get { return s_Connections; } }
@@ -368,15 +365,6 @@ namespace UnityEngine.Networking
                 UnSpawnIdentity(uv);
             }
             Object.Destroy(obj);
-        }
-
-        public static void UnSpawn(GameObject obj)
-        {
-            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (uv != null)
-            {
-                UnSpawnIdentity(uv);
-            }
         }
 
         static void UnSpawnIdentity(NetworkIdentity uv)

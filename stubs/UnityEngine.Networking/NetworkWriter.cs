@@ -31,24 +31,11 @@ namespace UnityEngine.Networking
             return copy;
         }
 
-        public byte[] AsArray()
-        {
-            return ToArray();
-        }
-
         internal int Length { get { return m_Pos; } }
 
         public void SeekZero()
         {
             m_Pos = 0;
-        }
-
-        // A message starts with a 2-byte size (filled in by FinishMessage) and a 2-byte message type.
-        public void StartMessage(short msgType)
-        {
-            SeekZero();
-            Write((short)0);
-            Write(msgType);
         }
 
         public void FinishMessage()
@@ -144,22 +131,6 @@ namespace UnityEngine.Networking
             Grow(count);
             Array.Copy(buffer, offset, m_Buffer, m_Pos, count);
             m_Pos += count;
-        }
-
-        public void WriteBytesAndSize(byte[] buffer, int count)
-        {
-            if (buffer == null || count == 0)
-            {
-                Write((ushort)0);
-                return;
-            }
-            Write((ushort)count);
-            Write(buffer, count);
-        }
-
-        public void WriteBytesFull(byte[] buffer)
-        {
-            WriteBytesAndSize(buffer, buffer == null ? 0 : buffer.Length);
         }
 
         // UNet's packed encoding: 1 byte up to 240, 2 up to 2287, 3 up to 67823, 4 up to 2^24-1, else 5.
@@ -301,28 +272,11 @@ namespace UnityEngine.Networking
             }
             return value;
         }
-
-        public sbyte ReadSByte() { return (sbyte)ReadByte(); }
-        public char ReadChar() { return (char)ReadByte(); }
         public bool ReadBoolean() { return ReadByte() == 1; }
         public short ReadInt16() { return (short)ReadLittle(2); }
         public ushort ReadUInt16() { return (ushort)ReadLittle(2); }
         public int ReadInt32() { return (int)ReadLittle(4); }
-        public uint ReadUInt32() { return (uint)ReadLittle(4); }
-        public long ReadInt64() { return (long)ReadLittle(8); }
-        public ulong ReadUInt64() { return ReadLittle(8); }
         public float ReadSingle() { return BitConverter.Int32BitsToSingle((int)ReadLittle(4)); }
-        public double ReadDouble() { return BitConverter.Int64BitsToDouble((long)ReadLittle(8)); }
-
-        public decimal ReadDecimal()
-        {
-            int[] bits = new int[4];
-            for (int i = 0; i < 4; i++)
-            {
-                bits[i] = ReadInt32();
-            }
-            return new decimal(bits);
-        }
 
         public string ReadString()
         {
@@ -349,12 +303,6 @@ namespace UnityEngine.Networking
             Array.Copy(m_Buffer, m_Pos, value, 0, count);
             m_Pos += count;
             return value;
-        }
-
-        public byte[] ReadBytesAndSize()
-        {
-            ushort sz = ReadUInt16();
-            return sz == 0 ? new byte[0] : ReadBytes(sz);
         }
 
         public uint ReadPackedUInt32()
@@ -386,15 +334,9 @@ namespace UnityEngine.Networking
             }
             throw new IndexOutOfRangeException("ReadPackedUInt32() failure: " + a0);
         }
-
-        public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Vector4 ReadVector4() { return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Color ReadColor() { return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
 
         public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
-        public NetworkSceneId ReadSceneId() { return new NetworkSceneId(ReadPackedUInt32()); }
 
         // Looks the netId up among the spawned objects (host mode: the host's copy is the only copy).
         public GameObject ReadGameObject()
@@ -410,18 +352,6 @@ namespace UnityEngine.Networking
                 Debug.LogWarning("ReadGameObject netId:" + netId + "go: null");
             }
             return go;
-        }
-
-        public NetworkIdentity ReadNetworkIdentity()
-        {
-            GameObject go = ReadGameObject();
-            return go == null ? null : go.GetComponent<NetworkIdentity>();
-        }
-
-        public Transform ReadTransform()
-        {
-            GameObject go = ReadGameObject();
-            return go == null ? null : go.transform;
         }
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()

@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         static readonly Dictionary<Graphic, Fade> s_Fades = new Dictionary<Graphic, Fade>();
 
         [SerializeField] protected Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         static Graphic()
         {
@@ -44,19 +43,6 @@ namespace UnityEngine.UI
                 return;
             }
             s_Fades[this] = new Fade { from = m_Color.a, to = alpha, duration = duration, ignoreTimeScale = ignoreTimeScale };
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            Color c = m_Color;
-            c.r = targetColor.r;
-            c.g = targetColor.g;
-            c.b = targetColor.b;
-            color = c;
-            if (useAlpha)
-            {
-                CrossFadeAlpha(targetColor.a, duration, ignoreTimeScale);
-            }
         }
 
         void SetAlpha(float alpha)
@@ -91,13 +77,10 @@ namespace UnityEngine.UI
                 }
             }
         }
-
-        public virtual void SetAllDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Text : MaskableGraphic
@@ -116,8 +99,6 @@ namespace UnityEngine.UI
             get { return m_FontSize; }
             set { m_FontSize = value; }
         }
-
-        public bool supportRichText = true;
 
         public override string ToString()
         {
@@ -150,7 +131,5 @@ namespace UnityEngine.UI
             get { return m_FillAmount; }
             set { m_FillAmount = value < 0f ? 0f : (value > 1f ? 1f : value); }
         }
-
-        public bool preserveAspect;
     }
 }

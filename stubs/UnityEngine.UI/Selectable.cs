@@ -16,12 +16,6 @@ namespace UnityEngine.UI
             set { m_Interactable = value; }
         }
 
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
         public virtual bool IsInteractable()
         {
             return m_Interactable;
@@ -104,34 +98,16 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } }
-        }
-
         public float maxValue
         {
             get { return m_MaxValue; }
             set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; }
             set { Set(value, true); }
-        }
-
-        public float normalizedValue
-        {
-            get { return m_MaxValue == m_MinValue ? 0f : (value - m_MinValue) / (m_MaxValue - m_MinValue); }
-            set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Clamp(value, 0f, 1f); }
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -181,18 +157,6 @@ namespace UnityEngine.UI
         {
             get { return m_TextComponent; }
             set { m_TextComponent = value; UpdateLabel(); }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; UpdateLabel(); }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); }
         }
 
         public SubmitEvent onEndEdit

@@ -14,17 +14,12 @@ namespace UnityEngine
             return message.ToString();
         }
 
-        public static bool isDebugBuild { get { return true; } }
-
         public static void Log(object message) { Console.Out.WriteLine(Text(message)); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Console.Out.WriteLine("LogWarning: " + Text(message)); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Console.Out.WriteLine("LogError: " + Text(message)); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Console.Out.WriteLine("LogError: " + Engine.DescribeException(exception)); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
@@ -44,8 +39,6 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static bool isFocused { get { return true; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit()
         {
@@ -77,8 +70,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
-        public static float dpi { get { return 96f; } }
     }
 
     public static class Resources
@@ -109,7 +100,5 @@ namespace UnityEngine
             Object o = Load(path);
             return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
         }
-
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
     }
 }

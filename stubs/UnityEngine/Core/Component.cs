@@ -72,10 +72,5 @@ namespace UnityEngine
                 if (!m_Destroyed && !ReferenceEquals(m_GameObject, null)) Engine.RefreshBehaviour(this);
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && !ReferenceEquals(m_GameObject, null) && m_GameObject.IsLive; }
-        }
     }
 }

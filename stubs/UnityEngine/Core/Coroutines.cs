@@ -52,8 +52,6 @@ namespace UnityEngine
         internal bool m_Done = true;
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : 0.9f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {
             add { if (m_Done) value(this); else m_Completed += value; }

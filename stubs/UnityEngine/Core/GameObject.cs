@@ -381,23 +381,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.s_GameObjects.ToArray())
-                if (go.m_Tag == tag && go.IsLive) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in Engine.s_GameObjects.ToArray())
-                if (go.m_Tag == tag && go.IsLive) list.Add(go);
-            return list.ToArray();
-        }
     }
 
     public class UnityException : Exception

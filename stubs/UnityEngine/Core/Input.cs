@@ -21,9 +21,6 @@ namespace UnityEngine
         /// <summary>Stand-in only: the key goes up at the next frame (or the frame after its queued press).</summary>
         public static void ReleaseKey(KeyCode key) { s_Queue.Add(new KeyValuePair<KeyCode, bool>(key, false)); }
 
-        /// <summary>Stand-in only: an axis value ("Horizontal", "Vertical", "Mouse X", "Mouse Y", "Mouse ScrollWheel", ...); it stays until set again.</summary>
-        public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
-
         /// <summary>Stand-in only: Unity's key name ("e", "space", "left shift", "mouse 0", "[4]", "f8", ...) to its KeyCode.</summary>
         public static KeyCode KeyFromName(string name)
         {
@@ -75,15 +72,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(MouseKey(button)); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(MouseKey(button)); }
 
-        public static bool GetButton(string buttonName) { return ButtonKeys(buttonName, GetKey); }
-        public static bool GetButtonDown(string buttonName) { return ButtonKeys(buttonName, GetKeyDown); }
-        public static bool GetButtonUp(string buttonName) { return ButtonKeys(buttonName, GetKeyUp); }
-
-        public static bool anyKey { get { return s_Held.Count > 0; } }
-        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
-        public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return new Vector2(0f, GetAxis("Mouse ScrollWheel")); } }
-
         public static float GetAxis(string axisName)
         {
             float v;
@@ -108,8 +96,6 @@ namespace UnityEngine
             if (s_Axes.ContainsKey(axisName)) return 0f;
             throw new ArgumentException("Input Axis " + axisName + " is not setup.");
         }
-
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         static KeyCode MouseKey(int button)
         {

@@ -11,19 +11,11 @@ namespace UnityEngine
         internal bool m_Live;       // OnEnable ran and OnDisable not since
         internal bool m_Started;    // Start ran
 
-        public bool useGUILayout { get; set; } = true;
-
         public static void print(object message) { Debug.Log(message); }
 
         // ---------------- Invoke ----------------
 
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 1E-05f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F)");
-            Engine.AddInvoke(this, methodName, time, repeatRate);
-        }
 
         public void CancelInvoke() { Engine.CancelInvokes(this, null); }
         public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName ?? ""); }

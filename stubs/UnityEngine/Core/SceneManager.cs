@@ -21,19 +21,7 @@ namespace UnityEngine.SceneManagement
         public string name { get { return m_Data == null ? null : m_Data.name; } }
         public string path { get { return m_Data == null ? "" : m_Data.name; } }
         public int buildIndex { get { return m_Data == null ? -1 : m_Data.buildIndex; } }
-        public bool isLoaded { get { return m_Data != null && m_Data.loaded; } }
         public bool IsValid() { return m_Data != null; }
-
-        public int rootCount { get { return GetRootGameObjects().Length; } }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            if (m_Data == null) return list.ToArray();
-            foreach (GameObject go in Engine.s_GameObjects)
-                if (!go.m_Destroyed && go.transform.parent == null && go.m_Scene == m_Data && !go.IsPrefabAsset) list.Add(go);
-            return list.ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
         public static bool operator !=(Scene a, Scene b) { return a.m_Data != b.m_Data; }
@@ -103,25 +91,7 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged = null;
         }
 
-        public static int sceneCount { get { return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_Registered.Count; } }
-
         public static Scene GetActiveScene() { return new Scene(s_Active); }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            foreach (SceneData d in s_Loaded)
-                if (d.handle == scene.handle)
-                {
-                    SceneData old = s_Active;
-                    s_Active = d;
-                    if (old != d && activeSceneChanged != null) activeSceneChanged(new Scene(old), new Scene(d));
-                    return true;
-                }
-            return false;
-        }
-
-        public static Scene GetSceneAt(int index) { return new Scene(s_Loaded[index]); }
 
         public static Scene GetSceneByName(string name)
         {

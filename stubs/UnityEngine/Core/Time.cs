@@ -17,16 +17,9 @@ namespace UnityEngine
         /// <summary>Scaled time at the start of this frame (during FixedUpdate: the fixed step's time).</summary>
         public static float time { get { return s_InFixedStep ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
-        public static float unscaledTime { get { return s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_FrameCount > 0 ? FrameLength : 0f; } }
-        public static float fixedTime { get { return s_FixedTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
-        public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
-        public static int frameCount { get { return s_FrameCount; } }
-        public static bool inFixedTimeStep { get { return s_InFixedStep; } }
 
         public static float timeScale
         {

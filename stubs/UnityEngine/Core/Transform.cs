@@ -253,9 +253,6 @@ namespace UnityEngine
             list.Insert(index, this);
         }
 
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { if (m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count); }
-
         /// <summary>A direct child by name, or a path "a/b/c" of names below this transform; inactive children too.</summary>
         public Transform Find(string n)
         {
@@ -272,8 +269,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public Transform FindChild(string n) { return Find(n); }
 
         public bool IsChildOf(Transform parent)
         {

@@ -64,15 +64,6 @@ namespace UnityEngine
 
         internal AnimationEvent[] sortedEvents { get { return m_Events; } }
 
-        public void AddEvent(AnimationEvent evt)
-        {
-            if (evt == null) return;
-            List<AnimationEvent> list = new List<AnimationEvent>(m_Events);
-            list.Add(evt);
-            Sort(list);
-            m_Events = list.ToArray();
-        }
-
         static void Sort(List<AnimationEvent> list)
         {
             // stable by time
@@ -128,16 +119,6 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal AnimatorClipEntry[] entries = new AnimatorClipEntry[0];
-
-        public AnimationClip[] animationClips
-        {
-            get
-            {
-                AnimationClip[] a = new AnimationClip[entries.Length];
-                for (int i = 0; i < a.Length; i++) a[i] = entries[i].clip;
-                return a;
-            }
-        }
 
         /// <summary>Stand-in only: a state named like the clip, started by Play/CrossFade of that name, or by a trigger or bool named like the clip or like any of <paramref name="startedBy"/>.</summary>
         public void AddClip(AnimationClip clip, params string[] startedBy)
@@ -305,30 +286,11 @@ namespace UnityEngine
             m_Floats[name] = cur + (value - cur) * k;
         }
 
-        public int GetInteger(string name)
-        {
-            Init();
-            int v;
-            return m_Ints.TryGetValue(name, out v) ? v : 0;
-        }
-
-        public void SetInteger(string name, int value)
-        {
-            Init();
-            m_Ints[name] = value;
-        }
-
         public void SetTrigger(string name)
         {
             Init();
             m_Triggers.Add(name);
             m_Pending.Add(new Pending { name = name });
-        }
-
-        public void ResetTrigger(string name)
-        {
-            Init();
-            m_Triggers.Remove(name);
         }
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }

@@ -31,8 +31,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public float spatialBlend;
         public bool playOnAwake = true;
 
         [NonSerialized] bool m_Playing;
@@ -110,11 +108,6 @@ namespace UnityEngine
         public void Pause()
         {
             if (m_Playing || (m_OneShots != null && m_OneShots.Count > 0)) m_Paused = true;
-        }
-
-        public void UnPause()
-        {
-            m_Paused = false;
         }
 
         void WorldLoop.ITicked.Tick(float dt)

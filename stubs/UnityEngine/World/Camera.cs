@@ -11,10 +11,8 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public float depth;
-        public int cullingMask = -1;
 
         [NonSerialized] float m_Aspect = -1f;
 
@@ -71,17 +69,6 @@ namespace UnityEngine
             float along = Vector3.Dot(dir, fwd);
             Vector3 origin = t.position + dir * (along > 1e-6f ? nearClipPlane / along : nearClipPlane);
             return new Ray(origin, dir);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return ViewportPointToRay(ScreenToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.width > 0f ? (position.x - p.x) / p.width : 0f, p.height > 0f ? (position.y - p.y) / p.height : 0f, position.z);
         }
     }
 }

@@ -49,28 +49,11 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void ResetPath()
-        {
-            m_HasPath = false;
-            m_Velocity = Vector3.zero;
-        }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            m_Next = newPosition;
-            m_NextSet = true;
-            m_Velocity = Vector3.zero;
-            return true;
-        }
-
         public bool isStopped
         {
             get { return m_Stopped; }
             set { m_Stopped = value; if (value) m_Velocity = Vector3.zero; }
         }
-
-        public bool hasPath { get { return m_HasPath; } }
         public bool pathPending { get { return false; } }
 
         public Vector3 nextPosition

@@ -10,11 +10,8 @@ namespace UnityEngine
         internal Vector3 m_Normal;
         internal Vector3 m_Velocity;
         internal Component m_Collider;
-
-        public Vector3 intersection { get { return m_Intersection; } }
         public Vector3 normal { get { return m_Normal; } }
         public Vector3 velocity { get { return m_Velocity; } }
-        public Component colliderComponent { get { return m_Collider; } }
     }
 
     public static class ParticlePhysicsExtensions
@@ -82,7 +79,6 @@ namespace UnityEngine
             internal CollisionModule(ParticleSystem ps) { m_PS = ps; }
             public bool enabled { get { return m_PS.m_CollisionEnabled; } set { m_PS.m_CollisionEnabled = value; } }
             public LayerMask collidesWith { get { return m_PS.m_CollidesWith; } set { m_PS.m_CollidesWith = value; } }
-            public bool sendCollisionMessages { get { return m_PS.m_SendCollisionMessages; } set { m_PS.m_SendCollisionMessages = value; } }
         }
 
         public MainModule main { get { return new MainModule(this); } }
@@ -98,10 +94,8 @@ namespace UnityEngine
         List<float> Particles { get { return m_Particles ?? (m_Particles = new List<float>()); } }
 
         public bool isPlaying { get { return m_Playing && !m_Paused; } }
-        public bool isPaused { get { return m_Paused; } }
         public bool isStopped { get { return !m_Playing && !m_Paused; } }
         public bool isEmitting { get { return m_Playing && !m_Paused && m_Emitting; } }
-        public int particleCount { get { return Particles.Count; } }
 
         List<ParticleSystem> Systems(bool withChildren)
         {

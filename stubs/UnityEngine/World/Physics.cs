@@ -107,8 +107,6 @@ namespace UnityEngine
         }
 
         public ContactPoint[] contacts { get { return (ContactPoint[])m_Contacts.Clone(); } }
-        public int contactCount { get { return m_Contacts.Length; } }
-        public ContactPoint GetContact(int index) { return m_Contacts[index]; }
         public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
     }
 

@@ -31,7 +31,6 @@ namespace UnityEngine
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : new Color(1f, 1f, 1f, 1f); }
@@ -48,15 +47,12 @@ namespace UnityEngine
         readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 
-        public bool isEmpty { get { return m_Colors.Count + m_Floats.Count + m_Vectors.Count + m_Textures.Count == 0; } }
-
         public void Clear() { m_Colors.Clear(); m_Floats.Clear(); m_Vectors.Clear(); m_Textures.Clear(); }
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : new Color(0f, 0f, 0f, 0f); }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
         public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
-        public Vector4 GetVector(string name) { Vector4 v; return m_Vectors.TryGetValue(name, out v) ? v : Vector4.zero; }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
 
@@ -93,12 +89,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Shared.Clone(); }
-            set { m_Shared = value != null ? (Material[])value.Clone() : new Material[0]; m_Owned = null; }
-        }
-
         /// <summary>The renderer's own copy of its first material, made on first use and named "name (Instance)" (as in Unity).</summary>
         public Material material
         {
@@ -109,16 +99,6 @@ namespace UnityEngine
                 return m_Shared[0];
             }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Shared.Length; i++) Instance(i);
-                return (Material[])m_Shared.Clone();
-            }
-            set { sharedMaterials = value; }
         }
 
         void SetOwned(int i, bool owned)
@@ -151,13 +131,6 @@ namespace UnityEngine
             if (properties == null) { m_Block = null; return; }
             if (m_Block == null) m_Block = new MaterialPropertyBlock();
             properties.CopyTo(m_Block);
-        }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            if (dest == null) return;
-            if (m_Block == null) dest.Clear();
-            else m_Block.CopyTo(dest);
         }
 
         /// <summary>World box: the mesh's bounds (or a unit cube) through the transform.</summary>

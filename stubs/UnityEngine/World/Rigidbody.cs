@@ -68,8 +68,6 @@ namespace UnityEngine
             set { transform.position = value; }
         }
 
-        public void MovePosition(Vector3 position) { transform.position = position; }
-
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 
         public void AddForce(Vector3 force, ForceMode mode)
