@@ -157,7 +157,7 @@ public static class MainMenuScene
         Ui.Picture(logs, "BlackBackGround");
         Ui.Label(logs, "TextMiniPrefab", "");
         Ui.Node(logs, "TextHolder");
-        Ui.Add<InputField>(chatHolder, "ChatBar");
+        Ui.Add<InputField>(chatHolder, "ChatBar").onEndEdit.AddListener(text => chat.InputFieldOnLoseFocus());
         Set(chat, "maxChatFadeTimer", 5f);
         return lobby;
     }

@@ -104,6 +104,11 @@ public class MatchTests
     {
         Play play = Hosted(1, "wait 9", "key Return", "type LobbyManager/ChatCanvas/ChatHolder/ChatBar hello granny", "key Return");
         Assert.Contains("TextHolder/TextMiniPrefab(Clone): Player: hello granny", play.Screen);
+
+        // Escape leaves the chat bar, and the escape menu opens
+        play.Run("key Escape");
+        Assert.False(ChatManager.instance.IsTyping);
+        Assert.True(GameObject.Find("NetworkController/LevelCanvas/EscapeMenu/EscapeMenuHolder"));
     }
 
     [Fact]

@@ -243,6 +243,15 @@ namespace UnityEngine.UI
             ActivateInputField();
         }
 
+        // The keys a focused field takes itself: Escape cancels the edit (Return, in a multi-line chat bar, does not end it).
+        void Update()
+        {
+            if (m_Focused && Input.GetKeyDown(KeyCode.Escape))
+            {
+                DeactivateInputField();
+            }
+        }
+
         public override void OnDeselect(BaseEventData eventData)
         {
             DeactivateInputField();
