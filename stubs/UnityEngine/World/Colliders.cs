@@ -29,6 +29,16 @@ namespace UnityEngine
         public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 
         /// <summary>The Rigidbody on this object or the nearest parent.</summary>
+        // what a hit or a collision names as the other side: the rigidbody or, without one, the collider (as in Unity)
+        internal Component Body
+        {
+            get
+            {
+                Rigidbody rb = attachedRigidbody;
+                return rb != null ? (Component)rb : this;
+            }
+        }
+
         public Rigidbody attachedRigidbody
         {
             get

@@ -33,15 +33,7 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
         /// <summary>The Transform of the rigidbody or, without one, of the collider that was hit (as in Unity).</summary>
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody rb = rigidbody;
-                if (rb != null) return rb.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
+        public Transform transform { get { return m_Collider != null ? m_Collider.Body.transform : null; } }
     }
 
     public struct ContactPoint
@@ -86,25 +78,8 @@ namespace UnityEngine
         public Collider collider { get { return m_Collider; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody rb = rigidbody;
-                if (rb != null) return rb.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
-        public GameObject gameObject
-        {
-            get
-            {
-                Rigidbody rb = rigidbody;
-                if (rb != null) return rb.gameObject;
-                return m_Collider != null ? m_Collider.gameObject : null;
-            }
-        }
+        public Transform transform { get { return m_Collider != null ? m_Collider.Body.transform : null; } }
+        public GameObject gameObject { get { return m_Collider != null ? m_Collider.Body.gameObject : null; } }
 
         public ContactPoint[] contacts { get { return (ContactPoint[])m_Contacts.Clone(); } }
         public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
