@@ -14,12 +14,7 @@ public static class FacepunchMenuScene
         new GameObject("FacepunchClient").AddComponent<FacepunchClient>();
 
         // what FacePunchLobbyManager looks up on it (the match's level canvas content waits on LobbyManager and ChatManager)
-        GameObject networkRoot = new GameObject("NetworkController");
-        networkRoot.AddComponent<AudioSource>();
-        Ui.Node(networkRoot.transform, "LevelCanvas");
-        Ui.Label(Ui.Node(networkRoot.transform, "PingCanvas").transform, "PlayerDisconnectedHolder", "A player disconnected", false);
-        NetworkController network = networkRoot.AddComponent<NetworkController>();
-        network.playerPrefabs = MatchObjects.PlayerPrefabs();
+        NetworkController network = MainMenuScene.BuildNetworkController(root => Ui.Node(root, "LevelCanvas"));
 
         // Only its hosting is used here (StartHost, StartClient, Disconnect): its Steamworks.NET lobby callbacks feed
         // LobbyManager, which this scene has not, so it is off and the Facepunch client runs the lobby callbacks.

@@ -16,7 +16,7 @@ public static class MainMenuScene
         menuCamera.tag = "MainCamera";
         Ui.EventSystem();
 
-        NetworkController network = BuildNetworkController();
+        NetworkController network = BuildNetworkController(MatchObjects.BuildLevelCanvas);
         BuildSteamNetworkManager();
         StartMenuScript startMenu = BuildStartMenu(menuCamera.transform);
         BuildSkinsScreen(startMenu.transform, BuildLobbyManager(network));
@@ -25,11 +25,12 @@ public static class MainMenuScene
         BuildSkinEventListener();
     }
 
-    static NetworkController BuildNetworkController()
+    // levelCanvas fills NetworkController's LevelCanvas (the Facepunch menu leaves it bare)
+    public static NetworkController BuildNetworkController(System.Action<Transform> levelCanvas)
     {
         GameObject root = new GameObject("NetworkController");
         root.AddComponent<AudioSource>();
-        MatchObjects.BuildLevelCanvas(root.transform);
+        levelCanvas(root.transform);
         Transform ping = Ui.Node(root.transform, "PingCanvas").transform;
         Ui.Label(ping, "PlayerDisconnectedHolder", "A player disconnected", false);
         NetworkController network = root.AddComponent<NetworkController>();
