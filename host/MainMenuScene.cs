@@ -141,6 +141,9 @@ public static class MainMenuScene
         Ui.Button(find, "BackButton", "Back", lobby.LeaveLobby);
 
         BuildLobbyHolder(canvas, "HostGameHolder", lobby);
+        InputField gameName = Ui.Add<InputField>(canvas.Find("HostGameHolder"), "GameName");
+        gameName.textComponent = Ui.Label(gameName.transform, "Text", "");
+        gameName.onEndEdit.AddListener(name => lobby.SetGameName(gameName.textComponent.transform));
         BuildLobbyHolder(canvas, "JoinedLobbyHolder", lobby);
 
         Ui.Label(canvas, "ConnectingText", "Connecting...", false);

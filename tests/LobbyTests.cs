@@ -79,6 +79,17 @@ public class LobbyTests
     }
 
     [Fact]
+    public void TheGameNameTypedNamesTheListedLobbyOrLeavesTheHostsName()
+    {
+        Play play = HostWith("type " + Lobby + "GameName Granny Night");
+        Assert.Equal("Granny Night", SteamMatchmaking.GetLobbyData(SteamStandIn.CurrentLobby, "name"));
+
+        play.Run("type " + Lobby + "GameName");
+
+        Assert.Equal("Player", SteamMatchmaking.GetLobbyData(SteamStandIn.CurrentLobby, "name"));
+    }
+
+    [Fact]
     public void InvitingOpensTheOverlayAndLeavingGoesBackToTheMenu()
     {
         Play play = HostWith();

@@ -297,6 +297,7 @@ public class LobbyManager : MonoBehaviour
     public void SetGameName(Transform gameNameTr)
     {
         string name = gameNameTr.GetComponent<Text>().text;
+        SteamMatchmaking.SetLobbyData(LobbyID, "name", name != "" ? name : PlayersSteamAlias);
     }
 
     public string GetChosenCharacter(ulong steamID)
