@@ -52,6 +52,13 @@ public class Shell
                 break;
             case "down": Input.PressKey(ParseKey(arg)); Engine.RunFrames(1); break;
             case "up": Input.ReleaseKey(ParseKey(arg)); Engine.RunFrames(1); break;
+            case "mouse":
+                Input.SetAxis("Mouse X", float.Parse(parts[1], CultureInfo.InvariantCulture));
+                Input.SetAxis("Mouse Y", float.Parse(parts[2], CultureInfo.InvariantCulture));
+                Engine.RunFrames(1);
+                Input.SetAxis("Mouse X", 0f);
+                Input.SetAxis("Mouse Y", 0f);
+                break;
             case "click":
                 Button button = Find<Button>(arg);
                 button.Select(); // a pointer press selects what it presses: the chat bar loses focus

@@ -21,6 +21,9 @@ namespace UnityEngine
         /// <summary>Stand-in only: the key goes up at the next frame (or the frame after its queued press).</summary>
         public static void ReleaseKey(KeyCode key) { s_Queue.Add(new KeyValuePair<KeyCode, bool>(key, false)); }
 
+        /// <summary>Stand-in only: the axis (e.g. "Mouse X", the mouse's move in this frame) reads value until set again.</summary>
+        public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
+
         /// <summary>Stand-in only: Unity's key name ("e", "space", "left shift", "mouse 0", "[4]", "f8", ...) to its KeyCode.</summary>
         public static KeyCode KeyFromName(string name)
         {

@@ -53,6 +53,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
         public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
+        public Vector4 GetVector(string name) { Vector4 v; return m_Vectors.TryGetValue(name, out v) ? v : Vector4.zero; }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
 
