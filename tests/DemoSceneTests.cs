@@ -120,6 +120,7 @@ public class DemoSceneTests
         play.Run("up Mouse1", "key Mouse0", "frames 2");
         Transform arrow = GameObject.Find("Arrow(Clone)").transform;
         Assert.Equal("Target", arrow.parent.name);
+        Assert.Equal(9.9f, arrow.position.z, 3);
         Assert.Equal("ArrowHit", arrow.GetComponent<AudioSource>().clip.name);
 
         play.Run("wait 1");
