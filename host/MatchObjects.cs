@@ -1,4 +1,5 @@
 using RootMotion;
+using RootMotion.Demos;
 using RootMotion.Dynamics;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -56,9 +57,14 @@ public static class MatchObjects
         toDefault.onValueChanged.AddListener(on => { if (on) menu.SetMouseSensitivityToDefault(sensitivity); });
     }
 
+    // The layers of the project's collision matrix: the players' capsules pass through every ragdoll (IMS puts hands and forearms on 10).
+    public const int PlayerLayer = 8, RagdollLayer = 11, HandLayer = 10;
+
     // playerPrefabs[playerPrefabIndex]: 0 toddler, 1 granny.
     public static GameObject[] PlayerPrefabs()
     {
+        Physics.IgnoreLayerCollision(PlayerLayer, RagdollLayer);
+        Physics.IgnoreLayerCollision(PlayerLayer, HandLayer);
         // the head skins PlayerTaskController.RpcSyncHeadSkins puts on each player's head
         foreach (string role in new[] { "Toddler", "Granny" })
         {
@@ -73,19 +79,18 @@ public static class MatchObjects
     {
         GameObject root = Engine.CreatePrefab(role);
         root.tag = role;
+        root.layer = PlayerLayer;
         Transform tr = root.transform;
 
         // the animated bones (the muscles' targets; the head skins go under "head")
-        Transform hips = Ui.Node(Skins.Meshes(Ui.Node(tr, mesh).transform, role), "hips").transform;
-        hips.localPosition = new Vector3(0, 0.5f, 0);
-        Ui.Node(hips, "head").transform.localPosition = new Vector3(0, 0.5f, 0);
-        Ui.Node(hips, "foot").transform.localPosition = new Vector3(0, -0.5f, 0);
+        Transform skeleton = Skins.Meshes(Ui.Node(tr, mesh).transform, role);
+        Bones(skeleton, role == "Toddler");
 
         Transform camera = Ui.Node(tr, "3rdPersonCamera").transform;
         camera.localPosition = new Vector3(0, 1.5f, -3f);
         Camera cam = camera.gameObject.AddComponent<Camera>();
         CameraController cameraController = camera.gameObject.AddComponent<CameraController>();
-        cameraController.target = hips;
+        cameraController.target = skeleton.Find("hips");
 
         Transform canvas = Ui.Node(tr, "Canvas", false).transform;
         GameObject interactText = Ui.Label(canvas, "InteractText", "", false).gameObject;
@@ -95,6 +100,8 @@ public static class MatchObjects
         Image energyBar = Ui.Picture(energy, "EnergyBar");
         Ui.Label(energy, "EnergyText", "");
         Text pingText = Ui.Label(Ui.Node(canvas, "PingHolder").transform, "PingText", "");
+        Ui.Label(canvas, "CurrentKeysText", "");
+        Ui.Label(canvas, "GrabbingText", "", false);
 
         Transform spectate = Ui.Node(tr, "SpectateCanvas", false).transform;
         Ui.Label(spectate, "NextPlayerText", "");
@@ -107,30 +114,49 @@ public static class MatchObjects
         CapsuleCollider capsule = root.AddComponent<CapsuleCollider>();
         capsule.height = 1.8f;
         capsule.center = new Vector3(0, 0.9f, 0);
-        Animator animator = root.AddComponent<Animator>();
+        Animator animator = Animate(root, role);
         root.AddComponent<NetworkIdentity>();
         MyThirdPersonCharacter character = root.AddComponent<MyThirdPersonCharacter>();
         MyThirdPersonUserControl userControl = root.AddComponent<MyThirdPersonUserControl>();
+        AudioSource audio = root.AddComponent<AudioSource>();
+        AudioController sounds = root.AddComponent<AudioController>();
+        sounds.audioSource = audio;
+        sounds.damageClips = new[] { AudioClip.Create("TakeDamage", 0.5f) };
+        sounds.fireSoundClip = AudioClip.Create("Burning", 2f);
+        root.AddComponent<LimbDetection>();
 
         ItemManagerScript ims = root.AddComponent<ItemManagerScript>();
         ims.PM = pm;
         ims.animator = animator;
         ims.maxEnergy = 100;
         ims.energyRegen = 5;
+        ims.interactableLayerMask = ~(1 << PlayerLayer);
         ims.interactText = interactText;
         ims.powerBarHolder = powerBarHolder;
         ims.greenPowerBar = greenPowerBar;
         ims.energyBar = energyBar;
-        ims.throwingHand = pm.transform.Find("hips");
+        ims.throwingHand = pm.transform.Find("hips/chest/upper_arm_R/forearm_R/hand");
+
+        // the falls of tasers, mace and fire; the puppet's fall hands back to this at its end
+        FallAnimationController falls = root.AddComponent<FallAnimationController>();
+        falls.effectAudioClips.Add(AudioClip.Create("TaserSoundEffect", 1f));
+        falls.effectAudioClips.Add(AudioClip.Create("FireSoundEffect", 1f));
+        falls.muscleWeightDefaultValue = 0.5f;
+        falls.fireMuscleSpring = falls.tasedMuscleSpring = falls.macedMuscleSpring = 20;
+        ims.fallAnimController = falls;
+        pm.transform.Find("Behaviours/Fall").GetComponent<BehaviourFall>().onEnd.unityEvent.AddPersistentListener(falls, "ResetFallAnimation");
+        BehaviourPuppet puppet = pm.transform.Find("Behaviours/Puppet").GetComponent<BehaviourPuppet>();
+        puppet.onLoseBalance.unityEvent.AddPersistentListener(ims, "CheckIfStanding", false);
+        puppet.onRegainBalance.unityEvent.AddPersistentListener(ims, "CheckIfStanding", true);
 
         root.AddComponent<PlayerTaskController>();
         if (role == "Granny")
         {
-            root.AddComponent<HealthScript>();
-            // SprintKey while walking: drains energy, and the "SprintMultiplyer" speeds the granny up
-            GrannySprintScript sprint = root.AddComponent<GrannySprintScript>();
-            MainMenuScene.Set(sprint, "sprintEnergyCost", 10f);
-            MainMenuScene.Set(sprint, "sprintSpeed", 2.35f); // GrabToddlerScript's insanity raises it from 2.35
+            Granny(root, skeleton, puppet);
+        }
+        else
+        {
+            Toddler(root, canvas);
         }
         root.AddComponent<LatencyScript>().pingText = pingText;
         MainMenuScene.Set(root.GetComponent<LatencyScript>(), "UNETServerController", new UNETServerController());
@@ -141,26 +167,144 @@ public static class MatchObjects
         return root;
     }
 
-    // The ragdoll: hips, head and foot muscles on the animated bones, with the Puppet behaviour IMS finds by path.
-    // Only the foot has a collider (IMS turns it off): the others would overlap the player's own capsule.
+    static void Granny(GameObject root, Transform skeleton, BehaviourPuppet puppet)
+    {
+        Transform canvas = root.transform.Find("Canvas");
+        Transform hand = skeleton.Find("hips/chest/upper_arm_R/forearm_R/hand");
+        root.AddComponent<HealthScript>();
+        root.AddComponent<ConsciousScript>();
+        puppet.collisionResistance.floatValue = 20;
+
+        // SprintKey while walking: drains energy, and the "SprintMultiplyer" speeds the granny up
+        GrannySprintScript sprint = root.AddComponent<GrannySprintScript>();
+        MainMenuScene.Set(sprint, "sprintEnergyCost", 10f);
+        MainMenuScene.Set(sprint, "sprintSpeed", 2.35f); // GrabToddlerScript's insanity raises it from 2.35
+
+        // KickGrandsonKey near a toddler in front of her: the kick, or the grab with the bat
+        GrannyKickingScript kick = root.AddComponent<GrannyKickingScript>();
+        kick.kickingLayerMask = kick.battingLayerMask = 1 | 1 << RagdollLayer | 1 << HandLayer;
+        kick.canKickPopUpText = Ui.Label(canvas, "KickText", "", false);
+        kick.notEnoughEnergyText = Ui.Label(canvas, "NotEnoughEnergyText", "Need more energy to kick", false);
+        MainMenuScene.Set(kick, "kickingEnergyCost", 30f);
+        MainMenuScene.Set(kick, "grannysHandTr", hand);
+        MainMenuScene.Set(kick, "batGrabDurationBeforeDropping", 2f);
+        kick.kickingPower = 15;
+        kick.battingPower = 30;
+        kick.batSwingAudioClip = AudioClip.Create("BatSwing", 0.5f);
+
+        // what a burning floor does to her (FallAnimationController switches it off and on after a fall)
+        GameObject fire = Ui.Node(root.transform, "FireDetector");
+        CapsuleCollider detector = fire.AddComponent<CapsuleCollider>();
+        detector.isTrigger = true;
+        detector.height = 1.8f;
+        detector.center = new Vector3(0, 0.9f, 0);
+        fire.AddComponent<AudioSource>();
+        FireDetector burns = fire.AddComponent<FireDetector>();
+        burns.audioClip = AudioClip.Create("FireDamage", 0.5f);
+        burns.fireDamage = 10;
+        burns.fireDamageDelay = 1;
+    }
+
+    static void Toddler(GameObject root, Transform canvas)
+    {
+        Ui.Node(root.transform, "KickingCameraPosition").transform.localPosition = new Vector3(0, 1.5f, 2.5f);
+        root.transform.Find("KickingCameraPosition").localRotation = Quaternion.Euler(20, 180, 0);
+        Ui.Picture(canvas, "GreenMaceScreen", false);
+
+        // a knocked-down granny's head in reach: the interact key punches it
+        ToddlerPunchScript punch = root.AddComponent<ToddlerPunchScript>();
+        punch.HeadLayerMask = 1 | 1 << RagdollLayer;
+        punch.interactText = Ui.Label(canvas, "PunchText", "Press \"E\" to Punch", false);
+        punch.toddlerPunchingAudioClip = AudioClip.Create("Punch", 0.3f);
+        punch.punchingRange = 3;
+    }
+
+    // The animated skeleton and the ragdoll share these bones; the toddler's arm, shoulder and neck carry the stumps
+    // that GrabToddlerScript shows when it tears a limb off.
+    static void Bones(Transform skeleton, bool stumps)
+    {
+        Transform hips = Bone(skeleton, "hips", 0, 0.6f);
+        Transform chest = Bone(hips, "chest", 0, 0.35f);
+        if (stumps)
+        {
+            Ui.Node(Bone(chest, "chest1", 0, 0.25f), "NeckStump", false);
+            Ui.Node(Bone(chest, "shoulder_L", -0.15f, 0.2f), "ShoulderStump", false);
+        }
+        Bone(chest, "head", 0, 0.35f);
+        foreach (string side in new[] { "L", "R" })
+        {
+            Transform upper = Bone(chest, "upper_arm_" + side, side == "L" ? -0.2f : 0.2f, 0.2f);
+            if (stumps && side == "L")
+            {
+                Ui.Node(upper, "ArmStump", false);
+            }
+            Bone(Bone(upper, "forearm_" + side, 0, -0.25f), side == "L" ? "hand_L" : "hand", 0, -0.25f);
+        }
+        Bone(Bone(hips, "shin", 0, -0.3f), "foot", 0, -0.3f);
+    }
+
+    static Transform Bone(Transform parent, string name, float x, float y)
+    {
+        Transform bone = Ui.Node(parent, name).transform;
+        bone.localPosition = new Vector3(x, y, 0);
+        return bone;
+    }
+
+    // The clips of the players' animator, with the animation events the scripts expect (the art is missing).
+    static Animator Animate(GameObject root, string role)
+    {
+        Animator animator = root.AddComponent<Animator>();
+        animator.defaultState = "Grounded Directional";
+        animator.AddClip(AnimationClip.Create("Grounded Directional", 1));
+        foreach (string fall in new[] { "Falling", "Tased", "Maced", "OnFire" })
+        {
+            animator.AddClip(AnimationClip.Create(fall, 1));
+        }
+        if (role == "Granny")
+        {
+            animator.AddClip(AnimationClip.Create("KickingAnimation", 1, new AnimationEvent(0.5f, "AddKickingForceToToddler")), "KickToddler");
+            animator.AddClip(AnimationClip.Create("GrabWithBat", 1.5f, new AnimationEvent(0.3f, "GrabToddlerWithBat"),
+                new AnimationEvent(1.2f, "AddBatSwingForceToToddler")));
+        }
+        else
+        {
+            AnimationClip punch = AnimationClip.Create("Punch", 1, new AnimationEvent(0.3f, "PlayToddlersPunchingAudioClip"), new AnimationEvent(0.5f, "DealDamage"));
+            punch.wrapMode = WrapMode.Loop;
+            animator.AddClip(punch, "PunchBool");
+        }
+        return animator;
+    }
+
+    // The ragdoll: a muscle on each bone, with the behaviours IMS and FallAnimationController find by path, and the hands
+    // that grab (Grab). IMS takes it out of the player on start: the game finds a player from a muscle through its root.
     static PuppetMaster BuildPuppet(Transform player, string role)
     {
         Transform puppet = Ui.Node(player, "PuppetMaster").transform;
-        Ui.Node(Ui.Node(puppet, "Behaviours").transform, "Puppet").AddComponent<BehaviourPuppet>();
-        foreach (string muscle in new[] { "hips", "head", "foot" })
+        Transform behaviours = Ui.Node(puppet, "Behaviours").transform;
+        Ui.Node(behaviours, "Puppet").AddComponent<BehaviourPuppet>();
+        Ui.Node(behaviours, "Fall").AddComponent<BehaviourFall>().enabled = false;
+        Bones(puppet, false);
+        foreach (Transform bone in puppet.Find("hips").GetComponentsInChildren<Transform>())
         {
-            GameObject bone = Ui.Node(puppet, muscle);
-            bone.tag = role;
-            Rigidbody body = bone.AddComponent<Rigidbody>();
+            GameObject muscle = bone.gameObject;
+            muscle.tag = role;
+            muscle.layer = RagdollLayer;
+            Rigidbody body = muscle.AddComponent<Rigidbody>();
             body.isKinematic = true;
-            body.useGravity = false; // the puppet holds its pose (no pinning in the stand-in)
-            if (muscle == "foot")
+            body.useGravity = muscle.name == "hips"; // the limbs hang on the hips (no joints in the stand-in)
+            if (muscle.name == "head" || muscle.name == "foot")
             {
-                SphereCollider foot = bone.AddComponent<SphereCollider>(); // IMS switches it off once everyone is in
-                foot.radius = 0.1f;
-                foot.isTrigger = true; // inside the player's capsule, it must not push it
+                muscle.AddComponent<SphereCollider>().radius = muscle.name == "head" ? 0.12f : 0.1f;
             }
-            bone.AddComponent<ConfigurableJoint>();
+            else
+            {
+                muscle.AddComponent<BoxCollider>().size = muscle.name == "hips" || muscle.name == "chest" ? new Vector3(0.3f, 0.3f, 0.2f) : new Vector3(0.08f, 0.2f, 0.08f);
+            }
+            muscle.AddComponent<ConfigurableJoint>();
+            if (muscle.name.StartsWith("hand"))
+            {
+                muscle.AddComponent<Grab>();
+            }
         }
         PuppetMaster pm = puppet.gameObject.AddComponent<PuppetMaster>();
         pm.targetRoot = player;

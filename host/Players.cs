@@ -14,6 +14,7 @@ public static class Players
         if (NetworkServer.active)
         {
             NetworkConnection connection = NetworkManager.singleton.ConnectRemoteClient(new IntegerMessage(character));
+            connection.playerControllers[0].gameObject.AddComponent<RemoteClient>();
             CSteamID match = SteamStandIn.CurrentLobby;
             if (character == 1 && match != CSteamID.Nil)
             {
@@ -91,10 +92,43 @@ public static class Players
         {
             player.rotation = Quaternion.LookRotation(flat);
         }
-        Camera cam = player.GetComponentInChildren<Camera>();
+        ItemManagerScript ims = player.GetComponent<ItemManagerScript>();
+        Camera cam = ims != null && ims.cam != null ? ims.cam : player.GetComponentInChildren<Camera>();
         if (cam != null)
         {
             cam.transform.LookAt(target);
+            Aim(cam.GetComponent<RootMotion.CameraController>(), target.position);
+        }
+    }
+
+    // the mouse look of the orbit camera: its angles put the target in the middle of the view
+    static void Aim(RootMotion.CameraController orbit, Vector3 target)
+    {
+        if (orbit == null || orbit.target == null)
+        {
+            return;
+        }
+        Quaternion look = orbit.transform.rotation;
+        for (int i = 0; i < 3; i++)
+        {
+            look = Quaternion.LookRotation(target - (orbit.target.position + look * orbit.offset));
+        }
+        Vector3 angles = look.eulerAngles;
+        orbit.x = angles.y;
+        orbit.y = angles.x > 180 ? angles.x - 360 : angles.x;
+    }
+}
+
+// What the joining player's own game does for its player once everyone is in (LevelManager.RpcEnablePlayers there):
+// its ragdoll goes live, so what hits it here moves it as it would on its own screen.
+public class RemoteClient : MonoBehaviour
+{
+    void Update()
+    {
+        if (NetworkController.hasEveryoneSpawned)
+        {
+            GetComponent<ItemManagerScript>().OnEveryoneLoadedIn();
+            Destroy(this);
         }
     }
 }

@@ -10,26 +10,26 @@ public class MatchTests
 
     // From the lobby, as the players start a match: the host's lobby, the second player joins (picked and ready),
     // the host picks a character and the level and readies up; the level loads hosted.
-    static string[] ToLevel(int level, string hostPick, string joiner)
+    internal static string[] ToLevel(int level, string hostPick, string joiner)
     {
         return new[] { "click " + Menu + "HostPublicButton", "click " + Menu + "GameModeButtonsHolder/TwoPlayersButton",
             "join " + joiner, "click " + Lobby + "CharacterSelect/" + hostPick, "click " + Lobby + "LevelSelectText/Level" + level,
             "click " + Lobby + "ReadyUpButton", "wait 3" };
     }
 
-    static Play FromLobby(int level, string hostPick, string joiner)
+    internal static Play FromLobby(int level, string hostPick, string joiner)
     {
         return new Play().Run(ToLevel(level, hostPick, joiner));
     }
 
     // ... and the second player comes into the level.
-    static Play Start(int level, string hostPick, string joiner, params string[] then)
+    internal static Play Start(int level, string hostPick, string joiner, params string[] then)
     {
         return FromLobby(level, hostPick, joiner).Run("join " + joiner).Run(then);
     }
 
     // The host plays the toddler, the granny joins.
-    static Play Hosted(int level, params string[] then)
+    internal static Play Hosted(int level, params string[] then)
     {
         return Start(level, "Grandson", "granny", then);
     }

@@ -60,8 +60,8 @@ namespace RootMotion.Dynamics
 
     /// <summary>
     /// Balance: Puppet (standing, pinned) -> Unpinned (lost balance, ragdoll) -> GetUp (after getUpDelay, if canGetUp and
-    /// the puppet is alive) -> Puppet (after minGetUpDuration). SetState raises onLoseBalance when balance is lost and
-    /// onGetUpProne/onGetUpSupine when getting up.
+    /// the puppet is alive) -> Puppet (after minGetUpDuration). SetState raises onLoseBalance when balance is lost,
+    /// onGetUpProne/onGetUpSupine when getting up and onRegainBalance when standing again.
     /// </summary>
     public class BehaviourPuppet : BehaviourBase
     {
@@ -83,10 +83,11 @@ namespace RootMotion.Dynamics
         /// <summary>How fast Boost's immunity and impulse multiplier fall back to 0, per second.</summary>
         public float boostFalloff = 1f;
 
-        // Per instance, so that a clone never shares the listeners of its prefab.
-        [NonSerialized] public PuppetEvent onLoseBalance = new PuppetEvent();
-        [NonSerialized] public PuppetEvent onGetUpProne = new PuppetEvent();
-        [NonSerialized] public PuppetEvent onGetUpSupine = new PuppetEvent();
+        // Copied deep by Instantiate: a clone keeps the listeners wired in the inspector, remapped to itself.
+        public PuppetEvent onLoseBalance = new PuppetEvent();
+        public PuppetEvent onGetUpProne = new PuppetEvent();
+        public PuppetEvent onGetUpSupine = new PuppetEvent();
+        public PuppetEvent onRegainBalance = new PuppetEvent();
 
         [SerializeField] State m_State = State.Puppet;
         [NonSerialized] float m_Timer;
@@ -114,6 +115,10 @@ namespace RootMotion.Dynamics
                         onGetUpProne.Trigger();
                     else
                         onGetUpSupine.Trigger();
+                    break;
+                case State.Puppet:
+                    if (old == State.GetUp)
+                        onRegainBalance.Trigger();
                     break;
             }
         }
@@ -205,7 +210,7 @@ namespace RootMotion.Dynamics
 
     /// <summary>
     /// A fall: Activate plays stateName on the character's Animator (cross-fading transitionDuration) and unpins;
-    /// after minTime the BehaviourPuppet takes over again (Unpinned, then it gets up). The blend and writhe values are held only.
+    /// after minTime the BehaviourPuppet takes over again (Unpinned, then it gets up) and onEnd is raised. The blend and writhe values are held only.
     /// </summary>
     public class BehaviourFall : BehaviourBase
     {
@@ -217,6 +222,7 @@ namespace RootMotion.Dynamics
         public float blendMappingSpeed = 1f;
         public float minTime = 1.5f;
         public float maxEndVelocity = 0.5f;
+        public PuppetEvent onEnd = new PuppetEvent();
 
         [NonSerialized] float m_Timer;
 
@@ -245,6 +251,7 @@ namespace RootMotion.Dynamics
                 if (behaviour is BehaviourPuppet)
                 {
                     behaviour.Activate();
+                    onEnd.Trigger();
                     return;
                 }
             }

@@ -7,31 +7,42 @@ namespace RootMotion.Demos
 {
     /// <summary>
     /// ForceGrab(t) holds t where it is relative to this hand: each LateUpdate the grabbed point is brought back to the hand,
-    /// dragging the whole ragdoll when t belongs to a puppet's ragdoll (the PuppetMaster's object moves by the same amount).
+    /// dragging the whole ragdoll when t belongs to a puppet's ragdoll (the PuppetMaster's object moves by the same amount,
+    /// and its muscles are not pinned to the character while held).
     /// </summary>
     public class Grab : MonoBehaviour
     {
         [NonSerialized] Transform m_Grabbed;
         [NonSerialized] Vector3 m_LocalPoint;
         [NonSerialized] GameObject m_GrabbedObject;
+        [NonSerialized] PuppetMaster m_Puppet;
 
         /// <summary>What the hand holds, or null.</summary>
         public GameObject grabbedObject { get { return m_GrabbedObject; } }
 
+        /// <summary>Holds t; a puppet held by one of its muscles hangs from the hand, unpinned from its character.</summary>
         public void ForceGrab(Transform t)
         {
+            ReleaseGrab();
             if (t == null)
-            {
-                ReleaseGrab();
                 return;
-            }
             m_Grabbed = t;
             m_GrabbedObject = t.gameObject;
             m_LocalPoint = transform.InverseTransformPoint(t.position);
+            PuppetMaster puppet = t.GetComponentInParent<PuppetMaster>();
+            if (puppet != null && !IsAncestor(puppet.transform, transform)
+                && (puppet.targetRoot == null || !IsAncestor(puppet.transform, puppet.targetRoot)))
+            {
+                m_Puppet = puppet;
+                puppet.holds++;
+            }
         }
 
         public void ReleaseGrab()
         {
+            if (m_Puppet != null)
+                m_Puppet.holds--;
+            m_Puppet = null;
             m_Grabbed = null;
             m_GrabbedObject = null;
         }
@@ -40,16 +51,12 @@ namespace RootMotion.Demos
         {
             if (m_Grabbed == null)
             {
-                m_Grabbed = null;
-                m_GrabbedObject = null;
+                if (m_GrabbedObject != null || m_Puppet != null)
+                    ReleaseGrab();
                 return;
             }
             Vector3 delta = transform.TransformPoint(m_LocalPoint) - m_Grabbed.position;
-            Transform mover = m_Grabbed;
-            PuppetMaster puppet = m_Grabbed.GetComponentInParent<PuppetMaster>();
-            if (puppet != null && !IsAncestor(puppet.transform, transform)
-                && (puppet.targetRoot == null || !IsAncestor(puppet.transform, puppet.targetRoot)))
-                mover = puppet.transform;
+            Transform mover = m_Puppet != null ? m_Puppet.transform : m_Grabbed;
             mover.position += delta;
             Rigidbody body = m_Grabbed.GetComponent<Rigidbody>();
             if (body != null)

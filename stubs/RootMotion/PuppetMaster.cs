@@ -43,6 +43,8 @@ namespace RootMotion.Dynamics
         [SerializeField] State m_State = State.Alive;
         [SerializeField] Mode m_Mode = Mode.Active;
         [NonSerialized] Muscle[] m_PinOrder;
+        /// <summary>Stand-in only: how many Grab hands hold one of the muscles (a held puppet is not pinned).</summary>
+        [NonSerialized] internal int holds;
 
         /// <summary>Setting it does what Kill (Dead), Resurrect (Alive) or Freeze (Frozen) do.</summary>
         public State state
@@ -186,6 +188,8 @@ namespace RootMotion.Dynamics
         {
             get
             {
+                if (holds > 0)
+                    return false;
                 if (m_Mode == Mode.Kinematic)
                     return true;
                 if (m_Mode == Mode.Disabled || m_State != State.Alive)

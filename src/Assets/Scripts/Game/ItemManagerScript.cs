@@ -249,6 +249,7 @@ public class ItemManagerScript : NetworkBehaviour
         userControler = GetComponent<MyThirdPersonUserControl>();
         cam = transform.Find("3rdPersonCamera").GetComponent<Camera>();
         cam.transform.SetParent(null);
+        PM.transform.SetParent(null);
         tr = GetComponent<Transform>();
     }
 
