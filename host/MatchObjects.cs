@@ -57,14 +57,16 @@ public static class MatchObjects
         toDefault.onValueChanged.AddListener(on => { if (on) menu.SetMouseSensitivityToDefault(sensitivity); });
     }
 
-    // The layers of the project's collision matrix: the players' capsules pass through every ragdoll (IMS puts hands and forearms on 10).
-    public const int PlayerLayer = 8, RagdollLayer = 11, HandLayer = 10;
+    // The layers of the project's collision matrix: the players' capsules pass through every ragdoll (IMS puts hands and
+    // forearms on 10; the heads have their own, which the toddler's punch aims at).
+    public const int PlayerLayer = 8, HandLayer = 10, RagdollLayer = 11, HeadLayer = 12;
 
     // playerPrefabs[playerPrefabIndex]: 0 toddler, 1 granny.
     public static GameObject[] PlayerPrefabs()
     {
         Physics.IgnoreLayerCollision(PlayerLayer, RagdollLayer);
         Physics.IgnoreLayerCollision(PlayerLayer, HandLayer);
+        Physics.IgnoreLayerCollision(PlayerLayer, HeadLayer);
         // the head skins PlayerTaskController.RpcSyncHeadSkins puts on each player's head
         foreach (string role in new[] { "Toddler", "Granny" })
         {
@@ -182,7 +184,7 @@ public static class MatchObjects
 
         // KickGrandsonKey near a toddler in front of her: the kick, or the grab with the bat
         GrannyKickingScript kick = root.AddComponent<GrannyKickingScript>();
-        kick.kickingLayerMask = kick.battingLayerMask = 1 | 1 << RagdollLayer | 1 << HandLayer;
+        kick.kickingLayerMask = kick.battingLayerMask = 1 | 1 << HandLayer | 1 << RagdollLayer | 1 << HeadLayer;
         kick.canKickPopUpText = Ui.Label(canvas, "KickText", "", false);
         kick.notEnoughEnergyText = Ui.Label(canvas, "NotEnoughEnergyText", "Need more energy to kick", false);
         MainMenuScene.Set(kick, "kickingEnergyCost", 30f);
@@ -194,6 +196,7 @@ public static class MatchObjects
 
         // what a burning floor does to her (FallAnimationController switches it off and on after a fall)
         GameObject fire = Ui.Node(root.transform, "FireDetector");
+        fire.layer = 2; // Ignore Raycast
         CapsuleCollider detector = fire.AddComponent<CapsuleCollider>();
         detector.isTrigger = true;
         detector.height = 1.8f;
@@ -213,7 +216,7 @@ public static class MatchObjects
 
         // a knocked-down granny's head in reach: the interact key punches it
         ToddlerPunchScript punch = root.AddComponent<ToddlerPunchScript>();
-        punch.HeadLayerMask = 1 | 1 << RagdollLayer;
+        punch.HeadLayerMask = 1 | 1 << HeadLayer;
         punch.interactText = Ui.Label(canvas, "PunchText", "Press \"E\" to Punch", false);
         punch.toddlerPunchingAudioClip = AudioClip.Create("Punch", 0.3f);
         punch.punchingRange = 3;
@@ -288,7 +291,7 @@ public static class MatchObjects
         {
             GameObject muscle = bone.gameObject;
             muscle.tag = role;
-            muscle.layer = RagdollLayer;
+            muscle.layer = muscle.name == "head" ? HeadLayer : RagdollLayer;
             Rigidbody body = muscle.AddComponent<Rigidbody>();
             body.isKinematic = true;
             body.useGravity = muscle.name == "hips"; // the limbs hang on the hips (no joints in the stand-in)

@@ -56,7 +56,7 @@ public class ToddlerPunchScript : NetworkBehaviour
     }
     public void DealDamage()
     {
-        HealthScript hs = GameManager.FindPlayerByID("Granny").GetComponent<HealthScript>();
+        HealthScript hs = GameManager.FindClosestPlayerByTag(transform.position, "Granny").GetComponent<HealthScript>();
         hs.TakeDamage(0.4f, granny.name);
     }
 
@@ -78,6 +78,8 @@ public class ToddlerPunchScript : NetworkBehaviour
 
     void Update()
     {
+        if (!isLocalPlayer) return;
+
         if(FindGranny() == null)
         {
             CanPunch = false;
@@ -205,7 +207,7 @@ public class ToddlerPunchScript : NetworkBehaviour
     {
         if(granny == null)
         {
-            ItemManagerScript i = GameManager.FindPlayerByID("Granny");
+            ItemManagerScript i = GameManager.FindClosestPlayerByTag(transform.position, "Granny");
             if (i == null) { return null; }
             granny = i.gameObject;
 
@@ -284,7 +286,7 @@ public class ToddlerPunchScript : NetworkBehaviour
     [ClientRpc]
     void RpcSyncKnockOutTimer(float value)
     {
-        ConsciousScript cs = GameManager.FindPlayerByID("Granny").GetComponent<ConsciousScript>();
+        ConsciousScript cs = GameManager.FindClosestPlayerByTag(transform.position, "Granny").GetComponent<ConsciousScript>();
         cs.OnConcussed(value);
     }
 
@@ -303,7 +305,7 @@ public class ToddlerPunchScript : NetworkBehaviour
     [ClientRpc]
     void RpcSetToddlersGrabScript(bool value)
     {
-        ItemManagerScript IMS = GameManager.FindPlayerByID("Toddler").GetComponent<ItemManagerScript>();
+        ItemManagerScript IMS = GetComponent<ItemManagerScript>();
     }
 
     void PlayPunchingAnimation()
@@ -343,7 +345,7 @@ public class ToddlerPunchScript : NetworkBehaviour
     [ClientRpc]
     void RpcSetRagDollResistance(bool isKinematic)
     {
-        ItemManagerScript IMS = GameManager.FindPlayerByID("Toddler").GetComponent<ItemManagerScript>();
+        ItemManagerScript IMS = GetComponent<ItemManagerScript>();
 
         if (isKinematic)
         {

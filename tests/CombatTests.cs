@@ -18,7 +18,7 @@ public class CombatTests
     {
         Play play = MatchTests.Start(level, "Granny", "toddler", "wait 9");
         toddler = Other("Toddler");
-        return play.Run("face " + toddler.name, "down W", "wait 0.5", "up W");
+        return play.Run("face /" + toddler.name, "down W", "wait 0.5", "up W");
     }
 
     [Fact]
@@ -47,5 +47,61 @@ public class CombatTests
         play.Run("wait 3");
         Assert.True(toddler.isStanding);
         Assert.True(toddler.cam.GetComponent<CameraController>().enabled);
+    }
+
+    // a taser, the mace or fire (the items call PlayAnimationEffect on the player they hit)
+    [Theory]
+    [InlineData("IsTased", "Tased")]
+    [InlineData("IsMaced", "Maced")]
+    [InlineData("OnFire", "OnFire")]
+    public void FallsUnpinThePlayerWhoGetsUpAndWalksAgain(string effect, string fall)
+    {
+        Play play = MatchTests.Hosted(1, "wait 9");
+        ItemManagerScript toddler = Local;
+        Other("Granny").PlayAnimationEffect(effect, 2, toddler.name);
+        play.Run("frames 2");
+        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
+        Assert.Equal(fall, toddler.fallAnimController.FallBehaviour.stateName);
+        Assert.True(toddler.animator.GetCurrentAnimatorStateInfo(0).IsName(fall));
+        Assert.Equal(effect == "IsMaced", toddler.transform.Find("Canvas/GreenMaceScreen").gameObject.activeSelf);
+        Assert.False(toddler.isStanding);
+        Assert.False(toddler.GetComponent<MyThirdPersonUserControl>().enabled);
+
+        play.Run("wait 4.5");
+        Assert.Equal(BehaviourPuppet.State.Puppet, toddler.Puppet.state);
+        Assert.True(toddler.isStanding);
+        Assert.False(toddler.transform.Find("Canvas/GreenMaceScreen").gameObject.activeSelf);
+        Vector3 start = toddler.transform.position;
+        play.Run("down W", "wait 0.5", "up W");
+        Assert.True(Vector3.Distance(start, toddler.transform.position) > 1);
+    }
+
+    [Fact]
+    public void SprintRunsOutOfEnergyAndRestsForItsCooldown()
+    {
+        Play play = MatchTests.Start(1, "Granny", "toddler", "wait 9", "down W", "down LeftShift", "wait 2");
+        ItemManagerScript granny = Local;
+        Assert.True(granny.animator.GetFloat("Sprint") > 0.9f);
+        play.Run("wait 5");
+        Assert.Equal(1, granny.animator.GetFloat("SprintMultiplyer"));
+        Assert.InRange(granny.GetComponent<GrannySprintScript>().sprintCD, 4, 5);
+        play.Run("up W", "wait 4.5", "down W", "wait 1");
+        Assert.True(granny.animator.GetFloat("Sprint") > 0.9f);
+    }
+
+    [Fact]
+    public void ToddlerPunchesTheKnockedDownGrannysHead()
+    {
+        Play play = MatchTests.Hosted(1, "wait 9");
+        ItemManagerScript toddler = Local, granny = Other("Granny");
+        granny.Puppet.SetState(BehaviourPuppet.State.Unpinned);
+        play.Run("face /" + granny.name, "down W", "wait 0.4", "up W");
+        Assert.Contains(toddler.name + "/Canvas/PunchText: Press \"E\" to Punch", play.Screen);
+
+        play.Run("key E", "wait 2.5");
+        Assert.Equal(BehaviourPuppet.State.Unpinned, granny.Puppet.state);
+        Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 99", play.Screen);
+        play.Run("wait 3");
+        Assert.Equal(BehaviourPuppet.State.Puppet, granny.Puppet.state);
     }
 }

@@ -88,7 +88,7 @@ public class HealthScript : NetworkBehaviour
 
                 healthText = healthBar.transform.GetChild(0).Find("HealthText").GetComponent<Text>();
                 healthDropDownText = greenHealthBar.transform.parent.parent.Find("HealthDropDownText").GetComponent<Text>();
-                dropDownStartPosition = greenHealthBar.transform.parent.parent.Find("HealthDropDownText");
+                dropDownStartPosition = greenHealthBar.transform.parent.parent.Find("HealthDropDownStartPosition");
                 break;
             }
         }
@@ -303,7 +303,7 @@ public class HealthScript : NetworkBehaviour
             healthDropDownText.text = "-" + dropDownHPAmount + "HP";
         }
 
-        health = updatedHealth;
+        health = Mathf.Max(_health, 0);
 
         healthDropDownText.CrossFadeAlpha(1.0f, 0, false);
         CancelInvoke("DisableHPDropDownText");

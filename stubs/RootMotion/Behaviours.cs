@@ -55,6 +55,7 @@ namespace RootMotion.Dynamics
         internal virtual void OnActivate() { }
         internal virtual void OnDeactivate() { }
         internal virtual void OnPuppetKilled() { }
+        internal virtual void OnMuscleHit(Muscle muscle, Collision collision) { }
         internal virtual void OnPuppetResurrected() { }
     }
 
@@ -150,6 +151,17 @@ namespace RootMotion.Dynamics
         internal override void OnPuppetKilled()
         {
             SetState(State.Unpinned);
+        }
+
+        // A hit harder than collisionThreshold and collisionResistance (relative speed times the other body's mass) knocks the
+        // standing puppet off balance, unless a Boost's immunity holds.
+        internal override void OnMuscleHit(Muscle muscle, Collision collision)
+        {
+            if (m_State != State.Puppet || m_Immunity > 0f)
+                return;
+            float impulse = collision.relativeVelocity.magnitude * (collision.rigidbody != null ? collision.rigidbody.mass : 1f);
+            if (impulse > collisionThreshold && impulse > collisionResistance.floatValue)
+                SetState(State.Unpinned);
         }
 
         internal override void OnPuppetResurrected()

@@ -257,6 +257,12 @@ namespace RootMotion.Dynamics
                 if (muscle.target == null && targetRoot != null)
                     muscle.target = FindByName(targetRoot, string.IsNullOrEmpty(muscle.name) && muscle.joint != null ? muscle.joint.name : muscle.name);
                 muscle.Initiate(Muscles());
+                if (muscle.transform != null && muscle.transform.GetComponent<MuscleCollisionBroadcaster>() == null)
+                {
+                    MuscleCollisionBroadcaster broadcaster = muscle.transform.gameObject.AddComponent<MuscleCollisionBroadcaster>();
+                    broadcaster.puppetMaster = this;
+                    broadcaster.muscle = muscle;
+                }
             }
 
             List<Muscle> order = new List<Muscle>(Muscles());
@@ -408,6 +414,22 @@ namespace RootMotion.Dynamics
             foreach (Collider c in colliders)
                 if (c != null)
                     c.enabled = true;
+        }
+    }
+
+    /// <summary>Added to each muscle on initiation: tells the running behaviours what the muscle hit.</summary>
+    public class MuscleCollisionBroadcaster : MonoBehaviour
+    {
+        [NonSerialized] internal PuppetMaster puppetMaster;
+        [NonSerialized] internal Muscle muscle;
+
+        void OnCollisionEnter(Collision collision)
+        {
+            if (puppetMaster == null || collision.collider == null || collision.collider.GetComponentInParent<PuppetMaster>() == puppetMaster)
+                return;
+            foreach (BehaviourBase behaviour in puppetMaster.behaviours)
+                if (behaviour != null && behaviour.enabled)
+                    behaviour.OnMuscleHit(muscle, collision);
         }
     }
 }

@@ -132,7 +132,7 @@ public class StabbingScript : NetworkBehaviour
             {
                 if(grannyInstance == null)
                 {
-                    grannyInstance = GameManager.FindPlayerByID("Granny").GetComponent<ItemManagerScript>();
+                    grannyInstance = GameManager.FindClosestPlayerByTag(transform.position, "Granny").GetComponent<ItemManagerScript>();
                 }
                 else
                 {
