@@ -39,20 +39,17 @@ public static class LevelScenes
             {
                 Ui.Label(canvas, text, "", false);
             }
-            // Level3Script listens to the granny's task manager from its start
-            GameObject tasks = Ui.Node(null, "GrannyTaskManager");
-            tasks.AddComponent<NetworkIdentity>();
-            Ui.Node(tasks.transform, "GrannyTaskObjects");
-            tasks.AddComponent<GrannyTaskManager>().skipDementia = true;
         }
         root.AddComponent<NetworkIdentity>();
+        LevelManager manager = null;
         switch (level)
         {
-            case 1: root.AddComponent<Level1Script>(); break;
-            case 2: root.AddComponent<Level2Script>(); break;
-            case 3: root.AddComponent<Level3Script>(); break;
-            case 4: root.AddComponent<Level4Script>(); break;
-            case 5: root.AddComponent<Level5Script>(); break;
+            case 1: manager = root.AddComponent<Level1Script>(); break;
+            case 2: manager = root.AddComponent<Level2Script>(); break;
+            case 3: manager = root.AddComponent<Level3Script>(); break;
+            case 4: manager = root.AddComponent<Level4Script>(); break;
+            case 5: manager = root.AddComponent<Level5Script>(); break;
         }
+        LevelTasks.Build(level, manager);
     }
 }

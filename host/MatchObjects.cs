@@ -14,6 +14,7 @@ public static class MatchObjects
         Transform canvas = Ui.Node(networkController, "LevelCanvas").transform;
         Transform levelUI = Ui.Node(canvas, "LevelUI").transform;
         Ui.Label(Ui.Node(levelUI, "TaskInfo", false).transform, "MissionText", "");
+        Ui.Label(Ui.Node(levelUI, "TaskProgress").transform, "Text", ""); // the task's "n/m" (PickUpItemsTask.UpdateTaskUI)
         Ui.Label(Ui.Node(levelUI, "TimerHolder", false).transform, "Timer", "");
         Ui.Label(Ui.Node(levelUI, "EndScreen", false).transform, "EndText", "");
         Ui.Picture(levelUI, "FadeInScreen", false);
@@ -133,6 +134,7 @@ public static class MatchObjects
         ims.maxEnergy = 100;
         ims.energyRegen = 5;
         ims.interactableLayerMask = ~(1 << PlayerLayer);
+        ims.listOfInteractableTags.AddRange(new[] { "Interactable", "Door", "TaskObject", "BuffItem", "Key", "HauntedDoll" });
         ims.interactText = interactText;
         ims.powerBarHolder = powerBarHolder;
         ims.greenPowerBar = greenPowerBar;

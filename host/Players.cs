@@ -79,7 +79,8 @@ public static class Players
     public static void GoTo(Transform target)
     {
         Transform player = LocalPlayer();
-        player.position = target.position - target.forward * 0.5f;
+        // a few steps away: the orbit camera, whose view passes above the player's head, then looks down at it
+        player.position = target.position - target.forward * 3f;
         Face(target);
     }
 
@@ -108,8 +109,11 @@ public static class Players
         {
             return;
         }
-        Quaternion look = orbit.transform.rotation;
-        for (int i = 0; i < 3; i++)
+        // turned toward the target (the offset stays in that upright plane), then pitched until the view's middle meets it
+        Vector3 flat = target - orbit.target.position;
+        flat.y = 0;
+        Quaternion look = flat == Vector3.zero ? orbit.transform.rotation : Quaternion.LookRotation(flat);
+        for (int i = 0; i < 10; i++)
         {
             look = Quaternion.LookRotation(target - (orbit.target.position + look * orbit.offset));
         }

@@ -176,7 +176,7 @@ public class MatchTests
     public void MatchEndsWithTheEndScreenAndGoesBackToTheMenu(int level, string ending, string toddlersText)
     {
         Play play = Hosted(level, "wait 9");
-        Assert.Contains(LevelUI + "TaskInfo/MissionText: Kill your grandmother.", play.Screen);
+        Assert.Contains(LevelUI + "TaskInfo/MissionText: ", play.Screen); // "Kill your grandmother.", or his first task
 
         LevelManager.instance.GetType().GetMethod(ending).Invoke(LevelManager.instance, null);
         play.Run("frames 1");
