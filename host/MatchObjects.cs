@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using RootMotion;
 using RootMotion.Demos;
 using RootMotion.Dynamics;
@@ -167,7 +168,12 @@ public static class MatchObjects
         root.AddComponent<SpectateScript>().enabled = false;
 
         // what only the local player runs, and what the chat and the escape menu switch off and on
-        root.AddComponent<Player_Network>().componentsToDisable = new Behaviour[] { ims, userControl, character, cam, cameraController };
+        List<Behaviour> localOnly = new List<Behaviour> { ims, userControl, character, cam, cameraController };
+        if (role == "Toddler")
+        {
+            localOnly.Add(root.GetComponent<ClimbingScript>());
+        }
+        root.AddComponent<Player_Network>().componentsToDisable = localOnly.ToArray();
         return root;
     }
 
@@ -222,6 +228,9 @@ public static class MatchObjects
         punch.interactText = Ui.Label(canvas, "PunchText", "Press \"E\" to Punch", false);
         punch.toddlerPunchingAudioClip = AudioClip.Create("Punch", 0.3f);
         punch.punchingRange = 3;
+
+        // the jump key held charges a jump farther ahead
+        root.AddComponent<ClimbingScript>().maxJumpRange = 5;
     }
 
     // The animated skeleton and the ragdoll share these bones; the toddler's arm, shoulder and neck carry the stumps
@@ -259,6 +268,7 @@ public static class MatchObjects
     static Animator Animate(GameObject root, string role)
     {
         Animator animator = root.AddComponent<Animator>();
+        animator.applyRootMotion = true;
         animator.defaultState = "Grounded Directional";
         animator.AddClip(AnimationClip.Create("Grounded Directional", 1));
         foreach (string fall in new[] { "Falling", "Tased", "Maced", "OnFire" })

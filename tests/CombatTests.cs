@@ -104,4 +104,18 @@ public class CombatTests
         play.Run("wait 3");
         Assert.Equal(BehaviourPuppet.State.Puppet, granny.Puppet.state);
     }
+
+    [Fact]
+    public void HeldJumpKeyChargesAFartherJumpAndWalkingWorksAfterIt()
+    {
+        Play play = MatchTests.Hosted(1, "wait 9");
+        Transform toddler = Local.transform;
+        Vector3 start = toddler.position;
+        play.Run("down Space", "wait 0.4", "up Space", "wait 1");
+        Assert.True(Vector3.Distance(start, toddler.position) > 0.4f, "jumped " + Vector3.Distance(start, toddler.position));
+
+        start = toddler.position;
+        play.Run("down W", "wait 0.5", "up W");
+        Assert.True(Vector3.Distance(start, toddler.position) > 1);
+    }
 }

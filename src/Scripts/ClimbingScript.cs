@@ -40,6 +40,7 @@ public class ClimbingScript : MonoBehaviour
     void Update()
     {
         CheckToJump();
+        CheckIfLanded();
     }
 
     void CheckToJumpOnWalls()
@@ -50,7 +51,7 @@ public class ClimbingScript : MonoBehaviour
     void CheckToJump()
     {
 
-        if (Input.GetKeyDown(KeyBindings.JumpKey))
+        if (Input.GetKey(KeyBindings.JumpKey))
         {
             currentJumpDistance += Time.deltaTime * 5;
             animator.SetBool("CrouchJumping", true);
@@ -62,8 +63,20 @@ public class ClimbingScript : MonoBehaviour
         }
     }
 
+    void CheckIfLanded()
+    {
+        if (isClimbing && rb.velocity.y <= 0 && Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.2f))
+        {
+            isClimbing = false;
+            thirdPersonController.enabled = true;
+            userController.enabled = true;
+            animator.applyRootMotion = true;
+        }
+    }
+
     void Jump()
     {
+        isClimbing = true;
         thirdPersonController.enabled = false;
         userController.enabled = false;
         if (currentJumpDistance >= maxJumpRange)
