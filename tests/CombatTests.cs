@@ -118,4 +118,29 @@ public class CombatTests
         play.Run("down W", "wait 0.5", "up W");
         Assert.True(Vector3.Distance(start, toddler.position) > 1);
     }
+
+    // what hits her (a thrown item, fire, a bolt) deals its damage through her PlayerTaskController
+    [Fact]
+    public void DamageShowsOnTheHpBarAndAtZeroTheGrannyDiesAndTheToddlersWin()
+    {
+        Play play = MatchTests.Start(1, "Granny", "toddler", "wait 9");
+        ItemManagerScript granny = Local;
+        string bar = "NetworkController/LevelCanvas/" + granny.name + "/";
+        granny.PTC.DealDamageToGranny(granny.name, 30, "", Other("Toddler").name);
+        play.Run("frames 1");
+        Assert.Contains(bar + "Bar/HealthText: 70", play.Screen);
+        Assert.Contains(bar + "HealthDropDownText: -30HP", play.Screen);
+        Transform dropText = GameObject.Find(bar + "HealthDropDownText").transform;
+        Vector3 top = dropText.position;
+        play.Run("wait 1");
+        Assert.True(dropText.position.y < top.y - 1);
+
+        granny.PTC.DealDamageToGranny(granny.name, 80, "", Other("Toddler").name);
+        play.Run("frames 1");
+        Assert.Contains(bar + "Bar/HealthText: 0", play.Screen);
+        Assert.True(dropText.position.y > top.y - 0.1f);
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, granny.PM.state);
+        Assert.Contains(granny.name + "/SpectateCanvas/NextPlayerText", play.Screen);
+        Assert.Contains("EndScreen/EndText: Your grandson killed you!", play.Screen);
+    }
 }
