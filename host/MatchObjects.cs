@@ -59,6 +59,20 @@ public static class MatchObjects
         toDefault.onValueChanged.AddListener(on => { if (on) menu.SetMouseSensitivityToDefault(sensitivity); });
     }
 
+    // A toddler's limb the granny tears off: the arm and the shoulder she carries are items (named by the mesh they show).
+    static GameObject Limb(string name, string mesh)
+    {
+        GameObject limb = Engine.CreatePrefab(name);
+        limb.AddComponent<Rigidbody>();
+        limb.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.3f, 0.1f);
+        limb.AddComponent<NetworkIdentity>();
+        if (mesh != null)
+        {
+            Ui.Add<SkinnedMeshRenderer>(limb.transform, mesh);
+        }
+        return limb;
+    }
+
     // The layers of the project's collision matrix: the players' capsules pass through every ragdoll (IMS puts hands and
     // forearms on 10; the heads have their own, which the toddler's punch aims at).
     public const int PlayerLayer = 8, HandLayer = 10, RagdollLayer = 11, HeadLayer = 12;
@@ -202,6 +216,38 @@ public static class MatchObjects
         kick.battingPower = 30;
         kick.batSwingAudioClip = AudioClip.Create("BatSwing", 0.5f);
 
+        // Level 3's insanity: she grabs a toddler and tears off an arm, a shoulder, then the head
+        GrabToddlerScript grab = root.AddComponent<GrabToddlerScript>();
+        grab.toddlersArmPrefab = Limb("ToddlersArm", "LeftArm");
+        grab.toddlersShoulderPrefab = Limb("ToddlersShoulder", "Shoulder");
+        grab.toddlersHeadPrefab = Limb("ToddlersHead", null);
+        MainMenuScene.Set(grab, "grannysHandTr", hand);
+        MainMenuScene.Set(grab, "grannysHead", skeleton.Find("hips/chest/head"));
+        grab.neckCrackingAudioClips = new[] { AudioClip.Create("NeckCrack", 0.5f) };
+        grab.boneSnappingClip = AudioClip.Create("BoneSnap", 0.5f);
+        grab.chompingAudio = new[] { AudioClip.Create("Chomp", 0.5f) };
+        grab.creepyBackgroundMusic = AudioClip.Create("CreepyMusic", 60f);
+        grab.ambientDarknessColor = Color.black;
+        grab.insanityEyeMat = new Material { name = "InsanityEyes" };
+        MainMenuScene.Set(grab, "grabHeight", 1f);
+        MainMenuScene.Set(grab, "maxGrabDistance", 3f);
+        MainMenuScene.Set(grab, "grabAngle", 1f);
+        MainMenuScene.Set(grab, "secondsUntilInsane", 5f);
+
+        // Level 5's roids: she grabs a toddler with both hands and tears him in half
+        SteroidGrabScript roids = root.AddComponent<SteroidGrabScript>();
+        roids.steroidAnimController = new RuntimeAnimatorController { name = "SteroidGranny" };
+        roids.steroidAnimController.AddClip(AnimationClip.Create("GrabToddler", 2, new AnimationEvent(0.3f, "GrabToddler"),
+            new AnimationEvent(1.5f, "RipInHalf")), "GrabToddler");
+        roids.toddlersHeadPrefab = grab.toddlersHeadPrefab;
+        MainMenuScene.Set(roids, "grannysLeftHandTr", skeleton.Find("hips/chest/upper_arm_L/forearm_L/hand_L"));
+        MainMenuScene.Set(roids, "grannysRightHandTr", hand);
+        MainMenuScene.Set(roids, "grannysHead", skeleton.Find("hips/chest/head"));
+        roids.boneSnappingClip = grab.boneSnappingClip;
+        MainMenuScene.Set(roids, "grabHeight", 1f);
+        MainMenuScene.Set(roids, "maxGrabDistance", 3f);
+        MainMenuScene.Set(roids, "grabAngle", 1f);
+
         // what a burning floor does to her (FallAnimationController switches it off and on after a fall)
         GameObject fire = Ui.Node(root.transform, "FireDetector");
         fire.layer = 2; // Ignore Raycast
@@ -280,6 +326,8 @@ public static class MatchObjects
             animator.AddClip(AnimationClip.Create("KickingAnimation", 1, new AnimationEvent(0.5f, "AddKickingForceToToddler")), "KickToddler");
             animator.AddClip(AnimationClip.Create("GrabWithBat", 1.5f, new AnimationEvent(0.3f, "GrabToddlerWithBat"),
                 new AnimationEvent(1.2f, "AddBatSwingForceToToddler")));
+            animator.AddClip(AnimationClip.Create("GrabToddler", 2, new AnimationEvent(0.3f, "GrabToddler"), new AnimationEvent(0.8f, "NeckCrack"),
+                new AnimationEvent(1.1f, "PlayChompingAudio"), new AnimationEvent(1.5f, "ReleaseToddler")));
         }
         else
         {

@@ -6,7 +6,7 @@ using RootMotion.Dynamics;
 namespace RootMotion.Demos
 {
     /// <summary>
-    /// ForceGrab(t) holds t where it is relative to this hand: each LateUpdate the grabbed point is brought back to the hand,
+    /// ForceGrab(t) holds t in this hand: each LateUpdate the grabbed point is brought to the hand,
     /// dragging the whole ragdoll when t belongs to a puppet's ragdoll (the PuppetMaster's object moves by the same amount,
     /// and its muscles are not pinned to the character while held).
     /// </summary>
@@ -28,7 +28,7 @@ namespace RootMotion.Demos
                 return;
             m_Grabbed = t;
             m_GrabbedObject = t.gameObject;
-            m_LocalPoint = transform.InverseTransformPoint(t.position);
+            m_LocalPoint = Vector3.zero;
             PuppetMaster puppet = t.GetComponentInParent<PuppetMaster>();
             if (puppet != null && !IsAncestor(puppet.transform, transform)
                 && (puppet.targetRoot == null || !IsAncestor(puppet.transform, puppet.targetRoot)))

@@ -289,7 +289,7 @@ public class SteroidGrabScript : NetworkBehaviour
         Rigidbody[] rigidbodies = grannysRightHandTr.GetComponentsInChildren<Rigidbody>();
         foreach (var rb in rigidbodies)
         {
-            if (rigidbodies.Length >= 1)
+            if (rigidbodies.Length > 1)
             {
                 if (rb.transform.GetComponent<IHoldable>() != null)
                 {
