@@ -32,14 +32,6 @@ public static class LevelScenes
         // the level's manager: a scene object of the network session, with the ragdoll reset points
         GameObject root = new GameObject("Level" + level);
         Ui.Node(Ui.Node(root.transform, "ResetPositions").transform, "ResetPosition");
-        if (level == 3)
-        {
-            Transform canvas = Ui.Node(root.transform, "Canvas").transform;
-            foreach (string text in new[] { "PressCToCrouchText", "BleedOutTimer", "BleedOutText", "PoliceEta", "Timer" })
-            {
-                Ui.Label(canvas, text, "", false);
-            }
-        }
         root.AddComponent<NetworkIdentity>();
         LevelManager manager = null;
         switch (level)

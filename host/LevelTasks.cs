@@ -27,7 +27,47 @@ public static class LevelTasks
                 Task(toddler, "TaskToys", "Find your toys.", Item("Toy", "Toddler"), 2, new Vector3(4, 0, 6), new Vector3(6, 0, 6));
                 Task(toddler, "TaskFuseBox", "Pull the lever to open the gate.", Lever(), 1, new Vector3(0, 0, 8));
                 break;
+            case 3:
+                Level3((Level3Script)manager, granny);
+                break;
         }
+    }
+
+    // The toddlers call the police, who come after a minute; they open the gate for them, and the police go after the
+    // granny. Her tasks drive her insane (the granny's level function), then she hunts him: each limb she tears off is
+    // a task done (GrabToddlerScript). He bleeds out unless he finds bandages in time.
+    static void Level3(Level3Script level, Transform granny)
+    {
+        Transform canvas = Ui.Node(level.transform, "Canvas").transform;
+        Ui.Label(canvas, "PressCToCrouchText", "", false);
+        level.bleedOutTimerText = Ui.Label(canvas, "BleedOutTimer", "", false);
+        Ui.Label(canvas, "BleedOutText", "You are bleeding out!", false);
+        Ui.Label(canvas, "PoliceEta", "The police arrive in", false);
+        level.policeTimerText = Ui.Label(canvas, "Timer", "", false);
+        level.policeTimer = 60;
+        MainMenuScene.Set(level, "bleedOutTimer", 60f);
+        level.policePrefab = Police();
+        Points(level.transform, "PoliceSpawnPoints", new Vector3(-20, 0, 20), new Vector3(-18, 0, 20));
+
+        Wire(Task(granny, "TaskTea", "Make your tea.", Item("Tea", "Granny"), 1, new Vector3(4, 0, 6)), level, "Granny");
+        Wire(Task(granny, "TaskMedicine", "Take your medicine.", Item("Medicine", "Granny"), 1, new Vector3(-4, 0, 6)), level, "Granny");
+        foreach (string limb in new[] { "Arm", "Shoulder", "Head" })
+        {
+            Task(granny, "Task" + limb, "Tear your grandson apart.", null, 0);
+        }
+
+        Transform toddler = Manager<ToddlerTaskManager>("ToddlerTaskManager", "ToddlerTaskObjects", false);
+        Wire(Task(toddler, "TaskCallPolice", "Call the police.", Item("Phone", "Toddler"), 1, new Vector3(4, 0, -6)), level, "Toddler");
+        Task(toddler, "TaskBackDoor", "Unlock the back door.", Door(), 1, new Vector3(-6, 0, -6));
+        Wire(Task(toddler, "TaskOpenGate", "Open the gate for the police.", Gate(), 1, new Vector3(-19, 0, 12)), level, "Toddler");
+        Task(toddler, "TaskSurvive", "Stay away from granny until the police get her.", null, 0);
+        Task(toddler, "TaskBandages", "Find bandages before you bleed out.", Item("Bandage", "Toddler"), 2, new Vector3(6, 0, -6), new Vector3(8, 0, -6));
+    }
+
+    // What the scene wires in a task's inspector: its completion calls the level function for that side.
+    static void Wire(PickUpItemsTask task, LevelManager level, string side)
+    {
+        task.OnTaskCompletedEvent.AddPersistentListener(level, "FindServerToCallLevelSpecificFunction", side);
     }
 
     // A task manager, built inactive so that its Awake reads the fields set here (GrannyTaskManager.skipDementia).
@@ -117,6 +157,33 @@ public static class LevelTasks
         return item;
     }
 
+    // A door that the task unlocks (UnlockDoorTask: its animator's "Open", its own AudioSource).
+    static GameObject Door()
+    {
+        UnlockDoorTask door = Item<UnlockDoorTask>("BackDoor", "Toddler");
+        door.gameObject.AddComponent<AudioSource>();
+        door.gameObject.AddComponent<Animator>().AddClip(AnimationClip.Create("Open", 1));
+        door.openingClip = AudioClip.Create("DoorOpening", 1);
+        door.closingClip = AudioClip.Create("DoorClosing", 1);
+        return door.gameObject;
+    }
+
+    // Level 3's gate: locked while the police are on their way (GateTask), its blocker hidden once they are here.
+    static GameObject Gate()
+    {
+        GateTask gate = Item<GateTask>("PoliceGate", "Toddler");
+        gate.gameObject.AddComponent<MeshCollider>().size = new Vector3(4, 3, 0.2f);
+        gate.gameObject.AddComponent<AudioSource>();
+        gate.gameObject.AddComponent<Animator>().AddClip(AnimationClip.Create("Open", 1));
+        gate.boxCollider = Ui.Node(gate.transform, "Blocker").AddComponent<BoxCollider>();
+        gate.boxCollider.size = new Vector3(4, 3, 1);
+        gate.currentPickUpDuration = 2;
+        gate.maxPickUpDuration = 2;
+        gate.openingClip = AudioClip.Create("GateOpening", 2);
+        gate.lockedAudioClip = AudioClip.Create("GateLocked", 0.5f);
+        return gate.gameObject;
+    }
+
     // The lever and the gate it opens (LeverTask puts the gate where its task index says).
     static GameObject Lever()
     {
@@ -124,5 +191,58 @@ public static class LevelTasks
         lever.gate = Ui.Node(lever.transform, "Gate");
         lever.gate.AddComponent<BoxCollider>().size = new Vector3(4, 3, 0.2f);
         return lever.gameObject;
+    }
+
+    // A policeman (PoliceAI): he walks to the granny on A* (MyThirdPersonCharacter with AIPath), kicks doors in his way
+    // ("Kick" runs OnKick) and shoots her from close by ("Shoot" runs OnShoot).
+    static GameObject Police()
+    {
+        GameObject cop = AiCharacter("Police", AnimationClip.Create("Kick", 1, new AnimationEvent(0.5f, "OnKick")),
+            AnimationClip.Create("Shoot", 0.3f, new AnimationEvent(0.1f, "OnShoot")));
+        PoliceAI police = cop.AddComponent<PoliceAI>();
+        police.policeLayerMask = 1 | 1 << MatchObjects.RagdollLayer | 1 << MatchObjects.HandLayer;
+        police.rayOrigin = cop.transform.Find("RayOrigin");
+        police.hipMuscleTarget = cop.transform.Find("hips");
+        police.hipMuscle = cop.transform.Find("PuppetMaster/hips");
+        police.gunShotAudioClip = AudioClip.Create("GunShot", 0.5f);
+        cop.GetComponent<AIPath>().endReachedDistance = 5; // he stops to shoot from there
+        MainMenuScene.Set(police, "bulletDamage", 10f);
+        MainMenuScene.Set(police, "maxShootingCD", 1f);
+        return cop;
+    }
+
+    // An AI character's body: it walks by MyThirdPersonCharacter, driven by the AI and A* (AIPath, off until the AI starts
+    // it); its ragdoll is one hips muscle (NetworkPuppetLayers.puppet); its rays leave from RayOrigin, at head height.
+    static GameObject AiCharacter(string name, params AnimationClip[] clips)
+    {
+        GameObject body = Engine.CreatePrefab(name);
+        body.AddComponent<NetworkIdentity>();
+        body.AddComponent<Rigidbody>().isKinematic = true;
+        CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
+        capsule.height = 1.8f;
+        capsule.center = new Vector3(0, 0.9f, 0);
+        Animator animator = body.AddComponent<Animator>();
+        foreach (AnimationClip clip in clips)
+        {
+            animator.AddClip(clip, clip.name == "Kick" ? "IsKicking" : clip.name);
+        }
+        body.AddComponent<AudioSource>();
+        body.AddComponent<MyThirdPersonCharacter>();
+        body.AddComponent<MyThirdPersonUserControl>().aiControlled = true;
+        AIPath path = body.AddComponent<AIPath>();
+        path.enabled = false;
+        path.maxSpeed = 3;
+        body.AddComponent<Seeker>();
+        Ui.Node(body.transform, "hips").transform.localPosition = new Vector3(0, 0.9f, 0);
+        Ui.Node(body.transform, "RayOrigin").transform.localPosition = new Vector3(0, 1.5f, 0.2f);
+
+        Transform puppet = Ui.Node(body.transform, "PuppetMaster").transform;
+        BehaviourPuppet balance = Ui.Node(Ui.Node(puppet, "Behaviours").transform, "Puppet").AddComponent<BehaviourPuppet>();
+        GameObject hips = Ui.Node(puppet, "hips");
+        hips.AddComponent<Rigidbody>().isKinematic = true;
+        hips.AddComponent<ConfigurableJoint>();
+        puppet.gameObject.AddComponent<PuppetMaster>().targetRoot = body.transform;
+        body.AddComponent<NetworkPuppetLayers>().puppet = balance;
+        return body;
     }
 }

@@ -59,4 +59,57 @@ public class TaskTests
         play.Run("wait 1.1", "up E", "frames 2");
         Assert.Contains(EndText + "Granny wins! That kid sucks ass!", play.Screen);
     }
+
+    // Level 3, the host's grandson: he calls the police and unlocks the back door; the police are a minute away.
+    static Play PoliceOnTheirWay()
+    {
+        Play play = MatchTests.Start(3, "Grandson", "granny", "wait 9");
+        play.Run(Collect(Toddlers + "TaskCallPolice/SpawnLocations/Point0")).Run("wait 1");
+        Assert.Contains("Level3/Canvas/PoliceEta: The police arrive in", play.Screen);
+        return play;
+    }
+
+    [Fact]
+    public void DoorUnlocksAndTheGateOpensOnlyOnceThePoliceAreHere()
+    {
+        Play play = PoliceOnTheirWay();
+        UnlockDoorTask door = Object.FindObjectOfType<UnlockDoorTask>();
+        play.Run(Collect(Toddlers + "TaskBackDoor/SpawnLocations/Point0")).Run("wait 1");
+        Assert.True(door.GetComponent<Animator>().GetBool("Open"));
+        Assert.Contains(Mission + "Open the gate for the police.", play.Screen);
+
+        GateTask gate = Object.FindObjectOfType<GateTask>();
+        play.Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
+        Assert.False(gate.GetComponent<Animator>().GetBool("Open"));
+        Assert.Contains("Level3/Canvas/Timer: 5", play.Screen);
+
+        play.Run("wait 55");
+        Assert.Contains("Level3/Canvas/Timer: 0", play.Screen);
+        Assert.Equal(2, Object.FindObjectsOfType<PoliceAI>().Length);
+        play.Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
+        Assert.True(gate.GetComponent<Animator>().GetBool("Open"));
+        Assert.Contains(Mission + "Stay away from granny until the police get her.", play.Screen);
+    }
+
+    [Fact]
+    public void PoliceComeThroughTheGateAndShootTheGrannyDead()
+    {
+        const string Hint = "Level3/Canvas/PressCToCrouchText: Press C to crouch into small places";
+        Play play = MatchTests.Start(3, "Grandson", "granny", "wait 9");
+        Assert.Contains(Hint, play.Screen);
+        play.Run("key C");
+        Assert.DoesNotContain(Hint, play.Screen);
+
+        play.Run(Collect(Toddlers + "TaskCallPolice/SpawnLocations/Point0")).Run(Collect(Toddlers + "TaskBackDoor/SpawnLocations/Point0"))
+            .Run("wait 60").Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
+        // the police walk up to her, stop, aim and shoot, until she is dead
+        PoliceAI cop = Object.FindObjectOfType<PoliceAI>();
+        Transform granny = GameManager.FindClosestPlayerByTag(Vector3.zero, "Granny").transform;
+        play.Run("wait 3");
+        Assert.True(cop.IsAming);
+        Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 5, 10);
+        Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
+        play.Run("wait 4.5");
+        Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
+    }
 }
