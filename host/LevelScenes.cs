@@ -43,5 +43,6 @@ public static class LevelScenes
             case 5: manager = root.AddComponent<Level5Script>(); break;
         }
         LevelTasks.Build(level, manager);
+        LevelItems.Build(level, root);
     }
 }

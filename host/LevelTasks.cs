@@ -112,7 +112,7 @@ public static class LevelTasks
     }
 
     // Spawn points "Point0", "Point1".. each with its marker (child 0, hidden when the tasks spawn).
-    static void Points(Transform parent, string name, params Vector3[] positions)
+    public static void Points(Transform parent, string name, params Vector3[] positions)
     {
         Transform holder = Ui.Node(parent, name).transform;
         for (int i = 0; i < positions.Length; i++)

@@ -148,13 +148,15 @@ public static class MatchObjects
         ims.animator = animator;
         ims.maxEnergy = 100;
         ims.energyRegen = 5;
-        ims.interactableLayerMask = ~(1 << PlayerLayer);
+        ims.interactableLayerMask = ~(1 << PlayerLayer | 1 << LevelItems.HeldItemLayer);
         ims.listOfInteractableTags.AddRange(new[] { "Interactable", "Door", "TaskObject", "BuffItem", "Key", "HauntedDoll" });
         ims.interactText = interactText;
         ims.powerBarHolder = powerBarHolder;
         ims.greenPowerBar = greenPowerBar;
         ims.energyBar = energyBar;
         ims.throwingHand = pm.transform.Find("hips/chest/upper_arm_R/forearm_R/hand");
+        ims.maxThrowPower = 300; // a full throw flies 10 m/s (IMS.ThrowItem: power / 30)
+        ims.throwPowerMultiplier = 300;
 
         // the falls of tasers, mace and fire; the puppet's fall hands back to this at its end
         FallAnimationController falls = root.AddComponent<FallAnimationController>();

@@ -9,11 +9,11 @@ public static class Skins
         Ui.Add<SkinnedMeshRenderer>(character, "Head");
         Ui.Add<SkinnedMeshRenderer>(character, "Eyes");
         string[] meshes = tag == "Granny"
-            ? new[] { "female_elegantsuit01Mesh", "granny01Mesh", "Neck", "shoes01Mesh" }
+            ? new[] { "female_elegantsuit01Mesh", "granny01Mesh", "Neck", "shoes01Mesh", "BootLeft", "BootRight" }
             : new[] { "Shirt", "Pants", "LeftArm", "LeftHand", "RightHand", "shoes02Mesh", "Shoulder", "LeftAnkle", "RightAnkle", "NinjaSkin" };
         foreach (string mesh in meshes)
         {
-            Ui.Add<SkinnedMeshRenderer>(character, mesh, mesh != "NinjaSkin");
+            Ui.Add<SkinnedMeshRenderer>(character, mesh, mesh != "NinjaSkin" && !mesh.StartsWith("Boot")); // SteelToes shows the boots
         }
         return Ui.Node(character, tag == "Granny" ? "Unity_compliant_skeleton" : "Unity_compliant_skeleton_001").transform;
     }

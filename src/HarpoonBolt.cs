@@ -41,7 +41,7 @@ public partial class HarpoonBolt : MonoBehaviour
         if (other.tag == "Toddler" || other.tag == "Granny")
         {
             grabbed = true;
-            ItemManagerScript IMS = GameManager.FindPlayerByID(other.tag).GetComponent<ItemManagerScript>();
+            ItemManagerScript IMS = GameManager.FindClosestPlayerByTag(other.transform.position, other.tag).GetComponent<ItemManagerScript>();
             IMS.Puppet.SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
             IMS.Puppet.canGetUp = false;
             joint.connectedBody = other.GetComponent<Rigidbody>();
@@ -53,7 +53,7 @@ public partial class HarpoonBolt : MonoBehaviour
     }
     void DisableJoint()
     {
-        ItemManagerScript IMS = GameManager.FindPlayerByID(joint.connectedBody.tag).GetComponent<ItemManagerScript>();
+        ItemManagerScript IMS = GameManager.FindClosestPlayerByTag(joint.connectedBody.position, joint.connectedBody.tag).GetComponent<ItemManagerScript>();
         IMS.Puppet.canGetUp = true;
         joint.connectedBody = null;
     }
@@ -86,6 +86,7 @@ public partial class HarpoonBolt : MonoBehaviour
             }
 
             transform.position = Vector3.Lerp(transform.position, hitPoint, Time.deltaTime*speed);
+            dist = Vector3.Distance(transform.position, hitPoint);
             yield return null;
         }
         yield return null;

@@ -105,7 +105,7 @@ public class HarpoonGun : ShootableObject
             {
                 Vector3 target = hits[i].point - Tr.position;
                 harpoonBolt.transform.LookAt(hits[i].point);
-                harpoonBolt.GetComponent<HarpoonBolt>().playerToHit = pHit;
+                harpoonBolt.GetComponent<HarpoonBolt>().playerToHit = GameManager.FindClosestPlayerByTag(hits[i].point, pHit).name;
                 break;
             }
         }
@@ -125,14 +125,14 @@ public class HarpoonGun : ShootableObject
     {
         if (Tr.parent.tag == "Granny")
         {
-            ItemManagerScript grannyIMS = GameManager.FindPlayerByID("Granny").GetComponent<ItemManagerScript>();
-            grannyIMS.DropEquippedItem(this.name, "Granny", "");
+            ItemManagerScript grannyIMS = GameManager.FindPlayerByID(PlayerHoldingThisObject).GetComponent<ItemManagerScript>();
+            grannyIMS.DropEquippedItem(this.name, grannyIMS.name, "");
             grannyIMS.animator.SetBool("IsShooting", false);
         }
         else if (Tr.parent.tag == "Toddler")
         {
-            ItemManagerScript toddlerIMS = GameManager.FindPlayerByID("Toddler").GetComponent<ItemManagerScript>();
-            toddlerIMS.DropEquippedItem(this.name, "Toddler", "");
+            ItemManagerScript toddlerIMS = GameManager.FindPlayerByID(PlayerHoldingThisObject).GetComponent<ItemManagerScript>();
+            toddlerIMS.DropEquippedItem(this.name, toddlerIMS.name, "");
         }
     }
     protected override void InvokeDestroy()

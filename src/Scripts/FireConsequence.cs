@@ -140,7 +140,7 @@ public class FireConsequence : NetworkBehaviour
 
             currentSpreadAmount++;
 
-            if (currentSpreadAmount >= maxSpreadAmount)
+            if (currentSpreadAmount < maxSpreadAmount)
             {
                 CancelInvoke("SpreadFire"); //Make sure to cancel all other invokes so it doesn't get out of hand quicker
                 Invoke("SpreadFire", FireSpreadTimer);

@@ -58,7 +58,8 @@ public class FireManager : MonoBehaviour
                 SPLevelManager.instance.LevelSpecificFunction("FireStarted");
             else
             {
-                FireEvent("FireStarted");
+                if (FireEvent != null)
+                    FireEvent("FireStarted");
                 LevelManager.instance.LevelSpecificFunction("FireStarted");
             }
             hasFireStarted = true;
@@ -119,11 +120,13 @@ public class FireManager : MonoBehaviour
 
         if (hasFireStarted && currentAmountOfFires <= 0)
         {
+            hasFireStarted = false;
             if (isSinglePlayer)
                 SPLevelManager.instance.LevelSpecificFunction("FireWasExtinguished");
             else
             {
-                FireEvent("FireExtinguished");
+                if (FireEvent != null)
+                    FireEvent("FireExtinguished");
                 LevelManager.instance.FindServerToCallLevelSpecificFunction("FireWasExtinguished");
             }
         }

@@ -132,7 +132,6 @@ public class ShootableObject : HoldableObject
         else
         {
             EnableParticle();
-            effectCD = 0;
             if (effectCD > 0)
             {
                 return;
@@ -250,6 +249,7 @@ public class ShootableObject : HoldableObject
     public void MaceToddler(string toddlersID)
     {
         ItemManagerScript settingPlayer = GameManager.FindPlayerByID(IMS.name);
+        effectCD = effectDuration;
 
         settingPlayer.PlayAnimationEffect("IsMaced", effectDuration, toddlersID);
     }

@@ -112,7 +112,7 @@ public class Crossbow : ShootableObject
         CancelInvoke("ResetReloadBool");
         Invoke("ResetReloadBool", 0.2f);
 
-        CancelInvoke("ResetReloadBool");
+        CancelInvoke("PlayReloadAudioClip");
         Invoke("PlayReloadAudioClip", 0.7f);
     }
 

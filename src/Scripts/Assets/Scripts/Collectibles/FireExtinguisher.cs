@@ -71,6 +71,10 @@ public class FireExtinguisher : ShootableObject
         {
             Shoot();
         }
+        else if (Input.GetKeyUp(KeyBindings.ThrowKey))
+        {
+            DisableParticle();
+        }
     }
 
     public override void Shoot()

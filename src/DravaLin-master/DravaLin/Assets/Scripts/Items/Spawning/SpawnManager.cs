@@ -228,6 +228,7 @@ public class SpawnManager : MonoBehaviour {
                 SpawnRocks();
             }
         }
+        SpawnWindows();
         DelayMPSpawns();  
     }
 
@@ -506,6 +507,7 @@ public class SpawnManager : MonoBehaviour {
 
 
             GameObject _window = Instantiate(windowPrefab, _sp.position, _sp.rotation, _sp);
+            GameManager.RegisterWindow(i.ToString(), _window.GetComponent<Window>());
 
             windowSpawnPoints.Remove(_sp.gameObject);
             RemoveNullObjectsFromList(windowSpawnPoints);
