@@ -46,6 +46,9 @@ public static class LevelTasks
         level.policeTimerText = Ui.Label(canvas, "Timer", "", false);
         level.policeTimer = 60;
         MainMenuScene.Set(level, "bleedOutTimer", 60f);
+        // the lights that fade as she turns insane (GrabToddlerScript)
+        Ui.Add<Light>(null, "Directional Light");
+        Ui.Add<Light>(null, "Point Light").transform.position = new Vector3(0, 3, 0);
         level.policePrefab = Police();
         Points(level.transform, "PoliceSpawnPoints", new Vector3(-20, 0, 20), new Vector3(-18, 0, 20));
 

@@ -112,4 +112,26 @@ public class TaskTests
         play.Run("wait 4.5");
         Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
     }
+
+    [Fact]
+    public void GrannysTasksDriveHerInsaneAndTheGrandsonSheGrabsBleedsOut()
+    {
+        Play play = MatchTests.Start(3, "Granny", "toddler", "wait 9").Run(Collect(Grannys + "TaskTea/SpawnLocations/Point0")).Run("wait 1");
+        ItemManagerScript granny = GameManager.FindLocalPlayer();
+        GrabToddlerScript grab = granny.GetComponent<GrabToddlerScript>();
+        Assert.True(granny.animator.GetFloat("Insanity") > 0);
+        Assert.False(grab.isEnabled);
+        play.Run(Collect(Grannys + "TaskMedicine/SpawnLocations/Point0")).Run("wait 1");
+        Assert.True(grab.isEnabled);
+        Assert.False(granny.GetComponent<GrannyKickingScript>().enabled);
+        Assert.Contains(Mission + "Tear your grandson apart.", play.Screen);
+
+        // she tears his arm off (GrabToddlerScript): he bleeds out in a minute, and she wins
+        ItemManagerScript toddler = GameManager.FindClosestPlayerByTag(Vector3.zero, "Toddler");
+        play.Run("goto /" + toddler.name, "down W", "wait 0.5", "up W", "wait 2", "key E", "wait 6");
+        Assert.Contains("Level3/Canvas/BleedOutText: You are bleeding out!", play.Screen);
+        Assert.Contains("Level3/Canvas/BleedOutTimer: 55", play.Screen);
+        play.Run("wait 56.5");
+        Assert.Contains(EndText + "Yay! You killed your grandson!", play.Screen);
+    }
 }
