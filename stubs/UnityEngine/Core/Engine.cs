@@ -484,8 +484,8 @@ namespace UnityEngine
                     if (e.repeat > 0) e.due += e.repeat;
                     else if (e.repeat == 0) e.due = s_TimeD + 1E-5;
                     else e.dead = true;
-                    // as Unity: called on a disabled behaviour, but not while its GameObject is inactive (that call is lost)
-                    if (e.target.m_GameObject.IsLive) Invoke(e.target, e.method, null, null);
+                    // as Unity: called on a disabled behaviour and on an inactive GameObject too (only destroying it cancels)
+                    if (!e.target.m_GameObject.m_Destroyed && !e.target.m_GameObject.IsPrefabAsset) Invoke(e.target, e.method, null, null);
                     if (e.repeat == 0) break;
                 }
             }
