@@ -133,6 +133,11 @@ public static class MainMenuScene
         Ui.Button(menu, "HostFriendsButton", "Host Friends Lobby", () => lobby.HostLobby(1));
         Ui.Button(menu, "FindLobbyButton", "Find Lobby", lobby.EnableJoinableLobbiesUI);
         Ui.Button(menu, "SkinsButton", "Skins", () => lobby.ViewSkinsButton(1));
+        // single-player: the toddler against the AI granny
+        Transform singlePlayer = Ui.Node(menu, "SinglePlayer").transform;
+        Ui.Button(singlePlayer, "Level1", "Single Player Level 1", () => lobby.LoadSinglePlayerLevel(SinglePlayerScenes.Level1));
+        Ui.Button(singlePlayer, "Level2", "Single Player Level 2", () => lobby.LoadSinglePlayerLevel(SinglePlayerScenes.Level2));
+        Ui.Button(singlePlayer, "Level4", "Single Player Level 4", () => lobby.LoadSinglePlayerLevel(SinglePlayerScenes.Level4));
         Ui.Button(menu, "ExitGameButton", "Exit Game", lobby.ExitGame);
 
         Transform find = Ui.Node(canvas, "FindLobbyHolder", false).transform;
@@ -233,8 +238,15 @@ public static class MainMenuScene
     // Sets a serialized (inspector) field the way the editor would.
     public static void Set(object target, string field, object value)
     {
-        System.Reflection.FieldInfo info = target.GetType().GetField(field,
-            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-        info.SetValue(target, value);
+        for (System.Type type = target.GetType(); ; type = type.BaseType) // a private field is its declaring class's
+        {
+            System.Reflection.FieldInfo info = type.GetField(field,
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
     }
 }

@@ -13,13 +13,7 @@ public static class MatchObjects
     public static void BuildLevelCanvas(Transform networkController)
     {
         Transform canvas = Ui.Node(networkController, "LevelCanvas").transform;
-        Transform levelUI = Ui.Node(canvas, "LevelUI").transform;
-        Ui.Label(Ui.Node(levelUI, "TaskInfo", false).transform, "MissionText", "");
-        Ui.Label(Ui.Node(levelUI, "TaskProgress").transform, "Text", ""); // the task's "n/m" (PickUpItemsTask.UpdateTaskUI)
-        Ui.Label(Ui.Node(levelUI, "TimerHolder", false).transform, "Timer", "");
-        Ui.Label(Ui.Node(levelUI, "EndScreen", false).transform, "EndText", "");
-        Ui.Picture(levelUI, "FadeInScreen", false);
-        BuildEscapeMenu(canvas);
+        BuildLevelUI(canvas, typeof(EscapeMenu));
         // one bar for each granny (HealthScript takes the first free "HealthBar" and renames it to its player)
         for (int i = 0; i < 2; i++)
         {
@@ -33,19 +27,35 @@ public static class MatchObjects
         }
     }
 
-    static void BuildEscapeMenu(Transform canvas)
+    // The level's texts (LevelManager and SPLevelManager look them up by path) and its escape menu.
+    public static Transform BuildLevelUI(Transform canvas, System.Type escapeMenu)
+    {
+        Transform levelUI = Ui.Node(canvas, "LevelUI").transform;
+        Ui.Label(Ui.Node(levelUI, "TaskInfo", false).transform, "MissionText", "");
+        Ui.Label(Ui.Node(levelUI, "TaskProgress").transform, "Text", ""); // the task's "n/m" (PickUpItemsTask.UpdateTaskUI)
+        Ui.Label(Ui.Node(levelUI, "TimerHolder", false).transform, "Timer", "");
+        Ui.Label(Ui.Node(levelUI, "EndScreen", false).transform, "EndText", "");
+        Ui.Picture(levelUI, "FadeInScreen", false);
+        BuildEscapeMenu(canvas, escapeMenu);
+        return levelUI;
+    }
+
+    // The escape menu of a level: EscapeMenu in a match, SPEscapeMenu in single-player. Both take the same handlers.
+    static void BuildEscapeMenu(Transform canvas, System.Type menuType)
     {
         GameObject root = Ui.Node(canvas, "EscapeMenu");
         Transform holder = Ui.Node(root.transform, "EscapeMenuHolder", false).transform;
-        EscapeMenu menu = root.AddComponent<EscapeMenu>();
+        dynamic menu = root.AddComponent(menuType);
         Ui.Picture(holder, "BackgroundImage");
-        Ui.Button(holder, "CloseMenuButton", "Close", menu.DisableEscapeMenu);
+        Ui.Button(holder, "CloseMenuButton", "Close", () => menu.DisableEscapeMenu());
         Transform buttons = Ui.Node(holder, "ButtonHolder").transform;
         Ui.Label(Ui.Node(buttons, "ExitGameButton").transform, "AreYouSureText", "Are you sure?", false);
-        menu.musicAudioSlider = Ui.Add<Slider>(Ui.Node(buttons, "MusicAudio").transform, "Slider");
-        menu.musicAudioSlider.onValueChanged.AddListener(value => menu.SetBackgroundMusicVolumeLevel());
-        menu.masterAudioSlider = Ui.Add<Slider>(Ui.Node(buttons, "MasterAudioHolder").transform, "Slider");
-        menu.masterAudioSlider.onValueChanged.AddListener(value => menu.SetMasterVolumeLevel());
+        Slider music = Ui.Add<Slider>(Ui.Node(buttons, "MusicAudio").transform, "Slider");
+        menu.musicAudioSlider = music;
+        music.onValueChanged.AddListener(value => menu.SetBackgroundMusicVolumeLevel());
+        Slider master = Ui.Add<Slider>(Ui.Node(buttons, "MasterAudioHolder").transform, "Slider");
+        menu.masterAudioSlider = master;
+        master.onValueChanged.AddListener(value => menu.SetMasterVolumeLevel());
         Transform mouse = Ui.Node(buttons, "MouseSettings").transform;
         Toggle toggleX = Ui.Add<Toggle>(mouse, "ToggleX");
         toggleX.onValueChanged.AddListener(on => menu.SetMouseX(toggleX));

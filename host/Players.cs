@@ -94,7 +94,8 @@ public static class Players
             player.rotation = Quaternion.LookRotation(flat);
         }
         ItemManagerScript ims = player.GetComponent<ItemManagerScript>();
-        Camera cam = ims != null && ims.cam != null ? ims.cam : player.GetComponentInChildren<Camera>();
+        SPIMS sp = player.GetComponent<SPIMS>(); // the cameras leave their players once the level starts
+        Camera cam = ims != null && ims.cam != null ? ims.cam : sp != null && sp.cam != null ? sp.cam : player.GetComponentInChildren<Camera>();
         if (cam != null)
         {
             cam.transform.LookAt(target);
