@@ -137,6 +137,8 @@ public class SPEscapeMenu : MonoBehaviour {
 
     public void SetMasterVolumeLevel() {
         AudioListener.volume = masterAudioSlider.value;
+        PlayerPrefs.SetFloat("MasterVolume", masterAudioSlider.value);
+        PlayerPrefs.Save();
     }
 
     public void SetBackgroundMusicVolumeLevel() {

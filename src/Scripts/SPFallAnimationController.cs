@@ -41,7 +41,7 @@ public class SPFallAnimationController : MonoBehaviour {
     /// Resets the fall animation.
     /// </summary>
     public void ResetFallAnimation() {
-        fallBehaviour.stateName = "Falling";
+        FallBehaviour.stateName = "Falling";
 
         // If we are the toddler
         if (tag == "Toddler") {
@@ -52,13 +52,13 @@ public class SPFallAnimationController : MonoBehaviour {
             this.ResetGrannysSettings();
         }
         #region SharedSettings
-        fallBehaviour.transitionDuration = 0.7f;
-        fallBehaviour.writheHeight = 2.5f;
-        fallBehaviour.writheYVelocity = 1f;
-        fallBehaviour.blendSpeed = 3f;
-        fallBehaviour.blendMappingSpeed = 1f;
-        fallBehaviour.minTime = 1f;
-        fallBehaviour.maxEndVelocity = 0.4f;
+        FallBehaviour.transitionDuration = 0.7f;
+        FallBehaviour.writheHeight = 2.5f;
+        FallBehaviour.writheYVelocity = 1f;
+        FallBehaviour.blendSpeed = 3f;
+        FallBehaviour.blendMappingSpeed = 1f;
+        FallBehaviour.minTime = 1f;
+        FallBehaviour.maxEndVelocity = 0.4f;
 
         // Muscle-weight back to default. (manipulating to reset - when this is called the Player is already fallen etc.)
         IMS.Puppet.unpinnedMuscleWeightMlp = muscleWeightDefaultValue;
@@ -91,7 +91,7 @@ public class SPFallAnimationController : MonoBehaviour {
     private void ResetGrannysSettings() {
         transform.Find("FireDetector").GetComponent<CapsuleCollider>().enabled = false;
         transform.Find("FireDetector").GetComponent<CapsuleCollider>().enabled = true;
-        fallBehaviour.puppetMaster.pinPow = 1f;
+        FallBehaviour.puppetMaster.pinPow = 1f;
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ public class SPFallAnimationController : MonoBehaviour {
     /// <param name="fallAnimation"> The fall animation we set</param>
     /// <param name="effectDuration">The duration of that fall-animation effect</param>
     public void SetFallAnimation(string fallAnimation, float effectDuration) {
-        fallBehaviour.minTime = effectDuration;
+        FallBehaviour.minTime = effectDuration;
 
         // Checks which fall animation it is.
         switch (fallAnimation) {
@@ -137,7 +137,7 @@ public class SPFallAnimationController : MonoBehaviour {
 
 
         // Activated the FallBehaviour
-        fallBehaviour.Activate();
+        FallBehaviour.Activate();
 
         // Invoke a small delay before we set the PuppetMaster to be alive, to avoid the jerky movement.
         Invoke("InvokePMAlive", 0.1f);
@@ -152,16 +152,16 @@ public class SPFallAnimationController : MonoBehaviour {
 
     #region Fall-Switching-Animations
     private void SwitchToTasedAnimation() {
-        fallBehaviour.puppetMaster.pinPow = 8;
-        fallBehaviour.stateName = "Tased";
+        FallBehaviour.puppetMaster.pinPow = 8;
+        FallBehaviour.stateName = "Tased";
         
         // Get the soundeffect for tasered impact.
         audioSource.clip = effectAudioClips.Find(x => x.name == "TaserSoundEffect");
 
         // Set all the values our version of the fall-behaviour fall to be able to nicely blend to the new animation.
-        fallBehaviour.transitionDuration = 0f;
-        fallBehaviour.blendSpeed = 30f;
-        fallBehaviour.blendMappingSpeed = 30f;
+        FallBehaviour.transitionDuration = 0f;
+        FallBehaviour.blendSpeed = 30f;
+        FallBehaviour.blendMappingSpeed = 30f;
 
         // Loop the audio
         audioSource.loop = true;
@@ -171,22 +171,22 @@ public class SPFallAnimationController : MonoBehaviour {
     }
 
     private void SwitchToMacedAnimation() {
-        fallBehaviour.stateName = "Maced";
+        FallBehaviour.stateName = "Maced";
         transform.Find("Canvas").Find("GreenMaceScreen").gameObject.SetActive(true);
     }
 
     private void SwitchToOnFireAnimation() {
-        fallBehaviour.stateName = "OnFire";
+        FallBehaviour.stateName = "OnFire";
         IMS.PM.muscleSpring = fireMuscleSpring;
         IMS.Puppet.unpinnedMuscleWeightMlp = 1;
-        fallBehaviour.puppetMaster.pinPow = 8;
+        FallBehaviour.puppetMaster.pinPow = 8;
         audioSource.clip = effectAudioClips.Find(x => x.name == "FireSoundEffect");
         var t = GetComponent<SPAudioController>();
         t.audioSource.clip = t.fireSoundClip;
         t.audioSource.loop = false;
         t.audioSource.Play();
 
-        fallBehaviour.maxEndVelocity = 2f;
+        FallBehaviour.maxEndVelocity = 2f;
         audioSource.volume = 0.7f;
         audioSource.Play();
     }

@@ -72,7 +72,7 @@ public partial class SPDemonAI : MonoBehaviour
             {
                 if (hit.collider.tag == "Door")
                 {
-                    if (hit.collider.transform.root.tag == "Door" && hit.collider.transform.root.GetComponent<BreakableDoor>() != null)
+                    if (hit.collider.transform.root.tag == "Door" && hit.collider.transform.root.GetComponent<SPBreakableDoor>() != null)
                     {
                         if (!animator.GetBool("IsKicking"))
                         {
@@ -174,9 +174,9 @@ public partial class SPDemonAI : MonoBehaviour
             if (hits[i].collider.tag == "Door")
             {
                 GameObject door = hits[i].collider.transform.root.gameObject;
-                if (door.GetComponent<BreakableDoor>() != null)
+                if (door.GetComponent<SPBreakableDoor>() != null)
                 {
-                    door.GetComponent<BreakableDoor>().BreakDoor(d);
+                    door.GetComponent<SPBreakableDoor>().BreakDoor(d);
 
                     break;
                 }

@@ -11,7 +11,7 @@ public class SPGrenade : MonoBehaviour
     public float explosionForce;
     public LayerMask explosionLayerMask;
     public GameObject particleEffectHolder;
-    bool canExplode = true;
+    bool canExplode;
 
     private void Start()
     {
@@ -32,6 +32,7 @@ public class SPGrenade : MonoBehaviour
 
     private void Explode()
     {
+        canExplode = false;
         Collider[] colliders = Physics.OverlapSphere(transform.position, radius, explosionLayerMask, QueryTriggerInteraction.Collide);
         Vector3 explosionDir = Vector3.zero;
         List<string> playersDamaged = new List<string>();

@@ -8,6 +8,7 @@ public class SPPickUpItemsTask : MonoBehaviour, ITaskInterface
     public int forceSpawnAmount;
     public List<GameObject> spawnabletaskObjects = new List<GameObject>();
     public List<GameObject> spawnedGameObjects = new List<GameObject>();
+    public List<GameObject> ItemListToFind { get { return spawnedGameObjects.FindAll(item => item.activeInHierarchy); } } // the granny AI's view: the items still lying about
     List<GameObject> spawnPoints = new List<GameObject>();
     GameObject levelCanvas;
     SPGrannyTaskManager GTM;
@@ -51,8 +52,7 @@ public class SPPickUpItemsTask : MonoBehaviour, ITaskInterface
                 {
                     if (taskObject.Value.GetComponent<SPTaskItem>().taskIndex == GTM.CurrentTaskIndex)
                     {
-                        taskObject.Value.transform.Find("LightBeam").gameObject.SetActive(true);
-                        taskObject.Value.transform.GetComponent<MeshCollider>().enabled = true;// Set the collider on
+                        taskObject.Value.GetComponent<SPTaskItem>().EnableItem();
                     }
                 }
             }

@@ -766,11 +766,13 @@ public class SPIMS : MonoBehaviour
         Ray cameraRay = cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
         RaycastHit[] _rayHitArr = Physics.RaycastAll(cameraRay);
 
-        dir = _rayHitArr[_rayHitArr.Length - 1].point - equippedItem.Tr.position;
-
-        if (_rayHitArr[_rayHitArr.Length - 1].point == Vector3.zero)
+        if (_rayHitArr.Length == 0 || _rayHitArr[_rayHitArr.Length - 1].point == Vector3.zero)
         {
             dir = cam.transform.forward * throwPower;
+        }
+        else
+        {
+            dir = _rayHitArr[_rayHitArr.Length - 1].point - equippedItem.Tr.position;
         }
 
         int index;

@@ -236,6 +236,8 @@ public class SPGrannyTaskManager : MonoBehaviour
 
     public void OnDementiaMedicationCollected(string itemID, string playerTag)
     {
+        timeForDementia = false;
+        spawnedDementiaList.Remove(SPGameManager.GetTaskObject(itemID));
         EnableDementiaMedication(false);
         DisableTaskObject(itemID);
         StartNextTask();

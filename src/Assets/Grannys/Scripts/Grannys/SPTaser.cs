@@ -17,10 +17,13 @@ public class SPTaser : SPShootableObject
 
             if (ammo <= 0)
             {
-                delayLastShot = true;
-                CancelInvoke();
-                Invoke("DropObject", 1.0f);
-                Invoke("InvokeDestroy", 1.1f);
+                if (!delayLastShot)
+                {
+                    delayLastShot = true;
+                    CancelInvoke();
+                    Invoke("DropObject", 1.0f);
+                    Invoke("InvokeDestroy", 1.1f);
+                }
                 return;
             }
 

@@ -75,10 +75,10 @@ public class SPHealthScript : MonoBehaviour
         {
             if (Physics.Raycast(ray, out hit, 7, -1, QueryTriggerInteraction.Ignore))
             {
-                if (hit.collider.tag == "Consumable" && hit.collider.GetComponent<Consumable>())
+                if (hit.collider.tag == "Consumable" && hit.collider.GetComponent<SPConsumable>())
                 {
-                    float health = hit.collider.GetComponent<Consumable>().health;
-                    hit.collider.GetComponent<Consumable>().PlayAudioClip();
+                    float health = hit.collider.GetComponent<SPConsumable>().health;
+                    hit.collider.GetComponent<SPConsumable>().PlayAudioClip();
                     AddHealth(health);
                     Destroy(hit.collider.gameObject);
                 }

@@ -175,7 +175,7 @@ public class SPLevel4Script : SPLevelManager
 
     public override void LevelSpecificFunction(string parameter)
     {
-        if(parameter== "FireStarted"){
+        if(parameter== "FireWasExtinguished"){
             FireWasExtinguished();
         }
         else if (parameter == "HouseBurnedDown")

@@ -244,7 +244,7 @@ public class SPGrannyAI : MonoBehaviour
 			if (SPGrannyTaskManager.instance.speedRun)
 			{
 				Debug.LogWarning("Speedrun");
-				foreach (GameObject item in sPPickUpItemsTask.spawnedGameObjects)
+				foreach (GameObject item in sPPickUpItemsTask.ItemListToFind)
 				{
 					if (item.GetComponent<SPTaskItem>().onGrannyAI)
 					{
@@ -259,8 +259,8 @@ public class SPGrannyAI : MonoBehaviour
 						}
 						num = num2;
 						currentTaskObject = item.transform;
-						(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).spawnedGameObjects.Remove(currentTaskObject.gameObject);
-						sPPickUpItemsTask.spawnedGameObjects.Insert(0, currentTaskObject.gameObject);
+						(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
+						sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
 						currentTaskObject.GetComponent<SPTaskItem>().onGrannyAI = true;
 						OnPursueTask();
 					}
@@ -268,7 +268,7 @@ public class SPGrannyAI : MonoBehaviour
 			}
 			else
 			{
-				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.spawnedGameObjects[0].transform.position);
+				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.ItemListToFind[0].transform.position);
 				if (num3 < 5f)
 				{
 					if (currentTaskObject != null)
@@ -276,9 +276,9 @@ public class SPGrannyAI : MonoBehaviour
 						currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 					}
 					num = num3;
-					currentTaskObject = sPPickUpItemsTask.spawnedGameObjects[0].transform;
-					(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).spawnedGameObjects.Remove(currentTaskObject.gameObject);
-					sPPickUpItemsTask.spawnedGameObjects.Insert(0, currentTaskObject.gameObject);
+					currentTaskObject = sPPickUpItemsTask.ItemListToFind[0].transform;
+					(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
+					sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
 					OnPursueTask();
 				}
 			}
@@ -301,7 +301,7 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		float num = Mathf.Infinity;
 		List<GameObject> dementiaList = SPGrannyTaskManager.instance.spawnedDementiaList;
-		while (dementiaList.Count > 0)
+		while (SPGrannyTaskManager.instance.timeForDementia && dementiaList.Count > 0)
 		{
 			if (dementiaList[0].GetComponent<SPTaskItem>().onGrannyAI || !dementiaList[0].activeInHierarchy)
 			{
@@ -309,7 +309,7 @@ public class SPGrannyAI : MonoBehaviour
 				continue;
 			}
 			float num2 = Vector3.Distance(base.transform.position, dementiaList[0].transform.position);
-			if (num2 < 2f)
+			if (num2 < 2f || SPGrannyTaskManager.instance.speedRun)
 			{
 				if (currentTaskObject != null && currentTaskObject.GetComponent<SPRandomLevelTaskItem>() == null)
 				{
@@ -465,8 +465,9 @@ public class SPGrannyAI : MonoBehaviour
 			}
 			if (currentTaskObject.GetComponent<BoxCollider>() != null)
 			{
-				SPGrannyTaskManager.instance.OnDementiaMedicationCollected(currentTaskObject.name, base.tag);
-				currentTaskObject = null;
+				string pills = currentTaskObject.name;
+				currentTaskObject = null; // before the next task's search sets it
+				SPGrannyTaskManager.instance.OnDementiaMedicationCollected(pills, base.tag);
 				return;
 			}
 			float requiredDistance = 5f;
