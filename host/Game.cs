@@ -14,6 +14,7 @@ public static class Game
         UseFacepunchLobby = System.Array.IndexOf(args, FacepunchArgument) >= 0;
         SceneManager.RegisterScene(0, "MainMenu", UseFacepunchLobby ? (System.Action)FacepunchMenuScene.Build : MainMenuScene.Build);
         LevelScenes.RegisterAll();
+        SinglePlayerScenes.RegisterAll();
         DemoScenes.RegisterAll();
         SceneManager.LoadScene(0);
         Engine.RunFrames(1);
