@@ -69,7 +69,6 @@ public static class SinglePlayerScenes
     {
         Transform canvas = Ui.Node(root, "LevelCanvas").transform;
         Transform levelUI = MatchObjects.BuildLevelUI(canvas, typeof(SPEscapeMenu));
-        Ui.Label(Ui.Node(levelUI, "TaskProgress").transform, "Text", "");
         Transform bar = Ui.Node(canvas, "HealthBarHolder", false).transform;
         Ui.Picture(bar, "GreenHealthBar");
         Ui.Label(bar, "HealthText", "");
