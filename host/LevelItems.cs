@@ -169,7 +169,7 @@ public static class LevelItems
         return go;
     }
 
-    static T Throwable<T>(string name, float size, float maxDamage) where T : ThrowableObject
+    internal static T Throwable<T>(string name, float size, float maxDamage) where T : ThrowableObject
     {
         GameObject go = Holdable(name, size);
         T item = go.AddComponent<T>();

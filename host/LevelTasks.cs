@@ -45,7 +45,7 @@ public static class LevelTasks
         Ui.Label(canvas, "PoliceEta", "The police arrive in", false);
         level.policeTimerText = Ui.Label(canvas, "Timer", "", false);
         level.policeTimer = 60;
-        MainMenuScene.Set(level, "bleedOutTimer", 60f);
+        MainMenuScene.Set(level, "bleedOutTimer", 90f); // time for her third grab: the second takes 30 s off
         // the lights that fade as she turns insane (GrabToddlerScript)
         Ui.Add<Light>(null, "Directional Light");
         Ui.Add<Light>(null, "Point Light").transform.position = new Vector3(0, 3, 0);

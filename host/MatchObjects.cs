@@ -69,17 +69,19 @@ public static class MatchObjects
         toDefault.onValueChanged.AddListener(on => { if (on) menu.SetMouseSensitivityToDefault(sensitivity); });
     }
 
-    // A toddler's limb the granny tears off: the arm and the shoulder she carries are items (named by the mesh they show).
+    // A toddler's limb the granny tears off: the arm and the shoulder are items she carries (found by the mesh they show).
     static GameObject Limb(string name, string mesh)
     {
-        GameObject limb = Engine.CreatePrefab(name);
-        limb.AddComponent<Rigidbody>();
-        limb.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.3f, 0.1f);
-        limb.AddComponent<NetworkIdentity>();
         if (mesh != null)
         {
-            Ui.Add<SkinnedMeshRenderer>(limb.transform, mesh);
+            GameObject item = LevelItems.Throwable<ThrowableObject>(name, 0.3f, 20).gameObject;
+            Ui.Add<SkinnedMeshRenderer>(item.transform, mesh);
+            return item;
         }
+        GameObject limb = Engine.CreatePrefab(name);
+        limb.AddComponent<Rigidbody>();
+        limb.AddComponent<SphereCollider>().radius = 0.12f;
+        limb.AddComponent<NetworkIdentity>();
         return limb;
     }
 

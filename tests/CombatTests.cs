@@ -143,4 +143,42 @@ public class CombatTests
         Assert.Contains(granny.name + "/SpectateCanvas/NextPlayerText", play.Screen);
         Assert.Contains("EndScreen/EndText: Your grandson killed you!", play.Screen);
     }
+
+    [Fact]
+    public void InsaneGrannyTearsOffAnArmThenAShoulderThenTheHead()
+    {
+        const string Tasks = "GrannyTaskManager/GrannyTaskObjects/";
+        Play play = MatchTests.Start(3, "Granny", "toddler", "wait 9").Run(TaskTests.Collect(Tasks + "TaskTea/SpawnLocations/Point0"))
+            .Run(TaskTests.Collect(Tasks + "TaskMedicine/SpawnLocations/Point0")).Run("wait 1");
+        ItemManagerScript granny = Local, toddler = Other("Toddler");
+        Transform skin = toddler.transform.Find("NewToddlerSkinMesh"), bones = skin.Find("Unity_compliant_skeleton_001/hips/chest");
+        Transform hand = granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest/upper_arm_R/forearm_R/hand");
+
+        // she lifts him by his left hand and tears the arm off; the arm is hers to throw
+        play.Run("goto /" + toddler.name, "down W", "wait 0.3", "up W", "key E", "wait 1");
+        Assert.Equal(toddler.PM.transform.Find("hips/chest/upper_arm_L/forearm_L/hand_L").gameObject,
+            granny.PM.transform.Find("hips/chest/upper_arm_R/forearm_R/hand").GetComponent<RootMotion.Demos.Grab>().grabbedObject);
+        play.Run("wait 1");
+        Assert.False(skin.Find("LeftArm").gameObject.activeSelf);
+        Assert.True(bones.Find("upper_arm_L/ArmStump").gameObject.activeSelf);
+        Assert.NotNull(hand.GetChild(0).Find("LeftArm"));
+        Assert.Contains("Level3/Canvas/BleedOutText: You are bleeding out!", play.Screen);
+        play.Run("wait 3");
+        Assert.NotNull(granny.equippedItem.Tr.Find("LeftArm"));
+
+        play.Run("wait 11", "goto /" + toddler.name, "down W", "wait 0.3", "up W", "key E", "wait 2");
+        Assert.False(skin.Find("Shoulder").gameObject.activeSelf);
+        Assert.True(bones.Find("shoulder_L/ShoulderStump").gameObject.activeSelf);
+        Assert.NotNull(hand.GetChild(0).Find("Shoulder"));
+
+        // the head: he is dead, and she drops it; three grabs and she is done
+        play.Run("wait 14", "goto /" + toddler.name, "down W", "wait 0.3", "up W", "key E", "wait 2");
+        Assert.False(skin.Find("Head").gameObject.activeSelf);
+        Assert.True(bones.Find("chest1/NeckStump").gameObject.activeSelf);
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, toddler.PM.state);
+        Transform head = hand.Find("ToddlersHead(Clone)");
+        play.Run("wait 6");
+        Assert.Null(head.parent);
+        Assert.False(granny.GetComponent<GrabToddlerScript>().enabled);
+    }
 }

@@ -12,7 +12,7 @@ public class TaskTests
     const string Grannys = "GrannyTaskManager/GrannyTaskObjects/";
 
     // walk up to a task item's spawn point and press (or hold) the interact key
-    static string[] Collect(string point, float hold = 0)
+    internal static string[] Collect(string point, float hold = 0)
     {
         return hold > 0 ? new[] { "goto " + point, "down E", "wait " + hold, "up E" } : new[] { "goto " + point, "key E" };
     }
@@ -130,8 +130,8 @@ public class TaskTests
         ItemManagerScript toddler = GameManager.FindClosestPlayerByTag(Vector3.zero, "Toddler");
         play.Run("goto /" + toddler.name, "down W", "wait 0.5", "up W", "wait 2", "key E", "wait 6");
         Assert.Contains("Level3/Canvas/BleedOutText: You are bleeding out!", play.Screen);
-        Assert.Contains("Level3/Canvas/BleedOutTimer: 55", play.Screen);
-        play.Run("wait 56.5");
+        Assert.Contains("Level3/Canvas/BleedOutTimer: 85", play.Screen);
+        play.Run("wait 86.5");
         Assert.Contains(EndText + "Yay! You killed your grandson!", play.Screen);
     }
 }
