@@ -55,7 +55,7 @@ public static class LevelItems
         spawns.closetPrefabMP = Container("Closet", false);
         spawns.toddlersClosetPrefabMP = Container("ToddlersCloset", false);
         spawns.chestPrefabMP = Container("Chest", false);
-        spawns.bigChestPrefabMP = Container("BigChest", true);
+        spawns.bigChestPrefabMP = Container("BigChest", false);
         spawns.keyPrefabMP = Key();
         spawns.keySpawnAmount = 2;
         spawns.healthObjectMP = HealthPack();
@@ -88,7 +88,7 @@ public static class LevelItems
         }
     }
 
-    // Spawn-point lists side by side along x at the given z: (name, count) pairs, 3 m apart; a null name leaves room.
+    // Spawn-point lists side by side along x at the given z: (name, count) pairs, 5 m apart; a null name leaves room.
     static void Row(Transform parent, float z, params object[] lists)
     {
         float x = -16;
@@ -96,7 +96,7 @@ public static class LevelItems
         {
             int count = (int)lists[i + 1];
             Vector3[] points = new Vector3[count];
-            for (int p = 0; p < count; p++, x += 3)
+            for (int p = 0; p < count; p++, x += 5)
             {
                 points[p] = new Vector3(x, 0.1f, z);
             }
@@ -252,10 +252,12 @@ public static class LevelItems
         return bottle.gameObject;
     }
 
+    // burning flames: a FireDetector that meets them hurts its granny; on Ignore Raycast, where the molotov does not look
     static GameObject Flames(Transform parent, string name, float radius)
     {
         GameObject flames = Ui.Node(parent, name);
         flames.tag = "Fire";
+        flames.layer = 2;
         SphereCollider burn = flames.AddComponent<SphereCollider>();
         burn.isTrigger = true;
         burn.radius = radius;

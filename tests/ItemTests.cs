@@ -67,4 +67,200 @@ public class ItemTests
         Assert.Null(first.parent);
         Assert.InRange(first.position.y, 0, 0.2f);
     }
+
+    // the bone of the other player's animated skeleton that the view is turned to
+    static string Bone(ItemManagerScript player, string path)
+    {
+        Transform skeleton = player.transform.Find(player.tag == "Granny" ? "GrannySkinnedMeshRenderer/Unity_compliant_skeleton" : "NewToddlerSkinMesh/Unity_compliant_skeleton_001");
+        return Shell.PathOf(skeleton.Find(path));
+    }
+
+    [Fact]
+    public void ThrowChargesTheBarCancelsAndAFullThrowAtTheGrannysHeadKnocksHerOut()
+    {
+        Play play = Grandson(1, Take("RocksSpawnLocations/Point0"));
+        ItemManagerScript granny = Other("Granny");
+        play.Run("goto " + granny.name, "down W", "wait 1", "up W", "face " + Bone(granny, "hips/chest/head"), "down Mouse0", "wait 0.5");
+        Assert.InRange(Local.greenPowerBar.transform.localScale.x, 0.4f, 0.6f);
+        play.Run("down Mouse1", "up Mouse0", "up Mouse1");
+        Assert.NotNull(Held);
+        Assert.False(Local.powerBarHolder.activeSelf);
+
+        play.Run("down Mouse0", "wait 1", "up Mouse0", "wait 0.5");
+        Assert.Null(Held);
+        Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
+        Assert.Contains(granny.name + "/HealthDropDownText: -20HP", play.Screen);
+        Assert.Equal(4, granny.GetComponent<ConsciousScript>().KnockOutDuration);
+        Assert.Equal(4, granny.Puppet.getUpDelay);
+    }
+
+    [Fact]
+    public void BottleThrownThroughAWindowBreaksItAndShattersOnTheGround()
+    {
+        const string Window = Spawns + "WindowSpawnLocations/Point0/Window 0";
+        Play play = Grandson(2, Take("BreakablesSpawner/BeerBottlesSpawnLocations/Point0"));
+        BreakableObject bottle = Held.GetComponent<BreakableObject>();
+        play.Run("goto " + Window, "wait 0.5", "face " + Window, "down Mouse0", "wait 1", "up Mouse0", "wait 1");
+        Transform window = GameObject.Find(Window).transform;
+        Assert.False(window.Find("NonBrokenWindow").gameObject.activeSelf);
+        Assert.True(window.Find("BrokenGlassHolder").gameObject.activeSelf);
+        Assert.True(window.GetComponent<AudioSource>().isPlaying);
+
+        Assert.True(bottle.IsBroken);
+        Assert.Null(bottle.ObjectPiecesHolder.transform.parent);
+        Assert.True(bottle.ObjectPiecesHolder.activeSelf);
+        Assert.False(bottle.GetComponent<MeshRenderer>().enabled);
+        Assert.True(bottle.AudioSource.isPlaying);
+        play.Run("wait 5");
+        Assert.True(bottle == null);
+    }
+
+    // the spawned item with this script (not a subclass of it)
+    static T Item<T>() where T : Component
+    {
+        return GameManager.itemsList.Values.Select(i => i.Tr.GetComponent<T>()).First(c => c != null && c.GetType() == typeof(T));
+    }
+
+    [Fact]
+    public void GrannyMacesThenTasesTheToddlerUntilTheTaserIsEmptyAndDropped()
+    {
+        Play play = Granny(1);
+        ItemManagerScript toddler = Other("Toddler");
+        play.Run("goto " + Item<ShootableObject>().name, "key E", "goto " + toddler.name, "face " + Bone(toddler, "hips/chest/head"), "down Mouse1", "down Mouse0", "wait 0.2");
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
+        Assert.True(toddler.animator.GetCurrentAnimatorStateInfo(0).IsName("Maced"));
+        play.Run("up Mouse0", "up Mouse1", "wait 5");
+        Assert.True(toddler.isStanding, "got up " + toddler.Puppet.state);
+
+        // two shots: the second empties it, and the granny drops it
+        Taser taser = Item<Taser>();
+        play.Run("goto " + taser.name, "key E", "goto " + toddler.name, "face " + Bone(toddler, "hips/chest/head"), "down Mouse1", "key Mouse0", "wait 0.2");
+        Assert.True(toddler.animator.GetCurrentAnimatorStateInfo(0).IsName("Tased"), "tased");
+        Assert.Same(Local.throwingHand, taser.transform.parent);
+        play.Run("key Mouse0", "wait 0.5");
+        Assert.Null(taser.transform.parent);
+        play.Run("wait 1");
+        Assert.True(taser == null);
+    }
+
+    [Fact]
+    public void GrannysHarpoonBoltFliesToTheGrassAndPinsTheToddlerItPasses()
+    {
+        Play play = Granny(1);
+        ItemManagerScript toddler = Other("Toddler");
+        HarpoonGun gun = Item<HarpoonGun>();
+        HarpoonBolt bolt = gun.harpoonBolt.GetComponent<HarpoonBolt>();
+        play.Run("goto " + gun.name, "key E", "goto " + toddler.name, "face " + Bone(toddler, "hips"), "down Mouse1", "key Mouse0", "wait 0.5");
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
+        Assert.False(toddler.Puppet.canGetUp);
+        Assert.Same(toddler.HipRagdoll.rigidbody, bolt.GetComponent<ConfigurableJoint>().connectedBody);
+        Assert.Null(gun.transform.parent);
+
+        // the bolt stops at its hit point; two seconds on, the toddler is let go
+        play.Run("wait 2");
+        Assert.InRange(Vector3.Distance(bolt.transform.position, bolt.hitPoint), 0.01f, 0.1f);
+        Assert.Null(bolt.GetComponent<ConfigurableJoint>().connectedBody);
+        Assert.True(toddler.Puppet.canGetUp);
+    }
+
+    // the door, cupboard or chest spawned at a spawn point
+    static DoorScript DoorAt(string point)
+    {
+        Vector3 at = GameObject.Find(Spawns + point).transform.position;
+        return GameManager.doorList.Values.First(d => Vector3.Distance(d.transform.position, at) < 0.01f);
+    }
+
+    // a door opens when its door part is used (Hinge/Door)
+    static string[] Use(DoorScript door)
+    {
+        return new[] { "goto " + door.name + "/Hinge/Door", "key E" };
+    }
+
+    [Fact]
+    public void ToddlerShootsTheCrossbowFromTheChestReloadsAndTheBoltsStickInTheGranny()
+    {
+        Play play = Grandson(4);
+        ItemManagerScript granny = Other("Granny");
+        play.Run(Use(DoorAt("ChestSpawnLocations/Point1"))).Run("wait 0.5");
+        Crossbow crossbow = Item<Crossbow>();
+        play.Run("goto " + crossbow.name, "key E", "goto " + granny.name, "down W", "wait 1", "up W", "face " + Bone(granny, "hips/chest"), "down Mouse1", "key Mouse0", "wait 0.5");
+        Assert.Contains(granny.name + "/Bar/HealthText: 75", play.Screen);
+        Assert.Equal("head", Object.FindObjectOfType<BoltStickScript>().transform.parent.name);
+        Assert.Contains("Level4/Canvas/ReloadText: Press R to reload", play.Screen);
+
+        // unloaded it does not shoot; reloaded, it shoots again once the reload is over
+        play.Run("key Mouse0", "wait 0.5", "key R");
+        Assert.Single(Object.FindObjectsOfType<BoltStickScript>());
+        Assert.DoesNotContain("ReloadText", play.Screen);
+        play.Run("wait 0.3", "key Mouse0", "wait 0.5");
+        Assert.Equal(2, Object.FindObjectsOfType<BoltStickScript>().Length);
+        Assert.Contains(granny.name + "/Bar/HealthText: 50", play.Screen);
+    }
+
+    // the toddler takes what the chest at the point holds
+    static Play ToddlerTakesFromChest(int level, string chest)
+    {
+        Play play = Grandson(level);
+        play.Run(Use(DoorAt(chest))).Run("wait 0.5");
+        Vector3 at = GameObject.Find(Spawns + chest).transform.position;
+        Transform loot = GameManager.itemsList.Values.Select(i => i.Tr).OrderBy(t => Vector3.Distance(t.position, at)).First();
+        return play.Run("goto " + loot.name, "key E");
+    }
+
+    // ... walks up to the granny and throws it at her
+    static Play ThrowAtGranny(Play play, string bone, out ItemManagerScript granny)
+    {
+        granny = Other("Granny");
+        return play.Run("goto " + granny.name, "down W", "wait 1", "up W", "face " + Bone(granny, bone)).Run(FullThrow);
+    }
+
+    static readonly string[] FullThrow = { "down Mouse0", "wait 1", "up Mouse0", "wait 0.5" };
+
+    [Fact]
+    public void ThrownKnifeSticksInTheLimbItHitsAndHurtsTheGranny()
+    {
+        Play play = ToddlerTakesFromChest(1, "ChestSpawnLocations/Point0");
+        KnifeScript knife = Held.GetComponent<KnifeScript>();
+        ItemManagerScript granny;
+        ThrowAtGranny(play, "hips/chest", out granny);
+        Assert.Same(granny.transform, knife.transform.root);
+        Assert.Contains(granny.PM.muscles, m => m.target == knife.transform.parent);
+        Assert.True(knife.GetComponent<Rigidbody>().isKinematic);
+        Assert.Contains(granny.name + "/Bar/HealthText: 65", play.Screen);
+    }
+
+    [Fact]
+    public void GrenadeExplodesOnItsFirstHitAndThrowsAndHurtsWhoeverIsNear()
+    {
+        Play play = ToddlerTakesFromChest(1, "BigChestSpawnLocations/Point1");
+        Grenade grenade = Held.GetComponent<Grenade>();
+        ItemManagerScript granny;
+        ThrowAtGranny(play, "hips/chest", out granny);
+        Assert.Contains(granny.name + "/Bar/HealthText: 50", play.Screen); // 10 for the hit, 40 for the blast
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, granny.Puppet.state);
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, Local.Puppet.state);
+        Assert.Null(grenade.particleEffectHolder.transform.parent);
+        Assert.True(grenade.particleEffectHolder.GetComponent<AudioSource>().isPlaying);
+        play.Run("wait 1");
+        Assert.True(grenade == null);
+    }
+
+    [Fact]
+    public void MolotovBreaksIntoFireThatSetsThePlayersAlightAndBurnsTheGranny()
+    {
+        // thrown at the ground where the toddler started, 4 m from the granny
+        Play play = ToddlerTakesFromChest(1, "BigChestSpawnLocations/Point0");
+        Molotov molotov = Held.GetComponentInChildren<Molotov>();
+        ItemManagerScript granny = Other("Granny");
+        play.Run("goto StartPosition0").Run(FullThrow);
+        foreach (ItemManagerScript player in new[] { granny, Local })
+        {
+            Assert.True(player.animator.GetCurrentAnimatorStateInfo(0).IsName("OnFire"));
+        }
+        Assert.Equal("Ground", molotov.transform.parent.name);
+        Assert.True(granny.transform.Find("Flames(Clone)").gameObject.activeSelf);
+        Assert.Contains(granny.name + "/Bar/HealthText: 95", play.Screen);
+        play.Run("wait 2.5");
+        Assert.Contains(granny.name + "/Bar/HealthText: 85", play.Screen);
+    }
 }
