@@ -1,7 +1,6 @@
 using RootMotion;
 using RootMotion.Dynamics;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityStandardAssets.Characters.ThirdPerson;
 
@@ -32,7 +31,6 @@ public static class SinglePlayerObjects
         ims.listOfInteractableTags.AddRange(new[] { "Interactable", "Door", "Key", "HauntedDoll" });
         ims.interactableLayerMask = NotPlayers;
         ims.gameObject.SetActive(true);
-        WireBalanceEvents(ims);
         return ims;
     }
 
@@ -78,7 +76,6 @@ public static class SinglePlayerObjects
         burns.audioClip = AudioClip.Create("Sizzle", 0.5f);
 
         root.SetActive(true);
-        WireBalanceEvents(ims);
         return ims;
     }
 
@@ -103,6 +100,7 @@ public static class SinglePlayerObjects
         Camera cam = Ui.Add<Camera>(tr, "3rdPersonCamera");
         CameraController orbit = cam.gameObject.AddComponent<CameraController>();
         orbit.target = hips;
+        orbit.distance = 2.5f;
         Ui.Node(tr, "KickingCameraPosition").transform.localPosition = new Vector3(1.5f, 1.5f, 1.5f);
 
         Transform canvas = Ui.Node(tr, "Canvas", false).transform;
@@ -118,8 +116,8 @@ public static class SinglePlayerObjects
         ims.energyBar = Ui.Picture(energy, "EnergyBar");
         ims.maxEnergy = 100;
         ims.energyRegen = 5;
-        ims.maxThrowPower = 600;
-        ims.throwPowerMultiplier = 600;
+        ims.maxThrowPower = 1200;
+        ims.throwPowerMultiplier = 1200;
         ims.hipTarget = hips;
         ims.throwingHand = hand;
         Ragdoll(ims, role);
@@ -146,6 +144,7 @@ public static class SinglePlayerObjects
         ims.fallAnimController.effectAudioClips.Add(AudioClip.Create("FireSoundEffect", 1));
         ims.fallAnimController.muscleWeightDefaultValue = 0.5f;
         ims.fallAnimController.fireMuscleSpring = 10;
+        WireBalanceEvents(ims);
         return ims;
     }
 
@@ -179,7 +178,9 @@ public static class SinglePlayerObjects
             bone.AddComponent<Rigidbody>();
             if (muscle == "hips")
             {
-                bone.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.6f, 0.3f);
+                BoxCollider body = bone.AddComponent<BoxCollider>(); // from the legs to the chest
+                body.size = new Vector3(0.5f, 1, 0.3f);
+                body.center = new Vector3(0, -0.15f, 0);
                 ims.hipRagdoll = bone.transform;
             }
             else
@@ -192,12 +193,12 @@ public static class SinglePlayerObjects
         ims.PM.targetRoot = ims.transform;
     }
 
+    // The inspector's puppet events: standing or not (SPIMS.CheckIfStanding), and the fall's end (ResetFallAnimation).
     static void WireBalanceEvents(SPIMS ims)
     {
-        ims.Puppet.onLoseBalance.unityEvent.AddListener(() => ims.CheckIfStanding(false));
-        UnityAction getUp = () => { ims.CheckIfStanding(true); ims.fallAnimController.ResetFallAnimation(); };
-        ims.Puppet.onGetUpProne.unityEvent.AddListener(getUp);
-        ims.Puppet.onGetUpSupine.unityEvent.AddListener(getUp);
+        ims.Puppet.onLoseBalance.unityEvent.AddPersistentListener(ims, "CheckIfStanding", false);
+        ims.Puppet.onRegainBalance.unityEvent.AddPersistentListener(ims, "CheckIfStanding", true);
+        ims.PM.GetComponentInChildren<BehaviourFall>(true).onEnd.unityEvent.AddPersistentListener(ims.fallAnimController, "ResetFallAnimation");
     }
     #endregion
 
@@ -304,6 +305,7 @@ public static class SinglePlayerObjects
         Ui.Node(go.transform, "LightBeam", false);
         Ui.Add<AudioSource>(go.transform, "AudioSource");
         go.AddComponent<MeshCollider>().size = new Vector3(0.4f, 0.4f, 0.4f);
+        go.GetComponent<MeshCollider>().enabled = tag == "Key"; // a task's items are taken once it begins (EnableItem)
         T item = go.AddComponent<T>();
         item.audioClip = AudioClip.Create(name + "Sound", 0.5f);
         return item;

@@ -24,10 +24,6 @@ public static class SinglePlayerScenes
         ground.tag = "wood"; // the footsteps' sound
         ground.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
         ground.transform.position = new Vector3(0, -0.5f, 0);
-        // the wall between the toddler's rooms and the granny's: she sees him only when he comes round it (or she goes to the oven)
-        GameObject wall = new GameObject("Wall");
-        wall.AddComponent<BoxCollider>().size = new Vector3(38, 3, 0.3f);
-        wall.transform.position = new Vector3(-12, 1.5f, -2);
         new GameObject("SPGameManager").AddComponent<SPGameManager>();
 
         // the level's music on the root, its manager and its canvas below
@@ -55,11 +51,11 @@ public static class SinglePlayerScenes
             default: Level4Tasks(tasks, (SPLevel4Script)manager, levelUI); break;
         }
         SPSpawnManager spawn = SpawnManager();
-        Door("KitchenDoor", new Vector3(6, 0, -6), 0);
-        Door("CellarDoor", new Vector3(-6, 0, -6), 1);
-        HauntedDoll(new Vector3(0, 0, -12), spawn);
+        Door("KitchenDoor", new Vector3(6, 0, -28), 0);
+        Door("CellarDoor", new Vector3(-6, 0, -28), 1);
+        HauntedDoll(new Vector3(0, 0, -34), spawn);
 
-        SPIMS toddler = SinglePlayerObjects.Toddler(new Vector3(0, 0, -8));
+        SPIMS toddler = SinglePlayerObjects.Toddler(new Vector3(0, 0, -30)); // out of the granny's reach at first
         SinglePlayerObjects.Granny(new Vector3(0, 0, 8), toddler);
     }
 
@@ -190,19 +186,19 @@ public static class SinglePlayerScenes
     {
         GameObject go = new GameObject("SPSpawnManager");
         Transform tr = go.transform;
-        SpawnPoints(Ui.Node(tr, "KeySpawnLocations").transform, new Vector3(-2, 0.3f, -6), new Vector3(2, 0.3f, -6));
-        SpawnPoints(Ui.Node(tr, "HealthSpawnLocations").transform, new Vector3(14, 0.3f, 0));
-        SpawnPoints(Ui.Node(tr, "ChestSpawnLocations").transform, new Vector3(-4, 0.3f, -8), new Vector3(-4, 0.3f, -10));
-        SpawnPoints(Ui.Node(tr, "BigChestSpawnLocations").transform, new Vector3(4, 0.3f, -8), new Vector3(4, 0.3f, -10));
+        SpawnPoints(Ui.Node(tr, "KeySpawnLocations").transform, new Vector3(-2, 0.3f, -28), new Vector3(2, 0.3f, -28));
+        SpawnPoints(Ui.Node(tr, "HealthSpawnLocations").transform, new Vector3(16, 0.3f, -2));
+        SpawnPoints(Ui.Node(tr, "ChestSpawnLocations").transform, new Vector3(-4, 0.3f, -30), new Vector3(-4, 0.3f, -32));
+        SpawnPoints(Ui.Node(tr, "BigChestSpawnLocations").transform, new Vector3(4, 0.3f, -30), new Vector3(4, 0.3f, -32));
         Ui.Node(tr, "SingleCupboardsSpawnLocations");
         Ui.Node(tr, "DoubleCupboardsSpawnLocations");
         Ui.Node(tr, "KitchenSpawnPoints");
-        SpawnPoints(Ui.Node(tr, "GrannysItemsSpawnLocations").transform, new Vector3(5, 0.3f, 12), new Vector3(-5, 0.3f, 12));
-        SpawnPoints(Ui.Node(tr, "TikiSpawnLocations").transform, new Vector3(-2, 0.3f, -10));
-        SpawnPoints(Ui.Node(tr, "BeerBottlesSpawnLocations").transform, new Vector3(2, 0.3f, -10));
-        SpawnPoints(Ui.Node(tr, "GlassCupSpawnLocations").transform, new Vector3(-2, 0.3f, -12));
-        SpawnPoints(Ui.Node(tr, "VaseSpawnLocations").transform, new Vector3(2, 0.3f, -12));
-        SpawnPoints(Ui.Node(tr, "PlateSpawnLocations").transform, new Vector3(0, 0.3f, -14));
+        SpawnPoints(Ui.Node(tr, "GrannysItemsSpawnLocations").transform, new Vector3(-14, 0.3f, 10), new Vector3(0, 0.3f, 19));
+        SpawnPoints(Ui.Node(tr, "TikiSpawnLocations").transform, new Vector3(-2, 0.3f, -32));
+        SpawnPoints(Ui.Node(tr, "BeerBottlesSpawnLocations").transform, new Vector3(2, 0.3f, -32));
+        SpawnPoints(Ui.Node(tr, "GlassCupSpawnLocations").transform, new Vector3(-2, 0.3f, -34));
+        SpawnPoints(Ui.Node(tr, "VaseSpawnLocations").transform, new Vector3(2, 0.3f, -34));
+        SpawnPoints(Ui.Node(tr, "PlateSpawnLocations").transform, new Vector3(0, 0.3f, -36));
         SPSpawnManager spawn = go.AddComponent<SPSpawnManager>();
         SinglePlayerObjects.FillSpawnManager(spawn);
         return spawn;

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -41,5 +42,116 @@ public class SinglePlayerTests
         Vector3 start = Player("Toddler").transform.position;
         play.Run("down W", "wait 1", "up W");
         Assert.True(Vector3.Distance(start, Player("Toddler").transform.position) > 2);
+    }
+
+    // The name an item got when it registered ("Item N"): the one with that part (a knife's blade, a torch's "Tiki") or that mesh.
+    static string Item(string partOrMesh)
+    {
+        foreach (SPHoldableObject item in Object.FindObjectsOfType<SPHoldableObject>())
+        {
+            if (item.transform.Find(partOrMesh) != null || item.GetComponent<MeshRenderer>().material.name.StartsWith(partOrMesh))
+            {
+                return item.name;
+            }
+        }
+        throw new System.ArgumentException("no " + partOrMesh);
+    }
+
+    [Fact]
+    public void TheToddlerWalksWhereHeLooksAndJumps()
+    {
+        Play play = Start("Level1", "wait 7", "face HauntedDoll");
+        Transform toddler = Player("Toddler").transform;
+        Vector3 start = toddler.position;
+        play.Run("down W", "wait 1", "up W");
+        Vector3 walked = toddler.position - start;
+        Vector3 toDoll = GameObject.Find("HauntedDoll").transform.position - start;
+        Assert.True(walked.magnitude > 2 && Vector3.Angle(walked, toDoll) < 10, "walked " + walked);
+
+        play.Run("key Space");
+        Assert.True(toddler.GetComponent<Rigidbody>().velocity.y > 0);
+    }
+
+    [Fact]
+    public void TheToddlerPicksUpAndSwapsItemsOpensDoorsWithKeysAndTradesAKeyWithTheDoll()
+    {
+        Play play = Start("Level1", "wait 7");
+        SPIMS toddler = Player("Toddler");
+        string knife = Item("Blade"), wrench = Item("Handle");
+        play.Run("goto " + knife, "key E");
+        Assert.Equal(knife, toddler.equippedItem.Tr.name);
+        Assert.Equal(toddler.throwingHand, GameObject.Find(knife).transform.parent);
+        play.Run("goto " + wrench, "key E");
+        Assert.Equal(wrench, toddler.equippedItem.Tr.name);
+        Assert.Null(GameObject.Find(knife).transform.parent);
+
+        // no key: the locked door stays shut, the doll asks for one
+        play.Run("goto CellarDoor", "key E", "goto HauntedDoll", "key E");
+        Assert.False(GameObject.Find("CellarDoor").GetComponent<Animator>().GetBool("Open"));
+        Assert.Contains("HauntedDoll/WorldSpaceCanvas/DisplayText: Bring me a key...", play.Screen);
+
+        play.Run("goto " + Object.FindObjectsOfType<SPTaskItem>().First(k => k.tag == "Key").name, "key E");
+        Assert.Contains(Toddler + "/Canvas/CurrentKeysText: Keys: 3", play.Screen);
+        play.Run("goto CellarDoor", "key E", "goto KitchenDoor", "key E");
+        Assert.True(GameObject.Find("CellarDoor").GetComponent<Animator>().GetBool("Open"));
+        Assert.True(GameObject.Find("KitchenDoor").GetComponent<Animator>().GetBool("Open"));
+        Assert.Contains(Toddler + "/Canvas/CurrentKeysText: Keys: 2", play.Screen);
+
+        int items = SPGameManager.itemsList.Count;
+        play.Run("goto HauntedDoll", "key E", "wait 3");
+        Assert.Contains(Toddler + "/Canvas/CurrentKeysText: Keys: 1", play.Screen);
+        Assert.Equal(items + 1, SPGameManager.itemsList.Count);
+    }
+
+    const string GrannysHips = "Player 1/GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips";
+
+    // Level 4 after 9 s: the granny waits by the oven for her cookies; the toddler throws from beside the health pack as she comes at him.
+    static Play AtTheOven()
+    {
+        return Start("Level4", "wait 8.4");
+    }
+
+    [Fact]
+    public void AChargedKnifeSticksInTheGrannyAndAPlateToHerHeadShattersAndKnocksHerOut()
+    {
+        Play play = AtTheOven();
+        SPIMS toddler = Player("Toddler"), granny = Player("Granny");
+        string knife = Item("Blade"), plate = Item("Plate");
+        play.Run("goto " + knife, "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 0.5");
+        Assert.True(toddler.greenPowerBar.transform.localScale.x > 0.4f);
+        play.Run("face " + GrannysHips, "up Mouse0", "wait 0.3");
+        Assert.InRange(granny.GetComponent<SPHealthScript>().health, 1, 249);
+        Assert.Matches("HealthText: 2[0-4][0-9]\n", play.Screen);
+        Assert.Equal(granny.hipTarget, GameObject.Find(knife).transform.parent);
+
+        play.Run("goto " + plate, "key E", "goto Consumable 0", "wait 1.5", "face " + GrannysHips + "/head", "down Mouse0", "wait 0.7",
+            "face " + GrannysHips + "/head", "up Mouse0", "wait 0.3");
+        Assert.Null(GameObject.Find("ObjectPiecesHolder").transform.parent);
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, granny.PM.state);
+        play.Run("wait 3");
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Alive, granny.PM.state);
+    }
+
+    [Fact]
+    public void AMolotovSetsTheGrannyOnFireAndAGrenadeExplodesWhereItLands()
+    {
+        Play play = AtTheOven();
+        SPIMS granny = Player("Granny");
+        SPHealthScript health = granny.GetComponent<SPHealthScript>();
+        string molotov = Item("Molotov"), grenade = Item("Explosion");
+        play.Run("goto " + molotov, "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 0.7", "face " + GrannysHips, "up Mouse0", "wait 0.5");
+        Assert.Equal("OnFire", granny.fallAnimController.FallBehaviour.stateName);
+        float burnt = health.health;
+        play.Run("wait 2");
+        Assert.True(health.health <= burnt - 10, "burns " + burnt + " to " + health.health);
+
+        // the grenade lay in its chest since the start, unexploded; thrown at her, its blast reaches her where she lies
+        burnt = health.health;
+        play.Run("goto " + grenade, "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 0.5", "up Mouse0", "wait 0.5");
+        GameObject blast = GameObject.Find("Explosion");
+        Assert.True(blast != null && blast.transform.parent == null);
+        Assert.True(health.health < burnt - 20, "blast " + burnt + " to " + health.health);
+        play.Run("wait 1");
+        Assert.Null(GameObject.Find(grenade));
     }
 }
