@@ -44,7 +44,7 @@ public static class SinglePlayerObjects
         MainMenuScene.Set(root.GetComponent<SPThirdPersonCharacter>(), "m_RunSpeed", 1f); // an old lady's walk; her sprint quickens it
 
         Pathfinding.AIPath path = root.AddComponent<Pathfinding.AIPath>();
-        path.maxSpeed = 0; // the character walks itself toward the path (autoWalk)
+        path.maxSpeed = 0.2f; // the character walks itself (autoWalk); the path only edges her the last steps (GrannyFollowAI's speed)
         root.AddComponent<Pathfinding.Seeker>();
         root.AddComponent<SPHealthScript>();
         root.AddComponent<SPConsciousScript>();
@@ -338,14 +338,16 @@ public static class SinglePlayerObjects
     }
 
     // What SPSpawnManager puts in the level, each at one of its spawn points.
-    public static void FillSpawnManager(SPSpawnManager spawn)
+    public static void FillSpawnManager(SPSpawnManager spawn, int level)
     {
         spawn.keyPrefab = Pickup<SPTaskItem>("Key", "Key").gameObject;
         spawn.keySpawnAmount = 2;
         spawn.healthObject = HealthPack();
         spawn.healthSpawnAmount = 1;
-        spawn.grannysItems = new[] { Shootable<SPShootableObject>("Mace", 10, 5), Shootable<SPTaser>("Taser", 30, 15) };
-        spawn.grannysItemsSpawnAmount = 2;
+        // the granny's weapons: her mace in level 1, her taser in level 2, both in level 4
+        GameObject mace = Shootable<SPShootableObject>("Mace", 10, 5), taser = Shootable<SPTaser>("Taser", 30, 15);
+        spawn.grannysItems = level == 1 ? new[] { mace } : level == 2 ? new[] { taser } : new[] { mace, taser };
+        spawn.grannysItemsSpawnAmount = spawn.grannysItems.Length;
         spawn.chestPrefab = Engine.CreatePrefab("Chest");
         spawn.knifeObjects = new[] { Sticking("Knife", "Blade") };
         spawn.toolObjects = new[] { Throwable("Wrench", 40, "Handle").gameObject };

@@ -50,9 +50,9 @@ public static class SinglePlayerScenes
             case 2: Level2Tasks(tasks); break;
             default: Level4Tasks(tasks, (SPLevel4Script)manager, levelUI); break;
         }
-        SPSpawnManager spawn = SpawnManager();
-        Door("KitchenDoor", new Vector3(6, 0, -28), 0);
-        Door("CellarDoor", new Vector3(-6, 0, -28), 1);
+        SPSpawnManager spawn = SpawnManager(level);
+        Door("KitchenDoor", new Vector3(6, 0, -28), 0, 0);
+        Door("CellarDoor", new Vector3(-6, 0, -28), 0, 1);
         HauntedDoll(new Vector3(0, 0, -34), spawn);
 
         SPIMS toddler = SinglePlayerObjects.Toddler(new Vector3(0, 0, -30)); // out of the granny's reach at first
@@ -136,6 +136,7 @@ public static class SinglePlayerScenes
         Ui.Add<Light>(lantern.transform, "PointLight");
         lantern.handPosition = new Vector3(0, -0.2f, 0.1f);
         Task(tasks, lantern, 1, "Find your lantern.", "Granny is looking for her lantern.", new Vector3(10, 0.2f, 6));
+        Door("PantryDoor", new Vector3(9.6f, 0, 6), 90, 0); // before the lantern: she opens it to reach it
         Task(tasks, SinglePlayerObjects.Pickup<SPTaskItem>("Fuse", "TaskObject"), 2, "Change the fuses.", "She is trying to get the power back on.",
             new Vector3(-10, 0.2f, 6), new Vector3(-12, 0.2f, 10));
     }
@@ -182,7 +183,7 @@ public static class SinglePlayerScenes
         }
     }
 
-    static SPSpawnManager SpawnManager()
+    static SPSpawnManager SpawnManager(int level)
     {
         GameObject go = new GameObject("SPSpawnManager");
         Transform tr = go.transform;
@@ -193,24 +194,30 @@ public static class SinglePlayerScenes
         Ui.Node(tr, "SingleCupboardsSpawnLocations");
         Ui.Node(tr, "DoubleCupboardsSpawnLocations");
         Ui.Node(tr, "KitchenSpawnPoints");
-        SpawnPoints(Ui.Node(tr, "GrannysItemsSpawnLocations").transform, new Vector3(-14, 0.3f, 10), new Vector3(0, 0.3f, 19));
+        Transform weapons = Ui.Node(tr, "GrannysItemsSpawnLocations").transform;
+        SpawnPoints(weapons, level == 2 ? new Vector3(12, 0.3f, 9) : new Vector3(0, 0.3f, 19));
+        if (level == 4)
+        {
+            SpawnPoints(weapons, new Vector3(-14, 0.3f, 10));
+        }
         SpawnPoints(Ui.Node(tr, "TikiSpawnLocations").transform, new Vector3(-2, 0.3f, -32));
         SpawnPoints(Ui.Node(tr, "BeerBottlesSpawnLocations").transform, new Vector3(2, 0.3f, -32));
         SpawnPoints(Ui.Node(tr, "GlassCupSpawnLocations").transform, new Vector3(-2, 0.3f, -34));
         SpawnPoints(Ui.Node(tr, "VaseSpawnLocations").transform, new Vector3(2, 0.3f, -34));
         SpawnPoints(Ui.Node(tr, "PlateSpawnLocations").transform, new Vector3(0, 0.3f, -36));
         SPSpawnManager spawn = go.AddComponent<SPSpawnManager>();
-        SinglePlayerObjects.FillSpawnManager(spawn);
+        SinglePlayerObjects.FillSpawnManager(spawn, level);
         return spawn;
     }
 
     // A door (SPDoorScript on the root, the collider the players aim at two levels down), its locks and the doorway
     // trigger that catches thrown items.
-    static void Door(string name, Vector3 position, int locks)
+    static void Door(string name, Vector3 position, float yaw, int locks)
     {
         GameObject root = new GameObject(name);
         root.tag = "Door";
         root.transform.position = position;
+        root.transform.rotation = Quaternion.Euler(0, yaw, 0);
         root.AddComponent<Animator>();
         root.AddComponent<AudioSource>();
         BoxCollider doorway = root.AddComponent<BoxCollider>();

@@ -153,5 +153,66 @@ public class SinglePlayerTests
         Assert.True(health.health < burnt - 20, "blast " + burnt + " to " + health.health);
         play.Run("wait 1");
         Assert.Null(GameObject.Find(grenade));
+        play.Run("wait 6"); // the fire is out: she is up again
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, granny.Puppet.state);
+    }
+
+    // Runs frames until the condition holds (at most the given seconds): the player waits for it.
+    static bool Until(Play play, float seconds, System.Func<bool> condition)
+    {
+        for (float t = 0; t < seconds; t += 0.1f)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            play.Run("wait 0.1");
+        }
+        return condition();
+    }
+
+    [Fact]
+    public void TheGrannyTakesHerPillsThenGoesForHerLanternOpeningTheDoorInHerWay()
+    {
+        Play play = Start("Level2");
+        SPGrannyTaskManager tasks = SPGrannyTaskManager.instance;
+        Animator door = GameObject.Find("PantryDoor").GetComponent<Animator>();
+        Assert.True(Until(play, 15, () => door.GetBool("Open")));
+        Assert.Equal(2, tasks.spawnedDementiaList.Count);
+        play.Run("wait 2");
+        Assert.False(door.GetBool("Open"));
+        Assert.Equal("hand_L", Object.FindObjectOfType<SPLanternTask>().transform.parent.name);
+        Assert.True(Player("Granny").animator.GetBool("IsHoldingLantern"));
+    }
+
+    [Fact]
+    public void TheGrannyChargesAndKicksTheToddlerThenFetchesAHealthPackWhenHurt()
+    {
+        Play play = AtTheOven();
+        SPIMS toddler = Player("Toddler");
+        SPHealthScript health = Player("Granny").GetComponent<SPHealthScript>();
+        play.Run("goto " + Item("Blade"), "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 1", "face " + GrannysHips, "up Mouse0");
+        Assert.True(Until(play, 5, () => toddler.Puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Unpinned));
+        Assert.True(toddler.hipRagdoll.GetComponent<Rigidbody>().velocity.y > 20); // the kick's animation event launches him
+        float hurt = health.health;
+        Assert.True(hurt < 200);
+        Assert.True(Until(play, 15, () => GameObject.Find("Consumable 0") == null));
+        Assert.Equal(hurt + 50, health.health);
+    }
+
+    [Theory]
+    [InlineData("Level1", "Maced", 5)]
+    [InlineData("Level2", "Tased", 15)]
+    public void TheGrannysWeaponKnocksTheToddlerDownUntilTheEffectEnds(string level, string effect, float duration)
+    {
+        Play play = Start(level, "wait 5");
+        play.Run("goto " + (level == "Level1" ? Object.FindObjectOfType<SPPlantTaskItem>().name : "Consumable 0")); // on her way
+        SPIMS toddler = Player("Toddler");
+        Assert.True(Until(play, 20, () => toddler.fallAnimController.FallBehaviour.stateName == effect));
+        Assert.False(toddler.characterController.enabled);
+        Assert.Equal(effect == "Maced", GameObject.Find(Toddler + "/Canvas/GreenMaceScreen") != null);
+        play.Run("wait " + (duration + 3));
+        Assert.True(toddler.characterController.enabled && toddler.isStanding);
+        Assert.Null(GameObject.Find(Toddler + "/Canvas/GreenMaceScreen"));
     }
 }

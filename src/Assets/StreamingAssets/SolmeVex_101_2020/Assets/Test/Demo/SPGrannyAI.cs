@@ -514,7 +514,7 @@ public class SPGrannyAI : MonoBehaviour
 				}
 			}
 			aIPath.target = value.transform;
-			OnPursueTask();
+			aIPath.SearchPath(); // not OnPursueTask: that puts her task back as the target
 		}
 		yield return null;
 	}
