@@ -202,9 +202,14 @@ public class ItemTests
     {
         Play play = Grandson(level);
         play.Run(Use(DoorAt(chest))).Run("wait 0.5");
-        Vector3 at = GameObject.Find(Spawns + chest).transform.position;
-        Transform loot = GameManager.itemsList.Values.Select(i => i.Tr).OrderBy(t => Vector3.Distance(t.position, at)).First();
-        return play.Run("goto " + loot.name, "key E");
+        return play.Run("goto " + Loot(chest).name, "key E");
+    }
+
+    // the item that lies nearest to a spawn point
+    static Transform Loot(string point)
+    {
+        Vector3 at = GameObject.Find(Spawns + point).transform.position;
+        return GameManager.itemsList.Values.Select(i => i.Tr).OrderBy(t => Vector3.Distance(t.position, at)).First();
     }
 
     // ... walks up to the granny and throws it at her
@@ -262,5 +267,109 @@ public class ItemTests
         Assert.Contains(granny.name + "/Bar/HealthText: 95", play.Screen);
         play.Run("wait 2.5");
         Assert.Contains(granny.name + "/Bar/HealthText: 85", play.Screen);
+    }
+
+    [Fact]
+    public void GrannyHealsWithAHealthPackAndSteelToesMakeHerKickStronger()
+    {
+        Play play = Granny(1);
+        ItemManagerScript granny = Local;
+        granny.PTC.DealDamageToGranny(granny.name, 50, "", "");
+        Consumable pack = GameManager.consumablesList.Values.Single();
+        AudioSource packSound = pack.transform.Find("AudioSource").GetComponent<AudioSource>();
+        play.Run("goto " + pack.name, "key E");
+        Assert.Contains(granny.name + "/Bar/HealthText: 75", play.Screen);
+        Assert.Contains(granny.name + "/HealthDropDownText: +25HP", play.Screen);
+        Assert.True(packSound.isPlaying);
+        play.Run("frames 1");
+        Assert.True(pack == null);
+
+        GameObject toes = GameManager.optionalItemsList.Values.Single();
+        play.Run("goto " + toes.name, "key E");
+        Transform body = granny.transform.Find("GrannySkinnedMeshRenderer");
+        Assert.True(body.Find("BootLeft").gameObject.activeSelf && body.Find("BootRight").gameObject.activeSelf);
+        Assert.False(body.Find("shoes01Mesh").gameObject.activeSelf);
+        Assert.True(granny.GetComponent<AudioSource>().isPlaying);
+        Assert.True(toes == null);
+
+        ItemManagerScript toddler = Other("Toddler");
+        play.Run("wait 3", "goto " + toddler.name, "down W", "wait 0.5", "up W", "key E", "wait 0.8");
+        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity;
+        flight.y = 0;
+        Assert.InRange(flight.magnitude, 399, 401); // the kick's power: 15 in her shoes
+
+    }
+
+    static Animator Opened(DoorScript door)
+    {
+        return door.GetComponent<Animator>();
+    }
+
+    [Fact]
+    public void DoorsOpenAndCloseALockedOneTakesAToddlersKeyAndAChestReleasesItsLoot()
+    {
+        Play play = Grandson(1);
+        DoorScript door = GameManager.doorObjectList[0].GetComponent<DoorScript>(), locked = GameManager.doorObjectList[1].GetComponent<DoorScript>();
+        play.Run(Use(door));
+        Assert.True(Opened(door).GetBool("Open"));
+        Assert.True(door.GetComponent<AudioSource>().isPlaying);
+        play.Run("wait 2").Run(Use(door));
+        Assert.False(Opened(door).GetBool("Open"));
+
+        play.Run(Use(locked));
+        Assert.False(Opened(locked).GetBool("Open"));
+        GameObject key = GameManager.taskObjects.Values.First(o => o.tag == "Key");
+        play.Run("goto " + key.name, "key E");
+        Assert.Contains(Local.name + "/Canvas/CurrentKeysText: Keys: 1", play.Screen);
+        Assert.True(key == null);
+        play.Run("wait 2").Run(Use(locked));
+        Assert.True(Opened(locked).GetBool("Open"));
+        Assert.False(locked.isLocked);
+        Assert.Contains(Local.name + "/Canvas/CurrentKeysText: Keys: 0", play.Screen);
+
+        // the knife in the chest lies still, out of reach, until the chest is opened
+        DoorScript chest = DoorAt("ChestSpawnLocations/Point0");
+        Rigidbody knife = Loot("ChestSpawnLocations/Point0").GetComponent<Rigidbody>();
+        Assert.True(knife.isKinematic);
+        Assert.False(knife.GetComponent<Collider>().enabled);
+        play.Run(Use(chest));
+        Assert.False(knife.isKinematic);
+        Assert.True(knife.GetComponent<Collider>().enabled);
+    }
+
+    [Fact]
+    public void ToddlerKickedIntoADoorBurstsIt()
+    {
+        Play play = Granny(1);
+        ItemManagerScript toddler = Other("Toddler");
+        BreakableDoor door = GameManager.doorObjectList[0].GetComponent<BreakableDoor>();
+        toddler.transform.position = door.transform.position - door.transform.forward * 0.75f; // he walks into the doorway
+        play.Run("goto " + toddler.name, "down W", "wait 0.5", "up W", "key E", "wait 0.8");
+        Assert.False(door.originalDoor.activeSelf);
+        Assert.True(door.ObjectPiecesHolder.activeSelf);
+        Assert.Null(door.ObjectPiecesHolder.transform.parent);
+        Assert.True(door.ObjectPiecesHolder.GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
+    public void HauntedDollRefusesAToddlerWithoutAKeyAndGivesARandomItemForOne()
+    {
+        Play play = Grandson(4);
+        HauntedDollScript doll = GameManager.hauntedDollList.Values.Single();
+        play.Run("goto " + doll.name, "key E");
+        Assert.Contains(doll.name + "/WorldSpaceCanvas/DisplayText: You need a key!", play.Screen);
+        play.Run("wait 3");
+        Assert.DoesNotContain("DisplayText", play.Screen);
+
+        int items = GameManager.itemsList.Count;
+        play.Run("goto " + GameManager.taskObjects.Values.First(o => o.tag == "Key").name, "key E", "goto " + doll.name, "key E");
+        Assert.Contains(Local.name + "/Canvas/CurrentKeysText: Keys: 0", play.Screen);
+        Assert.False(doll.GetComponent<BoxCollider>().enabled);
+        play.Run("wait 2.5");
+        Assert.Equal(items + 1, GameManager.itemsList.Count);
+        IHoldable gift = GameManager.itemsList.Values.Last();
+        Vector3 offset = gift.Tr.position - doll.transform.Find("LerpToPos").position;
+        Assert.True(offset.x == 0 && offset.z == 0 && offset.y < 0, "spawned in front of the doll, then fell: " + offset);
+        Assert.True(doll.GetComponent<BoxCollider>().enabled);
     }
 }
