@@ -92,7 +92,7 @@ namespace UnityEngine.Networking
             if (NetworkClient.active)
             {
                 // Host mode: the host's local client holds the only copy.
-                Deliver(writer.ToArray(), InvokeType.ClientRpc, myView);
+                ToLocalClient(writer.ToArray(), myView);
             }
         }
 
@@ -107,7 +107,40 @@ namespace UnityEngine.Networking
             // Only the host's own client runs here; a remote connection's client is not simulated.
             if (conn != null && conn.isLocalClient && NetworkClient.active)
             {
-                Deliver(writer.ToArray(), InvokeType.ClientRpc, myView);
+                ToLocalClient(writer.ToArray(), myView);
+            }
+        }
+
+        // The host's local client reads what the server sent it in its own update, after the scripts' Update (or at once
+        // outside a frame), as UNet's local client does: the caller's code goes on before the ClientRpc runs.
+        static readonly Queue<KeyValuePair<byte[], NetworkIdentity>> s_ToLocalClient = new Queue<KeyValuePair<byte[], NetworkIdentity>>();
+        static bool s_LocalClientHooked;
+
+        static void ToLocalClient(byte[] bytes, NetworkIdentity sender)
+        {
+            if (!Engine.InFrame)
+            {
+                Deliver(bytes, InvokeType.ClientRpc, sender);
+                return;
+            }
+            if (!s_LocalClientHooked)
+            {
+                s_LocalClientHooked = true;
+                Engine.AfterUpdate += dt => UpdateLocalClient();
+                Engine.OnReset += () => s_ToLocalClient.Clear();
+            }
+            s_ToLocalClient.Enqueue(new KeyValuePair<byte[], NetworkIdentity>(bytes, sender));
+        }
+
+        static void UpdateLocalClient()
+        {
+            while (s_ToLocalClient.Count > 0)
+            {
+                KeyValuePair<byte[], NetworkIdentity> message = s_ToLocalClient.Dequeue();
+                if (NetworkClient.active)
+                {
+                    Deliver(message.Key, InvokeType.ClientRpc, message.Value);
+                }
             }
         }
 
