@@ -19,6 +19,8 @@ public class Play
         PlayerTaskController.playersList.Clear();
         NetworkController.hasEveryoneSpawned = false;
         EscapeMenu.isEscapeEnabled = false;
+        // the last match's oven items unsubscribe on their OnDisable, which a reset skips
+        typeof(FireManager).GetField("FireEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Game.Boot(args);
         shell = new Shell(output);
     }

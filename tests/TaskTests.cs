@@ -102,12 +102,14 @@ public class TaskTests
 
         play.Run(Collect(Toddlers + "TaskCallPolice/SpawnLocations/Point0")).Run(Collect(Toddlers + "TaskBackDoor/SpawnLocations/Point0"))
             .Run("wait 60").Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
-        // the police walk up to her, stop, aim and shoot, until she is dead
+        // the police walk up to her, kick in the door in their way, stop, aim and shoot, until she is dead
         PoliceAI cop = Object.FindObjectOfType<PoliceAI>();
+        GameObject door = GameObject.Find("GardenDoor/Hinge");
         Transform granny = GameManager.FindClosestPlayerByTag(Vector3.zero, "Granny").transform;
-        play.Run("wait 3");
+        play.Run("wait 6");
         Assert.True(cop.IsAming);
-        Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 5, 10);
+        Assert.False(door.activeSelf);
+        Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 9, 10);
         Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
         play.Run("wait 4.5");
         Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
@@ -133,5 +135,119 @@ public class TaskTests
         Assert.Contains("Level3/Canvas/BleedOutTimer: 85", play.Screen);
         play.Run("wait 86.5");
         Assert.Contains(EndText + "Yay! You killed your grandson!", play.Screen);
+    }
+
+    [Fact]
+    public void LanternGoesToTheGrannysLeftHandAndLightsUp()
+    {
+        Play play = MatchTests.Start(2, "Granny", "toddler", "wait 9").Run(Collect("GrannyTaskManager/DementiaSpawnLocations/Point0"));
+        LanternTask lantern = Object.FindObjectOfType<LanternTask>();
+        play.Run(Collect(Grannys + "TaskLantern/SpawnLocations/Point0")).Run("wait 1.5");
+        ItemManagerScript granny = GameManager.FindLocalPlayer();
+        Assert.Equal("hand_L", lantern.transform.parent.name);
+        Assert.Equal(granny.transform, lantern.transform.root);
+        Assert.True(lantern.transform.Find("PointLight").gameObject.activeSelf);
+        Assert.True(granny.animator.GetBool("IsHoldingLantern"));
+    }
+
+    // Level 4, the host's granny: she fills the candy bowl, puts the cookies in the oven, and the oven's timer runs.
+    static Play Baking()
+    {
+        Play play = MatchTests.Start(4, "Granny", "toddler", "wait 9").Run(Collect(Grannys + "TaskCandy/SpawnLocations/Point0"));
+        Assert.True(GameObject.Find("CandyBowl(Clone)"));
+        return play.Run(Collect(Grannys + "TaskCookieDough/SpawnLocations/Point0"));
+    }
+
+    // ... and takes them out when they are done, and the tray of cookies with them: it is in her hand.
+    static Play TrayInHand(out CookingTrayTask tray)
+    {
+        Play play = Baking().Run("wait 10.5").Run(Collect(Grannys + "TaskOven/SpawnLocations/Point0"));
+        tray = Object.FindObjectOfType<CookingTrayTask>();
+        return play.Run(Collect(Grannys + "TaskCookieTray/SpawnLocations/Point0")).Run("wait 1");
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void OvenTimerTurnsRedAndPastMinusThirtyTheOvenBurns(bool putOut)
+    {
+        const string Timer = "Oven/OvenTimerHolder/OvenTimer: ";
+        const string Fire = "THE OVEN IS ON FIRE! Quick, grab the fire extinguisher from the kitchen!";
+        Play play = Baking();
+        Level4Script level = (Level4Script)LevelManager.instance;
+        Assert.Contains(Timer + "9.", play.Screen);
+        Assert.Equal(Color.white, level.ovenTimer.color);
+        if (putOut)
+        {
+            // the extinguisher from the kitchen, aimed at the oven
+            play.Run(Collect("SpawnManager/FireExtinguisherSpawnLocations/Point0")).Run("goto Oven", "face Oven/OvenTimerHolder", "down Mouse1");
+        }
+        play.Run("wait 10.5");
+        Assert.Equal(Color.green, level.ovenTimer.color);
+        Assert.True(GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>().transform.Find("LightBeam").gameObject.activeSelf);
+        play.Run("wait 10");
+        Assert.Equal(Color.yellow, level.ovenTimer.color);
+        play.Run("wait 10");
+        Assert.Equal(Color.red, level.ovenTimer.color);
+
+        play.Run("wait " + (level.ovenTimeRemaning + 30.3f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+        Assert.Contains(Mission + Fire, play.Screen);
+        Assert.False(GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>().transform.Find("LightBeam").gameObject.activeSelf);
+        if (putOut)
+        {
+            play.Run("down Mouse0", "wait 0.3");
+            Assert.Equal(0, FireManager.currentAmountOfFires);
+            Assert.Contains(Mission + "Take the cookies out of the oven when they are done.", play.Screen);
+            Assert.False(GameObject.Find("Oven/OvenTimerHolder"));
+            return;
+        }
+        // left burning, the fire spreads over the furniture until the house burns down
+        for (int i = 0; i < 40 && !play.Screen.Contains(EndText); i++)
+        {
+            play.Run("wait 1");
+        }
+        Assert.Contains(EndText + "Oh no! Your house burned down! Toddler wins", play.Screen);
+    }
+
+    [Fact]
+    public void CookieTrayIsInHerHandAndDropsCookiesWhenSheFallsSoTheDemonComesForHer()
+    {
+        CookingTrayTask tray;
+        Play play = TrayInHand(out tray);
+        ItemManagerScript granny = GameManager.FindLocalPlayer();
+        Assert.Equal("hand_L", tray.transform.parent.name);
+        Assert.Equal(granny.transform, tray.transform.root);
+        Assert.True(granny.animator.GetBool("IsHoldingTray"));
+        Assert.Equal(5, tray.CurrentAmountOfCookies);
+        Assert.Equal(Vector3.zero, GameObject.Find("DemonDoors/LeftDoor").transform.localEulerAngles);
+
+        // a hard hit knocks her over (the combat issue's): two cookies fall off the tray
+        granny.Puppet.SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
+        play.Run("wait 3");
+        Assert.Equal(3, tray.CurrentAmountOfCookies);
+
+        // three cookies on the pedestal are too few: the gate rises and the demon goes for her
+        play.Run(Collect(Grannys + "TaskOffering/SpawnLocations/Point0"));
+        Assert.Equal(new Vector3(-57.497f, 4.584f, -147.6f), tray.transform.position);
+        Assert.True(GameObject.Find("DemonDoors/VerticalGate").GetComponent<Animator>().GetBool("Open"));
+        play.Run("wait 8");
+        Assert.True(granny.PTC.isDead);
+        Assert.Contains(EndText + "Toddler wins!", play.Screen);
+    }
+
+    [Fact]
+    public void DemonGoesForTheGrandsonWhenOfferedMoreThanThreeCookiesAndBreaksTheDoorInItsWay()
+    {
+        CookingTrayTask tray;
+        Play play = TrayInHand(out tray).Run(Collect(Grannys + "TaskOffering/SpawnLocations/Point0"));
+        ItemManagerScript toddler = GameManager.FindClosestPlayerByTag(Vector3.zero, "Toddler");
+        play.Run("wait 12");
+        Assert.False(GameObject.Find("CourtyardDoor/Hinge"));
+        for (int i = 0; i < 30 && !toddler.PTC.isDead; i++)
+        {
+            play.Run("wait 1");
+        }
+        Assert.True(toddler.PTC.isDead);
+        Assert.Contains(EndText + "Granny wins!", play.Screen);
     }
 }
