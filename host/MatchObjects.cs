@@ -211,7 +211,7 @@ public static class MatchObjects
         Transform hand = skeleton.Find("hips/chest/upper_arm_R/forearm_R/hand");
         root.AddComponent<HealthScript>();
         root.AddComponent<ConsciousScript>();
-        puppet.collisionResistance.floatValue = 20;
+        puppet.collisionResistance.floatValue = 5; // a full throw (10 m/s) knocks her down
 
         // SprintKey while walking: drains energy, and the "SprintMultiplyer" speeds the granny up
         GrannySprintScript sprint = root.AddComponent<GrannySprintScript>();

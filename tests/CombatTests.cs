@@ -42,11 +42,18 @@ public class CombatTests
         Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
         Assert.False(toddler.isStanding);
         Assert.True(toddler.HipRagdoll.transform.position.y > 3, "hips at " + toddler.HipRagdoll.transform.position);
+        Vector3 kicked = toddler.HipRagdoll.rigidbody.velocity;
 
         // he gets up where he landed, and his camera follows him again
         play.Run("wait 3");
         Assert.True(toddler.isStanding);
         Assert.True(toddler.cam.GetComponent<CameraController>().enabled);
+
+        // in steel toes she kicks harder
+        play.Run("wait 3", "goto SpawnManager/BuffedItemsSpawnLocations/Point0", "key E", "goto /" + toddler.name, "down W", "wait 0.5", "up W", "key E", "wait 0.8");
+        Assert.True(granny.transform.Find("GrannySkinnedMeshRenderer/BootLeft").gameObject.activeSelf);
+        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity;
+        Assert.True(new Vector2(flight.x, flight.z).magnitude > 10 * new Vector2(kicked.x, kicked.z).magnitude, kicked + " then " + flight);
     }
 
     // a taser, the mace or fire (the items call PlayAnimationEffect on the player they hit)
@@ -89,18 +96,43 @@ public class CombatTests
         Assert.True(granny.animator.GetFloat("Sprint") > 0.9f);
     }
 
+    // the host's grandson throws a rock at the granny, full power, aiming at a bone
+    static Play GrannyHit(string bone, out ItemManagerScript granny)
+    {
+        Play play = MatchTests.Hosted(1, "wait 9", "goto SpawnManager/RocksSpawnLocations/Point0", "key E");
+        granny = Other("Granny");
+        string aim = Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/" + bone));
+        return play.Run("goto " + granny.name, "down W", "wait 1", "up W", "face " + aim, "down Mouse0", "wait 1", "up Mouse0", "wait 0.5");
+    }
+
+    [Fact]
+    public void HeadHitKnocksTheGrannyOutForItsTimeThenSheGetsUp()
+    {
+        ItemManagerScript granny;
+        Play play = GrannyHit("hips/chest/head", out granny);
+        Assert.Equal(BehaviourPuppet.State.Unpinned, granny.Puppet.state);
+        Assert.False(granny.isStanding);
+        play.Run("wait 3.5");
+        Assert.Equal(BehaviourPuppet.State.Unpinned, granny.Puppet.state);
+        play.Run("wait 2");
+        Assert.Equal(BehaviourPuppet.State.Puppet, granny.Puppet.state);
+        Assert.True(granny.isStanding);
+        Assert.Equal(1, granny.Puppet.getUpDelay);
+    }
+
     [Fact]
     public void ToddlerPunchesTheKnockedDownGrannysHead()
     {
-        Play play = MatchTests.Hosted(1, "wait 9");
-        ItemManagerScript toddler = Local, granny = Other("Granny");
-        granny.Puppet.SetState(BehaviourPuppet.State.Unpinned);
-        play.Run("face /" + granny.name, "down W", "wait 0.4", "up W");
+        ItemManagerScript granny, toddler = null;
+        Play play = GrannyHit("hips/chest", out granny);
+        toddler = Local;
+        Assert.Equal(1, granny.Puppet.getUpDelay);
+        play.Run("face /" + granny.name, "frames 2");
         Assert.Contains(toddler.name + "/Canvas/PunchText: Press \"E\" to Punch", play.Screen);
 
-        play.Run("key E", "wait 2.5");
+        play.Run("key E", "wait 2");
         Assert.Equal(BehaviourPuppet.State.Unpinned, granny.Puppet.state);
-        Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 99", play.Screen);
+        Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 79", play.Screen);
         play.Run("wait 3");
         Assert.Equal(BehaviourPuppet.State.Puppet, granny.Puppet.state);
     }
@@ -180,5 +212,42 @@ public class CombatTests
         play.Run("wait 6");
         Assert.Null(head.parent);
         Assert.False(granny.GetComponent<GrabToddlerScript>().enabled);
+    }
+
+    static string ItemWith<T>() where T : Component
+    {
+        foreach (IHoldable item in GameManager.itemsList.Values)
+        {
+            if (item.Tr.GetComponent<T>() != null)
+            {
+                return "/" + item.Tr.name;
+            }
+        }
+        return null;
+    }
+
+    [Fact]
+    public void GrannyGrabsTheToddlerOnHerBatAndBatsHimAway()
+    {
+        Play play = MatchTests.Start(1, "Granny", "toddler", "wait 9");
+        ItemManagerScript granny = Local, toddler = Other("Toddler");
+        play.Run("goto " + ItemWith<BaseBallBat>(), "key E", "goto /" + toddler.name, "down W", "wait 0.5", "up W");
+        Assert.Contains(granny.name + "/Canvas/KickText: Press E to grab", play.Screen);
+
+        play.Run("key E", "wait 0.5");
+        RootMotion.Demos.Grab hand = granny.PM.transform.Find("hips/chest/upper_arm_L/forearm_L/hand_L").GetComponent<RootMotion.Demos.Grab>();
+        Assert.Same(toddler.HipRagdoll.transform.gameObject, hand.grabbedObject);
+        Assert.Equal(hand.transform.position, toddler.HipRagdoll.transform.position);
+
+        play.Run("wait 0.8");
+        Assert.Null(hand.grabbedObject);
+        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
+        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity;
+        Assert.True(Vector3.Angle(flight, granny.cam.transform.forward) < 30, "flies " + flight);
+
+        // the grab is over after its time
+        play.Run("wait 1");
+        Assert.False(granny.animator.GetBool("GrabWithBat"));
+        Assert.True(granny.animator.GetBool("ResetBatSwing"));
     }
 }
