@@ -372,4 +372,79 @@ public class ItemTests
         Assert.True(offset.x == 0 && offset.z == 0 && offset.y < 0, "spawned in front of the doll, then fell: " + offset);
         Assert.True(doll.GetComponent<BoxCollider>().enabled);
     }
+
+    // the oven's fire breaks out (Level4Script.StartFireConsequence, when its timer runs out)
+    static void OvenCatchesFire()
+    {
+        LevelManager.instance.GetComponent<Level4Script>().StartFireConsequence();
+    }
+
+    static FireConsequence FireOnFurniture()
+    {
+        return FireManager.fireList.Values.First(f => f.transform.parent != null);
+    }
+
+    [Fact]
+    public void ExtinguisherPutsOutTheOvensFireOnceAndItsSprayStopsWithTheKey()
+    {
+        Play play = Granny(4, "goto " + Spawns + "FireExtinguisherSpawnLocations/Point0", "key E", "goto FlammableFurniture/Furniture");
+        FireExtinguisher extinguisher = Held.GetComponent<FireExtinguisher>();
+        int extinguished = 0;
+        System.Action<string> onFire = e => extinguished += e == "FireExtinguished" ? 1 : 0;
+        FireManager.FireEvent += onFire;
+        OvenCatchesFire();
+        play.Run("frames 1");
+        FireConsequence fire = FireManager.fireList.Values.Single();
+        play.Run("face " + fire.name, "down Mouse1", "down Mouse0", "wait 0.3");
+        FireManager.FireEvent -= onFire;
+        Assert.True(fire == null);
+        Assert.Equal(0, FireManager.currentAmountOfFires);
+        Assert.Equal(1, extinguished);
+        Assert.True(extinguisher.isEmitting);
+        Assert.True(extinguisher.audioSource.isPlaying);
+
+        play.Run("up Mouse0");
+        Assert.False(extinguisher.isEmitting);
+        Assert.False(extinguisher.audioSource.isPlaying);
+    }
+
+    [Fact]
+    public void FireSpreadsOverTheFurnitureBurnsTheGrannyInItAndBurnsTheHouseDown()
+    {
+        Play play = Granny(4);
+        OvenCatchesFire();
+        play.Run("wait 2.5");
+        Assert.Equal(2, FireManager.currentAmountOfFires);
+        play.Run("goto " + FireOnFurniture().name, "down W", "wait 1", "up W");
+        Assert.Contains(Local.name + "/HealthDropDownText: -10HP", play.Screen);
+        play.Run("goto StartPosition0");
+        for (int second = 0; second < 30 && FireManager.currentAmountOfFires < FireManager.fireAmountThreshhold; second++)
+        {
+            play.Run("wait 1");
+        }
+        Assert.Contains("EndScreen/EndText: Oh no! Your house burned down! Toddler wins", play.Screen);
+    }
+
+    [Fact]
+    public void ItemsSoundOnPickUpAndHitAndThePumpkinsGlowPulses()
+    {
+        Play play = Grandson(4);
+        TaskItem key = GameManager.taskObjects.Values.First(o => o.tag == "Key").GetComponent<TaskItem>();
+        AudioSource keySound = key.transform.Find("AudioSource").GetComponent<AudioSource>();
+        play.Run("goto " + key.name, "key E");
+        Assert.True(keySound.isPlaying);
+
+        play.Run(Take("RocksSpawnLocations/Point0"));
+        AudioSource rockSound = Held.GetComponent<AudioSource>();
+        ItemManagerScript granny;
+        ThrowAtGranny(play, "hips/chest", out granny);
+        Assert.True(rockSound.isPlaying);
+        Assert.True(granny.GetComponent<AudioController>().audioSource.isPlaying);
+
+        PumpkinEmissionLerpScript pumpkins = Object.FindObjectOfType<PumpkinEmissionLerpScript>();
+        Color glow = pumpkins.orangePumpkinMat.GetColor("_EmissionColor");
+        play.Run("wait 0.3");
+        Assert.NotEqual(glow, pumpkins.orangePumpkinMat.GetColor("_EmissionColor"));
+        Assert.InRange(pumpkins.timer, pumpkins.minEmission, pumpkins.maxEmission);
+    }
 }
