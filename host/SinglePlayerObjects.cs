@@ -233,9 +233,9 @@ public static class SinglePlayerObjects
     }
 
     // Knives and tiki torches stick where they land (SPKnifeScript); a child named "Tiki" makes a torch.
-    static GameObject Sticking(string name, string child)
+    static GameObject Sticking(string name, string child, float maxDamage)
     {
-        GameObject go = Throwable(name, 60, child).gameObject;
+        GameObject go = Throwable(name, maxDamage, child).gameObject;
         go.AddComponent<SPKnifeScript>();
         return go;
     }
@@ -273,7 +273,7 @@ public static class SinglePlayerObjects
         GameObject blast = Ui.Add<ParticleSystem>(item.transform, "Explosion", false).gameObject;
         blast.AddComponent<AudioSource>();
         SPGrenade grenade = item.gameObject.AddComponent<SPGrenade>();
-        grenade.damage = 60;
+        grenade.damage = 125;
         grenade.radius = 5;
         grenade.explosionForce = 20;
         grenade.explosionLayerMask = 1 << RagdollLayer;
@@ -349,7 +349,7 @@ public static class SinglePlayerObjects
         spawn.grannysItems = level == 1 ? new[] { mace } : level == 2 ? new[] { taser } : new[] { mace, taser };
         spawn.grannysItemsSpawnAmount = spawn.grannysItems.Length;
         spawn.chestPrefab = Engine.CreatePrefab("Chest");
-        spawn.knifeObjects = new[] { Sticking("Knife", "Blade") };
+        spawn.knifeObjects = new[] { Sticking("Knife", "Blade", 125) };
         spawn.toolObjects = new[] { Throwable("Wrench", 40, "Handle").gameObject };
         spawn.bigChestPrefab = Engine.CreatePrefab("BigChest");
         spawn.molotovPrefab = Molotov();
@@ -359,7 +359,7 @@ public static class SinglePlayerObjects
         spawn.singleCupboardPrefab = Engine.CreatePrefab("SingleCupboard");
         spawn.doubleCupboardPrefab = Engine.CreatePrefab("DoubleCupboard");
         spawn.kitchenObjects = new GameObject[0];
-        spawn.tikiPrefab = Sticking("TikiTorch", "Tiki");
+        spawn.tikiPrefab = Sticking("TikiTorch", "Tiki", 100);
         spawn.tikiSpawnAmount = 1;
         spawn.beerBottlePrefab = Breakable("BeerBottle", 40).gameObject;
         spawn.beerBottleSpawnAmount = 1;

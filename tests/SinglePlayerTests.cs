@@ -215,4 +215,104 @@ public class SinglePlayerTests
         Assert.True(toddler.characterController.enabled && toddler.isStanding);
         Assert.Null(GameObject.Find(Toddler + "/Canvas/GreenMaceScreen"));
     }
+
+    const string Progress = LevelUI + "TaskProgress/Text: ";
+
+    [Fact]
+    public void TheGrannysTasksShowTheirProgressTheToysThePlantsHerWateringBarAndTheCandlesSheLights()
+    {
+        Play play = Start("Level1");
+        Assert.True(Until(play, 15, () => play.Screen.Contains(Progress + "1/2")));
+        Assert.Contains(LevelUI + "TaskInfo/MissionText: Granny is tidying up the toys.", play.Screen);
+        SPPlantTaskItem plant = null;
+        Assert.True(Until(play, 15, () => (plant = Object.FindObjectsOfType<SPPlantTaskItem>().FirstOrDefault(p => p.progressTaskUIHolder.gameObject.activeSelf)) != null));
+        Assert.InRange(plant.currentPickUpDuration, 0.01f, plant.maxPickUpDuration - 1); // she waters it a while
+        Assert.True(Until(play, 20, () => GameObject.Find("CandleLight") != null));
+        Assert.Null(GameObject.Find("CandleLight").transform.parent); // the candle she lit stays lit
+    }
+
+    [Fact]
+    public void TheCookiesWaitForTheOvenAndTheTrayGoesIntoHerLeftHand()
+    {
+        Play play = AtTheOven();
+        SPTaskOvenDelay cookies = Object.FindObjectOfType<SPTaskOvenDelay>();
+        Assert.Contains(LevelUI + "OvenTimerHolder/OvenTimer: ", play.Screen);
+        Assert.False(cookies.GetComponent<MeshCollider>().enabled);
+        Assert.True(Until(play, 15, () => !cookies.gameObject.activeSelf));
+        Assert.DoesNotContain("OvenTimer", play.Screen); // she turned the oven off
+        SPCookingTrayTask tray = Object.FindObjectOfType<SPCookingTrayTask>();
+        Assert.True(Until(play, 15, () => tray.transform.parent != null && tray.transform.parent.name == "hand_L"));
+        Assert.True(Player("Granny").animator.GetBool("IsHoldingTray"));
+    }
+
+    static void EndScreenThenMenu(Play play, string endText)
+    {
+        Assert.True(Until(play, 60, () => play.Screen.Contains(LevelUI + "EndScreen/EndText: " + endText)));
+        Assert.False(Player("Toddler").enabled);
+        play.Run("wait 5");
+        Assert.DoesNotContain("EndText", play.Screen);
+        play.Run("click Level/LevelCanvas/EndScreen/ExitToMainMenuButton", "frames 2");
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.True(GameObject.Find(Menu + "Level1"));
+    }
+
+    [Fact]
+    public void TheGrannyWinsWhenHerTasksAreDoneThenTheEndScreenLeadsToTheMenu()
+    {
+        EndScreenThenMenu(Start("Level2"), "You didnt kill your grandmother in time...");
+    }
+
+    [Fact]
+    public void TheToddlerWinsWhenHerHealthIsGoneThenTheEndScreenLeadsToTheMenu()
+    {
+        Play play = AtTheOven();
+        play.Run("goto " + Item("Blade"), "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 1", "face " + GrannysHips, "up Mouse0",
+            "goto " + Item("Explosion"), "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 0.5", "up Mouse0");
+        EndScreenThenMenu(play, "Yay! The granny died!");
+    }
+
+    [Fact]
+    public void TheLevelIsFilledFromItsSpawnPointsAndEachPlayerWearsTheHeadSkinPickedInTheMenu()
+    {
+        Play play = new Play().Run("click LobbyManager/Canvas/LobbyMenuHolder/SkinsButton", "wait 2", "click StartMenu/SkinsCanvas/ViewToddlerButton",
+            "wait 2", "click StartMenu/SkinsCanvas/NextSkinButton", "click StartMenu/SkinsCanvas/BackButton", "click " + Menu + "Level1", "wait 3");
+        // a knife and a wrench in the chests, a molotov and a grenade in the big chests, the torch, the bottle, the cup,
+        // the vase and the plate, and the granny's mace; two keys and a health pack; every spawn point's marker hidden
+        Assert.Equal(10, SPGameManager.itemsList.Count);
+        Assert.Equal(2, Object.FindObjectsOfType<SPTaskItem>().Count(key => key.tag == "Key"));
+        Assert.Single(SPGameManager.consumablesList);
+        Assert.Null(GameObject.Find("Marker"));
+
+        Assert.StartsWith("GuestMask", Player("Toddler").transform.Find("NewToddlerSkinMesh/Head").GetComponent<SkinnedMeshRenderer>().material.name);
+        Assert.StartsWith("DefaultSkin", Player("Granny").transform.Find("GrannySkinnedMeshRenderer/Head").GetComponent<SkinnedMeshRenderer>().material.name);
+    }
+
+    [Fact]
+    public void EscapePausesTheLevelItsSettingsAreSavedAndItsExitLeadsToTheMenu()
+    {
+        const string Buttons = "Level/LevelCanvas/EscapeMenu/EscapeMenuHolder/ButtonHolder/";
+        Play play = Start("Level1", "wait 7", "down W", "wait 0.3");
+        SPIMS toddler = Player("Toddler");
+        Assert.True(toddler.GetComponent<AudioSource>().isPlaying); // footsteps
+        play.Run("up W", "key Escape");
+        Assert.Equal(0, Time.timeScale);
+        Assert.DoesNotContain(Toddler + "/Canvas", play.Screen);
+        Vector3 start = toddler.transform.position;
+        play.Run("down W", "wait 0.5", "up W", "toggle " + Buttons + "MouseSettings/ToggleY", "slide " + Buttons + "MouseSettings/SensitivitySlider 2.5",
+            "slide " + Buttons + "MasterAudioHolder/Slider 0.3", "slide " + Buttons + "MusicAudio/Slider 0.4");
+        Assert.Equal(start, toddler.transform.position);
+        Assert.Equal(1, PlayerPrefs.GetInt("MouseY"));
+        Assert.Equal(2.5f, PlayerPrefs.GetFloat("MouseSensitivity"));
+        Assert.Equal(0.3f, PlayerPrefs.GetFloat("MasterVolume"));
+        Assert.Equal(0.3f, AudioListener.volume);
+        Assert.Equal(0.4f, PlayerPrefs.GetFloat("BackgroundMusicVolume"));
+        Assert.Equal(0.4f, GameObject.Find("Level").GetComponent<AudioSource>().volume);
+
+        play.Run("key Escape");
+        Assert.Equal(1, Time.timeScale);
+        Assert.Contains(Toddler + "/Canvas/CurrentKeysText", play.Screen);
+        play.Run("key Escape", "click " + Buttons + "ExitGameButton", "frames 2");
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(1, Time.timeScale);
+    }
 }
