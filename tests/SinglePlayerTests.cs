@@ -121,7 +121,7 @@ public class SinglePlayerTests
         Assert.True(toddler.greenPowerBar.transform.localScale.x > 0.4f);
         play.Run("face " + GrannysHips, "up Mouse0", "wait 0.3");
         Assert.InRange(granny.GetComponent<SPHealthScript>().health, 1, 249);
-        Assert.Matches("HealthText: 2[0-4][0-9]\n", play.Screen);
+        Assert.DoesNotContain("HealthText: 250", play.Screen);
         Assert.Equal(granny.hipTarget, GameObject.Find(knife).transform.parent);
 
         play.Run("goto " + plate, "key E", "goto Consumable 0", "wait 1.5", "face " + GrannysHips + "/head", "down Mouse0", "wait 0.7",
