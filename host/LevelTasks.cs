@@ -34,6 +34,16 @@ public static class LevelTasks
             case 4:
                 Level4((Level4Script)manager, granny);
                 break;
+            case 5:
+                // her medication sets off her steroids (Level5Script.GrannyHasTakenSteroids, which also ends the toddlers'
+                // first task); then each toddler she puts to sleep counts on "TaskSleepyByTime" (SteroidGrabScript)
+                Task(granny, "TaskRoids", "Take your roid medication.", Item("Roids", "Granny"), 1, new Vector3(4, 0, 6))
+                    .OnTaskCompletedEvent.AddPersistentListener(manager, "GrannyHasTakenSteroids");
+                Task<PickUpToddlerTask>(granny, "TaskSleepyByTime", "Put the kids to sleep.", null, 0);
+                Transform toddlers = Manager<ToddlerTaskManager>("ToddlerTaskManager", "ToddlerTaskObjects", false);
+                Task(toddlers, "TaskRoids", "Keep granny away from her roids.", null, 0);
+                Task(toddlers, "TaskSurvive", "Granny is on roids! Kill her before she gets you.", null, 0);
+                break;
         }
     }
 
@@ -152,10 +162,15 @@ public static class LevelTasks
 
     static PickUpItemsTask Task(Transform tasks, string name, string info, GameObject item, int amount, params Vector3[] points)
     {
+        return Task<PickUpItemsTask>(tasks, name, info, item, amount, points);
+    }
+
+    static T Task<T>(Transform tasks, string name, string info, GameObject item, int amount, params Vector3[] points) where T : PickUpItemsTask
+    {
         GameObject go = Ui.Node(tasks, name);
         go.AddComponent<NetworkIdentity>();
         Points(go.transform, "SpawnLocations", points);
-        PickUpItemsTask task = go.AddComponent<PickUpItemsTask>();
+        T task = go.AddComponent<T>();
         task.taskInfo = info;
         task.amountOfItemsToCollect = amount;
         if (item != null)

@@ -250,4 +250,35 @@ public class TaskTests
         Assert.True(toddler.PTC.isDead);
         Assert.Contains(EndText + "Granny wins!", play.Screen);
     }
+
+    [Fact]
+    public void SteroidGrannyPutsTheKidsToSleepOneByOne()
+    {
+        // an eight-player lobby: two grandsons join the host's granny
+        string[] lobby = MatchTests.ToLevel(5, "Granny", "toddler");
+        lobby[1] = "click LobbyManager/Canvas/LobbyMenuHolder/GameModeButtonsHolder/EightPlayersButton";
+        Play play = new Play().Run(lobby[0], lobby[1], "join toddler").Run(lobby).Run("join toddler", "join toddler", "wait 9");
+        ItemManagerScript granny = GameManager.FindLocalPlayer();
+        Assert.Contains(Mission + "Take your roid medication.", play.Screen);
+
+        play.Run(Collect(Grannys + "TaskRoids/SpawnLocations/Point0")).Run("wait 1");
+        Assert.True(granny.GetComponent<SteroidGrabScript>().isEnabled);
+        Assert.Contains(granny.name + "/Bar/HealthText: 200", play.Screen);
+        Assert.Equal(1, ToddlerTaskManager.instance.CurrentTaskIndex);
+        Assert.Contains(Mission + "Put the kids to sleep.", play.Screen);
+        Assert.Contains(Progress + "0/2", play.Screen);
+
+        // she walks up to a grandson and grabs him (SteroidGrabScript): one down, then the other
+        for (int left = 2; left > 0; left--)
+        {
+            ItemManagerScript toddler = GameManager.FindClosestPlayerByTag(granny.transform.position, "Toddler");
+            play.Run("wait 4", "goto /" + toddler.name, "key W", "wait 1", "key E", "wait 3");
+            Assert.True(toddler.PTC.isDead);
+            if (left == 2)
+            {
+                Assert.Contains(Progress + "1/2", play.Screen);
+            }
+        }
+        Assert.Contains(EndText + "Yay! You put all of the kids to sleep!", play.Screen);
+    }
 }
