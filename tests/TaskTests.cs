@@ -166,47 +166,34 @@ public class TaskTests
         return play.Run(Collect(Grannys + "TaskCookieTray/SpawnLocations/Point0")).Run("wait 1");
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void OvenTimerTurnsRedAndPastMinusThirtyTheOvenBurns(bool putOut)
+    // (that a fire left burning burns the house down is ItemTests' FireSpreadsOverTheFurnitureBurnsTheGrannyInItAndBurnsTheHouseDown)
+    [Fact]
+    public void OvenTimerTurnsRedAndPastMinusThirtyTheOvenBurnsUntilPutOut()
     {
         const string Timer = "Oven/OvenTimerHolder/OvenTimer: ";
-        const string Fire = "THE OVEN IS ON FIRE! Quick, grab the fire extinguisher from the kitchen!";
         Play play = Baking();
         Level4Script level = (Level4Script)LevelManager.instance;
         Assert.Contains(Timer + "9.", play.Screen);
         Assert.Equal(Color.white, level.ovenTimer.color);
-        if (putOut)
-        {
-            // the extinguisher from the kitchen, aimed at the oven
-            play.Run(Collect("SpawnManager/FireExtinguisherSpawnLocations/Point0")).Run("goto Oven", "face Oven/OvenTimerHolder", "down Mouse1");
-        }
+        // the extinguisher from the kitchen, aimed at the oven
+        play.Run(Collect("SpawnManager/FireExtinguisherSpawnLocations/Point0")).Run("goto Oven", "face Oven/OvenTimerHolder", "down Mouse1");
         play.Run("wait 10.5");
         Assert.Equal(Color.green, level.ovenTimer.color);
-        Assert.True(GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>().transform.Find("LightBeam").gameObject.activeSelf);
+        TaskOvenDelay cookies = GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>();
+        Assert.True(cookies.transform.Find("LightBeam").gameObject.activeSelf);
         play.Run("wait 10");
         Assert.Equal(Color.yellow, level.ovenTimer.color);
         play.Run("wait 10");
         Assert.Equal(Color.red, level.ovenTimer.color);
 
         play.Run("wait " + (level.ovenTimeRemaning + 30.3f).ToString(System.Globalization.CultureInfo.InvariantCulture));
-        Assert.Contains(Mission + Fire, play.Screen);
-        Assert.False(GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>().transform.Find("LightBeam").gameObject.activeSelf);
-        if (putOut)
-        {
-            play.Run("down Mouse0", "wait 0.3");
-            Assert.Equal(0, FireManager.currentAmountOfFires);
-            Assert.Contains(Mission + "Take the cookies out of the oven when they are done.", play.Screen);
-            Assert.False(GameObject.Find("Oven/OvenTimerHolder"));
-            return;
-        }
-        // left burning, the fire spreads over the furniture until the house burns down
-        for (int i = 0; i < 40 && !play.Screen.Contains(EndText); i++)
-        {
-            play.Run("wait 1");
-        }
-        Assert.Contains(EndText + "Oh no! Your house burned down! Toddler wins", play.Screen);
+        Assert.Contains(Mission + "THE OVEN IS ON FIRE! Quick, grab the fire extinguisher from the kitchen!", play.Screen);
+        Assert.False(cookies.transform.Find("LightBeam").gameObject.activeSelf);
+        play.Run("down Mouse0", "wait 0.3");
+        Assert.Equal(0, FireManager.currentAmountOfFires);
+        Assert.Contains(Mission + "Take the cookies out of the oven when they are done.", play.Screen);
+        Assert.False(GameObject.Find("Oven/OvenTimerHolder"));
+        Assert.True(cookies.transform.Find("LightBeam").gameObject.activeSelf);
     }
 
     [Fact]
