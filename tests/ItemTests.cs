@@ -447,4 +447,29 @@ public class ItemTests
         Assert.NotEqual(glow, pumpkins.orangePumpkinMat.GetColor("_EmissionColor"));
         Assert.InRange(pumpkins.timer, pumpkins.minEmission, pumpkins.maxEmission);
     }
+
+    [Fact]
+    public void TheGrannysWeaponsAreNotForTheToddler()
+    {
+        Play play = Grandson(1);
+        ShootableObject mace = Item<ShootableObject>();
+        play.Run("goto " + mace.name, "frames 1");
+        RaycastHit seen;
+        Assert.True(Physics.Raycast(Local.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0)), out seen, 7, Local.interactableLayerMask));
+        Assert.Same(mace.gameObject, seen.collider.gameObject);
+        Assert.DoesNotContain("InteractText", play.Screen);
+        play.Run("key E");
+        Assert.Null(Held);
+    }
+
+    [Fact]
+    public void AWeakThrowLeavesABottleWhole()
+    {
+        Play play = Grandson(1, Take("BreakablesSpawner/BeerBottlesSpawnLocations/Point0"));
+        BreakableObject bottle = Held.GetComponent<BreakableObject>();
+        play.Run("goto StartPosition1", "down Mouse0", "wait 0.5", "up Mouse0", "wait 1");
+        Assert.Null(bottle.transform.parent);
+        Assert.False(bottle.IsBroken);
+        Assert.InRange(bottle.transform.position.y, 0, 0.2f);
+    }
 }
