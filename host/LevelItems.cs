@@ -252,12 +252,11 @@ public static class LevelItems
         return bottle.gameObject;
     }
 
-    // burning flames: a FireDetector that meets them hurts its granny; on Ignore Raycast, where the molotov does not look
+    // burning flames: a FireDetector that meets them hurts its granny
     static GameObject Flames(Transform parent, string name, float radius)
     {
         GameObject flames = Ui.Node(parent, name);
         flames.tag = "Fire";
-        flames.layer = 2;
         SphereCollider burn = flames.AddComponent<SphereCollider>();
         burn.isTrigger = true;
         burn.radius = radius;
