@@ -175,11 +175,12 @@ public class TaskTests
         Level4Script level = (Level4Script)LevelManager.instance;
         Assert.Contains(Timer + "9.", play.Screen);
         Assert.Equal(Color.white, level.ovenTimer.color);
+        TaskOvenDelay cookies = GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>();
+        Assert.False(cookies.transform.Find("LightBeam").gameObject.activeSelf); // until they are done
         // the extinguisher from the kitchen, aimed at the oven
         play.Run(Collect("SpawnManager/FireExtinguisherSpawnLocations/Point0")).Run("goto Oven", "face Oven/OvenTimerHolder", "down Mouse1");
         play.Run("wait 10.5");
         Assert.Equal(Color.green, level.ovenTimer.color);
-        TaskOvenDelay cookies = GameObject.Find(Grannys + "TaskOven").GetComponentInChildren<TaskOvenDelay>();
         Assert.True(cookies.transform.Find("LightBeam").gameObject.activeSelf);
         play.Run("wait 10");
         Assert.Equal(Color.yellow, level.ovenTimer.color);
@@ -206,6 +207,7 @@ public class TaskTests
         Assert.Equal(granny.transform, tray.transform.root);
         Assert.True(granny.animator.GetBool("IsHoldingTray"));
         Assert.Equal(5, tray.CurrentAmountOfCookies);
+        Assert.False(GameObject.Find("Oven/OvenTimerHolder")); // she turned the oven off
         Assert.Equal(Vector3.zero, GameObject.Find("DemonDoors/LeftDoor").transform.localEulerAngles);
 
         // a hard hit knocks her over (the combat issue's): two cookies fall off the tray
