@@ -121,6 +121,10 @@ public static class MatchObjects
         Camera cam = camera.gameObject.AddComponent<Camera>();
         CameraController cameraController = camera.gameObject.AddComponent<CameraController>();
         cameraController.target = skeleton.Find("hips");
+        if (role == "Toddler")
+        {
+            cameraController.distance = 2; // a small player's view, close behind him (StabbingScript's ray reaches 5 m)
+        }
 
         Transform canvas = Ui.Node(tr, "Canvas", false).transform;
         GameObject interactText = Ui.Label(canvas, "InteractText", "", false).gameObject;
@@ -288,6 +292,14 @@ public static class MatchObjects
         punch.interactText = Ui.Label(canvas, "PunchText", "Press \"E\" to Punch", false);
         punch.toddlerPunchingAudioClip = AudioClip.Create("Punch", 0.3f);
         punch.punchingRange = 3;
+
+        // holding a knife above the granny's back: the interact key stabs her
+        StabbingScript stab = root.AddComponent<StabbingScript>();
+        stab.groundLayer = 1;
+        stab.stabbingText = Ui.Label(canvas, "StabbingText", "", false);
+        stab.stabbingDamage = 25;
+        stab.energyCost = 40;
+        stab.maxStabbingCD = 2;
 
         // the jump key held charges a jump farther ahead
         root.AddComponent<ClimbingScript>().maxJumpRange = 5;

@@ -167,10 +167,16 @@ public class CombatTests
         play.Run("wait 1");
         Assert.True(dropText.position.y < top.y - 1);
 
-        granny.PTC.DealDamageToGranny(granny.name, 80, "", Other("Toddler").name);
+        // a health pack heals her, its text rising from the start again
+        play.Run("goto SpawnManager/HealthSpawnLocations/Point0", "key E");
+        Assert.Contains(bar + "Bar/HealthText: 95", play.Screen);
+        Assert.Contains(bar + "HealthDropDownText: +25HP", play.Screen);
+        Assert.True(dropText.position.y > top.y - 0.1f);
+        Assert.Empty(GameManager.consumablesList);
+
+        granny.PTC.DealDamageToGranny(granny.name, 100, "", Other("Toddler").name);
         play.Run("frames 1");
         Assert.Contains(bar + "Bar/HealthText: 0", play.Screen);
-        Assert.True(dropText.position.y > top.y - 0.1f);
         Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, granny.PM.state);
         Assert.Contains(granny.name + "/SpectateCanvas/NextPlayerText", play.Screen);
         Assert.Contains("EndScreen/EndText: Your grandson killed you!", play.Screen);
@@ -249,5 +255,26 @@ public class CombatTests
         play.Run("wait 1");
         Assert.False(granny.animator.GetBool("GrabWithBat"));
         Assert.True(granny.animator.GetBool("ResetBatSwing"));
+    }
+
+    [Fact]
+    public void ToddlerWithAKnifeAboveTheGrannysBackStabsHer()
+    {
+        Play play = MatchTests.Hosted(1, "wait 9", "goto SpawnManager/TikiSpawnLocations/Point0", "key E");
+        ItemManagerScript toddler = Local, granny = Other("Granny");
+        // he has climbed onto a shelf behind her
+        GameObject shelf = new GameObject("Shelf");
+        shelf.layer = LevelItems.FlammableLayer; // furniture, not the ground
+        shelf.AddComponent<BoxCollider>().size = new Vector3(2, 2.1f, 2);
+        shelf.transform.position = granny.transform.position + new Vector3(0, 1.05f, -2.4f);
+        toddler.transform.position = granny.transform.position + new Vector3(0, 2.1f, -2.8f);
+        toddler.energy = 30;
+        play.Run("face " + Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest")), "frames 2");
+        Assert.Contains(toddler.name + "/Canvas/StabbingText: Need more energy to stab", play.Screen);
+
+        play.Run("wait 2.5");
+        Assert.Contains(toddler.name + "/Canvas/StabbingText: Press \"E\" to Stab", play.Screen);
+        play.Run("key E", "down W", "wait 1", "up W");
+        Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 75", play.Screen);
     }
 }

@@ -32,6 +32,11 @@ public class StabbingScript : NetworkBehaviour
     {
         if(canStab)
         {
+            if(collision.collider.tag == "Granny")
+            {
+                canStab = false;
+                grannyInstance.PTC.DealDamageToGranny(grannyInstance.name, stabbingDamage, IMS.equippedItem.Tr.name, name);
+            }
         } 
     }
     
