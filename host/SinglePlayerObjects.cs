@@ -366,6 +366,7 @@ public static class SinglePlayerObjects
         spawn.glassCupPrefab = Breakable("GlassCup", 30).gameObject;
         spawn.glassCupSpawnAmount = 1;
         spawn.vasePrefab = Breakable("Vase", 50).gameObject;
+        spawn.vasePrefab.GetComponent<SPThrowableObject>().maxKnockOutTimer = 60; // heavy: out cold
         spawn.vaseSpawnAmount = 1;
         spawn.platePrefab = Breakable("Plate", 30).gameObject;
         spawn.plateSpawnAmount = 1;
@@ -440,7 +441,9 @@ public static class SinglePlayerObjects
         path.maxSpeed = 0;
         path.enabled = false;
         root.AddComponent<Pathfinding.Seeker>().enabled = false;
-        root.AddComponent<SPThirdPersonCharacter>().enabled = false;
+        SPThirdPersonCharacter body = root.AddComponent<SPThirdPersonCharacter>();
+        MainMenuScene.Set(body, "m_RunSpeed", 6f); // a demon outruns them
+        body.enabled = false;
         SPThirdPersonUserControl walk = root.AddComponent<SPThirdPersonUserControl>();
         walk.aiControlled = true;
         walk.enabled = false;

@@ -150,6 +150,7 @@ public static class SinglePlayerScenes
         level.fireConsequence = SinglePlayerObjects.Fire();
         new GameObject("FireManager").AddComponent<FireManager>();
         GameObject gate = new GameObject("VerticalGate");
+        gate.transform.position = new Vector3(0, 0, 21);
         gate.AddComponent<Animator>();
         gate.AddComponent<AudioSource>();
         level.verticalGate = gate;
@@ -167,7 +168,7 @@ public static class SinglePlayerScenes
             "Offer your cookies to the demon.", "Granny is offering cookies to the demon.", new Vector3(0, 0.2f, 16));
         offering.OnItemCollectedEvent.AddPersistentListener(level, "LevelSpecificFunction", "PlaceOnPedestal");
         offering.OnItemCollectedEvent.AddPersistentListener(level, "LevelSpecificFunction", "JudgeOffering");
-        Task(tasks, Candle(), 2, "Light the candles.", "Granny is lighting the candles.", new Vector3(10, 0.2f, 14), new Vector3(-10, 0.2f, 14));
+        Task(tasks, Candle(), 2, "Light the candles.", "Granny is lighting the candles.", new Vector3(30, 0.2f, 30), new Vector3(-30, 0.2f, 30));
     }
     #endregion
 

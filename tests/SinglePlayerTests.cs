@@ -315,4 +315,32 @@ public class SinglePlayerTests
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         Assert.Equal(1, Time.timeScale);
     }
+
+    [Fact]
+    public void WhileAVaseKeepsTheGrannyOutColdTheOvenTimerRunsOutIntoAFire()
+    {
+        Play play = AtTheOven();
+        SPIMS granny = Player("Granny");
+        SPLevel4Script level = (SPLevel4Script)SPLevelManager.instance;
+        play.Run("goto " + Item("Vase"), "key E", "goto Consumable 0", "face " + GrannysHips + "/head", "down Mouse0", "wait 0.7",
+            "face " + GrannysHips + "/head", "up Mouse0", "wait 0.3");
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, granny.PM.state);
+        Assert.True(Until(play, 45, () => GameObject.Find("Fire 1") != null));
+        Assert.Equal(Color.red, level.ovenTimer.color);
+        Assert.Equal(1, SPGrannyTaskManager.instance.CurrentTaskIndex); // the fire leaves her cookies to take (FireStarted)
+        Assert.Contains(LevelUI + "TaskInfo/MissionText: The cookies are in the oven.", play.Screen);
+    }
+
+    [Fact]
+    public void TheDemonJudgesTheCookiesBreaksThroughItsDoorAndKillsTheToddler()
+    {
+        Play play = Start("Level4");
+        Animator gate = GameObject.Find("VerticalGate").GetComponent<Animator>();
+        Assert.True(Until(play, 30, () => gate.GetBool("Open")));
+        Assert.Equal(5, Object.FindObjectOfType<SPCookingTrayTask>().CurrentAmountOfCookies); // more than 3: the toddler is the loser
+        Assert.True(Until(play, 10, () => GameObject.Find("DemonDoor/Door") == null));
+        Assert.True(GameObject.Find("ObjectPiecesHolder").transform.parent == null);
+        Assert.True(Until(play, 20, () => play.Screen.Contains(LevelUI + "EndScreen/EndText: The demon killed you...")));
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, Player("Toddler").PM.state);
+    }
 }
