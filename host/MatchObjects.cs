@@ -239,6 +239,7 @@ public static class MatchObjects
         grab.toddlersArmPrefab = Limb("ToddlersArm", "LeftArm");
         grab.toddlersShoulderPrefab = Limb("ToddlersShoulder", "Shoulder");
         grab.toddlersHeadPrefab = Limb("ToddlersHead", null);
+        puppet.onLoseBalance.unityEvent.AddPersistentListener(grab, "OnUnpinned"); // knocked over, she lets go
         MainMenuScene.Set(grab, "grannysHandTr", hand);
         MainMenuScene.Set(grab, "grannysHead", skeleton.Find("hips/chest/head"));
         grab.neckCrackingAudioClips = new[] { AudioClip.Create("NeckCrack", 0.5f) };

@@ -277,4 +277,76 @@ public class CombatTests
         play.Run("key E", "down W", "wait 1", "up W");
         Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 75", play.Screen);
     }
+
+    [Fact]
+    public void GrannyOnRoidsTearsTheToddlerInHalf()
+    {
+        Play play = MatchTests.Start(5, "Granny", "toddler", "wait 9").Run(TaskTests.Collect("GrannyTaskManager/GrannyTaskObjects/TaskRoids/SpawnLocations/Point0")).Run("wait 1");
+        ItemManagerScript granny = Local, toddler = Other("Toddler");
+        Assert.Contains(granny.name + "/Bar/HealthText: 200", play.Screen);
+        Assert.Equal(11, granny.energyRegen);
+        foreach (IHoldable item in GameManager.itemsList.Values)
+        {
+            if (item.Tr.GetComponent<BigThrowableObject>() != null)
+            {
+                Assert.Equal("Interactable", item.Tr.tag);
+                Assert.True(item.Tr.Find("LightBeam").gameObject.activeSelf);
+            }
+        }
+        Vector3 start = granny.transform.position;
+        play.Run("down W", "wait 0.5", "up W");
+        Assert.True(Vector3.Distance(start, granny.transform.position) > 4);
+
+        // both hands on him, then in half; his head stays in her hand a while
+        play.Run("goto /" + toddler.name, "key W", "key E", "wait 0.5");
+        Transform right = granny.PM.transform.Find("hips/chest/upper_arm_R/forearm_R/hand"), left = granny.PM.transform.Find("hips/chest/upper_arm_L/forearm_L/hand_L");
+        Assert.Same(toddler.HipRagdoll.transform.gameObject, right.GetComponent<RootMotion.Demos.Grab>().grabbedObject);
+        Assert.Same(toddler.HeadRagdoll.transform.gameObject, left.GetComponent<RootMotion.Demos.Grab>().grabbedObject);
+        play.Run("wait 1.2");
+        Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, toddler.PM.state);
+        Assert.False(toddler.transform.Find("NewToddlerSkinMesh/Head").gameObject.activeSelf);
+        Transform hand = granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest/upper_arm_R/forearm_R/hand");
+        Transform head = hand.GetChild(0);
+        Assert.Contains("EndScreen/EndText: Yay! You put all of the kids to sleep!", play.Screen);
+        play.Run("wait 2");
+        Assert.Null(head.parent);
+        Assert.False(head.GetComponent<Rigidbody>().isKinematic);
+    }
+
+    const string SkinPopUp = "SkinEventListener/SkinPopUpCanvas/Text: ";
+
+    // the granny killed by a ninja star (a knife with a shuriken's material) that the local grandson threw
+    [Fact]
+    public void GrannyKilledWithANinjaStarUnlocksTheNinjaSkin()
+    {
+        Play play = MatchTests.Hosted(1, "wait 9", "goto SpawnManager/TikiSpawnLocations/Point0", "key E");
+        Local.equippedItem.Tr.GetComponent<MeshRenderer>().sharedMaterial = new Material { name = "Shuriken7" };
+        ItemManagerScript granny = Other("Granny");
+        granny.PTC.DealDamageToGranny(granny.name, 90, "", "");
+        string chest = Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest"));
+        play.Run("goto " + granny.name, "down W", "wait 1", "up W", "face " + chest, "down Mouse0", "wait 1", "up Mouse0", "wait 0.5");
+        Assert.True(granny.PTC.isDead);
+        Assert.Contains(SkinPopUp + "Ninja skin Unlocked!", play.Screen);
+        Assert.Equal(1, PlayerPrefs.GetInt("NinjaSkin"));
+    }
+
+    // what the house burning down or the granny burning to death (FireManager, FireDetector) and the demon's kills (DemonAI) raise
+    [Theory]
+    [InlineData("UnlockVenDollSkin", "VenDollSkin", "Ventriloquist doll skin Unlocked!")]
+    [InlineData("UnlockCreepyDollSkin", "BabyDollSkin", "Creepy doll skin Unlocked!")]
+    [InlineData("UnlockPumkinHeadSkin", "PumpkinHead", "Pumpkin head skin Unlocked!")]
+    public void SkinUnlockShowsItsPopUpOnceAndSavesItsKey(string unlock, string key, string text)
+    {
+        Play play = new Play();
+        typeof(SkinEventListener).GetMethod(unlock).Invoke(null, null);
+        play.Run("frames 1");
+        Assert.Contains(SkinPopUp + text, play.Screen);
+        Assert.Equal(1, PlayerPrefs.GetInt(key));
+        play.Run("wait 11");
+        Assert.DoesNotContain(SkinPopUp, play.Screen);
+
+        typeof(SkinEventListener).GetMethod(unlock).Invoke(null, null);
+        play.Run("frames 1");
+        Assert.DoesNotContain(SkinPopUp, play.Screen);
+    }
 }
