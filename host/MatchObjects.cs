@@ -256,8 +256,9 @@ public static class MatchObjects
         // Level 5's roids: she grabs a toddler with both hands and tears him in half
         SteroidGrabScript roids = root.AddComponent<SteroidGrabScript>();
         roids.steroidAnimController = new RuntimeAnimatorController { name = "SteroidGranny" };
-        roids.steroidAnimController.AddClip(AnimationClip.Create("GrabToddler", 2, new AnimationEvent(0.3f, "GrabToddler"),
-            new AnimationEvent(1.5f, "RipInHalf")), "GrabToddler");
+        // the tear comes after the toddler's camera is handed back (SteroidGrabScript invokes that 2 s after the grab)
+        roids.steroidAnimController.AddClip(AnimationClip.Create("GrabToddler", 3, new AnimationEvent(0.3f, "GrabToddler"),
+            new AnimationEvent(2.5f, "RipInHalf")), "GrabToddler");
         roids.toddlersHeadPrefab = grab.toddlersHeadPrefab;
         MainMenuScene.Set(roids, "grannysLeftHandTr", skeleton.Find("hips/chest/upper_arm_L/forearm_L/hand_L"));
         MainMenuScene.Set(roids, "grannysRightHandTr", hand);

@@ -8,7 +8,8 @@ public static class Players
 {
     public const string SecondUserName = "Grandkid";
 
-    public static void Join(string role)
+    // In a match, returns the joining player's object (its name is what `goto /NAME` walks to); else null.
+    public static GameObject Join(string role)
     {
         int character = role == "granny" ? 1 : 0;
         if (NetworkServer.active)
@@ -21,12 +22,12 @@ public static class Players
                 // what the joining granny's own game writes for the HP bars (PlayerTaskController.StoreGrannyPlayerIDAndSteamAliasForHPBars)
                 SteamStandIn.SetLobbyMemberDataAs(SecondUser(match), match, connection.playerControllers[0].gameObject.name, SecondUserName);
             }
-            return;
+            return connection.playerControllers[0].gameObject;
         }
         if (Game.UseFacepunchLobby)
         {
             FacepunchMenuScene.Join(character);
-            return;
+            return null;
         }
         CSteamID lobby = SteamStandIn.CurrentLobby;
         CSteamID user = SteamStandIn.AddUser(SecondUserName);
@@ -44,6 +45,7 @@ public static class Players
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "0");
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Character", character.ToString());
         SteamStandIn.SetLobbyMemberDataAs(user, lobby, "Ready", "1");
+        return null;
     }
 
     static CSteamID SecondUser(CSteamID lobby)

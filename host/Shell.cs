@@ -80,7 +80,11 @@ public class Shell
                 toggle.isOn = !toggle.isOn;
                 Engine.RunFrames(1);
                 break;
-            case "join": Players.Join(arg); Engine.RunFrames(1); break;
+            case "join":
+                GameObject joined = Players.Join(arg);
+                Engine.RunFrames(1);
+                if (joined != null) output.WriteLine("joined: " + joined.name);
+                break;
             case "goto": Players.GoTo(FindObject(arg).transform); Engine.RunFrames(1); break;
             case "face": Players.Face(FindObject(arg).transform); Engine.RunFrames(1); break;
             case "screen": output.Write(Screen()); break;

@@ -302,7 +302,7 @@ public class CombatTests
         Transform right = granny.PM.transform.Find("hips/chest/upper_arm_R/forearm_R/hand"), left = granny.PM.transform.Find("hips/chest/upper_arm_L/forearm_L/hand_L");
         Assert.Same(toddler.HipRagdoll.transform.gameObject, right.GetComponent<RootMotion.Demos.Grab>().grabbedObject);
         Assert.Same(toddler.HeadRagdoll.transform.gameObject, left.GetComponent<RootMotion.Demos.Grab>().grabbedObject);
-        play.Run("wait 1.2");
+        play.Run("wait 2.2");
         Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Dead, toddler.PM.state);
         Assert.False(toddler.transform.Find("NewToddlerSkinMesh/Head").gameObject.activeSelf);
         Transform hand = granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest/upper_arm_R/forearm_R/hand");
