@@ -64,7 +64,7 @@ public static class LevelItems
         spawns.tikiSpawnAmount = 1;
         spawns.rockPrefabMP = Throwable<ThrowableObject>("Rock", 0.2f, 20).gameObject;
         spawns.rockSpawnAmount = 2;
-        spawns.knifeObjectsMP = new[] { Knife("Knife", false) };
+        spawns.knifeObjectsMP = new[] { Knife("Shuriken7", false), Knife("Knife", false) }; // a ninja star (its material, SkinEventListener), a kitchen knife
         spawns.toolObjectsMP = new[] { halloween ? Crossbow() : Throwable<ThrowableObject>("Hammer", 0.3f, 25).gameObject };
         spawns.molotovPrefabMP = Molotov();
         spawns.molotovAmount = 1;
@@ -164,7 +164,7 @@ public static class LevelItems
         go.AddComponent<Rigidbody>();
         go.AddComponent<NetworkTransform>();
         go.AddComponent<AudioSource>();
-        go.AddComponent<MeshRenderer>();
+        go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = name };
         Ui.Node(go.transform, "LightBeam");
         return go;
     }

@@ -28,6 +28,13 @@ public static class LevelScenes
             start.transform.position = new Vector3(i * 4 - 2, 0, 0);
             start.AddComponent<NetworkStartPosition>();
         }
+        if (level == 1)
+        {
+            // behind the second start, where the granny who joins stands: a perch to drop onto her back from (StabbingScript
+            // needs more than 2 m of drop to its ground layer, the default one), and a step up to it
+            Block("Step", new Vector3(2, 0, -8.4f), new Vector3(1.4f, 1.1f, 3));
+            Block("Perch", new Vector3(2, 0, -5.4f), new Vector3(1.4f, 2.2f, 2.5f));
+        }
 
         // the level's manager: a scene object of the network session, with the ragdoll reset points
         GameObject root = new GameObject("Level" + level);
@@ -44,5 +51,14 @@ public static class LevelScenes
         }
         LevelTasks.Build(level, manager);
         LevelItems.Build(level, root);
+    }
+
+    // a box on the ground, from its front face (at position) on along z
+    static void Block(string name, Vector3 position, Vector3 size)
+    {
+        BoxCollider block = new GameObject(name).AddComponent<BoxCollider>();
+        block.size = size;
+        block.center = new Vector3(0, size.y / 2, size.z / 2);
+        block.transform.position = position;
     }
 }

@@ -349,6 +349,10 @@ public static class MatchObjects
         {
             animator.AddClip(AnimationClip.Create(fall, 1));
         }
+        // aiming a mace, taser or extinguisher: its sound (AudioController.AnimationShootingEvent)
+        AnimationClip shooting = AnimationClip.Create("Shooting", 0.1f, new AnimationEvent(0.05f, "AnimationShootingEvent"));
+        shooting.wrapMode = WrapMode.Loop;
+        animator.AddClip(shooting, "IsShooting");
         if (role == "Granny")
         {
             animator.AddClip(AnimationClip.Create("KickingAnimation", 1, new AnimationEvent(0.5f, "AddKickingForceToToddler")), "KickToddler");

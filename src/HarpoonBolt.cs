@@ -64,10 +64,10 @@ public partial class HarpoonBolt : MonoBehaviour
     public IEnumerator MoveToHitPoint()
     {
         float dist = Vector3.Distance(transform.position, hitPoint);
-        ItemManagerScript IMS = GameManager.FindPlayerByID(playerToHit).GetComponent<ItemManagerScript>();
+        ItemManagerScript IMS = GameManager.FindPlayerByID(playerToHit);
         while (dist > .1f)
         {
-            float playerDist = Vector3.Distance(IMS.transform.position, transform.position);
+            float playerDist = IMS != null ? Vector3.Distance(IMS.transform.position, transform.position) : Mathf.Infinity;
             if (!grabbed && playerDist < 2)
             {
                 grabbed = true;

@@ -146,6 +146,11 @@ public class CombatTests
         play.Run("down Space", "wait 0.4", "up Space", "wait 1");
         Assert.True(Vector3.Distance(start, toddler.position) > 0.4f, "jumped " + Vector3.Distance(start, toddler.position));
 
+        // held past the key's own jump, the full charge is released on the ground: he leaps up to maxJumpRange ahead
+        start = toddler.position;
+        play.Run("down Space", "wait 1.5", "up Space", "wait 1.5");
+        Assert.InRange(Vector3.Distance(start, toddler.position), 4, 5.2f);
+
         start = toddler.position;
         play.Run("down W", "wait 0.5", "up W");
         Assert.True(Vector3.Distance(start, toddler.position) > 1);
@@ -248,8 +253,9 @@ public class CombatTests
         play.Run("wait 0.8");
         Assert.Null(hand.grabbedObject);
         Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
-        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity;
-        Assert.True(Vector3.Angle(flight, granny.cam.transform.forward) < 30, "flies " + flight);
+        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity, aim = granny.cam.transform.forward;
+        Assert.True(Vector3.Angle(new Vector3(flight.x, 0, flight.z), new Vector3(aim.x, 0, aim.z)) < 30, "flies " + flight);
+        Assert.True(toddler.HipRagdoll.transform.position.y > 0, "below the ground"); // the hips' collider is off, his legs' hold him up
 
         // the grab is over after its time
         play.Run("wait 1");
@@ -257,24 +263,22 @@ public class CombatTests
         Assert.True(granny.animator.GetBool("ResetBatSwing"));
     }
 
+    // Level 1's perch behind the joining granny: jumps up its step, then off its edge above her back, where the interact
+    // key stabs her; his fall onto her deals the knife's damage
     [Fact]
-    public void ToddlerWithAKnifeAboveTheGrannysBackStabsHer()
+    public void ToddlerWithAKnifeDroppingFromThePerchOntoTheGrannysBackStabsHer()
     {
         Play play = MatchTests.Hosted(1, "wait 9", "goto SpawnManager/TikiSpawnLocations/Point0", "key E");
         ItemManagerScript toddler = Local, granny = Other("Granny");
-        // he has climbed onto a shelf behind her
-        GameObject shelf = new GameObject("Shelf");
-        shelf.layer = LevelItems.FlammableLayer; // furniture, not the ground
-        shelf.AddComponent<BoxCollider>().size = new Vector3(2, 2.1f, 2);
-        shelf.transform.position = granny.transform.position + new Vector3(0, 1.05f, -2.4f);
-        toddler.transform.position = granny.transform.position + new Vector3(0, 2.1f, -2.8f);
-        toddler.energy = 30;
-        play.Run("face " + Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest")), "frames 2");
+        string[] offThePerch = { "goto Step", "down W", "wait 0.3", "key Space", "wait 1", "key Space", "wait 1", "up W", "down W", "wait 0.4",
+            "face " + Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips")) };
+        toddler.energy = 20;
+        play.Run(offThePerch).Run("frames 1");
         Assert.Contains(toddler.name + "/Canvas/StabbingText: Need more energy to stab", play.Screen);
 
-        play.Run("wait 2.5");
+        play.Run("wait 1", "up W").Run(offThePerch);
         Assert.Contains(toddler.name + "/Canvas/StabbingText: Press \"E\" to Stab", play.Screen);
-        play.Run("key E", "down W", "wait 1", "up W");
+        play.Run("key E", "wait 1", "up W");
         Assert.Contains("LevelCanvas/" + granny.name + "/Bar/HealthText: 75", play.Screen);
     }
 
@@ -315,17 +319,18 @@ public class CombatTests
 
     const string SkinPopUp = "SkinEventListener/SkinPopUpCanvas/Text: ";
 
-    // the granny killed by a ninja star (a knife with a shuriken's material) that the local grandson threw
+    // the granny killed by the ninja star (a knife with a shuriken's material) from a chest, thrown by the local grandson
     [Fact]
     public void GrannyKilledWithANinjaStarUnlocksTheNinjaSkin()
     {
-        Play play = MatchTests.Hosted(1, "wait 9", "goto SpawnManager/TikiSpawnLocations/Point0", "key E");
-        Local.equippedItem.Tr.GetComponent<MeshRenderer>().sharedMaterial = new Material { name = "Shuriken7" };
+        Play play = ItemTests.ToddlerTakesFromChest(1, "ChestSpawnLocations/Point0");
+        Assert.StartsWith("Shuriken7", Local.equippedItem.Tr.GetComponent<MeshRenderer>().material.name);
         ItemManagerScript granny = Other("Granny");
         granny.PTC.DealDamageToGranny(granny.name, 90, "", "");
         string chest = Shell.PathOf(granny.transform.Find("GrannySkinnedMeshRenderer/Unity_compliant_skeleton/hips/chest"));
         play.Run("goto " + granny.name, "down W", "wait 1", "up W", "face " + chest, "down Mouse0", "wait 1", "up Mouse0", "wait 0.5");
         Assert.True(granny.PTC.isDead);
+        Assert.Contains("EndScreen/EndText: You killed your grandmother!", play.Screen);
         Assert.Contains(SkinPopUp + "Ninja skin Unlocked!", play.Screen);
         Assert.Equal(1, PlayerPrefs.GetInt("NinjaSkin"));
     }

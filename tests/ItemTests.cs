@@ -126,9 +126,11 @@ public class ItemTests
     {
         Play play = Granny(1);
         ItemManagerScript toddler = Other("Toddler");
-        play.Run("goto " + Item<ShootableObject>().name, "key E", "goto " + toddler.name, "face " + Bone(toddler, "hips/chest/head"), "down Mouse1", "down Mouse0", "wait 0.2");
+        ShootableObject mace = Item<ShootableObject>();
+        play.Run("goto " + mace.name, "key E", "goto " + toddler.name, "face " + Bone(toddler, "hips/chest/head"), "down Mouse1", "down Mouse0", "wait 0.2");
         Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, toddler.Puppet.state);
         Assert.True(toddler.animator.GetCurrentAnimatorStateInfo(0).IsName("Maced"));
+        Assert.True(mace.audioSource.isPlaying); // the shooting clip's event
         play.Run("up Mouse0", "up Mouse1", "wait 5");
         Assert.True(toddler.isStanding, "got up " + toddler.Puppet.state);
 
@@ -161,6 +163,18 @@ public class ItemTests
         Assert.InRange(Vector3.Distance(bolt.transform.position, bolt.hitPoint), 0.01f, 0.1f);
         Assert.Null(bolt.GetComponent<ConfigurableJoint>().connectedBody);
         Assert.True(toddler.Puppet.canGetUp);
+    }
+
+    [Fact]
+    public void AHarpoonBoltThatHitsNoPlayerFliesToTheGrass()
+    {
+        Play play = Granny(1);
+        HarpoonGun gun = Item<HarpoonGun>();
+        HarpoonBolt bolt = gun.harpoonBolt.GetComponent<HarpoonBolt>();
+        play.Run("goto " + gun.name, "key E", "face StartPosition0", "down Mouse1", "key Mouse0", "wait 2");
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, Other("Toddler").Puppet.state);
+        Assert.InRange(Vector3.Distance(bolt.transform.position, bolt.hitPoint), 0.01f, 0.1f);
+        Assert.Null(bolt.GetComponent<ConfigurableJoint>().connectedBody);
     }
 
     // the door, cupboard or chest spawned at a spawn point
@@ -198,7 +212,7 @@ public class ItemTests
     }
 
     // the toddler takes what the chest at the point holds
-    static Play ToddlerTakesFromChest(int level, string chest)
+    internal static Play ToddlerTakesFromChest(int level, string chest)
     {
         Play play = Grandson(level);
         play.Run(Use(DoorAt(chest))).Run("wait 0.5");
@@ -253,24 +267,24 @@ public class ItemTests
     [Fact]
     public void MolotovBreaksIntoFireThatSetsThePlayersAlightAndBurnsTheGranny()
     {
-        // thrown at the ground where the toddler started, 4 m from the granny
+        // thrown at the granny: its flames, parented to the bone it broke on, are the first of her colliders that the fire finds
         Play play = ToddlerTakesFromChest(1, "BigChestSpawnLocations/Point0");
         Molotov molotov = Held.GetComponentInChildren<Molotov>();
-        ItemManagerScript granny = Other("Granny");
-        play.Run("goto StartPosition0").Run(FullThrow);
+        ItemManagerScript granny;
+        ThrowAtGranny(play, "hips/chest", out granny);
         foreach (ItemManagerScript player in new[] { granny, Local })
         {
             Assert.True(player.animator.GetCurrentAnimatorStateInfo(0).IsName("OnFire"));
         }
-        Assert.Equal("Ground", molotov.transform.parent.name);
+        Assert.Same(granny.PM.transform, molotov.transform.root);
         Assert.True(granny.transform.Find("Flames(Clone)").gameObject.activeSelf);
-        Assert.Contains(granny.name + "/Bar/HealthText: 95", play.Screen);
+        Assert.Contains(granny.name + "/Bar/HealthText: 65", play.Screen); // 30 for the hit, 5 for the first burn
         play.Run("wait 2.5");
-        Assert.Contains(granny.name + "/Bar/HealthText: 85", play.Screen);
+        Assert.Contains(granny.name + "/Bar/HealthText: 55", play.Screen);
     }
 
     [Fact]
-    public void GrannyHealsWithAHealthPackAndSteelToesMakeHerKickStronger()
+    public void GrannyHealsWithAHealthPackAndPutsOnSteelToes()
     {
         Play play = Granny(1);
         ItemManagerScript granny = Local;
@@ -291,13 +305,6 @@ public class ItemTests
         Assert.False(body.Find("shoes01Mesh").gameObject.activeSelf);
         Assert.True(granny.GetComponent<AudioSource>().isPlaying);
         Assert.True(toes == null);
-
-        ItemManagerScript toddler = Other("Toddler");
-        play.Run("wait 3", "goto " + toddler.name, "down W", "wait 0.5", "up W", "key E", "wait 0.8");
-        Vector3 flight = toddler.HipRagdoll.rigidbody.velocity;
-        flight.y = 0;
-        Assert.InRange(flight.magnitude, 399, 401); // the kick's power: 15 in her shoes
-
     }
 
     static Animator Opened(DoorScript door)

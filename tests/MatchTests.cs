@@ -131,6 +131,12 @@ public class MatchTests
         play.Run("key Escape", "down W", "wait 0.5", "up W");
         Assert.False(GameObject.Find("NetworkController/LevelCanvas/EscapeMenu/EscapeMenuHolder"));
         Assert.NotEqual(start, player.position);
+
+        // the camera turns with the mouse by the saved sensitivity
+        RootMotion.CameraController look = Local.cam.GetComponent<RootMotion.CameraController>();
+        float yaw = look.x;
+        play.Run("mouse 1 0");
+        Assert.Equal(yaw + look.rotationSensitivity * 2.5f, look.x, 3);
     }
 
     [Fact]

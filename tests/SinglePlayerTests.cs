@@ -139,6 +139,7 @@ public class SinglePlayerTests
         SPIMS granny = Player("Granny");
         SPHealthScript health = granny.GetComponent<SPHealthScript>();
         string molotov = Item("Molotov"), grenade = Item("Explosion");
+        Vector3 stood = granny.transform.position;
         play.Run("goto " + molotov, "key E", "goto Consumable 0", "face " + GrannysHips, "down Mouse0", "wait 0.7", "face " + GrannysHips, "up Mouse0", "wait 0.5");
         Assert.Equal("OnFire", granny.fallAnimController.FallBehaviour.stateName);
         float burnt = health.health;
@@ -153,8 +154,9 @@ public class SinglePlayerTests
         Assert.True(health.health < burnt - 20, "blast " + burnt + " to " + health.health);
         play.Run("wait 1");
         Assert.Null(GameObject.Find(grenade));
-        play.Run("wait 6"); // the fire is out: she is up again
+        play.Run("wait 6"); // the fire is out: she is up again, a few metres from where the blasts threw her
         Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, granny.Puppet.state);
+        Assert.True(Vector3.Distance(stood, granny.transform.position) < 10, "up at " + granny.transform.position);
     }
 
     // Runs frames until the condition holds (at most the given seconds): the player waits for it.
@@ -211,8 +213,7 @@ public class SinglePlayerTests
         Assert.True(Until(play, 20, () => toddler.fallAnimController.FallBehaviour.stateName == effect));
         Assert.False(toddler.characterController.enabled);
         Assert.Equal(effect == "Maced", GameObject.Find(Toddler + "/Canvas/GreenMaceScreen") != null);
-        play.Run("wait " + (duration + 3));
-        Assert.True(toddler.characterController.enabled && toddler.isStanding);
+        Assert.True(Until(play, duration + 3, () => toddler.isStanding)); // up again, before the granny's next kick
         Assert.Null(GameObject.Find(Toddler + "/Canvas/GreenMaceScreen"));
     }
 

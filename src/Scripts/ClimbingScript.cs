@@ -82,7 +82,7 @@ public class ClimbingScript : MonoBehaviour
         if (currentJumpDistance >= maxJumpRange)
             currentJumpDistance = maxJumpRange;
 
-        rb.velocity += transform.forward * currentJumpDistance;
+        rb.velocity += (transform.forward + Vector3.up) * currentJumpDistance;
 
         animator.applyRootMotion = false;
         animator.SetBool("CrouchJumping", false);

@@ -52,7 +52,7 @@ public class Molotov : MonoBehaviour
                 {
                     playersFound.Add(playerFound);
                     SetEffectOnHitPlayer(playerFound);
-                    if (hitColliders[i].tag == "Granny")
+                    if (GameManager.FindPlayerByID(playerFound).tag == "Granny")
                     {
                         if (LocalPlayer.isServer)
                         {

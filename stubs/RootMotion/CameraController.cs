@@ -1,12 +1,12 @@
-// Stand-in for RootMotion's CameraController (Final IK / PuppetMaster demo camera) as modified by this game (canScrollToZoom): an orbit camera behind its target.
+// Stand-in for RootMotion's CameraController (Final IK / PuppetMaster demo camera) as modified by this game (canScrollToZoom, the MouseSensitivity setting): an orbit camera behind its target.
 using System;
 using UnityEngine;
 
 namespace RootMotion
 {
     /// <summary>
-    /// Each LateUpdate puts this transform behind target: rotation from the x/y angles (turned by "Mouse X"/"Mouse Y" when
-    /// rotateAlways or while the right mouse button is held), relative to rotationSpace if set; position =
+    /// Each LateUpdate puts this transform behind target: rotation from the x/y angles (turned by "Mouse X"/"Mouse Y" times
+    /// the saved "MouseSensitivity" when rotateAlways or while the right mouse button is held), relative to rotationSpace if set; position =
     /// target.position + rotation * (offset - forward * distance). "Mouse ScrollWheel" zooms between minDistance and
     /// maxDistance when canScrollToZoom. lockCursor keeps the cursor locked and hidden.
     /// </summary>
@@ -62,8 +62,9 @@ namespace RootMotion
 
             if (rotateAlways || Input.GetMouseButton(1))
             {
-                x += Input.GetAxis("Mouse X") * rotationSensitivity;
-                y = ClampAngle(y - Input.GetAxis("Mouse Y") * rotationSensitivity, yMinLimit, yMaxLimit);
+                float sensitivity = rotationSensitivity * PlayerPrefs.GetFloat("MouseSensitivity", 1f); // this game's escape menu setting
+                x += Input.GetAxis("Mouse X") * sensitivity;
+                y = ClampAngle(y - Input.GetAxis("Mouse Y") * sensitivity, yMinLimit, yMaxLimit);
             }
 
             if (canScrollToZoom)

@@ -1,4 +1,4 @@
-// Stand-in for PuppetMaster (RootMotion.Dynamics, the ragdoll animation asset): PuppetMaster and Muscle. No ragdoll physics: states, modes and events; pinned muscles follow their targets.
+// Stand-in for PuppetMaster (RootMotion.Dynamics, the ragdoll animation asset): PuppetMaster and Muscle. States, modes and events; pinned muscles follow their targets; an unpinned ragdoll moves as one damped body.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,7 +9,8 @@ namespace RootMotion.Dynamics
     /// Holds the muscles (ragdoll bones, each pinned to a target bone of the animated character under targetRoot) and
     /// the behaviours (children, e.g. "Behaviours/Puppet", "Behaviours/Fall"). While alive and pinned (mode Active and the
     /// active behaviour pins, or mode Kinematic) each muscle is put on its target in LateUpdate; unpinned muscles are left
-    /// to their Rigidbody. Kill/Resurrect (or setting state) change state and tell the behaviours, which raise their events.
+    /// to their Rigidbody, joined as one body (see FixedUpdate). Kill/Resurrect (or setting state) change state and tell the
+    /// behaviours, which raise their events.
     /// </summary>
     public class PuppetMaster : MonoBehaviour
     {
@@ -45,6 +46,8 @@ namespace RootMotion.Dynamics
         [NonSerialized] Muscle[] m_PinOrder;
         /// <summary>Stand-in only: how many Grab hands hold one of the muscles (a held puppet is not pinned).</summary>
         [NonSerialized] internal int holds;
+        /// <summary>Stand-in only: how much of its velocity the unpinned ragdoll loses per second (its muscle springs), but for a fall.</summary>
+        const float BodyDamping = 10f;
 
         /// <summary>Setting it does what Kill (Dead), Resurrect (Alive) or Freeze (Frozen) do.</summary>
         public State state
@@ -183,6 +186,38 @@ namespace RootMotion.Dynamics
             }
         }
 
+        // Stand-in for the joints and muscle springs of an unpinned ragdoll: its muscles move as one body, at their velocities'
+        // mean by mass (a muscle that hangs on another moves with it), damped by BodyDamping but for a fall.
+        void FixedUpdate()
+        {
+            if (Pinned || m_PinOrder == null)
+                return;
+            Vector3 momentum = Vector3.zero;
+            float mass = 0f;
+            foreach (Muscle muscle in Bodies())
+            {
+                momentum += muscle.rigidbody.velocity * muscle.rigidbody.mass;
+                mass += muscle.rigidbody.mass;
+            }
+            if (mass <= 0f)
+                return;
+            Vector3 body = momentum / mass;
+            float fall = body.y;
+            body *= Mathf.Max(0f, 1f - BodyDamping * Time.fixedDeltaTime);
+            if (fall < 0f)
+                body.y = fall;
+            foreach (Muscle muscle in Bodies())
+                muscle.rigidbody.velocity = body;
+        }
+
+        // The muscles that move by their own Rigidbody: not kinematic, and not on another muscle.
+        IEnumerable<Muscle> Bodies()
+        {
+            foreach (Muscle muscle in m_PinOrder)
+                if (muscle.rigidbody != null && !muscle.rigidbody.isKinematic && !muscle.carried)
+                    yield return muscle;
+        }
+
         /// <summary>Stand-in only: whether the muscles are held on their targets now.</summary>
         public bool Pinned
         {
@@ -268,6 +303,8 @@ namespace RootMotion.Dynamics
             List<Muscle> order = new List<Muscle>(Muscles());
             order.Sort((a, b) => Depth(a.transform).CompareTo(Depth(b.transform)));
             m_PinOrder = order.ToArray();
+            foreach (Muscle muscle in m_PinOrder)
+                muscle.carried = muscle.transform != null && order.Exists(m => m.transform == muscle.transform.parent);
         }
 
         Muscle[] FindMuscles()
@@ -320,6 +357,8 @@ namespace RootMotion.Dynamics
         [HideInInspector] public Rigidbody rigidbody;
         /// <summary>The colliders on this bone and on its children that are not other muscles.</summary>
         [HideInInspector] public Collider[] colliders = new Collider[0];
+        /// <summary>Stand-in only: the muscle hangs on another muscle (its bone's parent) and moves with it.</summary>
+        [NonSerialized] internal bool carried;
 
         [NonSerialized] bool m_HasDefaults;
         [NonSerialized] Vector3 m_DefaultLocalPosition;

@@ -8,7 +8,8 @@ namespace UnityEngine
     /// <summary>
     /// Runs on <see cref="Engine.FixedStep"/>. First every non-kinematic Rigidbody moves by its velocity, gravity, drag and
     /// the forces added since the last step; a body stops (that velocity component set to 0) at the face of a static or
-    /// kinematic non-trigger collider it runs into, so dropped things rest on floors. No solver, no friction, no bounce.
+    /// kinematic non-trigger collider that it, or a dynamic body below it that it carries, runs into, so dropped things
+    /// rest on floors. No solver, no friction, no bounce.
     /// Then the world bounds of the colliders are compared pairwise:
     /// a trigger pair (either is a trigger, at least one has a Rigidbody) gets OnTriggerEnter/Stay/Exit while the bounds overlap;
     /// a collision pair (both solid, at least one with a non-kinematic Rigidbody) gets OnCollisionEnter/Stay/Exit while they touch.
@@ -147,9 +148,10 @@ namespace UnityEngine
                 if ((k & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
                 rb.impactVelocity = v;
 
+                // its colliders, and those of the bodies it carries (a dynamic Rigidbody below it, which moves with it)
                 List<Entry> mine = new List<Entry>();
                 foreach (Entry e in entries)
-                    if (!e.trigger && ReferenceEquals(e.rb, rb)) mine.Add(e);
+                    if (!e.trigger && (ReferenceEquals(e.rb, rb) || (e.dynamic && e.rb.transform.IsChildOf(rb.transform)))) mine.Add(e);
 
                 Vector3 moved = Vector3.zero;
                 int[] order = { 1, 0, 2 };
