@@ -60,7 +60,7 @@ public class Shell
                 Input.SetAxis("Mouse Y", 0f);
                 break;
             case "click":
-                Button button = Find<Button>(arg);
+                Button button = Usable(Find<Button>(arg), arg);
                 button.Select(); // a pointer press selects what it presses: the chat bar loses focus
                 button.onClick.Invoke();
                 Engine.RunFrames(1);
@@ -72,11 +72,11 @@ public class Shell
                 Engine.RunFrames(1);
                 break;
             case "slide":
-                Find<Slider>(parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture);
+                Usable(Find<Slider>(parts[1]), parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture);
                 Engine.RunFrames(1);
                 break;
             case "toggle":
-                Toggle toggle = Find<Toggle>(arg);
+                Toggle toggle = Usable(Find<Toggle>(arg), arg);
                 toggle.isOn = !toggle.isOn;
                 Engine.RunFrames(1);
                 break;
@@ -117,6 +117,16 @@ public class Shell
             throw new ArgumentException("no " + typeof(T).Name + " at " + path);
         }
         return component;
+    }
+
+    // A player can only press what is active, enabled and interactable, as Unity's pointer events ask.
+    static T Usable<T>(T control, string path) where T : Selectable
+    {
+        if (!control.IsActive() || !control.IsInteractable())
+        {
+            throw new ArgumentException("the " + typeof(T).Name + " at " + path + " cannot be used");
+        }
+        return control;
     }
 
     public static string PathOf(Transform t)

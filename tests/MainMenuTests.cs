@@ -13,6 +13,12 @@ public class MainMenuTests
         Assert.Contains(InteractButton + ": F", play.Screen);
         Assert.Equal("F", PlayerPrefs.GetString("InteractKey"));
         Assert.Equal(KeyCode.F, KeyBindings.InteractKey);
+
+        // a button that cannot be pressed is not pressed
+        Shell.Find<UnityEngine.UI.Button>(InteractButton).interactable = false;
+        play.Run("click " + InteractButton, "key G");
+        Assert.Equal("F", PlayerPrefs.GetString("InteractKey"));
+        Assert.Contains("error: the Button at " + InteractButton + " cannot be used", play.Output);
     }
 
     [Fact]
