@@ -385,7 +385,7 @@ public static class SinglePlayerObjects
             Ui.Add<Rigidbody>(tray.objectsHolder, "Cookie").isKinematic = true;
             tray.objectsHolder.GetChild(i).gameObject.AddComponent<BoxCollider>().enabled = false;
         }
-        tray.dropCookiesAmount = 2;
+        tray.dropCookiesAmount = 4;
         return tray;
     }
 

@@ -244,6 +244,13 @@ public class SinglePlayerTests
         SPCookingTrayTask tray = Object.FindObjectOfType<SPCookingTrayTask>();
         Assert.True(Until(play, 15, () => tray.transform.parent != null && tray.transform.parent.name == "hand_L"));
         Assert.True(Player("Granny").animator.GetBool("IsHoldingTray"));
+
+        // a molotov as she comes with it: four of her five cookies fall out
+        SPIMS granny = Player("Granny");
+        play.Run("goto " + Item("Molotov"), "key E", "goto VerticalGate");
+        Assert.True(Until(play, 10, () => Vector3.Distance(granny.transform.position, Player("Toddler").transform.position) < 10));
+        play.Run("face " + GrannysHips, "down Mouse0", "wait 0.5", "face " + GrannysHips, "up Mouse0", "wait 0.5");
+        Assert.Equal(1, tray.CurrentAmountOfCookies);
     }
 
     static void EndScreenThenMenu(Play play, string endText)

@@ -182,7 +182,7 @@ public class SPCookingTrayTask : SPTaskItem
         int amount = dropCookiesAmount;
         if (objectsHolder.childCount > 0)
         {
-            for (int i = 0; i < objectsHolder.childCount; i++)
+            for (int i = 0; i < dropCookiesAmount; i++)
             {
                 if (amount > 0)
                 {
