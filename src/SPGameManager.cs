@@ -12,6 +12,8 @@ public class SPGameManager : MonoBehaviour {
 
     public static int AmountOfItems;
 
+    public static int AmountOfPlayers, AmountOfConsumables;
+
     public static Dictionary<string, GameObject> taskObjects = new Dictionary<string, GameObject>();
 
     public static Dictionary<string, GameObject> optionalItemsList = new Dictionary<string, GameObject>();
@@ -67,6 +69,8 @@ public class SPGameManager : MonoBehaviour {
     /// </summary>
     public static void ResetGameManager() {
         AmountOfItems = 0;
+        AmountOfPlayers = 0;
+        AmountOfConsumables = 0;
         taskObjects.Clear();
         optionalItemsList.Clear();
         playersList.Clear();
@@ -85,13 +89,14 @@ public class SPGameManager : MonoBehaviour {
     /// <param name="player">The player object</param>
     public static void RegisterPlayer(GameObject player) {
         // Gets the amount of players registrered.
-        string playerName = "Player " + playersList.Count;
+        string playerName = "Player " + AmountOfPlayers;
 
         // Adds the player to the list.
         playersList.Add(playerName, player);
 
         // Sets the gameObjects name to the playerName so we can find it later.
         player.transform.name = playerName;
+        AmountOfPlayers++;
     }
 
     /// <summary>
@@ -158,13 +163,14 @@ public class SPGameManager : MonoBehaviour {
     /// <param name="consumable">The consumable gameObject</param>
     public static void RegisterConsumable(SPConsumable consumable) {
         // Gets a name and count for said item.
-        string consumableName = "Consumable " + consumablesList.Count;
+        string consumableName = "Consumable " + AmountOfConsumables;
 
         // Adds it to the list
         consumablesList.Add(consumableName, consumable);
 
         // Renames it so it's in line with the number.
         consumable.transform.name = consumableName;
+        AmountOfConsumables++;
     }
 
 
