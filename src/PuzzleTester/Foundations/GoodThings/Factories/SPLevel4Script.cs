@@ -385,7 +385,7 @@ public class SPLevel4Script : SPLevelManager
     public void GrannyWonByDemon()
     {
         string textForTodd = "The demon killed you...";
-        string textForGrann = "The demon killed you...";
+        string textForGrann = "Yay the demon killed your grandson!";
 
         //Display the end text for the local player
         if (isToddler)
@@ -406,7 +406,7 @@ public class SPLevel4Script : SPLevelManager
     public void GrannyLostByDemon()
     {
         string textForTodd = "Yay the demon killed your grandma!";
-        string textForGrann = "Yay the demon killed your grandma!";
+        string textForGrann = "The demon killed you...";
 
         //Display the end text for the local player
         if (isToddler)
