@@ -209,6 +209,7 @@ public class SPEscapeMenu : MonoBehaviour {
         // First we check if we actually have a local player.
         if (localPlayer != null) {
             Time.timeScale = 1;
+            localPlayer.transform.Find("Canvas").gameObject.SetActive(true);
             escapeMenuHolder.SetActive(false);
             this.EnablePlayerBehaviours();
             this.DisableCursor();
