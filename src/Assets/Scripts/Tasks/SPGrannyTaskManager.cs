@@ -265,9 +265,13 @@ public class SPGrannyTaskManager : MonoBehaviour
     private void DisableTaskObject(string itemID)
     {
         GameObject taskObject = SPGameManager.GetTaskObject(itemID);
+        if (taskObject == null)
+        {
+            return;
+        }
         taskObject.GetComponent<SPTaskItem>().DisableItem();
 
-        if (taskObject == null || !taskObject.activeInHierarchy)
+        if (!taskObject.activeInHierarchy)
         {
             return;
         }
@@ -307,7 +311,6 @@ public class SPGrannyTaskManager : MonoBehaviour
             if(!skipDementia)
             {
                 timeForDementia = true;
-                OnDementiaTaskEvent();
                 FindDementiaMedicationForNextTask();
             }
             else
