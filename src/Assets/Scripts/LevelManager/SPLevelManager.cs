@@ -89,9 +89,9 @@ public class SPLevelManager : MonoBehaviour
     }
 
     protected IEnumerator FadeToGameScreen() {
+        fadeScreen.CrossFadeAlpha(0, 3f, false);
         while (fadeTimer > 0) {
             fadeTimer -= Time.deltaTime;
-            fadeScreen.CrossFadeAlpha(0, 3f, false);
             yield return null;
         }
         fadeScreen.gameObject.SetActive(false);
@@ -205,11 +205,11 @@ public class SPLevelManager : MonoBehaviour
             }
         }
 
-        if (Mathf.RoundToInt(minuteHand) <= 9) {
-            timerText.text = hourHand.ToString() + ":0" + Mathf.RoundToInt(minuteHand).ToString() + AmPmString;
+        if ((int)minuteHand <= 9) {
+            timerText.text = hourHand.ToString() + ":0" + ((int)minuteHand).ToString() + AmPmString;
         }
         else {
-            timerText.text = hourHand.ToString() + ":" + Mathf.RoundToInt(minuteHand).ToString() + AmPmString;
+            timerText.text = hourHand.ToString() + ":" + ((int)minuteHand).ToString() + AmPmString;
         }
     }
 
