@@ -119,18 +119,18 @@ public partial class SPDemonAI : MonoBehaviour
                 {
                     if (item.Value.tag == playerTargetTag)
                     {
+                        hasPLayer = true;
                         bool isCap = item.Value.GetComponent<SPIMS>().Puppet.canGetUp;
                         if (isCap)
                         {
                             isPlayerDead = false;
-                            hasPLayer = true;
 
                             break;
                         }
                     }
                 }
 
-                if (isPlayerDead)
+                if (hasPLayer && isPlayerDead)
                 {
                     isEnabled = false;
                     userControler.v = 0;
