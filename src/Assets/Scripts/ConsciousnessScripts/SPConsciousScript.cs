@@ -30,7 +30,7 @@ public class SPConsciousScript : MonoBehaviour
 
             SetPuppetMasterGetUpDelay();
         }
-        else if (_knockOutDuration > 1)
+        else if (_knockOutDuration >= 1)
         {
             KnockOutDuration = _knockOutDuration;
             //tell puppet master to die
