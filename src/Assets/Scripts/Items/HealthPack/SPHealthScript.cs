@@ -91,7 +91,7 @@ public class SPHealthScript : MonoBehaviour
     public void AddHealth(float _health)
     {
         addHP = true;
-		dropDownHPAmount = Mathf.RoundToInt(_health);
+		dropDownHPAmount = Mathf.RoundToInt(Mathf.Min(_health, MaxHealth - health));
         health += _health;
         if(health > MaxHealth)
         {
@@ -109,7 +109,7 @@ public class SPHealthScript : MonoBehaviour
         float roundedHealth = Mathf.RoundToInt(health);
         if (roundedHealth <= 0) roundedHealth = 0;
 
-        if (roundedHealth <= 0)
+        if (roundedHealth <= 0 && Mathf.RoundToInt(health + damage) > 0) // the hit that kills her
         {
             SkinEventListener.ListenForDeadGranny(itemID, lastKnownPlayerID);
             Die();
