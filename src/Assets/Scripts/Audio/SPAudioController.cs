@@ -33,7 +33,9 @@ public class SPAudioController : MonoBehaviour
 
     public void Step()
     {
-        audioSource.PlayOneShot(GetAudio(), audioSource.volume);
+        AudioClip clip = GetAudio();
+        if (clip != null)
+            audioSource.PlayOneShot(clip, audioSource.volume);
 
     }
     public void AnimationShootingEvent()
