@@ -49,9 +49,8 @@ public class GrannyFollowAI : MonoBehaviour
         float speed = 10;
         if (tag == "Granny") speed = 2.5f;
 
-        Quaternion target = Quaternion.LookRotation(grannyAI.transform.position);
+        Quaternion target = Quaternion.LookRotation(grannyAI.transform.position - transform.position);
         transform.rotation = Quaternion.Lerp(transform.rotation, target, Time.deltaTime * speed);
-        transform.LookAt(grannyAI.transform);
 
         transform.localEulerAngles = new Vector3(0, transform.localEulerAngles.y, 0);
         Debug.LogError("Rotating");
