@@ -493,16 +493,10 @@ public class SPGrannyAI : MonoBehaviour
 	private IEnumerator SearchForHealth()
 	{
 		Dictionary<string, SPConsumable>.Enumerator enumerator = SPGameManager.consumablesList.GetEnumerator();
-		bool flag = true;
 		if (enumerator.MoveNext())
 		{
 			KeyValuePair<string, SPConsumable> current = enumerator.Current;
 			float num = Vector3.Distance(current.Value.transform.position, base.transform.position);
-			if (flag)
-			{
-				flag = false;
-				num = Mathf.Infinity;
-			}
 			SPConsumable value = current.Value;
 			while (enumerator.MoveNext())
 			{
