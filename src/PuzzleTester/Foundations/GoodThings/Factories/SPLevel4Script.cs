@@ -406,7 +406,7 @@ public class SPLevel4Script : SPLevelManager
     public void GrannyLostByDemon()
     {
         string textForTodd = "Yay the demon killed your grandma!";
-        string textForGrann = "The demon killed you...";
+        string textForGrann = "Yay the demon killed your grandma!";
 
         //Display the end text for the local player
         if (isToddler)
