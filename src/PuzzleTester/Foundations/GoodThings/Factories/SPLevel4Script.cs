@@ -385,7 +385,7 @@ public class SPLevel4Script : SPLevelManager
     public void GrannyWonByDemon()
     {
         string textForTodd = "The demon killed you...";
-        string textForGrann = "The demon killed you...";
+        string textForGrann = "Yay the demon killed your grandson!";
 
         //Display the end text for the local player
         if (isToddler)
