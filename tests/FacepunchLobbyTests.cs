@@ -93,4 +93,28 @@ public class FacepunchLobbyTests
         Assert.Contains(Host + "PlayersInLobby/Player0: Player", play.Screen);
         Assert.DoesNotContain("Grandkid", play.Screen);
     }
+
+    [Fact]
+    public void RematchAgreedByBothTakesTheOtherPlayerToTheOwnersNewLobby()
+    {
+        Play play = new Play("--facepunch");
+        OthersLobby("Bert", 2);
+        OthersLobby("Cleo", 2);
+        play.Run("click " + Canvas + "LobbyMenuHolder/FindLobbyButton", "frames 2",
+            "click " + Canvas + "JoinGameHolder/JoinableLobbies/Lobby 1", "frames 2");
+        ulong cleo = Client.Instance.Lobby.Owner, before = FacepunchStandIn.CurrentLobby;
+        FacePunchLobbyManager.instance.OnGameEnded();
+        play.Run("wait 4.1", "click " + Canvas + "EndScreen/RematchButton", "frames 2");
+        FacepunchStandIn.SendChatMessageAs(cleo, "Rematch");
+        play.Run("frames 1");
+
+        // Cleo's game leaves the old lobby too and makes the new one (ReturnToLobby)
+        FacepunchStandIn.LeaveLobbyAs(cleo, before);
+        ulong again = FacepunchStandIn.CreateLobbyAs(cleo, Lobby.Type.Public, 2);
+        SteamStandIn.SetLobbyDataAs(new CSteamID(cleo), new CSteamID(again), "LobbyOwnersName", "Cleo");
+        play.Run("wait 3");
+
+        Assert.Equal(again, FacepunchStandIn.CurrentLobby);
+        Assert.Contains(Canvas + "JoinedLobby/LobbyName: Cleo's lobby", play.Screen);
+    }
 }

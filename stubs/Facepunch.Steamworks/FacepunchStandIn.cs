@@ -39,6 +39,12 @@ namespace Facepunch.Steamworks
             SW.SteamWorld.JoinLobby(user, lobby, 0);
         }
 
+        /// <summary>That user leaves the lobby (FacePunchLobbyManager.ReturnToLobby's Leave in its own game).</summary>
+        public static void LeaveLobbyAs(ulong user, ulong lobby)
+        {
+            SW.SteamWorld.LeaveLobby(user, lobby);
+        }
+
         /// <summary>Member data in the local client's current lobby (OnLobbyMemberDataUpdated(user)).</summary>
         public static void SetMemberDataAs(ulong user, string key, string value)
         {

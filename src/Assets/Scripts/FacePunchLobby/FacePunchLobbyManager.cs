@@ -98,15 +98,17 @@ public class FacePunchLobbyManager : MonoBehaviour
 	{
 		while (true)
 		{
+			//ask for the lobbies anew, the owner's new one shows up in them
+			client.LobbyList.Refresh();
+			yield return new WaitForSeconds(1);
 			foreach (var item in joinableLobbiesList)
 			{
-				if (item.NumMembers == 1)
+				if (item.Owner == RematchPlayerID)
 				{
 					client.Lobby.Join(item.LobbyID);
 					yield break;
 				}
 			}
-			yield return new WaitForSeconds(1);
 		}
 	}
 
