@@ -117,7 +117,7 @@ public class LevelManager : NetworkBehaviour {
         AmPmString = "am";
         hourHand = 11;
         targetTime = 12;
-        if(isLocalPlayer) {
+        if(isClient) {
             if(!isServer)
                 CmdSetClientServerTime();
         }
