@@ -89,8 +89,8 @@ public class GameManager : MonoBehaviour
 
                 itemManager.Puppet.canGetUp = false;
                 itemManager.PM.state = PuppetMaster.State.Dead;
-                playersList.Remove(playerID);
             }
+            playersList.Remove(playerID);
         }
     }
 

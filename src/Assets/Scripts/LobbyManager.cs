@@ -485,11 +485,13 @@ public class LobbyManager : MonoBehaviour
         if (amountOfGrannies == 2 && SteamNetworkManager.MAX_USERS == 2)
         {
             grannyText.color = Color.red;
+            grandsonText.color = Color.white;
         }
 
         else if (amountOfGrandsons == 2 && SteamNetworkManager.MAX_USERS == 2)
         {
             grandsonText.color = Color.red;
+            grannyText.color = Color.white;
         }
 
         else

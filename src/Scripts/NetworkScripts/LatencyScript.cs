@@ -57,7 +57,7 @@ public class LatencyScript : NetworkBehaviour {
 		{
 			pingText.color = Color.white;
         }
-		else if (ping > 100)
+		else if (ping >= 100)
 		{
 			pingText.color = Color.yellow;
 		}

@@ -98,8 +98,13 @@ public class SkinEventListener : MonoBehaviour
 
         //Give UI text a custom string about unlocking something!
         SkinUnlockText.text = _text;
-        //set timer to disable canvas
+        //set timer to disable canvas, stop a fade still running from the last pop up
         instance.CancelInvoke("FadeSkinPopUp");
+        if (FadeSkinPopUpCoroutine != null)
+        {
+            instance.StopCoroutine(FadeSkinPopUpCoroutine);
+            instance.ResetAlphaToChatUI();
+        }
         instance.Invoke("FadeSkinPopUp", 5f);
     }
 
@@ -112,12 +117,12 @@ public class SkinEventListener : MonoBehaviour
     protected IEnumerator FadePopUpSkinUI()
     {
         float timer = 5;
+        TextBackGround.CrossFadeAlpha(0, 3, false);
+        SkinUnlockText.CrossFadeAlpha(0, 3, false);
 
         while (timer > 0)
         {
             timer -= Time.deltaTime;
-            TextBackGround.CrossFadeAlpha(0, 3, false);
-            SkinUnlockText.CrossFadeAlpha(0, 3, false);
             yield return null;
         }
 

@@ -202,6 +202,10 @@ public class SkinScript : MonoBehaviour
     {
         EnableDefaultSkin();
         Transform meshHolder =  GetCurrentSkinnedCharacter();
+        if (meshHolder == null)
+        {
+            return;
+        }
 
         if (name == "GuestMask")
         {

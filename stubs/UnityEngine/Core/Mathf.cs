@@ -60,6 +60,7 @@ namespace UnityEngine
         public static float Log(float f, float p) { return (float)Math.Log(f, p); }
         public static float Log10(float f) { return (float)Math.Log10(f); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
+        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
         // + 0f: a value rounded to zero is +0, which prints "0" as Unity's runtime prints -0 (a countdown text reads "0", not "-0")
         public static float Round(float f) { return (float)Math.Round(f) + 0f; }
         public static int RoundToInt(float f) { return (int)Math.Round(f); }

@@ -390,10 +390,12 @@ public class FacePunchLobbyManager : MonoBehaviour
 				if (amountOfGrannies == 2)
 			{
 				grannyText.color = Color.red;
+				grandsonText.color = Color.white;
 			}
 			else if (amountOfGrandsons == 2)
 			{
 				grandsonText.color = Color.red;
+				grannyText.color = Color.white;
 			}
 			else
 			{
@@ -553,6 +555,13 @@ public class FacePunchLobbyManager : MonoBehaviour
 
 	void OnLobbyCreated(bool success)
 	{
+		if (!success)
+		{
+			//problem creating lobby, go back to the menu
+			ResetLobby();
+			return;
+		}
+
 		client.Lobby.CurrentLobbyData.SetData("selectedlevel", "0");
 		client.Lobby.CurrentLobbyData.SetData("LobbyOwnersName", client.Username);
 		client.Lobby.SetMemberData("userName", client.Username);

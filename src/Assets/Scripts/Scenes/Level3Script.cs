@@ -137,7 +137,7 @@ public class Level3Script : LevelManager
     {
         if (learnToCrouch)
         {
-            if (Input.GetKeyDown(KeyBindings.CrouchKey))
+            if (Input.GetKey(KeyBindings.CrouchKey))
             {
                 learnToCrouch = false;
                 transform.Find("Canvas").Find("PressCToCrouchText").gameObject.SetActive(false);

@@ -145,10 +145,10 @@ public class LevelManager : NetworkBehaviour {
         }
 
         //Display correct time
-        if(Mathf.RoundToInt(minuteHand) <= 9)   
-            timerText.text = hourHand.ToString() + ":0" + Mathf.RoundToInt(minuteHand).ToString() + AmPmString;
+        if(Mathf.FloorToInt(minuteHand) <= 9)   
+            timerText.text = hourHand.ToString() + ":0" + Mathf.FloorToInt(minuteHand).ToString() + AmPmString;
         else
-            timerText.text = hourHand.ToString() + ":" + Mathf.RoundToInt(minuteHand).ToString() + AmPmString;
+            timerText.text = hourHand.ToString() + ":" + Mathf.FloorToInt(minuteHand).ToString() + AmPmString;
     }
     public virtual void CheckTaskProgress(string playerTag) {
         if(playerTag == "Toddler") {
