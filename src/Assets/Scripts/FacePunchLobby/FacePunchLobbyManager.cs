@@ -98,15 +98,17 @@ public class FacePunchLobbyManager : MonoBehaviour
 	{
 		while (true)
 		{
+			//ask for the lobbies anew, the owner's new one shows up in them
+			client.LobbyList.Refresh();
+			yield return new WaitForSeconds(1);
 			foreach (var item in joinableLobbiesList)
 			{
-				if (item.NumMembers == 1)
+				if (item.Owner == RematchPlayerID)
 				{
 					client.Lobby.Join(item.LobbyID);
 					yield break;
 				}
 			}
-			yield return new WaitForSeconds(1);
 		}
 	}
 
@@ -388,10 +390,12 @@ public class FacePunchLobbyManager : MonoBehaviour
 				if (amountOfGrannies == 2)
 			{
 				grannyText.color = Color.red;
+				grandsonText.color = Color.white;
 			}
 			else if (amountOfGrandsons == 2)
 			{
 				grandsonText.color = Color.red;
+				grannyText.color = Color.white;
 			}
 			else
 			{
@@ -551,6 +555,13 @@ public class FacePunchLobbyManager : MonoBehaviour
 
 	void OnLobbyCreated(bool success)
 	{
+		if (!success)
+		{
+			//problem creating lobby, go back to the menu
+			ResetLobby();
+			return;
+		}
+
 		client.Lobby.CurrentLobbyData.SetData("selectedlevel", "0");
 		client.Lobby.CurrentLobbyData.SetData("LobbyOwnersName", client.Username);
 		client.Lobby.SetMemberData("userName", client.Username);
