@@ -205,11 +205,11 @@ public class SPLevelManager : MonoBehaviour
             }
         }
 
-        if ((int)minuteHand <= 9) {
-            timerText.text = hourHand.ToString() + ":0" + ((int)minuteHand).ToString() + AmPmString;
+        if (Mathf.FloorToInt(minuteHand) <= 9) {
+            timerText.text = hourHand.ToString() + ":0" + Mathf.FloorToInt(minuteHand).ToString() + AmPmString;
         }
         else {
-            timerText.text = hourHand.ToString() + ":" + ((int)minuteHand).ToString() + AmPmString;
+            timerText.text = hourHand.ToString() + ":" + Mathf.FloorToInt(minuteHand).ToString() + AmPmString;
         }
     }
 

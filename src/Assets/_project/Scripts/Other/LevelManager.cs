@@ -48,9 +48,9 @@ public class LevelManager : NetworkBehaviour {
     }
     public virtual string SetPlayersStartTaskText() { Debug.LogError("Task UI not set");  return "Task UI not set"; }
     protected IEnumerator FadeToGameScreen() {
+        fadeScreen.CrossFadeAlpha(0, 3f, false);
         while(fadeTimer > 0) {
             fadeTimer -= Time.deltaTime;
-            fadeScreen.CrossFadeAlpha(0, 3f, false);
             yield return null;
         }
 
