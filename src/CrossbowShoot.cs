@@ -92,7 +92,7 @@ public class CrossbowShoot : MonoBehaviour
                 {
                     projectileToSpawn.transform.LookAt(hit.point);
                 }
-                projectileToSpawn.transform.GetComponent<Rigidbody>().AddForce(arrowSpawn.transform.forward * power);
+                projectileToSpawn.transform.GetComponent<Rigidbody>().AddForce(projectileToSpawn.transform.forward * power);
 
                 if (destroyBolts == true)
                 {

@@ -127,6 +127,12 @@ public class DemoSceneTests
         AudioSource crossbow = GameObject.Find("FirstPersonPlayer").GetComponent<AudioSource>();
         Assert.Equal("Draw", crossbow.clip.name);
         Assert.True(GameObject.Find("Crossbow").GetComponent<Animation>()["Reload"].enabled);
+
+        // at a far target the arrow flies where the camera aims, not along the bow's own axis
+        GameObject.Find("Target").transform.position = new Vector3(0, 1.5f, 30);
+        play.Run("wait 1", "key Mouse0", "wait 0.5");
+        Assert.Equal(2, Object.FindObjectsOfType<ArrowStuck>().Length);
+        Assert.All(Object.FindObjectsOfType<ArrowStuck>(), a => Assert.InRange(a.transform.position.x, -0.1f, 0.1f));
     }
 
     [Fact]
