@@ -31,9 +31,12 @@ public class HarpoonGun : ShootableObject
         if (ammo <= 0)
         {
             ResetObject();
-            CancelInvoke();
-            Invoke("DropObject", 0.2f);
-            Invoke("InvokeDestroy", 1f);
+            if (!IsInvoking("InvokeDestroy"))
+            {
+                CancelInvoke();
+                Invoke("DropObject", 0.2f);
+                Invoke("InvokeDestroy", 1f);
+            }
         }
         else
         {

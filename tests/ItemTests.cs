@@ -175,6 +175,14 @@ public class ItemTests
         Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, Other("Toddler").Puppet.state);
         Assert.InRange(Vector3.Distance(bolt.transform.position, bolt.hitPoint), 0.01f, 0.1f);
         Assert.Null(bolt.GetComponent<ConfigurableJoint>().connectedBody);
+
+        // the empty gun, laid before her and taken up again, drops and is gone
+        play.Run("up Mouse1", "goto StartPosition0");
+        gun.transform.position = Local.transform.position + Local.transform.forward * 3 + Vector3.up * 0.2f;
+        play.Run("face " + gun.name, "key E", "frames 1");
+        Assert.Same(Local.throwingHand, gun.transform.parent);
+        play.Run("wait 1.5");
+        Assert.True(gun == null);
     }
 
     // the door, cupboard or chest spawned at a spawn point
