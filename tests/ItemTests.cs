@@ -61,10 +61,13 @@ public class ItemTests
         Assert.Same(Local.throwingHand, first.parent);
         Assert.False(first.Find("LightBeam").gameObject.activeSelf);
 
+        Transform third = GameManager.itemsList.Values.First(i => i.Tr != first && i.Tr != Loot("RocksSpawnLocations/Point1") && i.Tr.GetComponent<ThrowableObject>() != null).Tr;
+        third.SetParent(Local.throwingHand); // a hand holding two: the swap drops both
         play.Run(Take("RocksSpawnLocations/Point1")).Run("wait 1");
         Assert.Same(Local.throwingHand, Held.parent);
         Assert.NotSame(first, Held);
         Assert.Null(first.parent);
+        Assert.Null(third.parent);
         Assert.InRange(first.position.y, 0, 0.2f);
     }
 

@@ -81,9 +81,12 @@ public class SinglePlayerTests
         play.Run("goto " + knife, "key E");
         Assert.Equal(knife, toddler.equippedItem.Tr.name);
         Assert.Equal(toddler.throwingHand, GameObject.Find(knife).transform.parent);
+        Transform third = Object.FindObjectsOfType<SPHoldableObject>().First(i => i.name != knife && i.name != wrench).transform;
+        third.SetParent(toddler.throwingHand); // a hand holding two: the swap drops both
         play.Run("goto " + wrench, "key E");
         Assert.Equal(wrench, toddler.equippedItem.Tr.name);
         Assert.Null(GameObject.Find(knife).transform.parent);
+        Assert.Null(third.parent);
 
         // no key: the locked door stays shut, the doll asks for one
         play.Run("goto CellarDoor", "key E", "goto HauntedDoll", "key E");

@@ -1031,8 +1031,9 @@ public class ItemManagerScript : NetworkBehaviour
         playerScript.equippedItem = null;
         if(playerScript.throwingHand.childCount > 1)
         {
-            foreach(Transform item in playerScript.throwingHand)
+            for (int i = playerScript.throwingHand.childCount - 1; i >= 0; i--)
             {
+                Transform item = playerScript.throwingHand.GetChild(i);
                 item.GetComponent<IHoldable>().Tr.SetParent(null);
                 item.GetComponent<IHoldable>().Tr.GetComponent<Rigidbody>().isKinematic = false;
                 item.GetComponent<IHoldable>().Tr.GetComponent<NetworkTransform>().enabled = true;

@@ -702,8 +702,9 @@ public class SPIMS : MonoBehaviour
 
         if (player.throwingHand.childCount > 1)
         {
-            foreach (Transform child in player.throwingHand)
+            for (int i = player.throwingHand.childCount - 1; i >= 0; i--)
             {
+                Transform child = player.throwingHand.GetChild(i);
                 child.GetComponent<SPIHoldable>().Tr.SetParent(null);
                 child.GetComponent<SPIHoldable>().Tr.GetComponent<Rigidbody>().isKinematic = false;
                 child.GetComponent<SPIHoldable>().Tr.GetComponent<Collider>().enabled = true;
