@@ -89,7 +89,7 @@ public class ShootableObject : HoldableObject
 
     protected virtual bool CheckIfShootingRequirementsAreMet() {
 
-        if (!IMS.isStanding || !IMS.characterController.m_IsGrounded && ammo > 0) {
+        if (!IMS.isStanding || !IMS.characterController.m_IsGrounded || ammo <= 0) {
             ResetObject();
             return false;
         } else return true;

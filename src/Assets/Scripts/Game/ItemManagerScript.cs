@@ -466,7 +466,7 @@ public class ItemManagerScript : NetworkBehaviour
             equippedItem.DetectMouseInput(this);
         }
 
-        if (Puppet.state == BehaviourPuppet.State.Puppet && animator.GetCurrentAnimatorStateInfo(0).IsName("Grounded Directional") || animator.GetCurrentAnimatorStateInfo(0).IsName("Airborne") || animator.GetCurrentAnimatorStateInfo(0).IsName("Crouching"))
+        if (Puppet.state == BehaviourPuppet.State.Puppet && (animator.GetCurrentAnimatorStateInfo(0).IsName("Grounded Directional") || animator.GetCurrentAnimatorStateInfo(0).IsName("Airborne") || animator.GetCurrentAnimatorStateInfo(0).IsName("Crouching")))
         {
             if (Input.GetKey(KeyBindings.InteractKey))
             {
@@ -833,7 +833,7 @@ public class ItemManagerScript : NetworkBehaviour
                         {
                             EnableInteractText(true);
                         }
-                        else if (hit.transform.parent != null)
+                        else if (equippedItem == null || equippedItem.Tr.name != hit.name)
                         {
                             if (hit.transform.parent.tag != "Granny" && hit.transform.parent.tag != "Toddler")
                             {
@@ -1060,7 +1060,10 @@ public class ItemManagerScript : NetworkBehaviour
         if (newItem != "")
         {
             playerScript.equippedItem = GameManager.GetItem(newItem);
-            CallCmdPickUpObject(playerScript.equippedItem.Tr.name, playerScript.name);
+            if (isLocalPlayer)
+            {
+                CallCmdPickUpObject(playerScript.equippedItem.Tr.name, playerScript.name);
+            }
         }
     }
 

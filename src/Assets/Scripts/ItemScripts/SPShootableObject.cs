@@ -66,7 +66,7 @@ public class SPShootableObject : SPHoldableObject
 
     protected virtual bool CheckIfShootingRequirementsAreMet()
     {
-        if (!IMS.isStanding || (!IMS.characterController.m_IsGrounded && ammo > 0))
+        if (!IMS.isStanding || !IMS.characterController.m_IsGrounded || ammo <= 0)
         {
             ResetObject();
             return false;

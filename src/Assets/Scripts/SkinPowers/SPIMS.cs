@@ -766,6 +766,7 @@ public class SPIMS : MonoBehaviour
 
         Ray cameraRay = cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
         RaycastHit[] _rayHitArr = Physics.RaycastAll(cameraRay);
+        Array.Sort(_rayHitArr, (a, b) => a.distance.CompareTo(b.distance));
 
         if (_rayHitArr.Length == 0 || _rayHitArr[_rayHitArr.Length - 1].point == Vector3.zero)
         {

@@ -20,7 +20,8 @@ public class SPTaser : SPShootableObject
                 if (!delayLastShot)
                 {
                     delayLastShot = true;
-                    CancelInvoke();
+                    CancelInvoke("DropObject");
+                    CancelInvoke("InvokeDestroy");
                     Invoke("DropObject", 1.0f);
                     Invoke("InvokeDestroy", 1.1f);
                 }
@@ -78,7 +79,7 @@ public class SPTaser : SPShootableObject
     {
         bool tased = false;
 
-        if (IMS.isStanding || IMS.characterController.m_IsGrounded && ammo > 0)
+        if ((IMS.isStanding || IMS.characterController.m_IsGrounded) && ammo > 0)
         {
             UpdateAmmoUI();
 

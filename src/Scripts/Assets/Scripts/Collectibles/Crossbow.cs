@@ -160,6 +160,7 @@ public class Crossbow : ShootableObject
     {
         Ray _ray = IMS.cam.ViewportPointToRay(new Vector3(.5f, .5f, 0));
         RaycastHit[] _raycastHits = Physics.RaycastAll(_ray);
+        System.Array.Sort(_raycastHits, (a, b) => a.distance.CompareTo(b.distance));
 
         Vector3 _dir = Vector3.zero;
         float _minDist = 10000000;
@@ -196,6 +197,7 @@ public class Crossbow : ShootableObject
                         {
                             _dir = hit.point - fireTransform.position;
                             _minDist = dist;
+                            break;
                         }
                     }
                 }
