@@ -250,7 +250,7 @@ public static class MatchObjects
         grab.insanityEyeMat = new Material { name = "InsanityEyes" };
         MainMenuScene.Set(grab, "grabHeight", 1f);
         MainMenuScene.Set(grab, "maxGrabDistance", 3f);
-        MainMenuScene.Set(grab, "grabAngle", 1f);
+        MainMenuScene.Set(grab, "grabAngle", 0.5f); // cos 60°: the widest angle off her facing
         MainMenuScene.Set(grab, "secondsUntilInsane", 5f);
 
         // Level 5's roids: she grabs a toddler with both hands and tears him in half
@@ -266,7 +266,7 @@ public static class MatchObjects
         roids.boneSnappingClip = grab.boneSnappingClip;
         MainMenuScene.Set(roids, "grabHeight", 1f);
         MainMenuScene.Set(roids, "maxGrabDistance", 3f);
-        MainMenuScene.Set(roids, "grabAngle", 1f);
+        MainMenuScene.Set(roids, "grabAngle", 0.5f);
 
         // what a burning floor does to her (FallAnimationController switches it off and on after a fall)
         GameObject fire = Ui.Node(root.transform, "FireDetector");

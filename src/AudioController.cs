@@ -31,7 +31,9 @@ public class AudioController : MonoBehaviour
 
     public void Step()
     {
-            audioSource.PlayOneShot(GetAudio(), audioSource.volume);
+        AudioClip clip = GetAudio();
+        if (clip != null)
+            audioSource.PlayOneShot(clip, audioSource.volume);
     }
 
     public void CreepyStep()
@@ -47,7 +49,9 @@ public class AudioController : MonoBehaviour
         if (v == 0 && h == 0)
             return;
 
-        audioSource.PlayOneShot(GetAudio(), audioSource.volume);
+        AudioClip clip = GetAudio();
+        if (clip != null)
+            audioSource.PlayOneShot(clip, audioSource.volume);
     }
 
     public void AnimationShootingEvent()
@@ -72,6 +76,10 @@ public class AudioController : MonoBehaviour
         if (Physics.Raycast(tr.position + new Vector3(0, 0.5f, 0), -Vector3.up, out hit, Mathf.Infinity, hitLayer))
         {
             cTag = hit.collider.tag.ToLower();
+        }
+        else
+        {
+            cTag = "";
         }
 
 

@@ -154,7 +154,7 @@ public class ToddlerPunchScript : NetworkBehaviour
         Vector3 targetDir = grannysHead.transform.position - transform.position;
 
         Quaternion lookRot = Quaternion.LookRotation(targetDir, Vector3.up);
-        transform.rotation = Quaternion.Lerp(lookRot, transform.rotation, Time.deltaTime * 5);
+        transform.rotation = Quaternion.Lerp(transform.rotation, lookRot, Time.deltaTime * 5);
        
         transform.localEulerAngles = new Vector3(0, transform.localEulerAngles.y, 0);
     }
@@ -174,6 +174,10 @@ public class ToddlerPunchScript : NetworkBehaviour
             {
                 CanPunch = false;
             }
+        }
+        else
+        {
+            CanPunch = false;
         }
 
         return CanPunch;

@@ -142,6 +142,7 @@ public class GrannySprintScript : NetworkBehaviour
 
     void Sprint()
     {
+        IsSprinting = true;
         RemoveEnergy();
         animator.SetFloat("Sprint", 1, 0.1f, Time.deltaTime);
         animator.SetFloat("SprintMultiplyer", sprintSpeed);
@@ -169,7 +170,7 @@ public class GrannySprintScript : NetworkBehaviour
     [ClientRpc]
     public void RpcSetAnimatorspeed(float s)
     {
-        animator.SetFloat("SprintMultiplyer", 1);
+        animator.SetFloat("SprintMultiplyer", s);
     }
     #endregion
 }

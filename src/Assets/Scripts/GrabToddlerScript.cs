@@ -548,7 +548,7 @@ public class GrabToddlerScript : NetworkBehaviour
 		float distance = Vector3.Distance(transform.position, toddlerHips.transform.position);
 		if (IsToddlerVisible() && distance <= maxGrabDistance)
 		{
-			CanGrab = Vector3.Dot(transform.forward, toddler.transform.position - grannysHead.position) >= grabAngle;
+			CanGrab = Vector3.Dot(transform.forward, (toddler.transform.position - grannysHead.position).normalized) >= grabAngle;
 		}
 		else
 		{

@@ -401,7 +401,7 @@ public class SteroidGrabScript : NetworkBehaviour
         float distance = Vector3.Distance(transform.position, toddlerHips.transform.position);
         if (IsToddlerVisible() && distance <= maxGrabDistance)
         {
-            if (Vector3.Dot(transform.forward, (toddler.transform.position - grannysHead.position)) >= grabAngle)
+            if (Vector3.Dot(transform.forward, (toddler.transform.position - grannysHead.position).normalized) >= grabAngle)
             {
                 CanGrab = true;
             }

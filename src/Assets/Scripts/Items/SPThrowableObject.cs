@@ -280,7 +280,7 @@ public class SPThrowableObject : SPHoldableObject, SPIHoldable
 
     protected void CheckIfItemIsFastEnoughToDrawBlood()
     {
-        bloodParticleEffect.transform.localEulerAngles = rb.velocity;
+        bloodParticleEffect.transform.forward = rb.velocity;
 
         if (rb.velocity.magnitude > 8)
         {

@@ -107,7 +107,7 @@ public class HWGrabScript : NetworkBehaviour {
 
         float dist = Vector3.Distance(transform.position, toddlerHips.position);
 		if(IsToddlerVisible() && dist <= maxGrabDistance) {
-			if(Vector3.Dot(transform.forward, toddler.transform.position - grannysHead.position) >= grabAngle)
+			if(Vector3.Dot(transform.forward, (toddler.transform.position - grannysHead.position).normalized) >= grabAngle)
 				CanGrab = true;
 			else
 				CanGrab = false;

@@ -60,6 +60,12 @@ public class SPKnifeScript : MonoBehaviour
 
     }
 
+    private void OnEnable()
+    {
+        if (itemScript != null)
+            itemScript.OnCollisionEvent += ItemScript_OnCollisionEvent;
+    }
+
     private void OnDisable()
     {
         itemScript.OnCollisionEvent -= ItemScript_OnCollisionEvent;

@@ -68,6 +68,14 @@ public class StabbingScript : NetworkBehaviour
                     EnableStabbingText(false);
                 }
             }
+            else
+            {
+                EnableStabbingText(false);
+            }
+        }
+        else
+        {
+            EnableStabbingText(false);
         }
     }
 
