@@ -702,8 +702,9 @@ public class SPIMS : MonoBehaviour
 
         if (player.throwingHand.childCount > 1)
         {
-            foreach (Transform child in player.throwingHand)
+            for (int i = player.throwingHand.childCount - 1; i >= 0; i--)
             {
+                Transform child = player.throwingHand.GetChild(i);
                 child.GetComponent<SPIHoldable>().Tr.SetParent(null);
                 child.GetComponent<SPIHoldable>().Tr.GetComponent<Rigidbody>().isKinematic = false;
                 child.GetComponent<SPIHoldable>().Tr.GetComponent<Collider>().enabled = true;
@@ -765,6 +766,7 @@ public class SPIMS : MonoBehaviour
 
         Ray cameraRay = cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
         RaycastHit[] _rayHitArr = Physics.RaycastAll(cameraRay);
+        Array.Sort(_rayHitArr, (a, b) => a.distance.CompareTo(b.distance));
 
         if (_rayHitArr.Length == 0 || _rayHitArr[_rayHitArr.Length - 1].point == Vector3.zero)
         {
