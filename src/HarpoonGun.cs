@@ -101,6 +101,7 @@ public class HarpoonGun : ShootableObject
         }
         Ray ray = IMS.cam.ViewportPointToRay(new Vector3(.5f, .5f, 0));
         RaycastHit[] hits = Physics.RaycastAll(ray);
+        System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         for (int i = 0; i < hits.Length; i++)
         {
             string pHit = hits[i].collider.tag;

@@ -365,7 +365,7 @@ public class ThrowableObject : HoldableObject, IHoldable
 
     protected void CheckIfItemIsFastEnoughToDrawBlood()
     {
-        bloodParticleEffect.transform.localEulerAngles = rb.velocity;
+        bloodParticleEffect.transform.forward = rb.velocity;
 
         if (rb.velocity.magnitude > 8)
         {

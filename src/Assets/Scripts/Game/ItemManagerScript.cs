@@ -1093,6 +1093,7 @@ public class ItemManagerScript : NetworkBehaviour
         animator.SetBool("IsThrowingBigObject", false);
         Ray ray = cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
         RaycastHit[] hits = Physics.RaycastAll(ray);
+        System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         Vector3 dir = Vector3.zero;
         float minDistance = 10000000;
         if (hits.Length == 0)

@@ -119,6 +119,7 @@ public class SPTaser : SPShootableObject
         Invoke("InvokeDestroy", 1.1f);
 
         RaycastHit[] hitObjects = Physics.RaycastAll(IMS.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)));
+        System.Array.Sort(hitObjects, (a, b) => a.distance.CompareTo(b.distance));
 
         for (int i = 0; i < hitObjects.Length; i++)
         {
@@ -176,6 +177,7 @@ public class SPTaser : SPShootableObject
         Ray ray = IMS.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f));
 
         RaycastHit[] hitObjects = Physics.RaycastAll(ray);
+        System.Array.Sort(hitObjects, (a, b) => a.distance.CompareTo(b.distance));
 
         for (int i = 0; i < hitObjects.Length; i++)
         {
