@@ -97,7 +97,7 @@ public class BreakableObject : MonoBehaviour, IBreakable
 
     public void PlayAudioClip()
     {
-        float setPitch = Random.Range(1, 2);
+        float setPitch = Random.Range(1f, 2f);
         AudioSource.pitch = setPitch;
         AudioSource.clip = AudioClip;
 
@@ -142,7 +142,7 @@ public class BreakableObject : MonoBehaviour, IBreakable
 
     void DisableUnBreakableObject()
     {
-        GetComponent<Collider>().enabled = true;
+        GetComponent<Collider>().enabled = false;
         GetComponent<MeshRenderer>().enabled = false;
     }
 
