@@ -110,6 +110,7 @@ public class ItemTests
         Assert.Null(bottle.ObjectPiecesHolder.transform.parent);
         Assert.True(bottle.ObjectPiecesHolder.activeSelf);
         Assert.False(bottle.GetComponent<MeshRenderer>().enabled);
+        Assert.False(bottle.GetComponent<Collider>().enabled); // nor is it an invisible obstacle
         Assert.True(bottle.AudioSource.isPlaying);
         play.Run("wait 5");
         Assert.True(bottle == null);
@@ -356,6 +357,8 @@ public class ItemTests
         Assert.True(door.ObjectPiecesHolder.activeSelf);
         Assert.Null(door.ObjectPiecesHolder.transform.parent);
         Assert.True(door.ObjectPiecesHolder.GetComponent<AudioSource>().isPlaying);
+        Transform pieces = door.ObjectPiecesHolder.transform; // every piece of both leaves flies off
+        Assert.Equal(0, pieces.Find("LeftDoor").childCount + pieces.Find("RightDoor").childCount);
     }
 
     [Fact]
