@@ -432,13 +432,19 @@ public static class LevelItems
         return container.gameObject;
     }
 
-    // The house's door ("MyDoor", which SyncDoorScale places): a hard-flying ragdoll bursts it into its pieces.
+    // The house's double door ("MyDoor", which SyncDoorScale places): a hard-flying ragdoll bursts its two leaves into their pieces.
     static GameObject Door()
     {
         DoorScript door = DoorRoot("MyDoor", new Vector3(1.2f, 2.2f, 0.6f), 1);
         BreakableDoor breakable = door.gameObject.AddComponent<BreakableDoor>();
         breakable.originalDoor = door.transform.Find("Hinge").gameObject;
-        breakable.ObjectPiecesHolder = Pieces(door.transform, "ObjectPiecesHolder", 3, 0.4f);
+        breakable.ObjectPiecesHolder = Ui.Node(door.transform, "ObjectPiecesHolder", false);
+        breakable.isDoubleDoor = true;
+        breakable.leftDoor = breakable.rightDoor = breakable.originalDoor.transform; // both leaves swing on the hinge
+        foreach (string leaf in new[] { "LeftDoor", "RightDoor" })
+        {
+            Pieces(breakable.ObjectPiecesHolder.transform, leaf, 3, 0.2f).SetActive(true);
+        }
         breakable.ObjectPiecesHolder.AddComponent<AudioSource>();
         breakable.doorBreakingClip = AudioClip.Create("DoorBreak", 1);
         return door.gameObject;

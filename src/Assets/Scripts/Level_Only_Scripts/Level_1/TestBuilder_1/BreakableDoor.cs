@@ -27,13 +27,13 @@ public class BreakableDoor : MonoBehaviour
             leftDoorObj.localEulerAngles = leftDoor.localEulerAngles;
             rightDoorObj.localEulerAngles = rightDoor.localEulerAngles;
 
-            foreach (Transform child in leftDoorObj)
+            while (leftDoorObj.childCount > 0)
             {
-                child.SetParent(ObjectPiecesHolder.transform);
+                leftDoorObj.GetChild(0).SetParent(ObjectPiecesHolder.transform);
             }
-            foreach (Transform child in rightDoorObj)
+            while (rightDoorObj.childCount > 0)
             {
-                child.SetParent(ObjectPiecesHolder.transform);
+                rightDoorObj.GetChild(0).SetParent(ObjectPiecesHolder.transform);
             }
         }
         else
