@@ -103,8 +103,6 @@ public class FireConsequence : NetworkBehaviour
 
     void SpreadFire()
     {
-        currentSpreadAmount = 0;
-
         Collider[] hitColliders = Physics.OverlapSphere(transform.position, fireSpreadRadius, flammableLayer);
 
         Transform closestColl = null;
@@ -152,6 +150,7 @@ public class FireConsequence : NetworkBehaviour
     {
         if (IsSinglePlayer)
         {
+            FireManager.RemoveFire(gameObject.name);
             OnExtinguished();
         }
         else
