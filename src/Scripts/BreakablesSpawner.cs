@@ -100,8 +100,10 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     {
         beerBottleSpawnAmount = 5;
         beerBottleSpawnPoints = GetNewList("BeerBottlesSpawnLocations");
+        if (beerBottleSpawnPoints == null)
+            return;
         nextItemisBeerBottle = true;
-        for (int i = 0; i < beerBottleSpawnAmount; i++)
+        for (int i = 0; i < beerBottleSpawnAmount && beerBottleSpawnPoints.Count > 0; i++)
         {
             // pick a random point
             int randomPoint = Random.Range(0, beerBottleSpawnPoints.Count);
@@ -120,6 +122,8 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnGlassCups()
     {
         glassCupSpawnPoints = GetNewList("GlassCupSpawnLocations");
+        if (glassCupSpawnPoints == null)
+            return;
         glassCupSpawnAmount = glassCupSpawnPoints.Count - 2;
 
         for (int i = 0; i < glassCupSpawnAmount; i++)
@@ -139,8 +143,10 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnVases()
     {
         vaseSpawnPoints = GetNewList("VaseSpawnLocations");
+        if (vaseSpawnPoints == null)
+            return;
 
-        for (int i = 0; i < vaseSpawnAmount; i++)
+        for (int i = 0; i < vaseSpawnAmount && vaseSpawnPoints.Count > 0; i++)
         {
             // pick a random point
             int randomPoint = Random.Range(0, vaseSpawnPoints.Count);
@@ -157,6 +163,8 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnPlates()
     {
         plateSpawnPoints = GetNewList("PlateSpawnLocations");
+        if (plateSpawnPoints == null)
+            return;
         plateSpawnAmount = plateSpawnPoints.Count - 1;
         for (int i = 0; i < plateSpawnAmount; i++)
         {

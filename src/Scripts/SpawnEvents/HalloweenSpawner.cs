@@ -51,6 +51,8 @@ public class HalloweenSpawner : MonoBehaviour, ISpawner
     void SpawnHauntedDolls()
     {
         hauntedDollsSpawnPoints = GetNewList("HauntedDollsSpawnLocations");
+        if (hauntedDollsSpawnPoints == null)
+            return;
 
         for (int i = 0; i < hauntedDollsSpawnPoints.Count; i++)
         {
