@@ -87,6 +87,7 @@ public class DemoSceneTests
         foreach (SpiderwebGenerator.SpiderWeb web in webs)
         {
             Near(Vector3.forward, web.m_pb.GetVector("KSWG_windZoneDir"));
+            Near(generator.TransformPoint(web.m_anchors[0].m_position), web.m_go.transform.TransformPoint(web.m_mesh.vertices[1])); // the web spans its anchors
         }
         // the second web is the first's copy (SpiderWeb.Clone): its anchors and property block are its own
         Assert.NotSame(webs[0].m_pb, webs[1].m_pb);

@@ -70,6 +70,10 @@ namespace Dalberel.SpiderwebGeneratorExtension
             public SpiderWeb Clone()
             {
                 SpiderWeb s = new SpiderWeb();
+                s.m_renderMode = this.m_renderMode;
+                s.m_textureSize = this.m_textureSize;
+                s.m_windIntensity = this.m_windIntensity;
+                s.m_forward = this.m_forward;
                 s.m_enableShadows = this.m_enableShadows;
                 s.m_center = this.m_center;
                 s.m_anchors = new List<Anchor>();
@@ -97,6 +101,13 @@ namespace Dalberel.SpiderwebGeneratorExtension
                 List<Vector2> uvsLst = new List<Vector2> { };
                 List<Color32> colorsLst = new List<Color32>();
 
+                Vector3 averagePos = Vector3.zero;
+                for (int i = 0; i < m_anchors.Count; i++)
+                    averagePos += m_anchors[i].m_position;
+                averagePos /= (float)m_anchors.Count;
+                Vector3 n = Vector3.Cross(m_anchors[0].m_position - averagePos, m_anchors[1].m_position- averagePos).normalized;
+                m_forward = n;
+
                 Quaternion invPlaneRotation = Quaternion.identity;
                 if (m_forward != Vector3.zero)
                     invPlaneRotation = Quaternion.Inverse(parent.rotation)
@@ -105,10 +116,8 @@ namespace Dalberel.SpiderwebGeneratorExtension
                 vertexLst.Add(Vector3.zero);
                 colorsLst.Add(Color.Lerp(Color.black, Color.red, m_windFactorCenter));
 
-                Vector3 averagePos = Vector3.zero;
                 for (int i = 0; i < m_anchors.Count; i++)
 				{
-                    averagePos += m_anchors[i].m_position;
                     vertexLst.Add(Quaternion.Inverse(invPlaneRotation) * (m_anchors[i].m_position- m_center));
                     colorsLst.Add(Color.Lerp(Color.black, Color.red, m_anchors[i].m_windFactor));
 
@@ -122,9 +131,6 @@ namespace Dalberel.SpiderwebGeneratorExtension
 				indexLst.Add(0);
 					indexLst.Add(m_anchors.Count);
 					indexLst.Add(1);
-
-				averagePos /= (float)m_anchors.Count;
-                Vector3 n = Vector3.Cross(m_anchors[0].m_position - averagePos, m_anchors[1].m_position- averagePos).normalized;
 
                 //project points to fit the bounding projPlane (centered on the branches average position, with Y axis pointing to the first branch)
                 float maxDist = 0;
@@ -144,7 +150,6 @@ namespace Dalberel.SpiderwebGeneratorExtension
                 uvsLst.Add(new Vector2(0.5f,0.5f));
 
                 normalsLst.Add(n);
-                m_forward = n;
 				for (int i = 0; i < m_anchors.Count; i++)
 				{
 					Vector3 x = (m_anchors[i].m_position - averagePos) - Vector3.Dot(n, m_anchors[i].m_position-averagePos) * n;
@@ -421,12 +426,13 @@ namespace Dalberel.SpiderwebGeneratorExtension
 
             for (int i = 0; i < m_spiderWebLst.Count; i++)
             {
-                m_windZoneParam.x = m_windZone.windMain * m_windIntensity * m_spiderWebLst[i].m_windIntensity;
+                Vector4 windZoneParam = m_windZoneParam;
+                windZoneParam.x *= m_spiderWebLst[i].m_windIntensity;
 
                 if (m_spiderWebLst[i].m_pb != null)
                 {
                     m_spiderWebLst[i].m_pb.SetVector("KSWG_windZoneDir", m_windZoneDir);
-                    m_spiderWebLst[i].m_pb.SetVector("KSWG_windZoneParam", m_windZoneParam);
+                    m_spiderWebLst[i].m_pb.SetVector("KSWG_windZoneParam", windZoneParam);
                     m_spiderWebLst[i].m_renderer.SetPropertyBlock(m_spiderWebLst[i].m_pb);
                     if (m_spiderWebLst[i].m_shadowsRenderer != null)
                         m_spiderWebLst[i].m_shadowsRenderer.SetPropertyBlock(m_spiderWebLst[i].m_pb);
