@@ -90,7 +90,8 @@ public class DoorScript : NetworkBehaviour {
                 string tag = GameManager.FindPlayerByID(playersID).tag; 
                 if (playersKeyAmount > 0 || tag == "Granny")
                 {
-                    GameManager.FindPlayerByID(playersID).KeyAmount -= 1;
+                    if (playersKeyAmount > 0)
+                        GameManager.FindPlayerByID(playersID).KeyAmount -= 1;
                     amountOfLocks--;
                     PlayUnLockedAudioClip();
                     UseKeyOnLock();

@@ -101,7 +101,8 @@ public class SPDoorScript : MonoBehaviour
                 }
                 else if (playersKeyAmount > 0 || playersTag == "Granny")
                 {
-                    SPGameManager.FindPlayerWithTag(playersTag).GetComponent<SPIMS>().KeyAmount -= 1;
+                    if (playersKeyAmount > 0)
+                        SPGameManager.FindPlayerWithTag(playersTag).GetComponent<SPIMS>().KeyAmount -= 1;
                     amountOfLocks--;
                     PlayUnLockedAudioClip();
                     UseKeyOnLock();
