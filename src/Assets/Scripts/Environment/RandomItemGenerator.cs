@@ -20,7 +20,7 @@ public class RandomItemGenerator : MonoBehaviour
 	public GameObject GetRandomMPItem()
 	{
 
-		int rarity = Random.Range(0, 100);
+		int rarity = Random.Range(1, table[0] + table[1] + table[2] + 1);
 		int itemTier = 0;
 
 		if (rarity <= table[0]) //Rarity check for zerothTier
@@ -88,7 +88,7 @@ public class RandomItemGenerator : MonoBehaviour
 	public GameObject GetRandomSPItem()
 	{
 
-		int rarity = Random.Range(0, 100);
+		int rarity = Random.Range(1, table[0] + table[1] + table[2] + 1);
 		int itemTier = 0;
 
 		if (rarity <= table[0]) //Rarity check for zerothTier
