@@ -712,7 +712,7 @@ public class SpawnManager : MonoBehaviour {
             Transform _sp = rockSpawnPoints[index].transform;
             SpawnCorrectGameobject(rockPrefabMP, rockPrefabSP, _sp);
             rockSpawnPoints.Remove(_sp.gameObject);
-            RemoveNullObjectsFromList(tikiSpawnPoints);
+            RemoveNullObjectsFromList(rockSpawnPoints);
         }
     }
 
