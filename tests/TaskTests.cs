@@ -88,6 +88,7 @@ public class TaskTests
         Assert.Equal(2, Object.FindObjectsOfType<PoliceAI>().Length);
         play.Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
         Assert.True(gate.GetComponent<Animator>().GetBool("Open"));
+        Assert.All(Object.FindObjectsOfType<PoliceAI>(), police => Assert.Equal(16, police.gameObject.layer)); // each out of the door
         Assert.Contains(Mission + "Stay away from granny until the police get her.", play.Screen);
     }
 
@@ -111,7 +112,12 @@ public class TaskTests
         Assert.False(door.activeSelf);
         Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 9, 10);
         Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
-        play.Run("wait 4.5");
+        // she backs off beyond his gun's 20 m, still in his sight: he stops aiming and comes after her
+        Vector3 away = granny.position - cop.transform.position;
+        granny.position += new Vector3(away.x, 0, away.z).normalized * 20;
+        play.Run("wait 1.5");
+        Assert.False(cop.IsAming);
+        play.Run("wait 12");
         Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
     }
 

@@ -96,9 +96,10 @@ public class PoliceAI : NetworkBehaviour
     private void InvokeSetLayer()
     {
         PoliceAI[] policemen = FindObjectsOfType<PoliceAI>();
-        policemen[0].gameObject.layer = 16;
+        gameObject.layer = 16;
         Physics.IgnoreLayerCollision(16, 16, false);
-        Physics.IgnoreCollision(policemen[0].GetComponent<CapsuleCollider>(), policemen[1].GetComponent<CapsuleCollider>(), false);
+        foreach (PoliceAI policeman in policemen)
+            Physics.IgnoreCollision(GetComponent<CapsuleCollider>(), policeman.GetComponent<CapsuleCollider>(), false);
 
         if (!isServer)
         {
@@ -368,6 +369,11 @@ public class PoliceAI : NetworkBehaviour
                 //! Send Damage to Granny
                 GrannyTransform.GetComponent<PlayerTaskController>().DealDamageToGranny(GrannyTransform.name, bulletDamage, "", "");
             }
+        }
+        else
+        {
+            //! Granny is in sight but out of range: go after her again
+            IsAming = false;
         }
     }
     #region UNet
