@@ -201,6 +201,10 @@ public class TaskTests
         Assert.Contains(Mission + "Take the cookies out of the oven when they are done.", play.Screen);
         Assert.False(GameObject.Find("Oven/OvenTimerHolder"));
         Assert.True(cookies.transform.Find("LightBeam").gameObject.activeSelf);
+
+        // the level unloads with the tray of cookies still untaken: each task item leaves the registry
+        play.Run("scene 0");
+        Assert.Empty(GameManager.taskObjects);
     }
 
     [Fact]

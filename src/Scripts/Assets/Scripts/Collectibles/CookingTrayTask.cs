@@ -234,7 +234,7 @@ public class CookingTrayTask : TaskItem
     {
         if (GameManager.totalNumberOfGrannies > 0)
         {
-            if (grannyIDFallEventListener != "" && GameManager.playersList.ContainsKey(grannyIDFallEventListener))
+            if (!string.IsNullOrEmpty(grannyIDFallEventListener) && GameManager.playersList.ContainsKey(grannyIDFallEventListener))
             {
                 ItemManagerScript _grannyPlayer = GameManager.FindPlayerByID(grannyIDFallEventListener);
                 _grannyPlayer.animator.SetBool("IsHoldingTray", false);
