@@ -38,6 +38,32 @@ public class TaskTests
         Assert.Contains(EndText + "You killed your grandmother!", play.Screen);
     }
 
+    // the task order shuffled (the managers' randomizeTaskOrder): the mission shown is the task whose items are lit
+    [Theory]
+    [InlineData(3, "Grandson", "granny", Toddlers, "TaskCallPolice")]
+    [InlineData(4, "Granny", "toddler", Grannys, "TaskCandy")]
+    public void ShuffledTaskOrderShowsTheTaskWhoseItemsAreLit(int level, string hostPick, string joiner, string tasks, string firstInScene)
+    {
+        Play play = new Play();
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (GrannyTaskManager.instance) GrannyTaskManager.instance.randomizeTaskOrder = true;
+            if (ToddlerTaskManager.instance) ToddlerTaskManager.instance.randomizeTaskOrder = true;
+        };
+        play.Run(MatchTests.ToLevel(level, hostPick, joiner)).Run("join " + joiner, "wait 9");
+        Assert.NotEqual(firstInScene, GameObject.Find(tasks).transform.GetChild(0).name);
+        int lit = 0;
+        foreach (TaskItem item in GameObject.Find(tasks).GetComponentsInChildren<TaskItem>())
+        {
+            if (item.transform.Find("LightBeam").gameObject.activeSelf)
+            {
+                lit++;
+                Assert.Contains(Mission + item.transform.parent.GetComponent<PickUpItemsTask>().taskInfo, play.Screen);
+            }
+        }
+        Assert.True(lit > 0);
+    }
+
     [Fact]
     public void GrannyTakesHerPillsBeforeEachTaskAndWinsWhenAllAreDone()
     {

@@ -158,6 +158,7 @@ public class ToddlerTaskManager : NetworkBehaviour
                 int rand = Random.Range(0, numOfTasks);
                 tasks.GetChild(i).SetSiblingIndex(rand);
             }
+            TaskList = TaskList.OrderBy(task => task.GameObject.transform.GetSiblingIndex()).ToList(); // the list and its indices take the new order
         }
 
         for (int i = 0; i < TaskList.Count; i++)

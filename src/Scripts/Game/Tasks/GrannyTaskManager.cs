@@ -200,6 +200,7 @@ public class GrannyTaskManager : NetworkBehaviour
                 int pos = Random.Range(0, count);
                 tasks.GetChild(i).SetSiblingIndex(pos);
             }
+            TaskList = TaskList.OrderBy(task => task.GameObject.transform.GetSiblingIndex()).ToList(); // the list and its indices take the new order
         }
 
 
