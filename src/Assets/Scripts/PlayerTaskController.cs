@@ -51,7 +51,7 @@ public class PlayerTaskController : NetworkBehaviour
     {
         if (isServer)
         {
-            playersList.Clear();
+            playersList.Remove(name);
         }
     }
 
@@ -462,7 +462,8 @@ public class PlayerTaskController : NetworkBehaviour
         ItemManagerScript player = GameManager.FindPlayerByID(playerID);
 
         buffItem.AssignBuffToPlayer(player);
-        NetworkServer.Destroy(buffItem.gameObject);
+        if (isServer)
+            NetworkServer.Destroy(buffItem.gameObject);
     }
     
     public void OnTaskCompleted(string playerTag)
@@ -654,7 +655,8 @@ public class PlayerTaskController : NetworkBehaviour
         {
             GameManager.GetConsumable(itemID).PlayAudioClip();
 
-            NetworkServer.Destroy(GameManager.GetConsumable(itemID).gameObject);
+            if (isServer)
+                NetworkServer.Destroy(GameManager.GetConsumable(itemID).gameObject);
         }
     }
 

@@ -416,8 +416,10 @@ public class ToddlerTaskManager : NetworkBehaviour
             {
                 TaskList.Remove(tasks.Find("TaskDemonEnding").GetComponent<ITaskInterface>());
 
-                Destroy(tasks.Find("TaskDemonEnding").gameObject);
-                NetworkServer.Destroy(tasks.Find("TaskDemonEnding").gameObject);
+                if (!isServer)
+                    Destroy(tasks.Find("TaskDemonEnding").gameObject);
+                else
+                    NetworkServer.Destroy(tasks.Find("TaskDemonEnding").gameObject);
             }
         }
         else if (taskName == "TaskDemonEnding")
@@ -426,8 +428,10 @@ public class ToddlerTaskManager : NetworkBehaviour
             {
                 TaskList.Remove(tasks.Find("TaskCrossbowEnding").GetComponent<ITaskInterface>());
 
-                Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
-                NetworkServer.Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
+                if (!isServer)
+                    Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
+                else
+                    NetworkServer.Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
             }
         }
 

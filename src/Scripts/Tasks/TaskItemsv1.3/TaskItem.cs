@@ -112,7 +112,8 @@ public partial class TaskItem : NetworkBehaviour {
     protected virtual void OnDestroy()
     {
         GameManager.UnRegisterTaskObject(name);
-        NetworkServer.Destroy(gameObject);
+        if (isServer)
+            NetworkServer.Destroy(gameObject);
     }
 
     public virtual bool PickingUpTaskItem(float _pickUpSpeed)

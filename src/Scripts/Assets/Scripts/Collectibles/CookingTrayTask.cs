@@ -187,7 +187,7 @@ public class CookingTrayTask : TaskItem
 
         if (objectsHolder.childCount > 0)
         {
-            for (int i = 0; i < objectsHolder.childCount; i++)
+            for (int i = 0; i < dropCookiesAmount; i++)
             {
                 if(_dropAmount > 0)
                 {
