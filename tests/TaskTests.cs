@@ -38,6 +38,32 @@ public class TaskTests
         Assert.Contains(EndText + "You killed your grandmother!", play.Screen);
     }
 
+    // the task order shuffled (the managers' randomizeTaskOrder): the mission shown is the task whose items are lit
+    [Theory]
+    [InlineData(3, "Grandson", "granny", Toddlers, "TaskCallPolice")]
+    [InlineData(4, "Granny", "toddler", Grannys, "TaskCandy")]
+    public void ShuffledTaskOrderShowsTheTaskWhoseItemsAreLit(int level, string hostPick, string joiner, string tasks, string firstInScene)
+    {
+        Play play = new Play();
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (GrannyTaskManager.instance) GrannyTaskManager.instance.randomizeTaskOrder = true;
+            if (ToddlerTaskManager.instance) ToddlerTaskManager.instance.randomizeTaskOrder = true;
+        };
+        play.Run(MatchTests.ToLevel(level, hostPick, joiner)).Run("join " + joiner, "wait 9");
+        Assert.NotEqual(firstInScene, GameObject.Find(tasks).transform.GetChild(0).name);
+        int lit = 0;
+        foreach (TaskItem item in GameObject.Find(tasks).GetComponentsInChildren<TaskItem>())
+        {
+            if (item.transform.Find("LightBeam").gameObject.activeSelf)
+            {
+                lit++;
+                Assert.Contains(Mission + item.transform.parent.GetComponent<PickUpItemsTask>().taskInfo, play.Screen);
+            }
+        }
+        Assert.True(lit > 0);
+    }
+
     [Fact]
     public void GrannyTakesHerPillsBeforeEachTaskAndWinsWhenAllAreDone()
     {
@@ -88,6 +114,7 @@ public class TaskTests
         Assert.Equal(2, Object.FindObjectsOfType<PoliceAI>().Length);
         play.Run(Collect(Toddlers + "TaskOpenGate/SpawnLocations/Point0", 3));
         Assert.True(gate.GetComponent<Animator>().GetBool("Open"));
+        Assert.All(Object.FindObjectsOfType<PoliceAI>(), police => Assert.Equal(16, police.gameObject.layer)); // each out of the door
         Assert.Contains(Mission + "Stay away from granny until the police get her.", play.Screen);
     }
 
@@ -111,7 +138,12 @@ public class TaskTests
         Assert.False(door.activeSelf);
         Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 9, 10);
         Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
-        play.Run("wait 4.5");
+        // she backs off beyond his gun's 20 m, still in his sight: he stops aiming and comes after her
+        Vector3 away = granny.position - cop.transform.position;
+        granny.position += new Vector3(away.x, 0, away.z).normalized * 20;
+        play.Run("wait 1.5");
+        Assert.False(cop.IsAming);
+        play.Run("wait 12");
         Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
     }
 
@@ -195,6 +227,10 @@ public class TaskTests
         Assert.Contains(Mission + "Take the cookies out of the oven when they are done.", play.Screen);
         Assert.False(GameObject.Find("Oven/OvenTimerHolder"));
         Assert.True(cookies.transform.Find("LightBeam").gameObject.activeSelf);
+
+        // the level unloads with the tray of cookies still untaken: each task item leaves the registry
+        play.Run("scene 0");
+        Assert.Empty(GameManager.taskObjects);
     }
 
     [Fact]

@@ -158,6 +158,7 @@ public class ToddlerTaskManager : NetworkBehaviour
                 int rand = Random.Range(0, numOfTasks);
                 tasks.GetChild(i).SetSiblingIndex(rand);
             }
+            TaskList = TaskList.OrderBy(task => task.GameObject.transform.GetSiblingIndex()).ToList(); // the list and its indices take the new order
         }
 
         for (int i = 0; i < TaskList.Count; i++)
@@ -415,8 +416,10 @@ public class ToddlerTaskManager : NetworkBehaviour
             {
                 TaskList.Remove(tasks.Find("TaskDemonEnding").GetComponent<ITaskInterface>());
 
-                Destroy(tasks.Find("TaskDemonEnding").gameObject);
-                NetworkServer.Destroy(tasks.Find("TaskDemonEnding").gameObject);
+                if (!isServer)
+                    Destroy(tasks.Find("TaskDemonEnding").gameObject);
+                else
+                    NetworkServer.Destroy(tasks.Find("TaskDemonEnding").gameObject);
             }
         }
         else if (taskName == "TaskDemonEnding")
@@ -425,8 +428,10 @@ public class ToddlerTaskManager : NetworkBehaviour
             {
                 TaskList.Remove(tasks.Find("TaskCrossbowEnding").GetComponent<ITaskInterface>());
 
-                Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
-                NetworkServer.Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
+                if (!isServer)
+                    Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
+                else
+                    NetworkServer.Destroy(tasks.Find("TaskCrossbowEnding").gameObject);
             }
         }
 

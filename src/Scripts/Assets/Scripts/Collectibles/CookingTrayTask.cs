@@ -187,7 +187,7 @@ public class CookingTrayTask : TaskItem
 
         if (objectsHolder.childCount > 0)
         {
-            for (int i = 0; i < objectsHolder.childCount; i++)
+            for (int i = 0; i < dropCookiesAmount; i++)
             {
                 if(_dropAmount > 0)
                 {
@@ -234,7 +234,7 @@ public class CookingTrayTask : TaskItem
     {
         if (GameManager.totalNumberOfGrannies > 0)
         {
-            if (grannyIDFallEventListener != "" && GameManager.playersList.ContainsKey(grannyIDFallEventListener))
+            if (!string.IsNullOrEmpty(grannyIDFallEventListener) && GameManager.playersList.ContainsKey(grannyIDFallEventListener))
             {
                 ItemManagerScript _grannyPlayer = GameManager.FindPlayerByID(grannyIDFallEventListener);
                 _grannyPlayer.animator.SetBool("IsHoldingTray", false);
