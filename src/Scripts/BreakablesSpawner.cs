@@ -35,7 +35,7 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
         List<GameObject> line = new List<GameObject>();
         if (transform.Find(childName) == null)
         {
-            return null;
+            return line;
         }
 
         foreach (Transform t in transform.Find(childName))
@@ -100,8 +100,6 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     {
         beerBottleSpawnAmount = 5;
         beerBottleSpawnPoints = GetNewList("BeerBottlesSpawnLocations");
-        if (beerBottleSpawnPoints == null)
-            return;
         nextItemisBeerBottle = true;
         for (int i = 0; i < beerBottleSpawnAmount && beerBottleSpawnPoints.Count > 0; i++)
         {
@@ -122,8 +120,6 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnGlassCups()
     {
         glassCupSpawnPoints = GetNewList("GlassCupSpawnLocations");
-        if (glassCupSpawnPoints == null)
-            return;
         glassCupSpawnAmount = glassCupSpawnPoints.Count - 2;
 
         for (int i = 0; i < glassCupSpawnAmount; i++)
@@ -143,8 +139,6 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnVases()
     {
         vaseSpawnPoints = GetNewList("VaseSpawnLocations");
-        if (vaseSpawnPoints == null)
-            return;
 
         for (int i = 0; i < vaseSpawnAmount && vaseSpawnPoints.Count > 0; i++)
         {
@@ -163,8 +157,6 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     void SpawnPlates()
     {
         plateSpawnPoints = GetNewList("PlateSpawnLocations");
-        if (plateSpawnPoints == null)
-            return;
         plateSpawnAmount = plateSpawnPoints.Count - 1;
         for (int i = 0; i < plateSpawnAmount; i++)
         {

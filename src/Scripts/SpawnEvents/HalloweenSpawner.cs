@@ -12,7 +12,7 @@ public class HalloweenSpawner : MonoBehaviour, ISpawner
         List<GameObject> line = new List<GameObject>();
         if (transform.Find(childName) == null)
         {
-            return null;
+            return line;
         }
 
         foreach (Transform t in transform.Find(childName))
@@ -51,8 +51,6 @@ public class HalloweenSpawner : MonoBehaviour, ISpawner
     void SpawnHauntedDolls()
     {
         hauntedDollsSpawnPoints = GetNewList("HauntedDollsSpawnLocations");
-        if (hauntedDollsSpawnPoints == null)
-            return;
 
         for (int i = 0; i < hauntedDollsSpawnPoints.Count; i++)
         {
