@@ -129,8 +129,7 @@ namespace UnityEngine
             s_All.Remove(this);
         }
 
-        // phase: 0 fixed, 1 after Update, 2 end of frame
-        internal static void RunPhase(int phase)
+        internal static void RunPhase(Engine.Phase phase)
         {
             foreach (Coroutine c in s_All.ToArray())
             {
@@ -140,17 +139,17 @@ namespace UnityEngine
             }
         }
 
-        bool Due(int phase)
+        bool Due(Engine.Phase phase)
         {
             if (Time.s_FrameCount < m_MinFrame) return false;
             switch (m_Wait)
             {
-                case Wait.FixedUpdate: return phase == 0;
-                case Wait.EndOfFrame: return phase == 2;
-                case Wait.NextFrame: return phase == 1;
-                case Wait.Seconds: return phase == 1 && Engine.s_TimeD >= m_Until - 1E-06;
-                case Wait.Other: return phase == 1 && (m_Other == null || m_Other.m_Done);
-                case Wait.Async: return phase == 1 && (m_Async == null || m_Async.isDone);
+                case Wait.FixedUpdate: return phase == Engine.Phase.Fixed;
+                case Wait.EndOfFrame: return phase == Engine.Phase.EndOfFrame;
+                case Wait.NextFrame: return phase == Engine.Phase.Update;
+                case Wait.Seconds: return phase == Engine.Phase.Update && Engine.s_TimeD >= m_Until - 1E-06;
+                case Wait.Other: return phase == Engine.Phase.Update && (m_Other == null || m_Other.m_Done);
+                case Wait.Async: return phase == Engine.Phase.Update && (m_Async == null || m_Async.isDone);
             }
             return false;
         }

@@ -142,7 +142,7 @@ namespace UnityEngine
                     {
                         Broadcast("FixedUpdate");
                         Raise(FixedStep, fdt);
-                        Coroutine.RunPhase(0);
+                        Coroutine.RunPhase(Phase.Fixed);
                     }
                     finally { Time.s_InFixedStep = false; }
                 }
@@ -152,11 +152,11 @@ namespace UnityEngine
                 RunStarts();
                 Broadcast("Update");
                 Raise(AfterUpdate, Time.s_DeltaTime);
-                Coroutine.RunPhase(1);
+                Coroutine.RunPhase(Phase.Update);
                 Broadcast("LateUpdate");
 
                 s_Phase = Phase.EndOfFrame;
-                Coroutine.RunPhase(2);
+                Coroutine.RunPhase(Phase.EndOfFrame);
                 FlushDestroys();
                 Compact();
             }
