@@ -37,9 +37,9 @@ public class Molotov : MonoBehaviour
 
     void OnBreakObject()
     {
-        GameObject ball = breakableObj.objectThatBrokeUs;
+        GameObject hitObject = breakableObj.objectThatBrokeUs;
         particleHolder.SetActive(true);
-        transform.SetParent(ball.transform);
+        transform.SetParent(hitObject.transform);
 
         Collider[] hitColliders = Physics.OverlapSphere(transform.position, 5);
         List<string> playersFound = new List<string>();

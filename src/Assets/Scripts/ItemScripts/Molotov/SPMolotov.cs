@@ -18,10 +18,10 @@ public class SPMolotov : MonoBehaviour
 
     void OnBreakObject()
     {
-        GameObject thrower = breakableObj.objectThatBrokeUs;
+        GameObject hitObject = breakableObj.objectThatBrokeUs;
 
         particleHolder.SetActive(true);
-        transform.SetParent(thrower.transform);
+        transform.SetParent(hitObject.transform);
 
         Collider[] colliders;
         colliders = Physics.OverlapSphere(transform.position, 5);
