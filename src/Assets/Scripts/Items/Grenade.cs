@@ -43,9 +43,9 @@ public class Grenade : MonoBehaviour
 
         Collider[] _colliders = Physics.OverlapSphere(transform.position, radius, explosionLayerMask, QueryTriggerInteraction.Ignore);
 
-        Vector3 _explosionForce;
+        Vector3 _explosionDir;
         // Handle character hurting code. Look through all explosion colliders. If you find a hips, you know its a playerheart you can hurt
-        List<string> _grannyNames = new List<string>();
+        List<string> _playersDamaged = new List<string>();
         for (int i = 0; i < _colliders.Length; i++)
         {
             if (_colliders[i].name == "hips")
@@ -54,21 +54,21 @@ public class Grenade : MonoBehaviour
                 Transform _ragdollHips = _colliders[i].transform;
 
                 // Grab the iteminamanger script and PM muscle script to move the granny and make ragdoll fall
-                ItemManagerScript _granny = GameManager.GetPlayerFromPMCollider(_colliders[i]).GetComponent<ItemManagerScript>();
-                if (!_grannyNames.Contains(_granny.name))
+                ItemManagerScript _playerHit = GameManager.GetPlayerFromPMCollider(_colliders[i]).GetComponent<ItemManagerScript>();
+                if (!_playersDamaged.Contains(_playerHit.name))
                 {
-                    _grannyNames.Add(_granny.name);
-                    _granny.GetComponent<AudioController>().PlayTakeDamageAudioClip();
-                    _granny.Puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>().SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
-                    _explosionForce = _ragdollHips.position - transform.position;
-                    _granny.HipRagdoll.transform.GetComponent<Rigidbody>().velocity = (_explosionForce.normalized * explosionForce) + new Vector3(0, 50, 0);
+                    _playersDamaged.Add(_playerHit.name);
+                    _playerHit.GetComponent<AudioController>().PlayTakeDamageAudioClip();
+                    _playerHit.Puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>().SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
+                    _explosionDir = _ragdollHips.position - transform.position;
+                    _playerHit.HipRagdoll.transform.GetComponent<Rigidbody>().velocity = (_explosionDir.normalized * explosionForce) + new Vector3(0, 50, 0);
 
 
-                    if (_granny.tag == "Granny")
+                    if (_playerHit.tag == "Granny")
                     {
                         if (throwableObject.isServer)
                         {
-                            _granny.PTC.DealDamageToGranny(_granny.name, damage, name, playerThatThrewUs);
+                            _playerHit.PTC.DealDamageToGranny(_playerHit.name, damage, name, playerThatThrewUs);
                         }
                     }
                 }

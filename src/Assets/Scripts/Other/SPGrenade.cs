@@ -41,7 +41,7 @@ public class SPGrenade : MonoBehaviour
         {
             if (colliders[i].name == "hips")
             {
-                Transform obj = colliders[i].transform;
+                Transform ragdollHips = colliders[i].transform;
 
                 SPIMS playerHit = SPGameManager.FindPlayerWithTag(colliders[i].tag).GetComponent<SPIMS>();
 
@@ -52,7 +52,7 @@ public class SPGrenade : MonoBehaviour
 
                     playerHit.Puppet.GetComponent<BehaviourPuppet>().SetState(BehaviourPuppet.State.Unpinned);
 
-                    explosionDir = obj.position - transform.position;
+                    explosionDir = ragdollHips.position - transform.position;
 
                     playerHit.hipRagdoll.GetComponent<Rigidbody>().velocity = (explosionDir.normalized * explosionForce) + new Vector3(0, 50, 0);
 
