@@ -9,10 +9,10 @@ public class SteelToes : BuffItem
     {
         if (playerInstance.tag == "Granny")
         {
-            Transform robber = playerInstance.transform.Find("GrannySkinnedMeshRenderer");
-            robber.Find("BootLeft").gameObject.SetActive(true);
-            robber.Find("BootRight").gameObject.SetActive(true);
-            robber.Find("shoes01Mesh").gameObject.SetActive(false);
+            Transform grannyMesh = playerInstance.transform.Find("GrannySkinnedMeshRenderer");
+            grannyMesh.Find("BootLeft").gameObject.SetActive(true);
+            grannyMesh.Find("BootRight").gameObject.SetActive(true);
+            grannyMesh.Find("shoes01Mesh").gameObject.SetActive(false);
 
             playerInstance.GetComponent<GrannyKickingScript>().kickingPower = 400f;
             playerInstance.GetComponent<AudioSource>().PlayOneShot(clip);
