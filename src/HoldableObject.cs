@@ -16,7 +16,7 @@ public partial class HoldableObject : NetworkBehaviour, IHoldable
 
     public bool rotationIsNotCompatible;
 
-    protected bool untouched;
+    protected bool touched;
     protected AudioSource AudioSource;
     protected Rigidbody rb;
 
@@ -44,10 +44,10 @@ public partial class HoldableObject : NetworkBehaviour, IHoldable
         get
         {
             string playerID = "";
-            Transform rootOFThis = transform.root;
-            if (rootOFThis.GetComponent<PuppetMaster>() != null)
+            Transform root = transform.root;
+            if (root.GetComponent<PuppetMaster>() != null)
             {
-                playerID = rootOFThis.GetComponent<PuppetMaster>().targetRoot.name;
+                playerID = root.GetComponent<PuppetMaster>().targetRoot.name;
             }
             return playerID;
         }
@@ -255,15 +255,15 @@ public partial class HoldableObject : NetworkBehaviour, IHoldable
     {
         if (playerName == "")
             return;
-        Collider[] thisCs = GetComponents<Collider>();
-        ItemManagerScript playerPM = GameManager.FindPlayerByID(playerName);
-        foreach (Collider c in thisCs)
+        Collider[] itemColliders = GetComponents<Collider>();
+        ItemManagerScript player = GameManager.FindPlayerByID(playerName);
+        foreach (Collider c in itemColliders)
         {
-            Physics.IgnoreCollision(c, playerPM.GetComponent<Collider>(), value);
+            Physics.IgnoreCollision(c, player.GetComponent<Collider>(), value);
         }
-        foreach (Muscle m in playerPM.PM.muscles)
+        foreach (Muscle m in player.PM.muscles)
         {
-            foreach (Collider c in thisCs)
+            foreach (Collider c in itemColliders)
             {
                 Physics.IgnoreCollision(c, m.transform.GetComponent<Collider>(), value);
             }
@@ -280,9 +280,9 @@ public partial class HoldableObject : NetworkBehaviour, IHoldable
 
     public void DisableLightBeam()
     {
-        if (!untouched)
+        if (!touched)
         {
-            untouched = true;
+            touched = true;
             Tr.Find("LightBeam").gameObject.SetActive(false);
 
         }

@@ -8,7 +8,7 @@ public partial class SPHoldableObject : MonoBehaviour, SPIHoldable
 
     public bool rotationIsNotCompatible;
 
-    protected bool untouched;
+    protected bool touched;
 
     protected AudioSource AudioSource;
 
@@ -237,9 +237,9 @@ public partial class SPHoldableObject : MonoBehaviour, SPIHoldable
 
     public void DisableLightBeam()
     {
-        if (!untouched)
+        if (!touched)
         {
-            untouched = true;
+            touched = true;
             Tr.Find("LightBeam").gameObject.SetActive(false);
         }
     }
