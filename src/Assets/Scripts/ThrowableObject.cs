@@ -264,8 +264,8 @@ public class ThrowableObject : HoldableObject, IHoldable
 
         //! Do Damage
         string playerID = coll.transform.root.name;
-        string tags = coll.transform.tag.ToString();       
-        bool playerThrowingHit = DidWeHitThePlayerThatIsThrowingUs(out playerID, coll.transform.root);
+        string hitTag = coll.transform.tag.ToString();       
+        DidWeHitThePlayerThatIsThrowingUs(out playerID, coll.transform.root);
 
         if (isThrown)
         {
@@ -276,7 +276,7 @@ public class ThrowableObject : HoldableObject, IHoldable
             CheckIfBreakable(damage, coll.gameObject);
 
             //! Player Hit
-            if(tags == "Granny" || tags == "Toddler")
+            if(hitTag == "Granny" || hitTag == "Toddler")
             {
                 if (OnCollisionEvent != null)
                 {
@@ -296,7 +296,7 @@ public class ThrowableObject : HoldableObject, IHoldable
             GameManager.FindLocalPlayer().GetComponent<LimbDetection>().limbCheckCD = 3f;
             itemManager.GetComponent<LimbDetection>().limbCheckCD = 3f;
 
-            if(tags == "Granny")
+            if(hitTag == "Granny")
             {
                 if(isServer)
                 {
@@ -352,9 +352,9 @@ public class ThrowableObject : HoldableObject, IHoldable
 
     protected void CheckIfBreakable(float _damage, GameObject hitObject)
     {
-        float halfThrowPower = maxDamage / 1.5f;
+        float breakDamageThreshold = maxDamage / 1.5f;
 
-        if (_damage > halfThrowPower && GetComponent<IBreakable>() != null)
+        if (_damage > breakDamageThreshold && GetComponent<IBreakable>() != null)
         {
             Transform particleEffect = transform.Find("CollisionParticle");
             if (particleEffect != null)

@@ -211,7 +211,7 @@ public class SPThrowableObject : SPHoldableObject, SPIHoldable
             return;
 
         //! Do Damage
-        string tags = coll.transform.tag.ToString();
+        string hitTag = coll.transform.tag.ToString();
 
         if (isThrown)
         {
@@ -221,7 +221,7 @@ public class SPThrowableObject : SPHoldableObject, SPIHoldable
             CheckIfBreakable(damage, coll.gameObject);
 
             //! Player Hit
-            if (tags == "Granny" || tags == "Toddler")
+            if (hitTag == "Granny" || hitTag == "Toddler")
             {
                 if (OnCollisionEvent != null)
                 {
@@ -237,7 +237,7 @@ public class SPThrowableObject : SPHoldableObject, SPIHoldable
             if (playerHit == null)
                 return;
 
-            if (tags == "Granny")
+            if (hitTag == "Granny")
             {
                 SendDamageToPlayer(playerHit, damage);
                 PlayAudio(playerHit);
@@ -267,9 +267,9 @@ public class SPThrowableObject : SPHoldableObject, SPIHoldable
 
     protected void CheckIfBreakable(float _damage, GameObject hitObject)
     {
-        float halfThrowPower = maxDamage / 1.5f;
+        float breakDamageThreshold = maxDamage / 1.5f;
 
-        if (_damage > halfThrowPower && GetComponent<IBreakable>() != null)
+        if (_damage > breakDamageThreshold && GetComponent<IBreakable>() != null)
         {
             Transform particleEffect = transform.Find("CollisionParticle");
             if (particleEffect != null)
