@@ -112,23 +112,23 @@ public class Taser : ShootableObject
     {
         float radius = 2f;
         Ray ray = IMS.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
-        RaycastHit[] hit = Physics.SphereCastAll(ray, radius, 100, ~(1 << 8));
-        for (int i = 0; i < hit.Length; i++)
+        RaycastHit[] hits = Physics.SphereCastAll(ray, radius, 100, ~(1 << 8));
+        for (int i = 0; i < hits.Length; i++)
         {
-            string hitTag = hit[i].collider.tag;
+            string hitTag = hits[i].collider.tag;
             if (hitTag != "Toddler" && hitTag != "Granny") //we always want that the particle travels until the toddler or its a deadend (granny, floor)
             {
-                if (hitTag != IMS.tag && name != hit[i].collider.name) //if the player shoots himself the tazer wont trigger
+                if (hitTag != IMS.tag && name != hits[i].collider.name) //if the player shoots himself the tazer wont trigger
                 {
-                    particle.transform.LookAt(hit[i].point);
+                    particle.transform.LookAt(hits[i].point);
                 }
             }
             else if (hitTag == "Toddler")
             {
-                if (IsToddlerVisible(hit[i].point))
+                if (IsToddlerVisible(hits[i].point))
                 {
-                    particle.transform.LookAt(hit[i].point);
-                    ItemManagerScript toddlerThatHasBeenHit = GameManager.GetPlayerFromPMCollider(hit[i].collider);
+                    particle.transform.LookAt(hits[i].point);
+                    ItemManagerScript toddlerThatHasBeenHit = GameManager.GetPlayerFromPMCollider(hits[i].collider);
                     if (toddlerThatHasBeenHit == null)
                         return;
                     string toddlerID = toddlerThatHasBeenHit.name;

@@ -200,11 +200,11 @@ public class SPTaser : SPShootableObject
 
     public void TazeToddler()
     {
-        SPIMS IMSHit = SPGameManager.FindPlayerWithTag(Tr.parent.tag).GetComponent<SPIMS>();
+        SPIMS player = SPGameManager.FindPlayerWithTag(Tr.parent.tag).GetComponent<SPIMS>();
 
         effectDuration = 15;
         effectCD = effectDuration;
-        IMSHit.PlayAnimationEffect("IsTased", effectDuration, "Toddler");
+        player.PlayAnimationEffect("IsTased", effectDuration, "Toddler");
     }
 
     public override void DropObject()
@@ -215,9 +215,9 @@ public class SPTaser : SPShootableObject
         {
             if (Tr.parent.tag == "Granny")
             {
-                SPIMS IMSHit = SPGameManager.FindPlayerWithTag("Granny").GetComponent<SPIMS>();
-                IMSHit.DropEquippedItem(this.name, "Granny", "");
-                IMSHit.animator.SetBool("IsShooting", false);
+                SPIMS player = SPGameManager.FindPlayerWithTag("Granny").GetComponent<SPIMS>();
+                player.DropEquippedItem(this.name, "Granny", "");
+                player.animator.SetBool("IsShooting", false);
             }
             else if (Tr.parent.tag == "Toddler")
                 SPGameManager.FindPlayerWithTag("Toddler").GetComponent<SPIMS>().DropEquippedItem(this.name, "Toddler", "");
