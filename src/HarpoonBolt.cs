@@ -6,13 +6,13 @@ public partial class HarpoonBolt : MonoBehaviour
 {
     ConfigurableJoint joint;
     Rigidbody rb;
-    Collider c;
+    Collider boltCollider;
     bool grabbed;
     public string playerToHit;
     public float speed;
     void Start()
     {
-        c = GetComponent<BoxCollider>();
+        boltCollider = GetComponent<BoxCollider>();
         joint = GetComponent<ConfigurableJoint>();
         rb = GetComponent<Rigidbody>();
         Collider mainCollider = GetComponentInParent<MeshCollider>();

@@ -104,12 +104,11 @@ public class HarpoonGun : ShootableObject
         System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         for (int i = 0; i < hits.Length; i++)
         {
-            string pHit = hits[i].collider.tag;
-            if ((pHit == "Toddler" && IMS.tag == "Granny") || (pHit == "Granny" && IMS.tag == "Toddler"))
+            string hitTag = hits[i].collider.tag;
+            if ((hitTag == "Toddler" && IMS.tag == "Granny") || (hitTag == "Granny" && IMS.tag == "Toddler"))
             {
-                Vector3 target = hits[i].point - Tr.position;
                 harpoonBolt.transform.LookAt(hits[i].point);
-                harpoonBolt.GetComponent<HarpoonBolt>().playerToHit = GameManager.FindClosestPlayerByTag(hits[i].point, pHit).name;
+                harpoonBolt.GetComponent<HarpoonBolt>().playerToHit = GameManager.FindClosestPlayerByTag(hits[i].point, hitTag).name;
                 break;
             }
         }
