@@ -84,7 +84,6 @@ public class FireExtinguisher : ShootableObject
         Ray _ray = IMS.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f));
         RaycastHit _hit;
 
-        Vector3 _dir = Vector3.zero;
 
         if (Physics.Raycast(_ray, out _hit, 1000, fireExtinguisherLayerMask))
         {
