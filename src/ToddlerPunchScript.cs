@@ -211,9 +211,9 @@ public class ToddlerPunchScript : NetworkBehaviour
     {
         if(granny == null)
         {
-            ItemManagerScript i = GameManager.FindClosestPlayerByTag(transform.position, "Granny");
-            if (i == null) { return null; }
-            granny = i.gameObject;
+            ItemManagerScript closestGranny = GameManager.FindClosestPlayerByTag(transform.position, "Granny");
+            if (closestGranny == null) { return null; }
+            granny = closestGranny.gameObject;
 
             foreach (Muscle M in granny.GetComponent<ItemManagerScript>().PM.muscles)
             {

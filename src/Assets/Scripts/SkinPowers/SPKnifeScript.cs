@@ -78,17 +78,17 @@ public class SPKnifeScript : MonoBehaviour
             rb.isKinematic = true;
             GetComponent<Collider>().enabled = false;
 
-            SPIMS g = null;
+            SPIMS IMS = null;
             if (SPGameManager.GetPlayerFromPMCollider(coll) != null)
             {
-                g = SPGameManager.GetPlayerFromPMCollider(coll).GetComponent<SPIMS>();
+                IMS = SPGameManager.GetPlayerFromPMCollider(coll).GetComponent<SPIMS>();
             }
             else
             {
                 return;
             }
 
-            foreach (Muscle muscle in g.PM.muscles)
+            foreach (Muscle muscle in IMS.PM.muscles)
             {
                 if (muscle.name == coll.name)
                 {
