@@ -48,23 +48,23 @@ public class SpectateScript : MonoBehaviour
         if(characterIndex < 0 ) characterIndex = amountOfCharacters -1;
         if(characterIndex >= amountOfCharacters) characterIndex = 0;
 
-        List<ItemManagerScript> deadList = new List<ItemManagerScript>();
+        List<ItemManagerScript> alivePlayers = new List<ItemManagerScript>();
 
         foreach(var player in GameManager.playersList)
         {
             if(!player.Value.PTC.isDead)
             {
-                deadList.Add(player.Value);
+                alivePlayers.Add(player.Value);
             }
         }
 
         ItemManagerScript toSpectateItemManager = null;
 
-        for (int i = 0; i < deadList.Count; i++)
+        for (int i = 0; i < alivePlayers.Count; i++)
         {
             if(characterIndex == i)
             {
-                toSpectateItemManager = deadList[i];
+                toSpectateItemManager = alivePlayers[i];
                 break;
             } 
         }
