@@ -122,7 +122,7 @@ public class SPEscapeMenu : MonoBehaviour {
         }
     }
 
-    private void GetLocalPlayersAudioListener() {
+    private void GetLocalPlayer() {
         SPGameManager gm = FindObjectOfType<SPGameManager>();
 
         if (SPLevelManager.instance.isToddler)
@@ -160,7 +160,7 @@ public class SPEscapeMenu : MonoBehaviour {
         if (SPGameManager.playersList.Count > 0) {
             if (Input.GetKeyUp(KeyCode.Escape)) {
                 if (localPlayer == null)
-                    this.GetLocalPlayersAudioListener();
+                    this.GetLocalPlayer();
                 if (!escapeMenuHolder.activeInHierarchy)
                     this.EnableEscapeMenu();
 

@@ -166,7 +166,7 @@ public class EscapeMenu : NetworkBehaviour {
 
     }
 
-    void GetLocalPlayersAudioListener() {
+    void GetLocalPlayer() {
 
         GameManager gm = FindObjectOfType<GameManager>();
 
@@ -197,7 +197,7 @@ public class EscapeMenu : NetworkBehaviour {
 
                 if (Input.GetKeyUp(KeyCode.Escape)) {
 
-                    if (localPlayer == null) GetLocalPlayersAudioListener();
+                    if (localPlayer == null) GetLocalPlayer();
 
                     if (!escapeMenuHolder.activeInHierarchy) {
 
