@@ -156,11 +156,11 @@ public class EscapeMenu : NetworkBehaviour {
             AudioListener.volume = 0.5f;
         }
 
-        Slider slider = transform.GetChild(0).Find("ButtonHolder").Find("MusicAudio").Find("Slider").GetComponent<Slider>();
-        slider.value = audioSource.volume;
+        Slider musicAudioSlider = transform.GetChild(0).Find("ButtonHolder").Find("MusicAudio").Find("Slider").GetComponent<Slider>();
+        musicAudioSlider.value = audioSource.volume;
 
-        Slider slider2 = transform.GetChild(0).Find("ButtonHolder").Find("MasterAudioHolder").Find("Slider").GetComponent<Slider>();
-        slider2.value = AudioListener.volume;
+        Slider masterAudioSlider = transform.GetChild(0).Find("ButtonHolder").Find("MasterAudioHolder").Find("Slider").GetComponent<Slider>();
+        masterAudioSlider.value = AudioListener.volume;
 
         PlayerPrefs.Save();
 
