@@ -98,9 +98,9 @@ public class SPEscapeMenu : MonoBehaviour {
     /// Sets the mouse axis toggles from the saved preferences
     /// </summary>
     private void SetMouseButtonToggles() {
-        Transform[] transform2 = transform.GetChild(0).GetComponentsInChildren<Transform>();
+        Transform[] children = transform.GetChild(0).GetComponentsInChildren<Transform>();
 
-        foreach (Transform item in transform2) {
+        foreach (Transform item in children) {
             if (item.name == "ToggleX") {
                 if (PlayerPrefs.GetInt("MouseX") == 0) {
                     item.GetComponent<Toggle>().isOn = false;
@@ -220,22 +220,22 @@ public class SPEscapeMenu : MonoBehaviour {
     /// Hides the toddler's canvas and unlocks the camera cursor while the menu is open.
     /// </summary>
     private void DisablePlayerBehaviours() {
-        SPIMS toddlerPhysicsController = SPGameManager.FindPlayerWithTag("Toddler").GetComponent<SPIMS>();
-        toddlerPhysicsController.transform.Find("Canvas").gameObject.SetActive(false);
+        SPIMS ims = SPGameManager.FindPlayerWithTag("Toddler").GetComponent<SPIMS>();
+        ims.transform.Find("Canvas").gameObject.SetActive(false);
         // Always enable this.
-        toddlerPhysicsController.enabled = true;
-        toddlerPhysicsController.cam.enabled = true;
-        toddlerPhysicsController.cam.gameObject.GetComponent<RootMotion.CameraController>().enabled = true;
-        toddlerPhysicsController.cam.gameObject.GetComponent<RootMotion.CameraController>().lockCursor = false;
+        ims.enabled = true;
+        ims.cam.enabled = true;
+        ims.cam.gameObject.GetComponent<RootMotion.CameraController>().enabled = true;
+        ims.cam.gameObject.GetComponent<RootMotion.CameraController>().lockCursor = false;
 
 
     }
 
 
     private void EnablePlayerBehaviours() {
-        SPIMS toddlerPhysicsController = SPGameManager.FindPlayerWithTag("Toddler").GetComponent<SPIMS>();
-        toddlerPhysicsController.transform.Find("Canvas").gameObject.SetActive(true);
-        toddlerPhysicsController.cam.gameObject.GetComponent<RootMotion.CameraController>().lockCursor = true;
+        SPIMS ims = SPGameManager.FindPlayerWithTag("Toddler").GetComponent<SPIMS>();
+        ims.transform.Find("Canvas").gameObject.SetActive(true);
+        ims.cam.gameObject.GetComponent<RootMotion.CameraController>().lockCursor = true;
     }
 
 
