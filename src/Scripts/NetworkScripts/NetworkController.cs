@@ -18,15 +18,8 @@ public class NetworkController : NetworkManager
     [Header("Players")]
     public GameObject[] playerPrefabs;
 
-    // The local player's pick (LobbyManager.UpdateChosenCharactersText): 0 toddler, 1 granny.
+    // The local player's pick (LobbyManager.UpdateChosenCharactersText, FacePunchLobbyManager.ChooseCharacter): 0 toddler, 1 granny.
     public int playerPrefabIndex;
-
-    // The older lobby's name for the same pick (FacePunchLobbyManager.ChooseCharacter).
-    public int selGrindInt
-    {
-        get { return playerPrefabIndex; }
-        set { playerPrefabIndex = value; }
-    }
 
     // What LevelCanvas and PingCanvas looked like at start, for ResetNetworkController.
     struct CanvasState

@@ -134,7 +134,7 @@ public class FacePunchLobbyManager : MonoBehaviour
 				selectedGrandson = false;
 				client.Lobby.SendChatMessage("Granny");
 
-				FindObjectOfType<NetworkController>().selGrindInt = 1;
+				FindObjectOfType<NetworkController>().playerPrefabIndex = 1;
 			}
 		}
 		else if (selectedCharacter == "Grandson")
@@ -149,7 +149,7 @@ public class FacePunchLobbyManager : MonoBehaviour
 				selectedGranny = false;
 				client.Lobby.SendChatMessage("Grandson");
 
-				FindObjectOfType<NetworkController>().selGrindInt = 0;
+				FindObjectOfType<NetworkController>().playerPrefabIndex = 0;
 			}
 		}
 	}
