@@ -156,17 +156,17 @@ public class EscapeMenu : NetworkBehaviour {
             AudioListener.volume = 0.5f;
         }
 
-        Slider slider = transform.GetChild(0).Find("ButtonHolder").Find("MusicAudio").Find("Slider").GetComponent<Slider>();
-        slider.value = audioSource.volume;
+        Slider musicAudioSlider = transform.GetChild(0).Find("ButtonHolder").Find("MusicAudio").Find("Slider").GetComponent<Slider>();
+        musicAudioSlider.value = audioSource.volume;
 
-        Slider slider2 = transform.GetChild(0).Find("ButtonHolder").Find("MasterAudioHolder").Find("Slider").GetComponent<Slider>();
-        slider2.value = AudioListener.volume;
+        Slider masterAudioSlider = transform.GetChild(0).Find("ButtonHolder").Find("MasterAudioHolder").Find("Slider").GetComponent<Slider>();
+        masterAudioSlider.value = AudioListener.volume;
 
         PlayerPrefs.Save();
 
     }
 
-    void GetLocalPlayersAudioListener() {
+    void GetLocalPlayer() {
 
         GameManager gm = FindObjectOfType<GameManager>();
 
@@ -197,7 +197,7 @@ public class EscapeMenu : NetworkBehaviour {
 
                 if (Input.GetKeyUp(KeyCode.Escape)) {
 
-                    if (localPlayer == null) GetLocalPlayersAudioListener();
+                    if (localPlayer == null) GetLocalPlayer();
 
                     if (!escapeMenuHolder.activeInHierarchy) {
 
