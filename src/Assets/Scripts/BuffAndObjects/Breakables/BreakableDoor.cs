@@ -79,7 +79,7 @@ public class BreakableDoor : MonoBehaviour
 
     bool CheckForCollision(string playerID)
     {
-        bool isPipeComingToCollision = false;
+        bool shouldBreak = false;
 
         var playerItem = GameManager.FindPlayerByID(playerID);
 
@@ -87,17 +87,17 @@ public class BreakableDoor : MonoBehaviour
         {
             if (playerItem.HipRagdoll.rigidbody.velocity.magnitude > breakThreshold)
             {
-                isPipeComingToCollision = true;
+                shouldBreak = true;
             }
             else
             {
-                isPipeComingToCollision = false;
+                shouldBreak = false;
             }
         }
         else
         {
-            isPipeComingToCollision = false;
+            shouldBreak = false;
         }
-        return isPipeComingToCollision;
+        return shouldBreak;
     }
 }

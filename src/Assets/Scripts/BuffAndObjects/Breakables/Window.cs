@@ -51,17 +51,17 @@ public class Window : MonoBehaviour, IBreakable
 
     bool CheckForCollision(string playerID)
     {
-        bool cLocalVar = false;
+        bool shouldBreak = false;
         ItemManagerScript player = GameManager.FindPlayerByID(playerID);
         if (player.Puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Unpinned)
         {
-            cLocalVar = true;
+            shouldBreak = true;
         }
         else
         {
-            cLocalVar = false;
+            shouldBreak = false;
         }
-        return cLocalVar;
+        return shouldBreak;
     }
 
     public void BreakObject(GameObject hitObject)

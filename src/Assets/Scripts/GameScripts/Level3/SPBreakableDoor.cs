@@ -41,7 +41,7 @@ public class SPBreakableDoor : MonoBehaviour {
 
     bool CheckForCollision(string playerID) {
 
-        bool check = false;
+        bool shouldBreak = false;
 
         SPIMS player = SPGameManager.GetPlayer(playerID).GetComponent<SPIMS>();
 
@@ -49,14 +49,14 @@ public class SPBreakableDoor : MonoBehaviour {
 
             if (player.hipRagdoll.GetComponent<Rigidbody>().velocity.magnitude > breakThreshold) {
 
-                check = true;
+                shouldBreak = true;
             }
 
-            else check = false;
+            else shouldBreak = false;
         }
 
-        else check = false;
+        else shouldBreak = false;
 
-        return check;
+        return shouldBreak;
     }
 }
