@@ -81,7 +81,6 @@ public class BreakableObject : MonoBehaviour, IBreakable
                 }
                 else
                 {
-                    ThrowableObject throwableobject = GetComponent<ThrowableObject>();
                     hitForce = GetComponent<ThrowableObject>().damage;
                     playerPos = GameManager.FindPlayerByID(GetComponent<ThrowableObject>().lastKnownPlayerID).transform.position;
 
