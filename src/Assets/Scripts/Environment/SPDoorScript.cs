@@ -213,23 +213,23 @@ public class SPDoorScript : MonoBehaviour
         //if items has been thrown into door
         if (containedItemsList.Count > 0)
         {
-            //foreach obj that collided with door and got stuck in its trigger, turn back on their stuff
-            foreach (GameObject obj in containedItemsList)
+            //foreach item that collided with door and got stuck in its trigger, turn back on their stuff
+            foreach (GameObject item in containedItemsList)
             {
-                if (obj != null)
+                if (item != null)
                 {
                     //turn on item colliders
-                    obj.GetComponent<Collider>().enabled = true;
+                    item.GetComponent<Collider>().enabled = true;
 
                     //remove kinematic
-                    obj.GetComponent<Rigidbody>().isKinematic = false;
+                    item.GetComponent<Rigidbody>().isKinematic = false;
 
-                    obj.GetComponent<Rigidbody>().useGravity = true;
+                    item.GetComponent<Rigidbody>().useGravity = true;
 
                     //if object has fireComplex, turn on glow shield
-                    if (obj.transform.Find("FireComplex"))
+                    if (item.transform.Find("FireComplex"))
                     {
-                        obj.transform.Find("Cloth").GetChild(0).gameObject.SetActive(true);
+                        item.transform.Find("Cloth").GetChild(0).gameObject.SetActive(true);
                     }
                 }
             }
