@@ -62,22 +62,22 @@ public class RandomItemGenerator : MonoBehaviour
 	{
 
 		GameObject gObject = null;
-		int rarity = 0;
+		int index = 0;
 
 		if (itemTier == 0)//Rarity check for zerothTier
 		{
-			rarity = Random.Range(0, zerothTierItemsMP.Count - 0);
-			gObject = zerothTierItemsMP[rarity];
+			index = Random.Range(0, zerothTierItemsMP.Count - 0);
+			gObject = zerothTierItemsMP[index];
 		}
 		else if (itemTier == 1)
 		{
-			rarity = Random.Range(0, firstTierItemsMP.Count - 0);
-			gObject = firstTierItemsMP[rarity];
+			index = Random.Range(0, firstTierItemsMP.Count - 0);
+			gObject = firstTierItemsMP[index];
 		}
 		else if (itemTier == 2)
 		{
-			rarity = Random.Range(0, secondTierItemsMP.Count - 0);
-			gObject = secondTierItemsMP[rarity];
+			index = Random.Range(0, secondTierItemsMP.Count - 0);
+			gObject = secondTierItemsMP[index];
 		}
 
 		return gObject;
@@ -130,22 +130,22 @@ public class RandomItemGenerator : MonoBehaviour
 	{
 
 		GameObject gObject = null;
-		int rarity = 0;
+		int index = 0;
 
 		if (itemTier == 0)//Rarity check for zerothTier
 		{
-			rarity = Random.Range(0, zerothTierItemsSP.Count - 0);
-			gObject = zerothTierItemsSP[rarity];
+			index = Random.Range(0, zerothTierItemsSP.Count - 0);
+			gObject = zerothTierItemsSP[index];
 		}
 		else if (itemTier == 1)
 		{
-			rarity = Random.Range(0, firstTierItemsSP.Count - 0);
-			gObject = firstTierItemsSP[rarity];
+			index = Random.Range(0, firstTierItemsSP.Count - 0);
+			gObject = firstTierItemsSP[index];
 		}
 		else if (itemTier == 2)
 		{
-			rarity = Random.Range(0, secondTierItemsSP.Count - 0);
-			gObject = secondTierItemsSP[rarity];
+			index = Random.Range(0, secondTierItemsSP.Count - 0);
+			gObject = secondTierItemsSP[index];
 		}
 
 		return gObject;
