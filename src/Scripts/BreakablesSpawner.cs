@@ -32,18 +32,18 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
     bool nextItemisBeerBottle;
     List<GameObject> GetNewList(string childName)
     {
-        List<GameObject> line = new List<GameObject>();
+        List<GameObject> list = new List<GameObject>();
         if (transform.Find(childName) == null)
         {
-            return line;
+            return list;
         }
 
         foreach (Transform t in transform.Find(childName))
         {
-            line.Add(t.gameObject);
+            list.Add(t.gameObject);
             t.transform.GetChild(0).gameObject.SetActive(false);
         }
-        return line;
+        return list;
     }
 
     void RemoveNullObjectsFromList(List<GameObject> objectList)
@@ -83,7 +83,7 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
         
         if (SpawnManager.IsSinglePlayer)
         {
-            GameObject go = Instantiate(spObject, spawnPoint.position, spawnPoint.rotation) as GameObject;
+            GameObject go = Instantiate(spObject, spawnPoint.position, spawnPoint.rotation);
             if(nextItemisBeerBottle)
             {
                 go.GetComponent<SPThrowableObject>().maxDamage *= 4;
@@ -91,7 +91,7 @@ public class BreakablesSpawner : MonoBehaviour, ISpawner
         }
         else
         {
-            GameObject go = Instantiate(mpObject, spawnPoint.position, spawnPoint.rotation) as GameObject;
+            GameObject go = Instantiate(mpObject, spawnPoint.position, spawnPoint.rotation);
             NetworkController.instance.SpawnObjectForSpawnManager(go);
         }
 

@@ -130,7 +130,7 @@ public class FireConsequence : NetworkBehaviour
 
         if (closestColl != null)
         {
-            GameObject tempFire = Instantiate(fire, closestColl.position, Quaternion.identity, closestColl) as GameObject;
+            GameObject tempFire = Instantiate(fire, closestColl.position, Quaternion.identity, closestColl);
             if (!IsSinglePlayer)
             {
                 NetworkServer.Spawn(tempFire);

@@ -9,18 +9,18 @@ public class HalloweenSpawner : MonoBehaviour, ISpawner
 
     List<GameObject> GetNewList(string childName)
     {
-        List<GameObject> line = new List<GameObject>();
+        List<GameObject> list = new List<GameObject>();
         if (transform.Find(childName) == null)
         {
-            return line;
+            return list;
         }
 
         foreach (Transform t in transform.Find(childName))
         {
-            line.Add(t.gameObject);
+            list.Add(t.gameObject);
             t.transform.GetChild(0).gameObject.SetActive(false);
         }
-        return line;
+        return list;
     }
 
     void RemoveNullObjectsFromList(List<GameObject> objectList)
@@ -56,7 +56,7 @@ public class HalloweenSpawner : MonoBehaviour, ISpawner
         {
             Transform spawnPoint = hauntedDollsSpawnPoints[i].transform;
 
-            GameObject go = Instantiate(hauntedDolls[i], spawnPoint.position, spawnPoint.rotation) as GameObject;
+            GameObject go = Instantiate(hauntedDolls[i], spawnPoint.position, spawnPoint.rotation);
 
             if (SpawnManager.IsSinglePlayer)
             {
