@@ -39,7 +39,7 @@ public class FireManager : MonoBehaviour
         ResetFireManager();
     }
 
-    void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         ResetFireManager();
     }
