@@ -2,13 +2,13 @@ using UnityEngine;
 
 public class demoBehaviour : MonoBehaviour {
 
-  Animator an;
+  Animator animator;
   Transform firstChild = null, secondChild = null;
 	// Use this for initialization
 	void Start () {
         firstChild = transform.GetChild(1);
         secondChild = transform.GetChild(2);
-        an = GetComponent<Animator>();
+        animator = GetComponent<Animator>();
 	}
 	// Update is called once per frame
 	void Update () {
@@ -28,7 +28,7 @@ public class demoBehaviour : MonoBehaviour {
           if (Input.GetKey(KeyCode.A)) { transform.localPosition += new Vector3(-0.02f, 0, 0); }
           if (Input.GetKey(KeyCode.D)) { transform.localPosition += new Vector3(0.02f, 0, 0); }
 
-          if (Input.GetKeyDown(KeyCode.F8)) { if (an.enabled) { an.enabled = false; } else { an.enabled = true; } }
+          if (Input.GetKeyDown(KeyCode.F8)) { if (animator.enabled) { animator.enabled = false; } else { animator.enabled = true; } }
 
     }
 }
