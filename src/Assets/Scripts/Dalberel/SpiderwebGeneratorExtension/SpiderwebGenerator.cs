@@ -61,7 +61,7 @@ namespace Dalberel.SpiderwebGeneratorExtension
 				for(int i = 0; i < pointCount; i++)
 				{
 					Anchor a = new Anchor();
-					float angle = 360.0f * (float)i / (float)pointCount;
+					float angle = 360.0f * i / pointCount;
 					a.m_position = Quaternion.Euler(0.0f,0.0f,angle) * parent.transform.up;
 					m_anchors.Add(a);
 				}
@@ -104,7 +104,7 @@ namespace Dalberel.SpiderwebGeneratorExtension
                 Vector3 averagePos = Vector3.zero;
                 for (int i = 0; i < m_anchors.Count; i++)
                     averagePos += m_anchors[i].m_position;
-                averagePos /= (float)m_anchors.Count;
+                averagePos /= m_anchors.Count;
                 Vector3 n = Vector3.Cross(m_anchors[0].m_position - averagePos, m_anchors[1].m_position- averagePos).normalized;
                 m_forward = n;
 
@@ -271,8 +271,8 @@ namespace Dalberel.SpiderwebGeneratorExtension
                     m_pb = new MaterialPropertyBlock();
 
                 m_pb.SetColor("_Color", m_shaderParams.color);
-                m_pb.SetFloat("_XCount", (float)m_shaderParams.xCount);
-                m_pb.SetFloat("_YCount", (float)m_shaderParams.yCount);
+                m_pb.SetFloat("_XCount", m_shaderParams.xCount);
+                m_pb.SetFloat("_YCount", m_shaderParams.yCount);
                 m_pb.SetFloat("_CenterX", m_shaderParams.centerX);
                 m_pb.SetFloat("_CenterY", m_shaderParams.centerY);
                 m_pb.SetFloat("_Width", m_shaderParams.width);
