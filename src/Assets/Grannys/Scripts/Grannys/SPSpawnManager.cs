@@ -95,9 +95,9 @@ public class SPSpawnManager : MonoBehaviour
 
     private void SpawnKeys()
     {
-        Transform GrannysItemsParent = transform.Find("KeySpawnLocations").transform;
+        Transform keyParent = transform.Find("KeySpawnLocations").transform;
 
-        foreach (Transform child in GrannysItemsParent)
+        foreach (Transform child in keyParent)
         {
             keySpawnPoints.Add(child.gameObject);
             child.transform.GetChild(0).gameObject.SetActive(false);
@@ -240,9 +240,9 @@ public class SPSpawnManager : MonoBehaviour
 
     private void SpawnSingleCupboard()
     {
-        Transform chestParent = transform.Find("SingleCupboardsSpawnLocations").transform;
+        Transform cupboardParent = transform.Find("SingleCupboardsSpawnLocations").transform;
 
-        foreach (Transform child in chestParent)
+        foreach (Transform child in cupboardParent)
         {
             singleCupboardSpawnPoints.Add(child.gameObject);
             child.transform.GetChild(0).gameObject.SetActive(false);
@@ -253,16 +253,16 @@ public class SPSpawnManager : MonoBehaviour
             //index of spawn location
             Transform spawnPos = singleCupboardSpawnPoints[i].transform;
 
-            GameObject chest = Instantiate(singleCupboardPrefab, spawnPos.position, spawnPos.rotation);
+            GameObject cupboard = Instantiate(singleCupboardPrefab, spawnPos.position, spawnPos.rotation);
             GameObject chestItem = SpawnChestItem(spawnPos);
         }
     }
 
     private void SpawnDoubleCupboard()
     {
-        Transform chestParent = transform.Find("DoubleCupboardsSpawnLocations").transform;
+        Transform cupboardParent = transform.Find("DoubleCupboardsSpawnLocations").transform;
 
-        foreach (Transform child in chestParent)
+        foreach (Transform child in cupboardParent)
         {
             doubleCupboardSpawnPoints.Add(child.gameObject);
             child.transform.GetChild(0).gameObject.SetActive(false);
@@ -273,7 +273,7 @@ public class SPSpawnManager : MonoBehaviour
             //index of spawn location
             Transform spawnPos = doubleCupboardSpawnPoints[i].transform;
 
-            GameObject chest = Instantiate(doubleCupboardPrefab, spawnPos.position, spawnPos.rotation);
+            GameObject cupboard = Instantiate(doubleCupboardPrefab, spawnPos.position, spawnPos.rotation);
         }
     }
 
