@@ -275,15 +275,15 @@ public class SpawnManager : MonoBehaviour {
 
     void SpawnCorrectGameobject(GameObject mpObject, GameObject spObject, Transform spawnPoint)
     {
-        GameObject _obj = null;
+        GameObject _spawned = null;
         if (IsSinglePlayer)
         {
-            _obj = Instantiate(spObject, spawnPoint.position, spawnPoint.rotation);
+            _spawned = Instantiate(spObject, spawnPoint.position, spawnPoint.rotation);
         }
         else
         {
-            _obj = Instantiate(mpObject, spawnPoint.position, spawnPoint.rotation);
-            NetworkController.instance.SpawnObjectForSpawnManager(_obj);
+            _spawned = Instantiate(mpObject, spawnPoint.position, spawnPoint.rotation);
+            NetworkController.instance.SpawnObjectForSpawnManager(_spawned);
         }
 
     }
@@ -404,9 +404,9 @@ public class SpawnManager : MonoBehaviour {
         {
             Transform _sp = bigChestSpawnPoints[i].transform;
             SpawnCorrectGameobject(bigChestPrefabMP, bigChestPrefabSP, _sp);
-            GameObject _obj = SpawnBigChestItem(_sp);
+            GameObject _chestItem = SpawnBigChestItem(_sp);
             if(!IsSinglePlayer)
-                NetworkController.instance.SpawnObjectForSpawnManager(_obj);
+                NetworkController.instance.SpawnObjectForSpawnManager(_chestItem);
         }
     }
 
@@ -444,9 +444,9 @@ public class SpawnManager : MonoBehaviour {
         {
             Transform _sp = chestSpawnPoints[i].transform;
             SpawnCorrectGameobject(chestPrefabMP, chestPrefabSP, _sp);
-            GameObject _obj = SpawnChestItem(_sp);
+            GameObject _chestItem = SpawnChestItem(_sp);
             if(!IsSinglePlayer)
-                NetworkController.instance.SpawnObjectForSpawnManager(_obj);
+                NetworkController.instance.SpawnObjectForSpawnManager(_chestItem);
         }
     }
 
