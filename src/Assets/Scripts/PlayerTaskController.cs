@@ -156,8 +156,8 @@ public class PlayerTaskController : NetworkBehaviour
         }
         
         PlayerTaskController PTC = GameManager.FindPlayerByID(playerName).PTC;
-        Transform[] gets = PTC.GetComponentsInChildren<Transform>();
-        Transform aaa = null;
+        Transform[] playersChildren = PTC.GetComponentsInChildren<Transform>();
+        Transform skinParent = null;
 
         string nameID = "";
 
@@ -171,63 +171,63 @@ public class PlayerTaskController : NetworkBehaviour
                 break;
         }
 
-        foreach (var item in gets)
+        foreach (var item in playersChildren)
         {
             if (item.name == nameID)
             {
-                aaa = item;
+                skinParent = item;
                 break;
             }
         }
 
-        if (aaa == null)
+        if (skinParent == null)
         {
             if (PTC.tag == "Toddler")
             {
-                GameObject gg = Instantiate(Resources.Load("SkinPrefabs/ToddlerHeadSkins")) as GameObject;
-                aaa = gg.transform;
+                GameObject headSkinsObject = Instantiate(Resources.Load("SkinPrefabs/ToddlerHeadSkins")) as GameObject;
+                skinParent = headSkinsObject.transform;
                 
                 Transform[] getBones = PTC.transform.Find("NewToddlerSkinMesh").Find("Unity_compliant_skeleton_001").GetComponentsInChildren<Transform>();
                 for (int i = 0; i < getBones.Length; i++)
                 {
                     if (getBones[i].name == "head")
                     {
-                        gg.transform.SetParent(getBones[i]);
-                        gg.transform.localPosition = new Vector3(0, 0, 0);
-                        gg.transform.localEulerAngles = new Vector3(0, 0, 0);
-                        gg.transform.localScale = new Vector3(2.127195f, 2.127195f, 2.127195f);
+                        headSkinsObject.transform.SetParent(getBones[i]);
+                        headSkinsObject.transform.localPosition = new Vector3(0, 0, 0);
+                        headSkinsObject.transform.localEulerAngles = new Vector3(0, 0, 0);
+                        headSkinsObject.transform.localScale = new Vector3(2.127195f, 2.127195f, 2.127195f);
                     }
                 }
             }
             else if (PTC.tag == "Granny")
             {
-                GameObject gg = Instantiate(Resources.Load("SkinPrefabs/GrannyHeadSkins")) as GameObject;
-                aaa = gg.transform;
+                GameObject headSkinsObject = Instantiate(Resources.Load("SkinPrefabs/GrannyHeadSkins")) as GameObject;
+                skinParent = headSkinsObject.transform;
 
                 Transform[] getBones = PTC.transform.Find("GrannySkinnedMeshRenderer").Find("Unity_compliant_skeleton").GetComponentsInChildren<Transform>();
                 for (int i = 0; i < getBones.Length; i++)
                 {
                     if (getBones[i].name == "head")
                     {
-                        gg.transform.SetParent(getBones[i]);
-                        gg.transform.localPosition = new Vector3(0, 0, 0);
-                        gg.transform.localEulerAngles = new Vector3(0, 0, 0);
-                        gg.transform.localScale = new Vector3(10.0001f, 10.0001f, 10.0001f);
+                        headSkinsObject.transform.SetParent(getBones[i]);
+                        headSkinsObject.transform.localPosition = new Vector3(0, 0, 0);
+                        headSkinsObject.transform.localEulerAngles = new Vector3(0, 0, 0);
+                        headSkinsObject.transform.localScale = new Vector3(10.0001f, 10.0001f, 10.0001f);
                     }
                 }
             }
         }
 
-        for (int i = 0; i < aaa.childCount; i++)
+        for (int i = 0; i < skinParent.childCount; i++)
         {
             if (playersSkinIndex == i)
             {
-                aaa.GetChild(i).gameObject.SetActive(true);
-                aaa.GetChild(i).GetComponent<SkinScript>().ActivateSkin();
+                skinParent.GetChild(i).gameObject.SetActive(true);
+                skinParent.GetChild(i).GetComponent<SkinScript>().ActivateSkin();
             }
             else
             {
-                aaa.GetChild(i).gameObject.SetActive(false);
+                skinParent.GetChild(i).gameObject.SetActive(false);
             }
         }
     }
@@ -265,7 +265,7 @@ public class PlayerTaskController : NetworkBehaviour
     public void HandleTaskObject(string itemID)
     {
         TaskItem taskItem = GameManager.GetTaskObject(itemID).GetComponent<TaskItem>();
-        float dist = 1f;
+        float pickUpSpeed = 1f;
         switch (tag)
         {
             case "Granny":
@@ -280,7 +280,7 @@ public class PlayerTaskController : NetworkBehaviour
                         return;
                     }
                 }
-                if (taskItem.PickingUpTaskItem(dist, IMS.cam.transform))
+                if (taskItem.PickingUpTaskItem(pickUpSpeed, IMS.cam.transform))
                 {
                     taskItem.DisableItem();
                     CmdOnItemCollected(taskItem.name, tag);
@@ -289,7 +289,7 @@ public class PlayerTaskController : NetworkBehaviour
             case "Toddler":
                 if (taskItem.IsGrannyTaskObject) return;
 
-                if (taskItem.PickingUpTaskItem(dist, IMS.cam.transform))
+                if (taskItem.PickingUpTaskItem(pickUpSpeed, IMS.cam.transform))
                 {
                     taskItem.DisableItem();
                     CmdOnItemCollected(taskItem.name, tag);
@@ -663,10 +663,10 @@ public class PlayerTaskController : NetworkBehaviour
     [Command]
     public void CmdSpawnRandomItem(string dollID, Vector3 itemPosition)
     {
-        HauntedDollScript dolleomameme = GameManager.GetDoll(dollID);
-        GameObject o = Instantiate(dolleomameme.GetComponent<RandomItemGenerator>().GetRandomMPItem(), itemPosition, Quaternion.identity);
+        HauntedDollScript doll = GameManager.GetDoll(dollID);
+        GameObject randomItem = Instantiate(doll.GetComponent<RandomItemGenerator>().GetRandomMPItem(), itemPosition, Quaternion.identity);
 		
-        NetworkServer.Spawn(o);
+        NetworkServer.Spawn(randomItem);
     }
 
 
