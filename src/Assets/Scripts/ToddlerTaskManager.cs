@@ -120,10 +120,10 @@ public class ToddlerTaskManager : NetworkBehaviour
         }
     }
 
-    private Transform SetSpawnPoint(List<Transform> spawnPositions)
+    private Transform GetRandomSpawnPoint(List<Transform> spawnPositions)
     {
-        int randonIndex = Random.Range(0, spawnPositions.Count);
-        return spawnPositions[randonIndex].transform;
+        int randomIndex = Random.Range(0, spawnPositions.Count);
+        return spawnPositions[randomIndex].transform;
     }
 
     private List<Transform> RemoveNullObjectsFromList(List<Transform> objectList)
@@ -228,16 +228,16 @@ public class ToddlerTaskManager : NetworkBehaviour
         {            
             foreach (KeyValuePair<string, GameObject> taskItemPair in GameManager.taskObjects)
             {
-                TaskItem ti = taskItemPair.Value.GetComponent<TaskItem>();
-                if (!ti.IsGrannyTaskObject)
+                TaskItem taskItem = taskItemPair.Value.GetComponent<TaskItem>();
+                if (!taskItem.IsGrannyTaskObject)
                 {
-                    if (ti.taskIndex == currentTaskIndex || ti.tag == "Key")
+                    if (taskItem.taskIndex == currentTaskIndex || taskItem.tag == "Key")
                     {
-                        ti.EnableItem();
+                        taskItem.EnableItem();
                     }
                     else
                     {
-                        ti.DisableItem();
+                        taskItem.DisableItem();
                     }
                 }
             }

@@ -141,8 +141,8 @@ public class GrannyTaskManager : NetworkBehaviour
     {
         List<Transform> spawnPositions = new List<Transform>();
 
-        Transform n = transform.Find("DementiaSpawnLocations");
-        foreach (Transform point in n)
+        Transform spawnLocations = transform.Find("DementiaSpawnLocations");
+        foreach (Transform point in spawnLocations)
         {
             spawnPositions.Add(point.transform);
             point.transform.GetChild(0).gameObject.SetActive(false);
@@ -150,7 +150,7 @@ public class GrannyTaskManager : NetworkBehaviour
 
         for (int i = 0; i < dementiaSpawnAmount; i++)
         {
-            Transform spawnPoint = SetSpawnPoint(spawnPositions);
+            Transform spawnPoint = GetRandomSpawnPoint(spawnPositions);
 
             GameObject spawnInstance = Instantiate(DementiaMedicationPrefab, spawnPoint.position, spawnPoint.rotation);
             NetworkServer.Spawn(spawnInstance);
@@ -165,7 +165,7 @@ public class GrannyTaskManager : NetworkBehaviour
         }
     }
 
-    Transform SetSpawnPoint(List<Transform> spawnPositions)
+    Transform GetRandomSpawnPoint(List<Transform> spawnPositions)
     {
         int randNum = Random.Range(0, spawnPositions.Count);
         return spawnPositions[randNum].transform;
@@ -298,17 +298,17 @@ public class GrannyTaskManager : NetworkBehaviour
         {
             foreach (KeyValuePair<string, GameObject> taskObject in GameManager.taskObjects)
             {
-                TaskItem TaskItem = taskObject.Value.GetComponent<TaskItem>();
+                TaskItem taskItem = taskObject.Value.GetComponent<TaskItem>();
 
-                if (TaskItem.IsGrannyTaskObject)
+                if (taskItem.IsGrannyTaskObject)
                 {
-                    if (TaskItem.taskIndex == currentTaskIndex)
+                    if (taskItem.taskIndex == currentTaskIndex)
                     {
-                        TaskItem.EnableItem();
+                        taskItem.EnableItem();
                     }
                     else
                     {
-                        TaskItem.DisableItem();
+                        taskItem.DisableItem();
                     }
                 }
 
@@ -318,9 +318,9 @@ public class GrannyTaskManager : NetworkBehaviour
 
     void SetToddlersUI()
     {
-        GameObject _levelCanvas = levelCanvas.transform.Find("LevelUI").gameObject; // enabled, getting found...
+        GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject; // enabled, getting found...
 
-        Text playerTaskText = _levelCanvas.transform.Find("TaskInfo").Find("MissionText").GetComponent<Text>();
+        Text playerTaskText = levelUI.transform.Find("TaskInfo").Find("MissionText").GetComponent<Text>();
 
         playerTaskText.text = LevelManager.instance.SetPlayersStartTaskText();
     }
@@ -333,10 +333,10 @@ public class GrannyTaskManager : NetworkBehaviour
     public void UpdateTaskUI(System.Func<string> newTaskInfo)
     {
 
-        GameObject _levelCanvas = levelCanvas.transform.Find("LevelUI").gameObject; // enabled, getting found...
+        GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject; // enabled, getting found...
 
 
-        Text playerTaskText = _levelCanvas.transform.Find("TaskInfo").Find("MissionText").GetComponent<Text>();
+        Text playerTaskText = levelUI.transform.Find("TaskInfo").Find("MissionText").GetComponent<Text>();
         playerTaskText.text = newTaskInfo();
     }
 
@@ -388,11 +388,11 @@ public class GrannyTaskManager : NetworkBehaviour
         }
 
         // Find the item to determine if it is a dementia or main task item
-        TaskItem obj = GameManager.GetTaskObject(itemID).GetComponent<TaskItem>();
+        TaskItem item = GameManager.GetTaskObject(itemID).GetComponent<TaskItem>();
         // turn off the item clientside here.
-        obj.RpcTaskFunction("");
+        item.RpcTaskFunction("");
 
-        if (obj.taskIndex == 99)
+        if (item.taskIndex == 99)
         {
             timeForDementia = false;
             CmdStartMainTask();
@@ -472,8 +472,8 @@ public class GrannyTaskManager : NetworkBehaviour
 
     void DisableEndScreen()
     {
-        GameObject _levelCanvas = levelCanvas.transform.Find("LevelUI").gameObject;
-        GameObject endScreen = _levelCanvas.transform.Find("EndScreen").gameObject;
+        GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject;
+        GameObject endScreen = levelUI.transform.Find("EndScreen").gameObject;
 
         endScreen.gameObject.SetActive(false);
     }
