@@ -90,11 +90,11 @@ public class PickUpItemsTask : NetworkBehaviour, ITaskInterface
         //spawn task objects
         Transform _spawnLocationParent = transform.Find("SpawnLocations");
 
-        int b;
-        for (b = 0; b < _spawnLocationParent.childCount; b++)
+        int locationIndex;
+        for (locationIndex = 0; locationIndex < _spawnLocationParent.childCount; locationIndex++)
         {
-            spawnPoints.Add(_spawnLocationParent.GetChild(b).gameObject);
-            _spawnLocationParent.GetChild(b).transform.GetChild(0).gameObject.SetActive(false);
+            spawnPoints.Add(_spawnLocationParent.GetChild(locationIndex).gameObject);
+            _spawnLocationParent.GetChild(locationIndex).transform.GetChild(0).gameObject.SetActive(false);
         }
 
         int itemIndex = 0;
@@ -143,9 +143,9 @@ public class PickUpItemsTask : NetworkBehaviour, ITaskInterface
     protected void RemoveNullObjectsFromList(List<GameObject> objectList)
     {
         List<GameObject> tempList = new List<GameObject>();
-        foreach (GameObject i in objectList)
+        foreach (GameObject spawnPoint in objectList)
         {
-            tempList.Add(i);
+            tempList.Add(spawnPoint);
         }
         objectList = tempList;
     }
@@ -170,10 +170,10 @@ public class PickUpItemsTask : NetworkBehaviour, ITaskInterface
 
     #region RPC TASK UI
     [ClientRpc]
-    void RpcUpdateTaskUI(int value1, int value2) {
+    void RpcUpdateTaskUI(int collectedTaskObjects, int itemsToCollect) {
 
-        currentCollectedTaskObjects = value1;
-        amountOfItemsToCollect = value2;
+        currentCollectedTaskObjects = collectedTaskObjects;
+        amountOfItemsToCollect = itemsToCollect;
 
         if(transform.parent.name == "GrannyTaskObjects" &&
             GameManager.FindLocalPlayer().tag == "Granny") {

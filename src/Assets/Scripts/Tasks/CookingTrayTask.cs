@@ -98,8 +98,8 @@ public class CookingTrayTask : TaskItem
 
         grannyThatPickedUsUp = _closestGranny.name;
 
-        Transform[] _trans = _closestGranny.HipRagdoll.target.GetComponentsInChildren<Transform>();
-        foreach (Transform t in _trans)
+        Transform[] transforms = _closestGranny.HipRagdoll.target.GetComponentsInChildren<Transform>();
+        foreach (Transform t in transforms)
         {
             if (t.name == "hand_L")
             {
@@ -123,8 +123,8 @@ public class CookingTrayTask : TaskItem
         meshRenderer.enabled = true;
         ItemManagerScript _grannyPlayer = GameManager.FindPlayerByID(playerID);
 
-        Transform[] _trans = _grannyPlayer.HipRagdoll.target.GetComponentsInChildren<Transform>();
-        foreach (Transform t in _trans)
+        Transform[] transforms = _grannyPlayer.HipRagdoll.target.GetComponentsInChildren<Transform>();
+        foreach (Transform t in transforms)
         {
             if (t.name == "hand_L")
             {
