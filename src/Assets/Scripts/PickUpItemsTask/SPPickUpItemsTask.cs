@@ -89,13 +89,13 @@ public class SPPickUpItemsTask : MonoBehaviour, ITaskInterface
 
         for (int i = 0; i < amountOfItemsToCollect; i++)
         {
-            int random = Random.Range(0, spawnPoints.Count);
+            int spawnIndex = Random.Range(0, spawnPoints.Count);
             if (forceSpawn)
             {
                 if (i < forceSpawnAmount)
-                    random = 0;
+                    spawnIndex = 0;
             }
-            Transform point = spawnPoints[random].transform;
+            Transform point = spawnPoints[spawnIndex].transform;
             GameObject taskItem = Instantiate(spawnabletaskObjects[Random.Range(0, spawnabletaskObjects.Count)], point.transform.position, point.rotation, this.transform);
             taskItem.GetComponent<SPTaskItem>().SetTeskIndex(TaskIndex);
             spawnedGameObjects.Add(taskItem);
@@ -108,8 +108,8 @@ public class SPPickUpItemsTask : MonoBehaviour, ITaskInterface
     {
         List<GameObject> newList = new List<GameObject>();
 
-        foreach (GameObject gameObject in objectList)
-            newList.Add(gameObject);
+        foreach (GameObject spawnPoint in objectList)
+            newList.Add(spawnPoint);
 
         objectList = newList;
     }

@@ -192,7 +192,7 @@ public class SPCookingTrayTask : SPTaskItem
                         break;
                     }
                     Transform pickUpCookie = objectsHolder.GetChild(UnityEngine.Random.Range(0, objectsHolder.childCount));
-                    (pickUpCookie.GetComponent<BoxCollider>()).enabled = true;
+                    pickUpCookie.GetComponent<BoxCollider>().enabled = true;
                     pickUpCookie.GetComponent<Rigidbody>().isKinematic = false;
                     pickUpCookie.SetParent(null);
                 }

@@ -69,17 +69,17 @@ public class SPGrannyTaskManager : MonoBehaviour
     private void PopulateTaskList()
     {
         TaskList.Clear();
-        Transform taskObject = transform.Find("GrannyTaskObjects");
-        for (int i = 0; i < taskObject.childCount; i++)
+        Transform tasks = transform.Find("GrannyTaskObjects");
+        for (int i = 0; i < tasks.childCount; i++)
         {
-            TaskList.Add(taskObject.GetChild(i).GetComponent<SPPickUpItemsTask>());
+            TaskList.Add(tasks.GetChild(i).GetComponent<SPPickUpItemsTask>());
         }
 
         TaskList = TaskList.OrderBy(p => p.TaskIndex).ToList();
-        taskObject.DetachChildren();
+        tasks.DetachChildren();
         for (int i = 0; i < TaskList.Count; i++)
         {
-            TaskList[i].transform.SetParent(taskObject);
+            TaskList[i].transform.SetParent(tasks);
         }
 
 
@@ -130,26 +130,26 @@ public class SPGrannyTaskManager : MonoBehaviour
 
     private void RandomizeTaskOrder()
     {
-        Transform taskObject = transform.Find("GrannyTaskObjects");
-        int c = taskObject.childCount;
-        for (int i = 0; i < c; i++)
+        Transform tasks = transform.Find("GrannyTaskObjects");
+        int taskCount = tasks.childCount;
+        for (int i = 0; i < taskCount; i++)
         {
-            int taskIndex = UnityEngine.Random.Range(0, c);
-            taskObject.GetChild(i).SetSiblingIndex(taskIndex);
+            int taskIndex = UnityEngine.Random.Range(0, taskCount);
+            tasks.GetChild(i).SetSiblingIndex(taskIndex);
         }
-        for (int i = 0; i < c; i++)
+        for (int i = 0; i < taskCount; i++)
         {
-            taskObject.GetChild(i).GetComponent<SPPickUpItemsTask>().SyncTaskIndex(i);
+            tasks.GetChild(i).GetComponent<SPPickUpItemsTask>().SyncTaskIndex(i);
         }
     }
 
     private void DontRandomizeTaskOrder()
     {
-        Transform taskObject = transform.Find("GrannyTaskObjects");
-        int c = taskObject.childCount;
-        for (int i = 0; i < c; i++)
+        Transform tasks = transform.Find("GrannyTaskObjects");
+        int taskCount = tasks.childCount;
+        for (int i = 0; i < taskCount; i++)
         {
-            taskObject.GetChild(i).GetComponent<SPPickUpItemsTask>().SyncTaskIndex(i);
+            tasks.GetChild(i).GetComponent<SPPickUpItemsTask>().SyncTaskIndex(i);
         }
     }
 
@@ -179,12 +179,12 @@ public class SPGrannyTaskManager : MonoBehaviour
 
     private void RemoveNullObjectsFromList(List<GameObject> objectList)
     {
-        List<GameObject> objList = new List<GameObject>();
-        foreach (GameObject obj in objectList)
+        List<GameObject> newObjectList = new List<GameObject>();
+        foreach (GameObject location in objectList)
         {
-            objList.Add(obj);
+            newObjectList.Add(location);
         }
-        objectList = objList;
+        objectList = newObjectList;
     }
 
     private void FindDementiaMedicationForNextTask()
@@ -246,16 +246,16 @@ public class SPGrannyTaskManager : MonoBehaviour
 
     private void EnableDementiaMedication(bool value)
     {
-        foreach (KeyValuePair<string, GameObject> obj in SPGameManager.taskObjects)
+        foreach (KeyValuePair<string, GameObject> taskObject in SPGameManager.taskObjects)
         {
-            if (obj.Value != null)
+            if (taskObject.Value != null)
             {
-                foreach (Transform child in obj.Value.transform)
+                foreach (Transform child in taskObject.Value.transform)
                 {
                     if (child.name == "Dementia")
                     {
-                        obj.Value.GetComponent<BoxCollider>().enabled = value;
-                        obj.Value.transform.Find("LightBeam").gameObject.SetActive(value);
+                        taskObject.Value.GetComponent<BoxCollider>().enabled = value;
+                        taskObject.Value.transform.Find("LightBeam").gameObject.SetActive(value);
                     }
                 }
             }
