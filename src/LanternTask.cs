@@ -17,7 +17,7 @@ public class LanternTask : TaskItem
     {
         meshColl = GetComponent<MeshCollider>();
         pointLight = transform.Find("PointLight").gameObject;
-        pointLight.gameObject.SetActive(false);
+        pointLight.SetActive(false);
     }
 
     public override void OnItemCollected()
@@ -46,7 +46,7 @@ public class LanternTask : TaskItem
         meshColl.enabled = false;
         GetComponent<BoxCollider>().enabled = false;
 
-        pointLight.gameObject.SetActive(true);
+        pointLight.SetActive(true);
         grannyIMS.animator.SetBool("IsHoldingLantern", true);
     }
 

@@ -391,7 +391,7 @@ public class ToddlerTaskManager : NetworkBehaviour
         GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject;
         GameObject endScreen = levelUI.transform.Find("EndScreen").gameObject;
 
-        endScreen.gameObject.SetActive(false);
+        endScreen.SetActive(false);
     }
 
     public void ChooseTaskEnding(string taskName)

@@ -273,7 +273,7 @@ public class GrannyTaskManager : NetworkBehaviour
         {
             if (GameManager.FindLocalPlayer() != null && GameManager.FindLocalPlayer().tag == "Granny")
             {
-                UpdateTaskUI(SetDementiaTaskUI);
+                UpdateTaskUI(GetDementiaTaskInfo);
             }
         }
         else
@@ -325,7 +325,7 @@ public class GrannyTaskManager : NetworkBehaviour
         playerTaskText.text = LevelManager.instance.SetPlayersStartTaskText();
     }
 
-    string SetDementiaTaskUI()
+    string GetDementiaTaskInfo()
     {
         return "I can't remember what I have to do. I need my dementia pills. I think they're the green pill bottles.";
     }
@@ -475,6 +475,6 @@ public class GrannyTaskManager : NetworkBehaviour
         GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject;
         GameObject endScreen = levelUI.transform.Find("EndScreen").gameObject;
 
-        endScreen.gameObject.SetActive(false);
+        endScreen.SetActive(false);
     }
 }
