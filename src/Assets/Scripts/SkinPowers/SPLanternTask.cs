@@ -19,7 +19,7 @@ public class SPLanternTask : SPTaskItem
         meshColl = GetComponent<MeshCollider>();
         pointLight = transform.Find("PointLight").gameObject;
 
-        pointLight.gameObject.SetActive(false);
+        pointLight.SetActive(false);
     }
 
     private void PickUpLantern()
@@ -33,7 +33,7 @@ public class SPLanternTask : SPTaskItem
 
         rb.isKinematic = true;
         meshColl.enabled = false;
-        pointLight.gameObject.SetActive(true);
+        pointLight.SetActive(true);
 
         SPGameManager.FindPlayerWithTag("Granny").GetComponent<SPIMS>().animator.SetBool("IsHoldingLantern", true);
     }

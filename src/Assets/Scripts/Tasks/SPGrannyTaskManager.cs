@@ -201,7 +201,7 @@ public class SPGrannyTaskManager : MonoBehaviour
         else
         {
             EnableDementiaMedication(true);
-            UpdateTaskUI(SetDementiaTaskUI);
+            UpdateTaskUI(GetDementiaTaskInfo);
         }
 
         OnDementiaTaskEvent();
@@ -214,7 +214,7 @@ public class SPGrannyTaskManager : MonoBehaviour
         missionUI.text = SPLevelManager.instance.SetPlayersStartTaskText();
     }
 
-    private string SetDementiaTaskUI()
+    private string GetDementiaTaskInfo()
     {
         return "I can't remember what I have to do. I need my dementia pills. I think they're the green pill bottles.";
     }
@@ -277,7 +277,7 @@ public class SPGrannyTaskManager : MonoBehaviour
         }
 
         taskObject.GetComponent<SPTaskItem>().PlayTaskAudioClip();
-        taskObject.gameObject.SetActive(false);
+        taskObject.SetActive(false);
         SPGameManager.UnRegisterTaskObject(itemID);
     }
 
@@ -383,7 +383,7 @@ public class SPGrannyTaskManager : MonoBehaviour
     {
         GameObject LevelUI = levelCanvas.transform.Find("LevelUI").gameObject;
         GameObject EndScreen = LevelUI.transform.Find("EndScreen").gameObject;
-        EndScreen.gameObject.SetActive(true);
+        EndScreen.SetActive(true);
         CancelInvoke();
         Invoke("DisableEndScreen", 5f);
         Text endScreenText = EndScreen.transform.Find("EndText").GetComponent<Text>();
@@ -404,6 +404,6 @@ public class SPGrannyTaskManager : MonoBehaviour
     {
         GameObject LevelUI = levelCanvas.transform.Find("LevelUI").gameObject;
         GameObject EndScreen = LevelUI.transform.Find("EndScreen").gameObject;
-        EndScreen.gameObject.SetActive(false);
+        EndScreen.SetActive(false);
     }
 }
