@@ -35,13 +35,13 @@ public class PickUpItemsTask : NetworkBehaviour, ITaskInterface
 
     protected void EnableTaskObjects()
     {
-        foreach (KeyValuePair<string, GameObject> keyVal in GameManager.taskObjects)
+        foreach (KeyValuePair<string, GameObject> taskObject in GameManager.taskObjects)
         {
-            if (keyVal.Value != null)
+            if (taskObject.Value != null)
             {
-                if (keyVal.Value.tag == "TaskObject")
+                if (taskObject.Value.tag == "TaskObject")
                 {
-                    TaskItem taskItem = keyVal.Value.GetComponent<TaskItem>();
+                    TaskItem taskItem = taskObject.Value.GetComponent<TaskItem>();
                     if (transform.parent.parent.GetComponent<GrannyTaskManager>())
                     {
                         if (taskItem.taskIndex == GrannyTaskManager.instance.CurrentTaskIndex)

@@ -114,9 +114,9 @@ public class CookingTrayTask : TaskItem
 
     public void PickUpCookingTray(string playerID)
     {
-        foreach (RootMotion.Dynamics.Muscle m in GameManager.FindPlayerByID(playerID).PM.muscles)
+        foreach (RootMotion.Dynamics.Muscle muscle in GameManager.FindPlayerByID(playerID).PM.muscles)
         {
-            Physics.IgnoreCollision(meshColl, m.transform.GetComponent<Collider>());
+            Physics.IgnoreCollision(meshColl, muscle.transform.GetComponent<Collider>());
         }
 
 
