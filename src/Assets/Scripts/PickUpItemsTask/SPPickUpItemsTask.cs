@@ -133,15 +133,15 @@ public class SPPickUpItemsTask : MonoBehaviour, ITaskInterface
 
     void UpdateTaskUI()
     {
-        GameObject ui = levelCanvas.transform.Find("LevelUI").gameObject;
-        Text taskText = ui.transform.Find("TaskProgress").Find("Text").GetComponent<Text>();
+        GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject;
+        Text taskText = levelUI.transform.Find("TaskProgress").Find("Text").GetComponent<Text>();
         taskText.text = currentCollectedTaskObjects + "/" + amountOfItemsToCollect;
     }
 
     void ResetTaskProgressText()
     {
-        GameObject ui = levelCanvas.transform.Find("LevelUI").gameObject;
-        Text taskText = ui.transform.Find("TaskProgress").Find("Text").GetComponent<Text>();
+        GameObject levelUI = levelCanvas.transform.Find("LevelUI").gameObject;
+        Text taskText = levelUI.transform.Find("TaskProgress").Find("Text").GetComponent<Text>();
         taskText.text = "";
     }
 
