@@ -98,8 +98,8 @@ public class CookingTrayTask : TaskItem
 
         grannyThatPickedUsUp = _closestGranny.name;
 
-        Transform[] _trans = _closestGranny.HipRagdoll.target.GetComponentsInChildren<Transform>();
-        foreach (Transform t in _trans)
+        Transform[] transforms = _closestGranny.HipRagdoll.target.GetComponentsInChildren<Transform>();
+        foreach (Transform t in transforms)
         {
             if (t.name == "hand_L")
             {
@@ -114,17 +114,17 @@ public class CookingTrayTask : TaskItem
 
     public void PickUpCookingTray(string playerID)
     {
-        foreach (RootMotion.Dynamics.Muscle m in GameManager.FindPlayerByID(playerID).PM.muscles)
+        foreach (RootMotion.Dynamics.Muscle muscle in GameManager.FindPlayerByID(playerID).PM.muscles)
         {
-            Physics.IgnoreCollision(meshColl, m.transform.GetComponent<Collider>());
+            Physics.IgnoreCollision(meshColl, muscle.transform.GetComponent<Collider>());
         }
 
 
         meshRenderer.enabled = true;
         ItemManagerScript _grannyPlayer = GameManager.FindPlayerByID(playerID);
 
-        Transform[] _trans = _grannyPlayer.HipRagdoll.target.GetComponentsInChildren<Transform>();
-        foreach (Transform t in _trans)
+        Transform[] transforms = _grannyPlayer.HipRagdoll.target.GetComponentsInChildren<Transform>();
+        foreach (Transform t in transforms)
         {
             if (t.name == "hand_L")
             {
