@@ -100,10 +100,10 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		if (collision.gameObject.tag == "Interactable")
 		{
-			Transform transform = collision.transform;
-			if (transform.childCount >= 1 && transform.Find("Tiki") != null)
+			Transform interactable = collision.transform;
+			if (interactable.childCount >= 1 && interactable.Find("Tiki") != null)
 			{
-				transform.GetComponent<Rigidbody>().isKinematic = false;
+				interactable.GetComponent<Rigidbody>().isKinematic = false;
 			}
 		}
 		else
@@ -114,10 +114,10 @@ public class SPGrannyAI : MonoBehaviour
 			}
 			if (collision.transform.root.tag == "Door")
 			{
-				SPDoorScript component = collision.transform.root.GetComponent<SPDoorScript>();
-				if (component.GetComponent<Animator>().GetBool("Open"))
+				SPDoorScript door = collision.transform.root.GetComponent<SPDoorScript>();
+				if (door.GetComponent<Animator>().GetBool("Open"))
 				{
-					component.GetComponent<Animator>().SetBool("Open", value: false);
+					door.GetComponent<Animator>().SetBool("Open", value: false);
 				}
 			}
 			Physics.IgnoreCollision(GetComponent<Collider>(), collision.collider, ignore: true);
@@ -129,20 +129,20 @@ public class SPGrannyAI : MonoBehaviour
 
 	private void ResetCollisionWithDoors()
 	{
-		foreach (Collider listOfDoor in listOfDoors)
+		foreach (Collider doorCollider in listOfDoors)
 		{
-			Physics.IgnoreCollision(GetComponent<Collider>(), listOfDoor, ignore: false);
+			Physics.IgnoreCollision(GetComponent<Collider>(), doorCollider, ignore: false);
 		}
 		listOfDoors.Clear();
 	}
 
 	private void CloseDoors()
 	{
-		foreach (SPDoorScript item in listOfDoorsToClose)
+		foreach (SPDoorScript door in listOfDoorsToClose)
 		{
-			if (item != null && item.GetComponent<Animator>().GetBool("Open"))
+			if (door != null && door.GetComponent<Animator>().GetBool("Open"))
 			{
-				item.GetComponent<Animator>().SetBool("Open", value: false);
+				door.GetComponent<Animator>().SetBool("Open", value: false);
 			}
 		}
 		listOfDoorsToClose.Clear();
@@ -152,7 +152,7 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		if (IMS.equippedItem != null)
 		{
-			if ((bool)IMS.equippedItem.Tr.GetComponent<SPShootableObject>())
+			if (IMS.equippedItem.Tr.GetComponent<SPShootableObject>())
 			{
 				IMS.equippedItem.Tr.GetComponent<SPShootableObject>().ResetObject();
 			}
@@ -164,7 +164,7 @@ public class SPGrannyAI : MonoBehaviour
 		if (IMS.equippedItem.Tr.GetComponent<SPShootableObject>() != null)
 		{
 			IMS.equippedItem.Tr.GetComponent<SPShootableObject>().ammo -= IMS.equippedItem.Tr.GetComponent<SPShootableObject>().maxAmmo / 2f;
-			if ((bool)IMS.equippedItem.Tr.GetComponent<SPTaser>())
+			if (IMS.equippedItem.Tr.GetComponent<SPTaser>())
 			{
 				OnFreezeMovement();
 				Invoke("EndShooting", 1.5f);
@@ -201,10 +201,10 @@ public class SPGrannyAI : MonoBehaviour
 
 	private void CheckIfToddlerIsClose()
 	{
-		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		float distanceToToddler = Vector3.Distance(toddler.transform.position, transform.position);
 		if (IMS.isStanding && !(kickScript.kickingCD > 0f) && !(IMS.energy < kickScript.kickingEnergyCost))
 		{
-			if (num < 20f)
+			if (distanceToToddler < 20f)
 			{
 				if (IMS.equippedItem != null)
 				{
@@ -237,30 +237,30 @@ public class SPGrannyAI : MonoBehaviour
 
 	private IEnumerator SearchForClosestObject()
 	{
-		float num = Mathf.Infinity;
-		SPPickUpItemsTask sPPickUpItemsTask = SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask;
-		while (sPPickUpItemsTask.spawnedGameObjects.Count - sPPickUpItemsTask.currentCollectedTaskObjects > 0)
+		float closestDistance = Mathf.Infinity;
+		SPPickUpItemsTask pickUpTask = SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask;
+		while (pickUpTask.spawnedGameObjects.Count - pickUpTask.currentCollectedTaskObjects > 0)
 		{
 			if (SPGrannyTaskManager.instance.speedRun)
 			{
 				Debug.LogWarning("Speedrun");
-				foreach (GameObject item in sPPickUpItemsTask.ItemListToFind)
+				foreach (GameObject item in pickUpTask.ItemListToFind)
 				{
 					if (item.GetComponent<SPTaskItem>().onGrannyAI)
 					{
 						continue;
 					}
-					float num2 = Vector3.Distance(base.transform.position, item.transform.position);
-					if (num2 < num)
+					float distance = Vector3.Distance(transform.position, item.transform.position);
+					if (distance < closestDistance)
 					{
 						if (currentTaskObject != null)
 						{
 							currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 						}
-						num = num2;
+						closestDistance = distance;
 						currentTaskObject = item.transform;
 						(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
-						sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+						pickUpTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
 						currentTaskObject.GetComponent<SPTaskItem>().onGrannyAI = true;
 						OnPursueTask();
 					}
@@ -268,17 +268,17 @@ public class SPGrannyAI : MonoBehaviour
 			}
 			else
 			{
-				float num3 = Vector3.Distance(base.transform.position, sPPickUpItemsTask.ItemListToFind[0].transform.position);
-				if (num3 < 5f)
+				float distance = Vector3.Distance(transform.position, pickUpTask.ItemListToFind[0].transform.position);
+				if (distance < 5f)
 				{
 					if (currentTaskObject != null)
 					{
 						currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 					}
-					num = num3;
-					currentTaskObject = sPPickUpItemsTask.ItemListToFind[0].transform;
+					closestDistance = distance;
+					currentTaskObject = pickUpTask.ItemListToFind[0].transform;
 					(SPGrannyTaskManager.instance.GetCurrentTaskObject() as SPPickUpItemsTask).ItemListToFind.Remove(currentTaskObject.gameObject);
-					sPPickUpItemsTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
+					pickUpTask.ItemListToFind.Insert(0, currentTaskObject.gameObject);
 					OnPursueTask();
 				}
 			}
@@ -299,7 +299,7 @@ public class SPGrannyAI : MonoBehaviour
 
 	private IEnumerator SearchForClosestDementia()
 	{
-		float num = Mathf.Infinity;
+		float closestDistance = Mathf.Infinity;
 		List<GameObject> dementiaList = SPGrannyTaskManager.instance.spawnedDementiaList;
 		while (SPGrannyTaskManager.instance.timeForDementia && dementiaList.Count > 0)
 		{
@@ -308,14 +308,14 @@ public class SPGrannyAI : MonoBehaviour
 				yield return null;
 				continue;
 			}
-			float num2 = Vector3.Distance(base.transform.position, dementiaList[0].transform.position);
-			if (num2 < 2f || SPGrannyTaskManager.instance.speedRun)
+			float distance = Vector3.Distance(transform.position, dementiaList[0].transform.position);
+			if (distance < 2f || SPGrannyTaskManager.instance.speedRun)
 			{
 				if (currentTaskObject != null && currentTaskObject.GetComponent<SPRandomLevelTaskItem>() == null)
 				{
 					currentTaskObject.GetComponent<SPTaskItem>().RemoveTaskFromHUD();
 				}
-				num = num2;
+				closestDistance = distance;
 				currentTaskObject = dementiaList[0].transform;
 				dementiaList[0].GetComponent<SPTaskItem>().onGrannyAI = true;
 				OnPursueTask();
@@ -367,7 +367,7 @@ public class SPGrannyAI : MonoBehaviour
 			break;
 		case AIState.PURSUETASK:
 			PursueTask();
-			if (healthScript.health == 250f)
+			if (healthScript.health == healthScript.MaxHealth)
 			{
 				CheckIfToddlerIsClose();
 			}
@@ -383,12 +383,12 @@ public class SPGrannyAI : MonoBehaviour
 
 	private void MoveToTarget()
 	{
-		float num = 2.5f;
+		float turnSpeed = 2.5f;
 		if (canRotate)
 		{
-			Quaternion b = Quaternion.LookRotation(aIPath.targetDirection);
-			base.transform.rotation = Quaternion.Lerp(base.transform.rotation, b, Time.deltaTime * num);
-			base.transform.localEulerAngles = new Vector3(0f, base.transform.localEulerAngles.y, 0f);
+			Quaternion targetRotation = Quaternion.LookRotation(aIPath.targetDirection);
+			transform.rotation = Quaternion.Lerp(transform.rotation, targetRotation, Time.deltaTime * turnSpeed);
+			transform.localEulerAngles = new Vector3(0f, transform.localEulerAngles.y, 0f);
 		}
 		if (aIPath.remainingDistance > 3f)
 		{
@@ -451,14 +451,14 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		if (!(currentTaskObject == null) && currentTaskObject.gameObject.activeInHierarchy)
 		{
-			Vector3 vector = currentTaskObject.position - IMS.hipTarget.position;
-			if (Physics.Raycast(IMS.hipTarget.position, vector, out var hitInfo, 10f, taskRaycastLayerMask) && hitInfo.collider.transform.root.tag == "Door")
+			Vector3 toTask = currentTaskObject.position - IMS.hipTarget.position;
+			if (Physics.Raycast(IMS.hipTarget.position, toTask, out var hitInfo, 10f, taskRaycastLayerMask) && hitInfo.collider.transform.root.tag == "Door")
 			{
-				SPDoorScript component = hitInfo.collider.transform.root.GetComponent<SPDoorScript>();
-				if (!component.GetComponent<Animator>().GetBool("Open"))
+				SPDoorScript door = hitInfo.collider.transform.root.GetComponent<SPDoorScript>();
+				if (!door.GetComponent<Animator>().GetBool("Open"))
 				{
-					component.GetComponent<Animator>().SetBool("Open", value: true);
-					listOfDoorsToClose.Add(component);
+					door.GetComponent<Animator>().SetBool("Open", value: true);
+					listOfDoorsToClose.Add(door);
 					CancelInvoke("CloseDoors");
 					Invoke("CloseDoors", 0.5f);
 				}
@@ -467,11 +467,11 @@ public class SPGrannyAI : MonoBehaviour
 			{
 				string pills = currentTaskObject.name;
 				currentTaskObject = null; // before the next task's search sets it
-				SPGrannyTaskManager.instance.OnDementiaMedicationCollected(pills, base.tag);
+				SPGrannyTaskManager.instance.OnDementiaMedicationCollected(pills, tag);
 				return;
 			}
 			float requiredDistance = 5f;
-			if (currentTaskObject.GetComponent<SPTaskItem>().PickingUpTaskItem(requiredDistance, base.transform) && currentTaskObject.GetComponent<MeshCollider>().enabled)
+			if (currentTaskObject.GetComponent<SPTaskItem>().PickingUpTaskItem(requiredDistance, transform) && currentTaskObject.GetComponent<MeshCollider>().enabled)
 			{
 				currentTaskObject.GetComponent<MeshCollider>().enabled = false;
 				SPGrannyTaskManager.instance.OnItemCollected(currentTaskObject.name);
@@ -496,18 +496,18 @@ public class SPGrannyAI : MonoBehaviour
 		if (enumerator.MoveNext())
 		{
 			KeyValuePair<string, SPConsumable> current = enumerator.Current;
-			float num = Vector3.Distance(current.Value.transform.position, base.transform.position);
-			SPConsumable value = current.Value;
+			float closestDistance = Vector3.Distance(current.Value.transform.position, transform.position);
+			SPConsumable closestConsumable = current.Value;
 			while (enumerator.MoveNext())
 			{
 				current = enumerator.Current;
-				if (Vector3.Distance(current.Value.transform.position, base.transform.position) < num)
+				if (Vector3.Distance(current.Value.transform.position, transform.position) < closestDistance)
 				{
-					num = Vector3.Distance(current.Value.transform.position, base.transform.position);
-					value = current.Value;
+					closestDistance = Vector3.Distance(current.Value.transform.position, transform.position);
+					closestConsumable = current.Value;
 				}
 			}
-			aIPath.target = value.transform;
+			aIPath.target = closestConsumable.transform;
 			aIPath.SearchPath(); // not OnPursueTask: that puts her task back as the target
 		}
 		yield return null;
@@ -516,9 +516,9 @@ public class SPGrannyAI : MonoBehaviour
 	private void MoveToHealth()
 	{
 		MoveToTarget();
-		Vector3 a = new Vector3(aIPath.destination.x, 0f, aIPath.destination.z);
-		Vector3 b = new Vector3(base.transform.position.x, 0f, base.transform.position.z);
-		if (Vector3.Distance(a, b) < 2f)
+		Vector3 destination = new Vector3(aIPath.destination.x, 0f, aIPath.destination.z);
+		Vector3 position = new Vector3(transform.position.x, 0f, transform.position.z);
+		if (Vector3.Distance(destination, position) < 2f)
 		{
 			OnHealthFound();
 		}
@@ -545,7 +545,7 @@ public class SPGrannyAI : MonoBehaviour
 			Transform target = aIPath.target;
 			if (target.GetComponent<SPShootableObject>() != null && target.GetComponent<SPShootableObject>().ammo > 0f)
 			{
-				IMS.PickUpObject(target.name, base.tag);
+				IMS.PickUpObject(target.name, tag);
 			}
 			OnPursueTask();
 		}
@@ -564,7 +564,7 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		bool result = false;
 		Vector3 to = new Vector3(toddler.transform.position.x, toddler.transform.position.y + 1f, toddler.transform.position.z);
-		if (Physics.Raycast(IMS.hipTarget.position, to - IMS.hipTarget.position, out var hitInfo, 100f, -1) && hitInfo.collider.tag == "Toddler")
+		if (Physics.Raycast(IMS.hipTarget.position, to - IMS.hipTarget.position, out var hitInfo, 100f, Physics.AllLayers) && hitInfo.collider.tag == "Toddler")
 		{
 			result = true;
 		}
@@ -573,22 +573,22 @@ public class SPGrannyAI : MonoBehaviour
 
 	private bool CheckIfToddlerIsKickable()
 	{
-		bool flag = true;
-		if (toddler.transform.position.y > base.transform.position.y + 2.5f)
+		bool isKickable = true;
+		if (toddler.transform.position.y > transform.position.y + 2.5f)
 		{
-			flag = false;
+			isKickable = false;
 		}
-		if (toddler.transform.position.y < base.transform.position.y - 2.5f)
+		if (toddler.transform.position.y < transform.position.y - 2.5f)
 		{
-			flag = false;
+			isKickable = false;
 		}
-		return flag;
+		return isKickable;
 	}
 
 	private void SwitchToKickState()
 	{
-		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
-		if (num > 12f)
+		float distanceToToddler = Vector3.Distance(toddler.transform.position, transform.position);
+		if (distanceToToddler > 12f)
 		{
 			PursueTask();
 			return;
@@ -604,14 +604,14 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		MoveToTarget();
 		chaseDuration -= Time.deltaTime;
-		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
+		float distanceToToddler = Vector3.Distance(toddler.transform.position, transform.position);
 		if (kickScript.kickingCD > 0f)
 		{
 			OnKickEnd();
 		}
 		else if (!(chaseDuration <= 0f) && !(IMS.energy < kickScript.kickingEnergyCost) && IMS.Puppet.state == BehaviourPuppet.State.Puppet)
 		{
-			if (num > 15f)
+			if (distanceToToddler > 15f)
 			{
 				OnKickEnd();
 			}
@@ -630,12 +630,12 @@ public class SPGrannyAI : MonoBehaviour
 	{
 		if (IMS.equippedItem != null && IMS.equippedItem.Tr.GetComponent<SPShootableObject>() != null)
 		{
-			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
-			component.AIShoot = false;
-			component.ResetObject();
-			if (component.ammo <= 0f)
+			SPShootableObject shootable = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			shootable.AIShoot = false;
+			shootable.ResetObject();
+			if (shootable.ammo <= 0f)
 			{
-				component.DropObject();
+				shootable.DropObject();
 			}
 		}
 		if (healthScript.health < healthScript.MaxHealth - 50f && SPGameManager.consumablesList.Count > 0)
@@ -656,8 +656,8 @@ public class SPGrannyAI : MonoBehaviour
 		}
 		if (aiState == AIState.PURSUETASK || aiState == AIState.FINDWEAPON)
 		{
-			float num = Vector3.Distance(toddler.transform.position, base.transform.position);
-			if (CheckIfToddlerIsKickable() && ToddlerIsVisible() && num <= 5f && IMS.energy > kickScript.kickingEnergyCost)
+			float distanceToToddler = Vector3.Distance(toddler.transform.position, transform.position);
+			if (CheckIfToddlerIsKickable() && ToddlerIsVisible() && distanceToToddler <= 5f && IMS.energy > kickScript.kickingEnergyCost)
 			{
 				SwitchToKickState();
 			}
@@ -675,15 +675,15 @@ public class SPGrannyAI : MonoBehaviour
 			IMS.animator.SetBool("IsShooting", value: false);
 			return;
 		}
-		float num = Vector3.Distance(toddler.transform.position, base.transform.position);
-		if (!(num <= 80f))
+		float distanceToToddler = Vector3.Distance(toddler.transform.position, transform.position);
+		if (!(distanceToToddler <= 80f))
 		{
 			return;
 		}
-		SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
-		if (component.effectCD > 0f)
+		SPShootableObject shootable = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+		if (shootable.effectCD > 0f)
 		{
-			component.AIShoot = false;
+			shootable.AIShoot = false;
 		}
 		else
 		{
@@ -691,32 +691,32 @@ public class SPGrannyAI : MonoBehaviour
 			{
 				return;
 			}
-			if ((bool)component.GetComponent<SPTaser>())
+			if (shootable.GetComponent<SPTaser>())
 			{
-				if (num <= 30f)
+				if (distanceToToddler <= 30f)
 				{
-					component.GetComponent<SPTaser>().AIShoot = true;
+					shootable.GetComponent<SPTaser>().AIShoot = true;
 					SwitchToShootingState();
 				}
 			}
 			else
 			{
-				if (toddler.transform.position.y > base.transform.position.y + 2.5f)
+				if (toddler.transform.position.y > transform.position.y + 2.5f)
 				{
 					return;
 				}
-				if (toddler.transform.position.y < base.transform.position.y - 2.5f)
+				if (toddler.transform.position.y < transform.position.y - 2.5f)
 				{
 					return;
 				}
-				if (num <= 10f)
+				if (distanceToToddler <= 10f)
 				{
-					component.AIShoot = true;
+					shootable.AIShoot = true;
 					SwitchToShootingState();
 				}
 				else
 				{
-					component.AIShoot = false;
+					shootable.AIShoot = false;
 				}
 			}
 		}
@@ -731,14 +731,14 @@ public class SPGrannyAI : MonoBehaviour
 		chaseDuration = 15f;
 		if (IMS.equippedItem != null)
 		{
-			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
-			if ((bool)component.GetComponent<SPTaser>())
+			SPShootableObject shootable = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			if (shootable.GetComponent<SPTaser>())
 			{
-				component.AIDelayShot = 1f;
+				shootable.AIDelayShot = 1f;
 			}
 			else
 			{
-				component.AIDelayShot = 0.7f;
+				shootable.AIDelayShot = 0.7f;
 			}
 		}
 	}
@@ -762,22 +762,22 @@ public class SPGrannyAI : MonoBehaviour
 				OnPursueTask();
 				return;
 			}
-			SPShootableObject component = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
-			if (component.effectCD <= 0f)
+			SPShootableObject shootable = IMS.equippedItem.Tr.GetComponent<SPShootableObject>();
+			if (shootable.effectCD <= 0f)
 			{
-				if ((bool)component.GetComponent<SPTaser>())
+				if (shootable.GetComponent<SPTaser>())
 				{
-					component.AIShoot = true;
-					if (component.GetComponent<SPTaser>().AITasedToddler())
+					shootable.AIShoot = true;
+					if (shootable.GetComponent<SPTaser>().AITasedToddler())
 					{
-						component.GetComponent<SPTaser>().AIDelayShot = 1f;
+						shootable.GetComponent<SPTaser>().AIDelayShot = 1f;
 						OnFreezeMovement();
 					}
 				}
 				else
 				{
-					component.AIShoot = true;
-					component.AimMace();
+					shootable.AIShoot = true;
+					shootable.AimMace();
 				}
 			}
 		}
