@@ -80,8 +80,8 @@ public class SPFallAnimationController : MonoBehaviour {
         IMS.animator.SetBool("Reload", false);
         FallBehaviour.puppetMaster.pinPow = 1;
         IMS.PM.internalCollisions = false;
-        foreach (RootMotion.Dynamics.Muscle item in IMS.PM.muscles) {
-            item.joint.enableCollision = false;
+        foreach (RootMotion.Dynamics.Muscle muscle in IMS.PM.muscles) {
+            muscle.joint.enableCollision = false;
         }
     }
 
@@ -181,10 +181,10 @@ public class SPFallAnimationController : MonoBehaviour {
         IMS.Puppet.unpinnedMuscleWeightMlp = 1;
         FallBehaviour.puppetMaster.pinPow = 8;
         audioSource.clip = effectAudioClips.Find(x => x.name == "FireSoundEffect");
-        var t = GetComponent<SPAudioController>();
-        t.audioSource.clip = t.fireSoundClip;
-        t.audioSource.loop = false;
-        t.audioSource.Play();
+        var AC = GetComponent<SPAudioController>();
+        AC.audioSource.clip = AC.fireSoundClip;
+        AC.audioSource.loop = false;
+        AC.audioSource.Play();
 
         FallBehaviour.maxEndVelocity = 2f;
         audioSource.volume = 0.7f;

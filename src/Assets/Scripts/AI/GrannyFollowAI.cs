@@ -41,9 +41,9 @@ public class GrannyFollowAI : MonoBehaviour
     private void HandleAIMovement()
     {
 
-        Vector3 grannySpawnPosition = new Vector3(grannyAI.transform.position.x, 0, grannyAI.transform.position.z);
+        Vector3 grannyAIPosition = new Vector3(grannyAI.transform.position.x, 0, grannyAI.transform.position.z);
         Vector3 targetPos = new Vector3(transform.position.x, 0, transform.position.z);
-        float distance = Vector3.Distance(grannySpawnPosition, targetPos);
+        float distance = Vector3.Distance(grannyAIPosition, targetPos);
 
 
         float speed = 10;

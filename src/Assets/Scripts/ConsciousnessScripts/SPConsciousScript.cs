@@ -66,11 +66,11 @@ public class SPConsciousScript : MonoBehaviour
 
     BehaviourPuppet GetPuppetBehaviour()
     {
-        foreach(BehaviourBase bb in GetComponent<SPIMS>().PM.behaviours)
+        foreach(BehaviourBase behaviour in GetComponent<SPIMS>().PM.behaviours)
         {
-            if(bb.name == "Puppet")
+            if(behaviour.name == "Puppet")
             {
-                return bb.GetComponent<BehaviourPuppet>();
+                return behaviour.GetComponent<BehaviourPuppet>();
             }
         }
         return null;

@@ -73,13 +73,13 @@ public class SPHealthScript : MonoBehaviour
         //pick up
         if (Input.GetKeyUp(KeyCode.E))
         {
-            if (Physics.Raycast(ray, out hit, 7, -1, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(ray, out hit, 7, Physics.AllLayers, QueryTriggerInteraction.Ignore))
             {
                 if (hit.collider.tag == "Consumable" && hit.collider.GetComponent<SPConsumable>())
                 {
-                    float health = hit.collider.GetComponent<SPConsumable>().health;
+                    float consumableHP = hit.collider.GetComponent<SPConsumable>().health;
                     hit.collider.GetComponent<SPConsumable>().PlayAudioClip();
-                    AddHealth(health);
+                    AddHealth(consumableHP);
                     Destroy(hit.collider.gameObject);
                 }
             }
@@ -159,8 +159,7 @@ public class SPHealthScript : MonoBehaviour
 	void Die()
 	{
         SPLevelManager.instance.ToddlerWon();
-		SPConsciousScript conscious = GetComponent<SPConsciousScript>();
-        conscious.KnockOutDuration = float.PositiveInfinity;
+        GetComponent<SPConsciousScript>().KnockOutDuration = float.PositiveInfinity;
 
         IMS.PM.Kill();
         IMS.Puppet.canGetUp = false;
