@@ -211,29 +211,29 @@ public class HealthScript : NetworkBehaviour
 
     public void UpdateHealth(float _health)
     {
-        float temp = health;
+        float previousHealth = health;
 
         health = _health;
 
         healthText.text = health.ToString();
 
-        if (temp < health) // increase
+        if (previousHealth < health) // increase
         {
             addHP = true;
-            dropDownHPAmount = Mathf.RoundToInt(health - temp);
+            dropDownHPAmount = Mathf.RoundToInt(health - previousHealth);
         }
-        else if (temp > health)// decrease
+        else if (previousHealth > health)// decrease
         {
             addHP = false;
-            dropDownHPAmount = Mathf.RoundToInt(health - temp);
+            dropDownHPAmount = Mathf.RoundToInt(health - previousHealth);
         }
 
-        float updatedhealth = health / MaxHealth;
-        if (updatedhealth <= 0)
+        float healthPercent = health / MaxHealth;
+        if (healthPercent <= 0)
         {
-            updatedhealth = 0;
+            healthPercent = 0;
         }
-        greenHealthBar.transform.localScale = new Vector3(updatedhealth, 1, 1);
+        greenHealthBar.transform.localScale = new Vector3(healthPercent, 1, 1);
 
         healthDropDownText.transform.position = dropDownStartPosition.position;
         isDropping = true;

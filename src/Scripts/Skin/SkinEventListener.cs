@@ -84,7 +84,7 @@ public class SkinEventListener : MonoBehaviour
     }
 
     //when another scene loads, granny/toddler canvas needs to be disabled
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         //disable canvas
         SkinCanvas.SetActive(false);
@@ -103,7 +103,7 @@ public class SkinEventListener : MonoBehaviour
         if (FadeSkinPopUpCoroutine != null)
         {
             instance.StopCoroutine(FadeSkinPopUpCoroutine);
-            instance.ResetAlphaToChatUI();
+            instance.ResetSkinPopUpAlpha();
         }
         instance.Invoke("FadeSkinPopUp", 5f);
     }
@@ -128,11 +128,11 @@ public class SkinEventListener : MonoBehaviour
 
         //disable canvas
         SkinCanvas.SetActive(false);
-        ResetAlphaToChatUI();
+        ResetSkinPopUpAlpha();
         yield return null;
     }
 
-    private void ResetAlphaToChatUI()
+    private void ResetSkinPopUpAlpha()
     {
         TextBackGround.CrossFadeAlpha(0.84f, 0, false);
         SkinUnlockText.CrossFadeAlpha(0.84f, 0, false);
@@ -172,10 +172,10 @@ public class SkinEventListener : MonoBehaviour
             //if item has a SPKnifeScript
             if (item.Tr.GetComponent<SPKnifeScript>() != null)
             {
-                SPKnifeScript ks = item.Tr.GetComponent<SPKnifeScript>();
+                SPKnifeScript knife = item.Tr.GetComponent<SPKnifeScript>();
 
                 //Check for shurikens
-                string materialName = ks.GetComponent<MeshRenderer>().material.name;
+                string materialName = knife.GetComponent<MeshRenderer>().material.name;
                 if (materialName == "Shuriken7 (Instance)" || materialName == "Shuriken8 (Instance)")
                 {
                     //it is a ninja shuriken
@@ -201,10 +201,10 @@ public class SkinEventListener : MonoBehaviour
             //if item has a knifescript
             if (item.Tr.GetComponent<KnifeScript>() != null)
             {
-                KnifeScript ks = item.Tr.GetComponent<KnifeScript>();
+                KnifeScript knife = item.Tr.GetComponent<KnifeScript>();
 
                 //Check for shurikens
-                string materialName = ks.GetComponent<MeshRenderer>().material.name;
+                string materialName = knife.GetComponent<MeshRenderer>().material.name;
                 if (materialName == "Shuriken7 (Instance)" || materialName == "Shuriken8 (Instance)")
                 {
                     //it is a ninja shuriken
