@@ -560,7 +560,7 @@ public class GrabToddlerScript : NetworkBehaviour
 	{
 		RaycastHit hit;
 		Vector3 direction = toddlerHips.transform.position - grannysHead.position;
-		if (Physics.Raycast(grannysHead.position, direction, out hit, 6f, -1, QueryTriggerInteraction.Ignore))
+		if (Physics.Raycast(grannysHead.position, direction, out hit, 6f, Physics.AllLayers, QueryTriggerInteraction.Ignore))
 		{
 			return hit.collider.tag == "Toddler";
 		}

@@ -111,11 +111,11 @@ public class SteroidGrabScript : NetworkBehaviour
         toddler.GetComponent<LimbDetection>().limbCheckCD = 5;
         granny.GetComponent<LimbDetection>().limbCheckCD = 5;
         granny.CanCharacterMove(false);
-        foreach (var h in granny.PM.muscles)
+        foreach (var grannyMuscle in granny.PM.muscles)
         {
             foreach (var muscle in toddler.PM.muscles)
             {
-                Physics.IgnoreCollision(h.transform.GetComponent<Collider>(), muscle.transform.GetComponent<Collider>());
+                Physics.IgnoreCollision(grannyMuscle.transform.GetComponent<Collider>(), muscle.transform.GetComponent<Collider>());
             }
         }
         Transform hips = null, head = null;
@@ -260,9 +260,9 @@ public class SteroidGrabScript : NetworkBehaviour
         toddler.PTC.isDead = true;
         Invoke("DropToddlersLimb", 2);
         int toddlersLeft = 0;
-        foreach (var item in GameManager.playersList)
+        foreach (var player in GameManager.playersList)
         {
-            if (item.Value.tag == "Toddler" && !item.Value.GetComponent<PlayerTaskController>().isDead)
+            if (player.Value.tag == "Toddler" && !player.Value.GetComponent<PlayerTaskController>().isDead)
             {
                 toddlersLeft++;
             };
@@ -391,8 +391,8 @@ public class SteroidGrabScript : NetworkBehaviour
 
     private void CheckIfToddlerIsCloseEnoughToBeGrabbed()
     {
-        float toddlerHeight = toddlerHips.transform.position.y - transform.position.y;
-        if (toddlerHeight > grabHeight) //If toddler is too high
+        float heightDifference = toddlerHips.transform.position.y - transform.position.y;
+        if (heightDifference > grabHeight) //If toddler is too high
         {
             CanGrab = false;
             return;
@@ -478,18 +478,17 @@ public class SteroidGrabScript : NetworkBehaviour
     {
         if (toddler != null)
         {
-            ItemManagerScript toddler = this.toddler;
             RootMotion.CameraController toddlersCameraController = toddler.cam.GetComponent<RootMotion.CameraController>();
             toddlersCameraController.enabled = true;
             toddler.cam.GetComponent<RootMotion.CameraController>().rotateAlways = true;
         }
         else
         {
-            foreach (var item in GameManager.playersList)
+            foreach (var player in GameManager.playersList)
             {
-                if (item.Value.tag == "Toddler")
+                if (player.Value.tag == "Toddler")
                 {
-                    ItemManagerScript toddler = item.Value;
+                    ItemManagerScript toddler = player.Value;
                     RootMotion.CameraController toddlersCameraController = toddler.cam.GetComponent<RootMotion.CameraController>();
                     toddlersCameraController.enabled = true;
                     toddler.cam.GetComponent<RootMotion.CameraController>().rotateAlways = true;
@@ -539,8 +538,8 @@ public class SteroidGrabScript : NetworkBehaviour
     [ClientRpc]
     private void RpcSyncTriggerCall(string playerID)
     {
-        GrannyKickingScript granny = GameManager.FindPlayerByID(playerID).GetComponent<GrannyKickingScript>();
-        granny.animator.SetTrigger("GrabToddler");
+        GrannyKickingScript kickingScript = GameManager.FindPlayerByID(playerID).GetComponent<GrannyKickingScript>();
+        kickingScript.animator.SetTrigger("GrabToddler");
     }
 
     void DisableKinematicMode()
@@ -550,8 +549,8 @@ public class SteroidGrabScript : NetworkBehaviour
 
     private void RotateTowardsToddler()
     {
-        Vector3 targetPosition = toddler.transform.position - transform.position;
-        Quaternion rotation = Quaternion.LookRotation(targetPosition, Vector3.up);
+        Vector3 direction = toddler.transform.position - transform.position;
+        Quaternion rotation = Quaternion.LookRotation(direction, Vector3.up);
         transform.rotation = rotation;
         transform.localEulerAngles = new Vector3(0, transform.localEulerAngles.y, 0);
     }
@@ -570,15 +569,15 @@ public class SteroidGrabScript : NetworkBehaviour
     [ClientRpc]
     void RpcSyncPuppetMasterMode(bool isKinematic, string playerID)
     {
-        ItemManagerScript toddler = GameManager.FindPlayerByID(playerID);
+        ItemManagerScript player = GameManager.FindPlayerByID(playerID);
 
         if (isKinematic)
         {
-            toddler.PM.mode = PuppetMaster.Mode.Kinematic;
+            player.PM.mode = PuppetMaster.Mode.Kinematic;
         }
         else
         {
-            toddler.PM.mode = PuppetMaster.Mode.Active;
+            player.PM.mode = PuppetMaster.Mode.Active;
         }
     }
 }

@@ -164,17 +164,16 @@ public class HWGrabScript : NetworkBehaviour {
 
 	void QuickReset() {
 		if(toddler != null) {
-			ItemManagerScript toddler = this.toddler;
-			CameraController cc = toddler.cam.GetComponent<CameraController>();
-			cc.enabled = true;
+			CameraController cameraController = toddler.cam.GetComponent<CameraController>();
+			cameraController.enabled = true;
 			toddler.cam.GetComponent<CameraController>().rotateAlways = true;
 		}
 		else {
 			foreach(KeyValuePair<string, ItemManagerScript> player in GameManager.playersList) {
 				if(player.Value.tag == "Toddler") {
 					ItemManagerScript toddler = player.Value;
-					CameraController cc = toddler.cam.GetComponent<CameraController>();
-					cc.enabled = true;
+					CameraController cameraController = toddler.cam.GetComponent<CameraController>();
+					cameraController.enabled = true;
 					toddler.cam.GetComponent<CameraController>().rotateAlways = true;
                 }
             }
