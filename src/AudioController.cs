@@ -17,7 +17,7 @@ public class AudioController : MonoBehaviour
 
     Transform tr;
     public LayerMask hitLayer;
-    string cTag;
+    string groundTag;
     ItemManagerScript IMS;
 
     bool isAudioOnCD;
@@ -75,29 +75,29 @@ public class AudioController : MonoBehaviour
         RaycastHit hit;
         if (Physics.Raycast(tr.position + new Vector3(0, 0.5f, 0), -Vector3.up, out hit, Mathf.Infinity, hitLayer))
         {
-            cTag = hit.collider.tag.ToLower();
+            groundTag = hit.collider.tag.ToLower();
         }
         else
         {
-            cTag = "";
+            groundTag = "";
         }
 
 
-        if (cTag == "wood")
+        if (groundTag == "wood")
             return woodSteps[Random.Range(0, woodSteps.Length)];
 
-        if (cTag == "grass")
+        if (groundTag == "grass")
             return grassSteps[Random.Range(0, grassSteps.Length)];
 
-        if (cTag == "carpet")
+        if (groundTag == "carpet")
             return carpetSteps[Random.Range(0, carpetSteps.Length)];
 
-        if (cTag == "concrete")
+        if (groundTag == "concrete")
         {
             audioSource.volume = 0.5f;
             return concreteSteps[Random.Range(0, concreteSteps.Length)];
         }
-        if (cTag == "metal")
+        if (groundTag == "metal")
         {
             audioSource.volume = 0.5f;
             return metalSteps[Random.Range(0, metalSteps.Length)];
