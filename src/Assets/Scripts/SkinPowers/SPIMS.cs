@@ -154,22 +154,22 @@ public class SPIMS : MonoBehaviour
         //Get head skin from prefs and activate it
         foreach (KeyValuePair<string, GameObject> player in SPGameManager.playersList)
         {
-            SPIMS players = player.Value.GetComponent<SPIMS>();
-            Transform[] playersChildren = players.GetComponentsInChildren<Transform>();
+            SPIMS playerIMS = player.Value.GetComponent<SPIMS>();
+            Transform[] playersChildren = playerIMS.GetComponentsInChildren<Transform>();
             Transform skinParent = null;
             string stringOfSkinGetsParent = "";
-            int randomSkin = 0;
+            int headIndex = 0;
 
             //Determine if the player is a granny, if so get the granny head skin pref
             //Determine if the player is a toddler, if so get the toddler head skin pref
-            if (players.tag == "Granny")
+            if (playerIMS.tag == "Granny")
             {
-                randomSkin = PlayerPrefs.GetInt("GrannyHeadSkin");
+                headIndex = PlayerPrefs.GetInt("GrannyHeadSkin");
                 stringOfSkinGetsParent = "GrannyHeadSkins(Clone)";
             }
-            else if (players.tag == "Toddler")
+            else if (playerIMS.tag == "Toddler")
             {
-                randomSkin = PlayerPrefs.GetInt("ToddlerHeadSkin");
+                headIndex = PlayerPrefs.GetInt("ToddlerHeadSkin");
                 stringOfSkinGetsParent = "ToddlerHeadSkins(Clone)";
             }
 
@@ -185,7 +185,7 @@ public class SPIMS : MonoBehaviour
 
             for (int i = 0; i < skinParent.childCount; i++)
             {
-                if (randomSkin == i)
+                if (headIndex == i)
                 {
                     skinParent.GetChild(i).gameObject.SetActive(true);
                     skinParent.GetChild(i).GetComponent<SkinScript>().ActivateSkin();
@@ -433,27 +433,27 @@ public class SPIMS : MonoBehaviour
 
     private void CheckForInteractInput(Func<GameObject> rayCastDelegate)
     {
-        GameObject gameObject = rayCastDelegate();
+        GameObject hit = rayCastDelegate();
 
         //Check if object hit
-        if (gameObject == null)
+        if (hit == null)
             return;
 
         //Check if object is interactable
-        if (!listOfInteractableTags.Contains(gameObject.tag))
+        if (!listOfInteractableTags.Contains(hit.tag))
             return;
 
         //Check if granny
         if (tag == "Granny")
         {
             // IF THE OBJECT HIT BY THE RAY IS INTERACTABLE
-            if (gameObject.tag == "Interactable")
+            if (hit.tag == "Interactable")
             {
                 if (equippedItem != null)    // IF THE PLAYER ALREADY HAS AN ITEM EQUIPPED
-                    DropEquippedItem(equippedItem.Tr.name, tag, gameObject.name);
+                    DropEquippedItem(equippedItem.Tr.name, tag, hit.name);
                 else
                 {
-                    equippedItem = gameObject.GetComponent<SPIHoldable>();
+                    equippedItem = hit.GetComponent<SPIHoldable>();
                     equippedItem.PickUpObject(tag);
                     PickUpObject(equippedItem.Tr.name, tag);
                 }
@@ -461,35 +461,35 @@ public class SPIMS : MonoBehaviour
             }
 
             // Else if the object hit is a door
-            else if (gameObject.tag == "Door")
+            else if (hit.tag == "Door")
             {
                 Transform doorParent;
-                doorParent = gameObject.transform.parent.parent;
+                doorParent = hit.transform.parent.parent;
                 if (doorParent.GetComponent<SPDoorScript>().doorCD > 2f)
                     doorParent.GetComponent<SPDoorScript>().CheckDoor(keyAmount, tag);
             }
 
-            if (gameObject.tag == "TaskObject")
+            if (hit.tag == "TaskObject")
             {
-                foreach (Transform item in gameObject.transform)
+                foreach (Transform item in hit.transform)
                 {
                     if (item.name == "Dementia")
                     {
-                        gameObject.gameObject.SetActive(false);
-                        GrannyTaskManager.OnDementiaMedicationCollected(gameObject.name, tag);
+                        hit.gameObject.SetActive(false);
+                        GrannyTaskManager.OnDementiaMedicationCollected(hit.name, tag);
                         return;
                     }
                 }
 
                 float pickUpSpeed = 1f;
 
-                if (!gameObject.GetComponent<SPTaskItem>().PickingUpTaskItem(pickUpSpeed, cam.transform))    // Check if the player has held down a key for 2 seconds
+                if (!hit.GetComponent<SPTaskItem>().PickingUpTaskItem(pickUpSpeed, cam.transform))    // Check if the player has held down a key for 2 seconds
                 {
                     return;
                 }
 
-                gameObject.GetComponent<MeshCollider>().enabled = false;
-                GrannyTaskManager.OnItemCollected(gameObject.name);
+                hit.GetComponent<MeshCollider>().enabled = false;
+                GrannyTaskManager.OnItemCollected(hit.name);
             }
         }
 
@@ -497,19 +497,19 @@ public class SPIMS : MonoBehaviour
         if (tag == "Toddler")
         {
             // Check if the player is trying to pick up a shootable object
-            if (gameObject.GetComponent<SPShootableObject>() != null)
+            if (hit.GetComponent<SPShootableObject>() != null)
             {
                 return;
             }
 
             // IF THE OBJECT HIT BY RAY IS INTERACTABLE
-            if (gameObject.tag == "Interactable")
+            if (hit.tag == "Interactable")
             {
                 if (equippedItem != null)    // IF THE PLAYER ALREADY HAS AN ITEM EQUIPPED
-                    DropEquippedItem(equippedItem.Tr.name, tag, gameObject.name);
+                    DropEquippedItem(equippedItem.Tr.name, tag, hit.name);
                 else
                 {
-                    equippedItem = gameObject.GetComponent<SPIHoldable>();
+                    equippedItem = hit.GetComponent<SPIHoldable>();
                     equippedItem.PickUpObject(tag);
                     PickUpObject(equippedItem.Tr.name, tag);
 
@@ -517,9 +517,9 @@ public class SPIMS : MonoBehaviour
             }
 
             // Else if the object hit is a door
-            else if (gameObject.tag == "Door")
+            else if (hit.tag == "Door")
             {
-                Transform doorRoot = gameObject.transform.root;
+                Transform doorRoot = hit.transform.root;
                 SPDoorScript doorScript = null;
 
                 if (doorRoot.GetComponent<SPDoorScript>() != null)
@@ -530,25 +530,25 @@ public class SPIMS : MonoBehaviour
             }
 
             // Else if the object hit is a key
-            else if (gameObject.tag == "Key")
+            else if (hit.tag == "Key")
             {
-                gameObject.GetComponent<MeshCollider>().enabled = false;
+                hit.GetComponent<MeshCollider>().enabled = false;
                 KeyAmount += 3;
                 UpdateKeyCounter();
-                gameObject.GetComponent<SPTaskItem>().PlayTaskAudioClip();
-                Destroy(gameObject);
+                hit.GetComponent<SPTaskItem>().PlayTaskAudioClip();
+                Destroy(hit);
             }
 
             // Check if the haunted doll is hit
-            if (gameObject.tag == "HauntedDoll")
+            if (hit.tag == "HauntedDoll")
             {
-                if (gameObject.GetComponent<HauntedDollScript>() != null)
+                if (hit.GetComponent<HauntedDollScript>() != null)
                 {
-                    gameObject.GetComponent<HauntedDollScript>().OnInteract(this.name);
+                    hit.GetComponent<HauntedDollScript>().OnInteract(this.name);
                 }
-                else if (gameObject.transform.name == "j_root")
+                else if (hit.transform.name == "j_root")
                 {
-                    gameObject.transform.parent.GetComponentInParent<HauntedDollScript>().OnInteract(this.name);
+                    hit.transform.parent.GetComponentInParent<HauntedDollScript>().OnInteract(this.name);
                 }                
             }
         }
@@ -564,20 +564,20 @@ public class SPIMS : MonoBehaviour
 
     private void CheckForInteractTextPopUp(Func<GameObject> rayCastDelegate)
     {
-        GameObject gameObject = rayCastDelegate();
+        GameObject hit = rayCastDelegate();
 
         // Check if anything has been hit
-        if (gameObject != null)
+        if (hit != null)
         {
             // Check if the current player is a toddler
             // AND the object hit is a shootable object
-            if (tag == "Toddler" && gameObject.GetComponent<SPShootableObject>() != null)
+            if (tag == "Toddler" && hit.GetComponent<SPShootableObject>() != null)
             {
                 interactText.gameObject.SetActive(false);
             }
 
             // Check if the object hit is interactable
-            else if (listOfInteractableTags.Contains(gameObject.tag))
+            else if (listOfInteractableTags.Contains(hit.tag))
             {
                 EnableInteractText(true);
             }
@@ -692,11 +692,11 @@ public class SPIMS : MonoBehaviour
     /// Drop the current equipped item from the player
     /// </summary>
     /// <param name="itemID"></param>
-    /// <param name="playerID"></param>
+    /// <param name="playerTag"></param>
     /// <param name="newItem"></param>
-    public void DropEquippedItem(string itemID, string playerID, string newItem)
+    public void DropEquippedItem(string itemID, string playerTag, string newItem)
     {
-        SPIMS player = SPGameManager.FindPlayerWithTag(playerID).GetComponent<SPIMS>();
+        SPIMS player = SPGameManager.FindPlayerWithTag(playerTag).GetComponent<SPIMS>();
 
         player.equippedItem = null;
 
@@ -746,18 +746,16 @@ public class SPIMS : MonoBehaviour
     {
         throwPower = 0f;
 
-        SPGameManager.GetItem(itemID);
+        GameObject itemObj = SPGameManager.GetItem(itemID).Tr.gameObject;
 
-        GameObject g = SPGameManager.GetItem(itemID).Tr.gameObject;
-
-        equippedItem = g.GetComponent<SPIHoldable>();
+        equippedItem = itemObj.GetComponent<SPIHoldable>();
 
         // Find the player
         SPIMS player = SPGameManager.FindPlayerWithTag(playerTag).GetComponent<SPIMS>();
 
         // Parent the object onto the player
-        g.transform.SetParent(player.throwingHand);
-        g.GetComponent<SPIHoldable>().PickUpObject(playerTag);
+        itemObj.transform.SetParent(player.throwingHand);
+        itemObj.GetComponent<SPIHoldable>().PickUpObject(playerTag);
     }
 
     public void ThrowItem()
@@ -765,27 +763,27 @@ public class SPIMS : MonoBehaviour
         Vector3 dir;
 
         Ray cameraRay = cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
-        RaycastHit[] _rayHitArr = Physics.RaycastAll(cameraRay);
-        Array.Sort(_rayHitArr, (a, b) => a.distance.CompareTo(b.distance));
+        RaycastHit[] hits = Physics.RaycastAll(cameraRay);
+        Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
-        if (_rayHitArr.Length == 0 || _rayHitArr[_rayHitArr.Length - 1].point == Vector3.zero)
+        if (hits.Length == 0 || hits[hits.Length - 1].point == Vector3.zero)
         {
             dir = cam.transform.forward * throwPower;
         }
         else
         {
-            dir = _rayHitArr[_rayHitArr.Length - 1].point - equippedItem.Tr.position;
+            dir = hits[hits.Length - 1].point - equippedItem.Tr.position;
         }
 
         int index;
 
-        for (index = 0; index < _rayHitArr.Length; index++)
+        for (index = 0; index < hits.Length; index++)
         {
-            if (_rayHitArr[index].collider.tag != tag)
+            if (hits[index].collider.tag != tag)
             {
-                if (_rayHitArr[index].collider.tag == "Granny" || _rayHitArr[index].collider.tag == "Toddler")
+                if (hits[index].collider.tag == "Granny" || hits[index].collider.tag == "Toddler")
                 {
-                    dir = _rayHitArr[index].point - equippedItem.Tr.position;
+                    dir = hits[index].point - equippedItem.Tr.position;
 
                     break;
                 }
