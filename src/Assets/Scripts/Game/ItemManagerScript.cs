@@ -192,7 +192,7 @@ public class ItemManagerScript : NetworkBehaviour
                 col.height = 1.186961f;
                 col.center = new Vector3(0, 0.5434805f, 0);
             }
-            foreach (Muscle muscle in player.Value.GetComponent<ItemManagerScript>().PM.muscles)
+            foreach (Muscle muscle in player.Value.PM.muscles)
             {
                 muscle.transform.position = muscle.target.position;
             }
@@ -203,7 +203,7 @@ public class ItemManagerScript : NetworkBehaviour
     {
         foreach (KeyValuePair<string, ItemManagerScript> player in GameManager.playersList)
         {
-            foreach (var muscle in player.Value.GetComponent<ItemManagerScript>().PM.muscles)
+            foreach (var muscle in player.Value.PM.muscles)
             {
                 muscle.ClearVelocities();
                 if (muscle.joint.gameObject.name == "hand" || muscle.joint.gameObject.name == "forearm")
@@ -640,13 +640,11 @@ public class ItemManagerScript : NetworkBehaviour
             {
                 if (hit.GetComponent<HauntedDollScript>() != null) 
                 {
-                    HauntedDollScript hauntedDoll = hit.GetComponent<HauntedDollScript>();
-                    hauntedDoll.OnInteract(name);
+                    hit.GetComponent<HauntedDollScript>().OnInteract(name);
                 }
                 else if(hit.transform.name == "j_root")
                 {
-                    HauntedDollScript hdScript = hit.transform.parent.GetComponentInParent<HauntedDollScript>();
-                    hdScript.OnInteract(name);
+                    hit.transform.parent.GetComponentInParent<HauntedDollScript>().OnInteract(name);
                 }
             }
         }
@@ -961,15 +959,15 @@ public class ItemManagerScript : NetworkBehaviour
     [ClientRpc]
     public void RpcSyncAnimationEffect(string effectName, float effectDuration, string playerID)
     {
-        ItemManagerScript item = GameManager.FindPlayerByID(playerID);
+        ItemManagerScript player = GameManager.FindPlayerByID(playerID);
 
-        item.ResetThrowing();
-        item.GetComponent<AudioController>().PlayTakeDamageAudioClip();
-        item.Puppet.SetState(BehaviourPuppet.State.Unpinned);
-        item.fallAnimController.SetFallAnimation(effectName, effectDuration);
-        if (item.isLocalPlayer)
+        player.ResetThrowing();
+        player.GetComponent<AudioController>().PlayTakeDamageAudioClip();
+        player.Puppet.SetState(BehaviourPuppet.State.Unpinned);
+        player.fallAnimController.SetFallAnimation(effectName, effectDuration);
+        if (player.isLocalPlayer)
         {
-            item.CanCharacterMove(false);
+            player.CanCharacterMove(false);
         }
     }
 
@@ -1027,7 +1025,7 @@ public class ItemManagerScript : NetworkBehaviour
     [ClientRpc]
     public void RpcDropEquippedItem(string itemID, string playerID, string newItem)
     {
-        ItemManagerScript playerScript = GameManager.FindPlayerByID(playerID).GetComponent<ItemManagerScript>();
+        ItemManagerScript playerScript = GameManager.FindPlayerByID(playerID);
         playerScript.equippedItem = null;
         if(playerScript.throwingHand.childCount > 1)
         {
@@ -1076,7 +1074,6 @@ public class ItemManagerScript : NetworkBehaviour
     [ClientRpc]
     void RpcPickUpObject(string itemID, string playerID)
     {
-        IHoldable item = GameManager.GetItem(itemID);
         GameObject itemObj = GameManager.GetItem(itemID).Tr.gameObject;
         ItemManagerScript playerScript = GameManager.FindPlayerByID(playerID);
         itemObj.transform.SetParent(playerScript.throwingHand);
@@ -1147,16 +1144,16 @@ public class ItemManagerScript : NetworkBehaviour
     }
 
     [Command]
-    void CmdSyncItemVelocity(string itemID, Vector3 v)
+    void CmdSyncItemVelocity(string itemID, Vector3 velocity)
     {
-        CallRpcSyncItemVelocity(itemID, v);
+        CallRpcSyncItemVelocity(itemID, velocity);
     }
 
     [ClientRpc]
-    void RpcSyncItemVelocity(string itemID, Vector3 v)
+    void RpcSyncItemVelocity(string itemID, Vector3 velocity)
     {
         ThrowableObject item = GameManager.GetItem(itemID).Tr.GetComponent<ThrowableObject>();
-        item.SyncVelocity(v);
+        item.SyncVelocity(velocity);
     }
 
 
@@ -1730,7 +1727,7 @@ public class ItemManagerScript : NetworkBehaviour
         base.SendCommandInternal(networkWriter, 0, "CmdThrowItem");
     }
 
-    public void CallCmdSyncItemVelocity(string itemID, Vector3 v)
+    public void CallCmdSyncItemVelocity(string itemID, Vector3 velocity)
     {
         if (!NetworkClient.active)
         {
@@ -1739,7 +1736,7 @@ public class ItemManagerScript : NetworkBehaviour
         }
         if (isServer)
         {
-            CmdSyncItemVelocity(itemID, v);
+            CmdSyncItemVelocity(itemID, velocity);
             return;
         }
         NetworkWriter networkWriter = new NetworkWriter();
@@ -1748,7 +1745,7 @@ public class ItemManagerScript : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)kCmdCmdSyncItemVelocity);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(itemID);
-        networkWriter.Write(v);
+        networkWriter.Write(velocity);
         base.SendCommandInternal(networkWriter, 0, "CmdSyncItemVelocity");
     }
 
@@ -2064,7 +2061,7 @@ public class ItemManagerScript : NetworkBehaviour
         SendRPCInternal(networkWriter, 0, "RpcThrowItem");
     }
 
-    public void CallRpcSyncItemVelocity(string itemID, Vector3 v)
+    public void CallRpcSyncItemVelocity(string itemID, Vector3 velocity)
     {
         if (!NetworkServer.active)
         {
@@ -2077,7 +2074,7 @@ public class ItemManagerScript : NetworkBehaviour
         networkWriter.WritePackedUInt32((uint)kRpcRpcSyncItemVelocity);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(itemID);
-        networkWriter.Write(v);
+        networkWriter.Write(velocity);
         SendRPCInternal(networkWriter, 0, "RpcSyncItemVelocity");
     }
 
@@ -2152,19 +2149,19 @@ public class ItemManagerScript : NetworkBehaviour
             writer.Write(isStanding);
             return true;
         }
-        bool flag = false;
+        bool wroteDirtyBits = false;
         if ((base.syncVarDirtyBits & 1u) != 0u)
         {
-            if (!flag)
+            if (!wroteDirtyBits)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
-                flag = true;
+                wroteDirtyBits = true;
             }
             writer.Write(isStanding);
         }
-        if (!flag)
+        if (!wroteDirtyBits)
             writer.WritePackedUInt32(base.syncVarDirtyBits);
-        return flag;
+        return wroteDirtyBits;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -2174,8 +2171,8 @@ public class ItemManagerScript : NetworkBehaviour
             isStanding = reader.ReadBoolean();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0)
+        int dirtyBits = (int)reader.ReadPackedUInt32();
+        if ((dirtyBits & 1) != 0)
             isStanding = reader.ReadBoolean();
     }
 }
