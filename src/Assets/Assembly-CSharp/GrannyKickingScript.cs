@@ -109,11 +109,11 @@ public class GrannyKickingScript : NetworkBehaviour
     {
         if (IsHoldingBat)
         {
-            canKickPopUpText.GetComponent<Text>().text = TextManager.GrabbingText;
+            canKickPopUpText.text = TextManager.GrabbingText;
         }
         else
         {
-            canKickPopUpText.GetComponent<Text>().text = TextManager.KickingText;
+            canKickPopUpText.text = TextManager.KickingText;
         }
 
         canKickPopUpText.gameObject.SetActive(true);
@@ -553,7 +553,7 @@ public class GrannyKickingScript : NetworkBehaviour
 
     void QuickReset()
     {
-        var toddler = GameManager.FindPlayerByID(toddlerToResetID).GetComponent<ItemManagerScript>();
+        var toddler = GameManager.FindPlayerByID(toddlerToResetID);
         var camControl = toddler.cam.GetComponent<CameraController>();
 
         camControl.enabled = true;
@@ -574,7 +574,7 @@ public class GrannyKickingScript : NetworkBehaviour
     [ClientRpc]
     void RpcResetToddlersCameraControl()
     {
-        var toddler = GameManager.FindPlayerByID(toddlerToResetID).GetComponent<ItemManagerScript>();
+        var toddler = GameManager.FindPlayerByID(toddlerToResetID);
         if (toddler.isLocalPlayer)
         {
             toddler.CanCharacterMove(true);
@@ -1171,8 +1171,7 @@ public class GrannyKickingScript : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        return result;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
