@@ -52,11 +52,11 @@ public class SPGrannyKickingScript : MonoBehaviour
 
         toddlerIMS.GetComponent<SPAudioController>().PlayTakeDamageAudioClip();
 
-        foreach (BehaviourBase pm in toddlerIMS.PM.behaviours)
+        foreach (BehaviourBase behaviour in toddlerIMS.PM.behaviours)
         {
-            if (pm.name == "Puppet")
+            if (behaviour.name == "Puppet")
             {
-                pm.GetComponent<BehaviourPuppet>().SetState(BehaviourPuppet.State.Unpinned);
+                behaviour.GetComponent<BehaviourPuppet>().SetState(BehaviourPuppet.State.Unpinned);
             }
         }
 
@@ -223,11 +223,11 @@ public class SPGrannyKickingScript : MonoBehaviour
         toddlerIMS.CanCharacterMove(false);
         Invoke("QuickReset", .85f);
         toddlerIMS.transform.rotation = grannyIMS.transform.rotation;
-        CameraController cam = toddlerIMS.GetComponent<SPIMS>().cam.GetComponent<CameraController>();
-        cam.enabled = false;
-        cam.rotateAlways = false;
-        cam.transform.position = toddlerIMS.transform.Find("KickingCameraPosition").position;
-        cam.transform.rotation = toddlerIMS.transform.Find("KickingCameraPosition").rotation;
+        CameraController camControl = toddlerIMS.cam.GetComponent<CameraController>();
+        camControl.enabled = false;
+        camControl.rotateAlways = false;
+        camControl.transform.position = toddlerIMS.transform.Find("KickingCameraPosition").position;
+        camControl.transform.rotation = toddlerIMS.transform.Find("KickingCameraPosition").rotation;
     }
 
     private void QuickReset()
