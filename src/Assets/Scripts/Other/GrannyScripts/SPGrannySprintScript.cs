@@ -36,11 +36,11 @@ public class SPGrannySprintScript : MonoBehaviour
 
     private void GetPuppetReference()
     {
-        foreach(BehaviourBase pm in IMS.PM.behaviours)
+        foreach(BehaviourBase behaviour in IMS.PM.behaviours)
         {
-            if(pm.name == "Puppet")
+            if(behaviour.name == "Puppet")
             {
-                puppet = pm.GetComponent<BehaviourPuppet>();
+                puppet = behaviour.GetComponent<BehaviourPuppet>();
             }
         }
     }
@@ -107,8 +107,7 @@ public class SPGrannySprintScript : MonoBehaviour
 
     private void Sprint()
     {
-        SPHealthScript hs = GetComponent<SPHealthScript>();
-        sprintSpeed = hs.health * 0.02f;
+        sprintSpeed = GetComponent<SPHealthScript>().health * 0.02f;
 
         if (TPC.m_AnimSpeedMultiplier == 1.5f)
         {
