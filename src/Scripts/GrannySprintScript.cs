@@ -52,9 +52,7 @@ public class GrannySprintScript : NetworkBehaviour
 
     void GetPuppetReference()
     {
-        BehaviourBase[] behaviours;
-        behaviours = IMS.PM.behaviours;
-        foreach (BehaviourBase behaviour in behaviours)
+        foreach (BehaviourBase behaviour in IMS.PM.behaviours)
         {
             if (behaviour.name == "Puppet")
             {
@@ -162,15 +160,15 @@ public class GrannySprintScript : NetworkBehaviour
 
     #region RPCs
     [Command]
-    public void CmdSetAnimatorspeed(float s)
+    public void CmdSetAnimatorspeed(float speed)
     {
-        RpcSetAnimatorspeed(s);
+        RpcSetAnimatorspeed(speed);
     }
 
     [ClientRpc]
-    public void RpcSetAnimatorspeed(float s)
+    public void RpcSetAnimatorspeed(float speed)
     {
-        animator.SetFloat("SprintMultiplyer", s);
+        animator.SetFloat("SprintMultiplyer", speed);
     }
     #endregion
 }
