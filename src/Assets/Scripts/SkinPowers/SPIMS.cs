@@ -626,10 +626,10 @@ public class SPIMS : MonoBehaviour
         float verticalInput = Mathf.Clamp(Input.GetAxis("Vertical"),0.5f,1f);
         // calculate the new direction by combining Camera forward and horizontal input
         Vector3 newForwardDirection = Vector3.Scale(cam.transform.forward, new Vector3(1, 0, 1)).normalized;
-        Vector3 v = verticalInput * newForwardDirection + horizontalInput * cam.transform.right;
+        Vector3 newDirection = verticalInput * newForwardDirection + horizontalInput * cam.transform.right;
 
         // create the new desired pawn rotation
-        Quaternion newWorldRotation = Quaternion.LookRotation(v);
+        Quaternion newWorldRotation = Quaternion.LookRotation(newDirection);
 
         // smoothly interpolate the pawn rotation towards the new direction
         transform.rotation = Quaternion.Lerp(transform.rotation, newWorldRotation, Time.deltaTime * r_turnSpeed);
