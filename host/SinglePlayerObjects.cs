@@ -9,15 +9,15 @@ public static class SinglePlayerObjects
 {
     // The project's layers: thrown items rest on 4 ("wall") and are held on 9 (SPThrowableObject, SPKnifeScript);
     // the players' capsules walk on PlayerLayer and their ragdolls take the hits on RagdollLayer.
-    public const int ThrownLayer = 4, HeldLayer = 9, PlayerLayer = 8, RagdollLayer = 11, FireLayer = 19;
+    public const int ItemLayer = 4, HeldItemLayer = 9, PlayerLayer = 8, RagdollLayer = 11, FireLayer = 19;
     public const int NotPlayers = ~((1 << PlayerLayer) | (1 << RagdollLayer));
 
     // Unity's layer collision matrix: items and ragdolls pass through the capsules that carry the characters.
     public static void LayerCollisions()
     {
         Physics.IgnoreLayerCollision(PlayerLayer, RagdollLayer);
-        Physics.IgnoreLayerCollision(PlayerLayer, ThrownLayer);
-        Physics.IgnoreLayerCollision(PlayerLayer, HeldLayer);
+        Physics.IgnoreLayerCollision(PlayerLayer, ItemLayer);
+        Physics.IgnoreLayerCollision(PlayerLayer, HeldItemLayer);
     }
 
     #region Characters
