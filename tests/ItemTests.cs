@@ -319,7 +319,7 @@ public class ItemTests
         Assert.True(toes == null);
     }
 
-    static Animator Opened(DoorScript door)
+    static Animator AnimatorOf(DoorScript door)
     {
         return door.GetComponent<Animator>();
     }
@@ -330,19 +330,19 @@ public class ItemTests
         Play play = Grandson(1);
         DoorScript door = GameManager.doorObjectList[0].GetComponent<DoorScript>(), locked = GameManager.doorObjectList[1].GetComponent<DoorScript>();
         play.Run(Use(door));
-        Assert.True(Opened(door).GetBool("Open"));
+        Assert.True(AnimatorOf(door).GetBool("Open"));
         Assert.True(door.GetComponent<AudioSource>().isPlaying);
         play.Run("wait 2").Run(Use(door));
-        Assert.False(Opened(door).GetBool("Open"));
+        Assert.False(AnimatorOf(door).GetBool("Open"));
 
         play.Run(Use(locked));
-        Assert.False(Opened(locked).GetBool("Open"));
+        Assert.False(AnimatorOf(locked).GetBool("Open"));
         GameObject key = GameManager.taskObjects.Values.First(o => o.tag == "Key");
         play.Run("goto " + key.name, "key E");
         Assert.Contains(Local.name + "/Canvas/CurrentKeysText: Keys: 1", play.Screen);
         Assert.True(key == null);
         play.Run("wait 2").Run(Use(locked));
-        Assert.True(Opened(locked).GetBool("Open"));
+        Assert.True(AnimatorOf(locked).GetBool("Open"));
         Assert.False(locked.isLocked);
         Assert.Contains(Local.name + "/Canvas/CurrentKeysText: Keys: 0", play.Screen);
 
