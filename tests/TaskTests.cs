@@ -246,7 +246,7 @@ public class TaskTests
         Assert.False(GameObject.Find("Oven/OvenTimerHolder")); // she turned the oven off
         Assert.Equal(Vector3.zero, GameObject.Find("DemonDoors/LeftDoor").transform.localEulerAngles);
 
-        // a hard hit knocks her over (the combat issue's): two cookies fall off the tray
+        // a hard hit knocks her over: two cookies fall off the tray
         granny.Puppet.SetState(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned);
         play.Run("wait 3");
         Assert.Equal(3, tray.CurrentAmountOfCookies);
