@@ -223,10 +223,10 @@ public partial class DemonAI : NetworkBehaviour
 
         aiPath.target = TargetsTransform;
 
-        foreach (Muscle muscles in PM.muscles)
+        foreach (Muscle muscle in PM.muscles)
         {
-            muscles.ClearVelocities();
-            muscles.Reset();
+            muscle.ClearVelocities();
+            muscle.Reset();
         }
 
         if (!isServer)
@@ -309,9 +309,9 @@ public partial class DemonAI : NetworkBehaviour
     void CheckLastDistance()
     {
         currentPosition = transform.position;
-        float distacne = Vector3.Distance(currentPosition, lastPosition);
+        float distance = Vector3.Distance(currentPosition, lastPosition);
 
-        if (distacne <= checkJumpDist)
+        if (distance <= checkJumpDist)
         {
             userControler.DemonJump();
         }
