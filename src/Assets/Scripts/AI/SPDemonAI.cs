@@ -65,10 +65,10 @@ public partial class SPDemonAI : MonoBehaviour
         {
             bool hasDoor = false;
 
-            Vector3 d = rayOrigin.forward;
+            Vector3 rayOriginForward = rayOrigin.forward;
 
             RaycastHit hit;
-            if (Physics.Raycast(rayOrigin.position, d, out hit, 3f, demonLayerMask, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(rayOrigin.position, rayOriginForward, out hit, 3f, demonLayerMask, QueryTriggerInteraction.Ignore))
             {
                 if (hit.collider.tag == "Door")
                 {
@@ -120,8 +120,7 @@ public partial class SPDemonAI : MonoBehaviour
                     if (item.Value.tag == playerTargetTag)
                     {
                         hasPLayer = true;
-                        bool isCap = item.Value.GetComponent<SPIMS>().Puppet.canGetUp;
-                        if (isCap)
+                        if (item.Value.GetComponent<SPIMS>().Puppet.canGetUp)
                         {
                             isPlayerDead = false;
 
@@ -166,9 +165,9 @@ public partial class SPDemonAI : MonoBehaviour
 
     public void OnKick()
     {
-        Vector3 d = rayOrigin.forward;
+        Vector3 rayOriginForward = rayOrigin.forward;
 
-        RaycastHit[] hits = Physics.RaycastAll(rayOrigin.position, d, 5f, demonLayerMask, QueryTriggerInteraction.Ignore);
+        RaycastHit[] hits = Physics.RaycastAll(rayOrigin.position, rayOriginForward, 5f, demonLayerMask, QueryTriggerInteraction.Ignore);
         for (int i = 0; i < hits.Length; i++)
         {
             if (hits[i].collider.tag == "Door")
@@ -176,7 +175,7 @@ public partial class SPDemonAI : MonoBehaviour
                 GameObject door = hits[i].collider.transform.root.gameObject;
                 if (door.GetComponent<SPBreakableDoor>() != null)
                 {
-                    door.GetComponent<SPBreakableDoor>().BreakDoor(d);
+                    door.GetComponent<SPBreakableDoor>().BreakDoor(rayOriginForward);
 
                     break;
                 }
@@ -204,11 +203,11 @@ public partial class SPDemonAI : MonoBehaviour
     {
         if (collision.gameObject.tag == "Interactable")
         {
-            Transform hitHip = collision.transform;
+            Transform interactableTransform = collision.transform;
             
-            if (hitHip.childCount >= 1 && hitHip.parent == null)
+            if (interactableTransform.childCount >= 1 && interactableTransform.parent == null)
             {
-                if (hitHip.Find("Tiki") != null)
+                if (interactableTransform.Find("Tiki") != null)
                 {
                     Physics.IgnoreCollision(collision.collider, GetComponent<Collider>(), true);
                 }
@@ -240,10 +239,10 @@ public partial class SPDemonAI : MonoBehaviour
 
         aiPath.target = TargetsTransform;
 
-        foreach (Muscle m in PM.muscles)
+        foreach (Muscle muscle in PM.muscles)
         {
-            m.ClearVelocities();
-            m.Reset();
+            muscle.ClearVelocities();
+            muscle.Reset();
         }
 
         canMove = true;
@@ -323,8 +322,8 @@ public partial class SPDemonAI : MonoBehaviour
     void CheckLastDistance()
     {
         currentPosition = transform.position;
-        float d = Vector3.Distance(currentPosition, lastPosition);
-        if (d <= checkJumpDist)
+        float distance = Vector3.Distance(currentPosition, lastPosition);
+        if (distance <= checkJumpDist)
         {
             userControler.DemonJump();
         }
@@ -381,10 +380,10 @@ public partial class SPDemonAI : MonoBehaviour
         audioCD = maxAudioCD;
 
         RaycastHit hit;
-        Vector3 d = targetsHipTR.position - rayOrigin.position;
+        Vector3 rayDir = targetsHipTR.position - rayOrigin.position;
 
         animator.SetBool("Attack", true);
-        if (Physics.Raycast(rayOrigin.position, d, out hit, 20, demonAttackingLayerMask, QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(rayOrigin.position, rayDir, out hit, 20, demonAttackingLayerMask, QueryTriggerInteraction.Ignore))
         {
             if (hit.collider.tag == "Granny" || hit.collider.tag == "Toddler")
             {
