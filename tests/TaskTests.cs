@@ -134,7 +134,7 @@ public class TaskTests
         GameObject door = GameObject.Find("GardenDoor/Hinge");
         Transform granny = GameManager.FindClosestPlayerByTag(Vector3.zero, "Granny").transform;
         play.Run("wait 6");
-        Assert.True(cop.IsAming);
+        Assert.True(cop.IsAiming);
         Assert.False(door.activeSelf);
         Assert.InRange(Vector3.Distance(cop.transform.position, granny.position), 9, 10);
         Assert.Contains(granny.name + "/Bar/HealthText: 80", play.Screen);
@@ -142,7 +142,7 @@ public class TaskTests
         Vector3 away = granny.position - cop.transform.position;
         granny.position += new Vector3(away.x, 0, away.z).normalized * 20;
         play.Run("wait 1.5");
-        Assert.False(cop.IsAming);
+        Assert.False(cop.IsAiming);
         play.Run("wait 12");
         Assert.Contains(EndText + "Yay! Your grandmother is dead!", play.Screen);
     }

@@ -25,7 +25,7 @@ public class PoliceAI : NetworkBehaviour
     float bulletDamage;
     [SerializeField]
     float maxShootingCD;
-    float currenthootingCD;
+    float currentShootingCD;
     float limbCheckCD;
 
     public Transform GrannyTransform
@@ -45,7 +45,7 @@ public class PoliceAI : NetworkBehaviour
     AudioSource audioSource;
     public AudioClip gunShotAudioClip;
 
-    public bool IsAming
+    public bool IsAiming
     {
         get
         {
@@ -68,14 +68,14 @@ public class PoliceAI : NetworkBehaviour
     public void OnKick()
     {
         Vector3 dir = rayOrigin.forward;
-        RaycastHit[] hit = Physics.RaycastAll(rayOrigin.position, dir, 5, policeLayerMask, QueryTriggerInteraction.Ignore);
+        RaycastHit[] hits = Physics.RaycastAll(rayOrigin.position, dir, 5, policeLayerMask, QueryTriggerInteraction.Ignore);
 
-        for (int i = 0; i < hit.Length; i++)
+        for (int i = 0; i < hits.Length; i++)
         {
-            if (hit[i].collider.tag == "Door")
+            if (hits[i].collider.tag == "Door")
             {
-                GameObject obj = hit[i].collider.gameObject.transform.parent.parent.gameObject;
-                obj.GetComponent<BreakableDoor>().BreakDoor(dir);
+                GameObject door = hits[i].collider.gameObject.transform.parent.parent.gameObject;
+                door.GetComponent<BreakableDoor>().BreakDoor(dir);
                 break;       
             }
         }
@@ -180,7 +180,7 @@ public class PoliceAI : NetworkBehaviour
             if (animator.GetBool("IsKicking"))
                 animator.SetBool("IsKicking", false);
 
-            if (!IsAming)
+            if (!IsAiming)
             {
                 if (isServer)
                 {
@@ -284,7 +284,7 @@ public class PoliceAI : NetworkBehaviour
 
         if (aiPath.remainingDistance < 10f && CheckIfGrannyIsVisible())
         {
-            IsAming = true;
+            IsAiming = true;
             userControler.v = 0;
             userControler.autoWalk = false;
         }
@@ -334,13 +334,13 @@ public class PoliceAI : NetworkBehaviour
     {
         RotateToGranny();
 
-        currenthootingCD -= Time.deltaTime;
-        if (currenthootingCD <= 0)
+        currentShootingCD -= Time.deltaTime;
+        if (currentShootingCD <= 0)
         {
             if (!CheckIfGrannyIsVisible())
             {
-                currenthootingCD = maxShootingCD;
-                IsAming = false;
+                currentShootingCD = maxShootingCD;
+                IsAiming = false;
             }
             else
                 Shoot();
@@ -349,7 +349,7 @@ public class PoliceAI : NetworkBehaviour
 
     private void Shoot()
     {
-        currenthootingCD = maxShootingCD;
+        currentShootingCD = maxShootingCD;
 
         RaycastHit hit;
         Vector3 dir = grannyHipTr.position - rayOrigin.position;
@@ -373,7 +373,7 @@ public class PoliceAI : NetworkBehaviour
         else
         {
             //! Granny is in sight but out of range: go after her again
-            IsAming = false;
+            IsAiming = false;
         }
     }
     #region UNet
@@ -381,9 +381,7 @@ public class PoliceAI : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result;
-        result = false;
-        return result;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
