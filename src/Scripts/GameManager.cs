@@ -128,9 +128,9 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public static ItemManagerScript FindClosestPlayerByTag(Vector3 playersPosition, string playerTag)
     {
-        float dis = 1000;
-        float tempDis = 0;
-        ItemManagerScript ITMS = null;
+        float closestDistance = 1000;
+        float distance = 0;
+        ItemManagerScript closestPlayer = null;
 
         foreach (KeyValuePair<string, ItemManagerScript> item in playersList)
         {
@@ -138,19 +138,19 @@ public class GameManager : MonoBehaviour
             {
                 if (!item.Value.PTC.isDead)
                 {
-                    tempDis = Vector3.Distance(item.Value.transform.position, playersPosition);
+                    distance = Vector3.Distance(item.Value.transform.position, playersPosition);
 
-                    if (tempDis < dis)
+                    if (distance < closestDistance)
                     {
-                        dis = tempDis;
-                        ITMS = item.Value;
+                        closestDistance = distance;
+                        closestPlayer = item.Value;
                     }
                 }
             }
         }
-        if (ITMS != null)
+        if (closestPlayer != null)
         {
-            return playersList[ITMS.name];
+            return playersList[closestPlayer.name];
         }
         else
         {
@@ -163,11 +163,11 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public static ItemManagerScript GetPlayerFromPMCollider(Collider coll)
     {
-        Transform tempHips = coll.transform.root;
+        Transform root = coll.transform.root;
 
         foreach (KeyValuePair<string, ItemManagerScript> item in playersList)
         {
-            if (item.Value.PM.transform == tempHips)
+            if (item.Value.PM.transform == root)
             {
                 return playersList[item.Value.name];
             }
