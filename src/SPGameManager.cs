@@ -123,15 +123,11 @@ public class SPGameManager : MonoBehaviour {
     /// <param name="coll"></param>
     /// <returns></returns>
     public static GameObject GetPlayerFromPMCollider(Collider coll) {
-        Transform t = coll.transform.root;
+        Transform root = coll.transform.root;
 
         foreach (KeyValuePair<string, GameObject> item in SPGameManager.playersList) {
-            GameObject gObjectPlayer = item.Value;
-            var sp = gObjectPlayer.GetComponent<SPIMS>();
-            var load = sp.PM;
-            if (load.transform == t) {
-                string s = item.Value.name;
-                return playersList[s];
+            if (item.Value.GetComponent<SPIMS>().PM.transform == root) {
+                return playersList[item.Value.name];
             }
 
         }
@@ -146,8 +142,7 @@ public class SPGameManager : MonoBehaviour {
     public static GameObject FindPlayerWithTag(string playerTag) {
         foreach (KeyValuePair<string, GameObject> item in playersList) {
             if (item.Value.tag == playerTag) {
-                string s = item.Value.name;
-                return playersList[s];
+                return playersList[item.Value.name];
 
             }
         }
