@@ -81,19 +81,19 @@ public class Level1Script : LevelManager
 
     public override void GrannyWon()
     {
-        string localText = "Granny won. You didn't kill her in time...";
-        string remoteText = "Granny wins! That kid sucks ass!";
+        string toddlerText = "Granny won. You didn't kill her in time...";
+        string grannyText = "Granny wins! That kid sucks ass!";
 
-        SetLocalPlayersEndScreenText(localText, remoteText);
+        SetLocalPlayersEndScreenText(toddlerText, grannyText);
         EndGame();
     }
 
     public override void ToddlerWon()
     {
-        string localText = "You killed your grandmother!";
-        string remoteText = "Your grandson killed you!";
+        string toddlerText = "You killed your grandmother!";
+        string grannyText = "Your grandson killed you!";
 
-        SetLocalPlayersEndScreenText(localText, remoteText);
+        SetLocalPlayersEndScreenText(toddlerText, grannyText);
         EndGame();
     }
 

@@ -281,17 +281,17 @@ public class Level3Script : LevelManager
 
     public override void GrannyWon()
     {
-        string grannyText = "Granny killed you...";
-        string toddlerText = "Yay! You killed your grandson!";
-        SetLocalPlayersEndScreenText(grannyText, toddlerText);
+        string toddlerText = "Granny killed you...";
+        string grannyText = "Yay! You killed your grandson!";
+        SetLocalPlayersEndScreenText(toddlerText, grannyText);
         EndGame();
     }
 
     public override void ToddlerWon()
     {
-        string grannyText = "Yay! Your grandmother is dead!";
-        string toddlerText = "You died...";
-        SetLocalPlayersEndScreenText(grannyText, toddlerText);
+        string toddlerText = "Yay! Your grandmother is dead!";
+        string grannyText = "You died...";
+        SetLocalPlayersEndScreenText(toddlerText, grannyText);
         EndGame();
     }
 
