@@ -12,7 +12,7 @@ public class Level4Script : LevelManager
     public float ovenTimeRemaning;
 
     float maxFontSize = 75;
-    bool hasCoroutineStarted;
+    bool hasPulsingStarted;
     bool increaseScale;
 
     public GameObject fireConsequence;
@@ -33,8 +33,8 @@ public class Level4Script : LevelManager
     {
         if (isServer)
         {
-            var temp = Instantiate(candyBowl, new Vector3(-13.46383f, 1.822482f, 32.07332f), Quaternion.identity, null) as GameObject;
-            NetworkServer.Spawn(temp);
+            var candyBowlInstance = Instantiate(candyBowl, new Vector3(-13.46383f, 1.822482f, 32.07332f), Quaternion.identity, null);
+            NetworkServer.Spawn(candyBowlInstance);
         }
     }
 
@@ -89,61 +89,61 @@ public class Level4Script : LevelManager
         return taskText;
     }
 
-    public override void FindServerToCallLevelSpecificFunction(string playerTag)
+    public override void FindServerToCallLevelSpecificFunction(string parameter)
     {
         if (GameManager.FindLocalPlayer())
         {
             var taskController = GameManager.FindLocalPlayer().GetComponent<PlayerTaskController>();
-            taskController.CallLevelSpecificFunction(playerTag);
+            taskController.CallLevelSpecificFunction(parameter);
         }
         
     }
 
-    public override void LevelSpecificFunction(string playerTag)
+    public override void LevelSpecificFunction(string parameter)
     {
         if (isServer)
         {
-            if (playerTag == "GrannyWonByDemon")
+            if (parameter == "GrannyWonByDemon")
             {
                 RpcGrannyWonByDemon();
             }
-            else if (playerTag == "GrannyLostByDemon")
+            else if (parameter == "GrannyLostByDemon")
             {
                 RpcGrannyLostByDemon();
             }
-            else if (playerTag == "JudgeOffering")
+            else if (parameter == "JudgeOffering")
             {
                 RpcJudgeOffering();
             }
-            else if (playerTag == "PlaceOnPedestal")
+            else if (parameter == "PlaceOnPedestal")
             {
                 RpcPlaceCookingTraysOnPedestal();
             }
             else
             {
-                if (playerTag == "DropCookingTray")
+                if (parameter == "DropCookingTray")
                 {
                     RpcDropCookingTrays();
                 }
 
-                if (playerTag == "FireStarted")
+                if (parameter == "FireStarted")
                 {
                     RpcUpdateGrannysTaskUI();
                 }
-                else if (playerTag == "OpenDoors")
+                else if (parameter == "OpenDoors")
                 {
                     RpcOpenDoors();
                 }
-                else if (playerTag == "FireWasExtinguished")
+                else if (parameter == "FireWasExtinguished")
                 {
                     GrannyTaskManager.instance.StartNextTask();
                     RpcDisableOvenTimer();
                 }
-                else if (playerTag == "PlaceInOven")
+                else if (parameter == "PlaceInOven")
                 {
                     RpcEnableOvenTimer();
                 }
-                else if (playerTag == "TurnOvenOff")
+                else if (parameter == "TurnOvenOff")
                 {
                     RpcDisableOvenTimer();
                 }
@@ -168,13 +168,13 @@ public class Level4Script : LevelManager
 
                         #region Drop Trays
 
-                        var trays = player.HipRagdoll.target.GetComponentsInChildren<Transform>();
+                        var children = player.HipRagdoll.target.GetComponentsInChildren<Transform>();
 
-                        foreach (Transform item in trays)
+                        foreach (Transform child in children)
                         {
-                            if (item.name == "hand_L")
+                            if (child.name == "hand_L")
                             {
-                                foreach (Transform tray in item)
+                                foreach (Transform tray in child)
                                 {
                                     if (tray.GetComponent<CookingTrayTask>() != null)
                                     {
@@ -210,13 +210,13 @@ public class Level4Script : LevelManager
 
                         #region Drop Trays
 
-                        var trays = player.HipRagdoll.target.GetComponentsInChildren<Transform>();
+                        var children = player.HipRagdoll.target.GetComponentsInChildren<Transform>();
 
-                        foreach (Transform item in trays)
+                        foreach (Transform child in children)
                         {
-                            if (item.name == "hand_L")
+                            if (child.name == "hand_L")
                             {
-                                foreach (Transform tray in item)
+                                foreach (Transform tray in child)
                                 {
                                     if (tray.GetComponent<CookingTrayTask>() != null)
                                     {
@@ -264,8 +264,8 @@ public class Level4Script : LevelManager
     [ClientRpc]
     void RpcUpdateGrannysTaskUI()
     {
-        var playa = GameManager.FindLocalPlayer();
-        if (playa.tag == "Granny" )
+        var localPlayer = GameManager.FindLocalPlayer();
+        if (localPlayer.tag == "Granny" )
         {
             GrannyTaskManager.instance.UpdateTaskUI(OvenFireText);
         }
@@ -319,9 +319,9 @@ public class Level4Script : LevelManager
             }
             else if (ovenTimeRemaning > -20)
             {
-                if (!hasCoroutineStarted) {
+                if (!hasPulsingStarted) {
                     maxFontSize = 75;
-                    hasCoroutineStarted = true;
+                    hasPulsingStarted = true;
 
                     increaseScale = true;
                 }
@@ -338,7 +338,7 @@ public class Level4Script : LevelManager
                 StartFireConsequence();
             }
 
-            if (hasCoroutineStarted)
+            if (hasPulsingStarted)
             {
                 float desiredSize = ovenTimer.fontSize;
                 if (increaseScale)
@@ -369,8 +369,8 @@ public class Level4Script : LevelManager
     {
         if (isServer)
         {
-            var temp = Instantiate(fireConsequence, new Vector3(9.559999f, 2.12f, -8f), Quaternion.identity) as GameObject;
-            NetworkServer.Spawn(temp);
+            var fire = Instantiate(fireConsequence, new Vector3(9.559999f, 2.12f, -8f), Quaternion.identity);
+            NetworkServer.Spawn(fire);
         }
     }
 
