@@ -15,7 +15,7 @@ public class SPLevel4Script : SPLevelManager
     /// <summary>The amount of time left for the oven to bake food</summary>
     public float ovenTimeRemaning = 0;
     /// <summary>A check to make sure the font pulsing of the oven timer is not started again</summary>
-    private bool hasCoroutineStarted = false;
+    private bool hasPulsingStarted = false;
     /// <summary>If the oven text scale is increasing, used to make the bake timer pulse</summary>
     private bool increaseScale = false;
 
@@ -104,11 +104,11 @@ public class SPLevel4Script : SPLevelManager
             else if(ovenTimeRemaning > -20)//If the oven time is between -10 and -20
             {
                 //If the font pulsing is not started
-                if (hasCoroutineStarted == false)
+                if (hasPulsingStarted == false)
                 {
                     maxFontSize = 75;
                     //Start the pulsing and make sure the font increase is set to yes. 
-                    hasCoroutineStarted = true;
+                    hasPulsingStarted = true;
                     increaseScale = true;
                 }
                 //Change the color to yellow since it is running out of time, and the timer sign is in a pulsing effect 
@@ -133,7 +133,7 @@ public class SPLevel4Script : SPLevelManager
             }
 
             //We then check if the font pulsing is running
-            if (hasCoroutineStarted == true)
+            if (hasPulsingStarted == true)
             {
 
                 //Get the font size scale
@@ -170,7 +170,7 @@ public class SPLevel4Script : SPLevelManager
 
     public void StartFireConsequence()
     {
-        GameObject fire = (GameObject)GameObject.Instantiate(fireConsequence, new Vector3(9.56f, 2.12f, -8), Quaternion.identity);
+        GameObject.Instantiate(fireConsequence, new Vector3(9.56f, 2.12f, -8), Quaternion.identity);
     }
 
     public override void LevelSpecificFunction(string parameter)
@@ -384,17 +384,17 @@ public class SPLevel4Script : SPLevelManager
     /// </summary>
     public void GrannyWonByDemon()
     {
-        string textForTodd = "The demon killed you...";
-        string textForGrann = "Yay the demon killed your grandson!";
+        string textForToddler = "The demon killed you...";
+        string textForGranny = "Yay the demon killed your grandson!";
 
         //Display the end text for the local player
         if (isToddler)
         {
-            this.endScreenText.text = textForTodd;
+            this.endScreenText.text = textForToddler;
         }
         else
         {
-            this.endScreenText.text = textForGrann;
+            this.endScreenText.text = textForGranny;
         }
 
         EndGame();
@@ -405,17 +405,17 @@ public class SPLevel4Script : SPLevelManager
     /// </summary>
     public void GrannyLostByDemon()
     {
-        string textForTodd = "Yay the demon killed your grandma!";
-        string textForGrann = "Yay the demon killed your grandma!";
+        string textForToddler = "Yay the demon killed your grandma!";
+        string textForGranny = "Yay the demon killed your grandma!";
 
         //Display the end text for the local player
         if (isToddler)
         {
-            this.endScreenText.text = textForTodd;
+            this.endScreenText.text = textForToddler;
         }
         else
         {
-            this.endScreenText.text = textForGrann;
+            this.endScreenText.text = textForGranny;
         }
 
         EndGame();
