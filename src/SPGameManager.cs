@@ -58,9 +58,9 @@ public class SPGameManager : MonoBehaviour {
     /// If an active scene has changed from any scene to any other scene. From x to x
     /// We then reset the gamemanager.
     /// </summary>
-    /// <param name="arg0"></param>
-    /// <param name="arg1"></param>
-    private void SceneManager_activeSceneChanged(Scene arg0, Scene arg1) {
+    /// <param name="current"></param>
+    /// <param name="next"></param>
+    private void SceneManager_activeSceneChanged(Scene current, Scene next) {
         ResetGameManager();
     }
 

@@ -117,7 +117,7 @@ public class LobbyManager : MonoBehaviour
         SceneManager.sceneLoaded += SceneManager_sceneLoaded;
     }
 
-    void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {       
         if (this != null)
         {

@@ -69,7 +69,7 @@ public class Level2Script : LevelManager
         {
             if (item.Value.isLocalPlayer)
             {
-                ItemManagerScript itemManagerScript = item.Value.GetComponent<ItemManagerScript>();
+                ItemManagerScript itemManagerScript = item.Value;
                 itemManagerScript.CanCharacterMove(false);
                 // due to the ieunmerator in CanCharacterMove, this is need to make sure that the player doens't move
                 itemManagerScript.enabled = false;

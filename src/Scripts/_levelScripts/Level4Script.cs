@@ -418,7 +418,7 @@ public class Level4Script : LevelManager
             {
                 if (p.Value.isLocalPlayer)
                 {
-                    var controller = p.Value.GetComponent<ItemManagerScript>();
+                    var controller = p.Value;
                     controller.CanCharacterMove(false);
                     controller.enabled = false;
                     controller.cam.GetComponent<RootMotion.CameraController>().lockCursor = false;

@@ -66,7 +66,7 @@ public class Level5Script : LevelManager
             {
                 if (p.Value.isLocalPlayer)
                 {
-                    var controller = p.Value.GetComponent<ItemManagerScript>();
+                    var controller = p.Value;
                     controller.CanCharacterMove(false);
                     controller.enabled = false;
                     controller.cam.GetComponent<RootMotion.CameraController>().lockCursor = false;

@@ -467,10 +467,10 @@ public class FacePunchLobbyManager : MonoBehaviour
 		}
 	}
 
-	void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+	void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		//check so we are loading Level selection or not, if we are not, break of this method
-		if (arg0.buildIndex >= 3 || arg0.buildIndex == 0)
+		if (scene.buildIndex >= 3 || scene.buildIndex == 0)
 		{
 			return;
 		}

@@ -310,7 +310,7 @@ public class Level3Script : LevelManager
         {
             if (currPlayer.Value.isLocalPlayer)
             {
-                ItemManagerScript playerScript = currPlayer.Value.GetComponent<ItemManagerScript>();
+                ItemManagerScript playerScript = currPlayer.Value;
                 playerScript.CanCharacterMove(false);
                 playerScript.enabled = false;
                 playerScript.cam.GetComponent<RootMotion.CameraController>().lockCursor = false;

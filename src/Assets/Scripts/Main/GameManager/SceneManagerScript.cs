@@ -18,9 +18,9 @@ public class SceneManagerScript : MonoBehaviour
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += SceneManager_sceneLoaded;
     }
 
-    void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        if (arg0.buildIndex == 0)//go to main menu
+        if (scene.buildIndex == 0)//go to main menu
         {
             if (SteamNetworkManager.Instance != null)
             {
