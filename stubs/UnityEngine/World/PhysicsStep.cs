@@ -206,7 +206,7 @@ namespace UnityEngine
                 if (rb.maxAngularVelocity > 0f && wm > rb.maxAngularVelocity) { w *= rb.maxAngularVelocity / wm; wm = rb.maxAngularVelocity; }
                 rb.angularVelocity = w;
                 if (wm > 1e-6f)
-                    rb.transform.rotation = Quaternion.AngleAxis(wm * dt * 57.29578f, w / wm) * rb.transform.rotation;
+                    rb.transform.rotation = Quaternion.AngleAxis(wm * dt * Mathf.Rad2Deg, w / wm) * rb.transform.rotation;
             }
         }
 
