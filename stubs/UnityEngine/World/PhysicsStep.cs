@@ -312,9 +312,9 @@ namespace UnityEngine
             {
                 string name = "OnTrigger" + phase;
                 Collider ca = a.c, cb = b.c;
-                GameObject ra = a.rb != null ? a.rb.gameObject : null, rb = b.rb != null ? b.rb.gameObject : null;
-                messages.Add(() => Send(ca.gameObject, ra, name, cb));
-                messages.Add(() => Send(cb.gameObject, rb, name, ca));
+                GameObject bodyA = a.rb != null ? a.rb.gameObject : null, bodyB = b.rb != null ? b.rb.gameObject : null;
+                messages.Add(() => Send(ca.gameObject, bodyA, name, cb));
+                messages.Add(() => Send(cb.gameObject, bodyB, name, ca));
             }
             else
             {
@@ -322,10 +322,10 @@ namespace UnityEngine
                 Vector3 va = Velocity(a), vb = Velocity(b);
                 Collision forA = new Collision(b.c, Contact(a, b), va - vb);
                 Collision forB = new Collision(a.c, Contact(b, a), vb - va);
-                GameObject ra = a.rb != null ? a.rb.gameObject : null, rb = b.rb != null ? b.rb.gameObject : null;
+                GameObject bodyA = a.rb != null ? a.rb.gameObject : null, bodyB = b.rb != null ? b.rb.gameObject : null;
                 GameObject ga = a.c.gameObject, gb = b.c.gameObject;
-                messages.Add(() => Send(ga, ra, name, forA));
-                messages.Add(() => Send(gb, rb, name, forB));
+                messages.Add(() => Send(ga, bodyA, name, forA));
+                messages.Add(() => Send(gb, bodyB, name, forB));
             }
         }
 
