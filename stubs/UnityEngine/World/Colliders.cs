@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 
-        /// <summary>The Rigidbody on this object or the nearest parent.</summary>
         // what a hit or a collision names as the other side: the rigidbody or, without one, the collider (as in Unity)
         internal Component Body
         {
@@ -39,6 +38,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The Rigidbody on this object or the nearest parent.</summary>
         public Rigidbody attachedRigidbody
         {
             get
