@@ -34,7 +34,7 @@ namespace UnityEngine
             get
             {
                 Rigidbody rb = attachedRigidbody;
-                return rb != null ? (Component)rb : this;
+                return rb != null ? rb : this;
             }
         }
 
