@@ -89,10 +89,7 @@ public class UnlockDoorTask : TaskItem
 
     public override bool OnSerialize(UnityEngine.Networking.NetworkWriter writer, bool forceAll)
     {
-        bool result = false;
-        bool dirty = base.OnSerialize(writer, forceAll);
-
-        return result || dirty;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(UnityEngine.Networking.NetworkReader reader, bool initialState)

@@ -315,8 +315,7 @@ public class EscapeMenu : NetworkBehaviour {
     }
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll) {
-        bool dirty = false;
-        return dirty;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState) {

@@ -25,9 +25,7 @@ public class SteelToes : BuffItem
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool dirty = false;
-        bool dirty1 = base.OnSerialize(writer, forceAll);
-        return dirty || dirty1;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

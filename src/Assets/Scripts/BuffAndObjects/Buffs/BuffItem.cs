@@ -50,8 +50,7 @@ public class BuffItem : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool dirty = false;
-        return dirty;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -171,9 +171,7 @@ public class GateTask : TaskItem {
     }
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll) {
-        bool dirty = false;
-        dirty |= base.OnSerialize(writer, forceAll);
-        return dirty;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState) {
